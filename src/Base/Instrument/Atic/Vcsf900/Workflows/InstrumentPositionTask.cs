@@ -1,0 +1,163 @@
+using System.Collections.Generic;
+using Brimeto.Notelib;
+using Brimeto.SCS900.Driver.Instrument;
+using Brimeto.SCS900.Driver.Instrument.Workflows;
+using Brimeto.SCS900.Framework;
+using Brimeto.SCS900.Framework.Data;
+using Brimeto.SCS900.Framework.Position;
+using Brimeto.SCS900.Framework.Workflow;
+using Brimeto.SCS900.Resources;
+using Brimeto.SCS900.UI;
+
+internal class InstrumentPositionTask : TsDataSetupTask
+{
+    public override NLSmartString TaskName
+    {
+        get
+        {
+            return SCS900Strings.Task_SetupInstrumentPositon;
+        }
+    }
+
+    protected override bool ShowStatusText
+    {
+        get
+        {
+            return false;
+        }
+    }
+
+    public event OnSaveResectionSetupDelegate ResectionSetupSaved;
+
+    public event OnSaveOnKnownPtSetupDelegate KnownPointSetupSaved;
+
+    public InstrumentPositionTask(IWorkflowArgs args) : base(args)
+    {
+        useCheckBoxes = true;
+    }
+
+    protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
+    {
+        bool result;
+        if (!base.OnCreatePanel(panel, UIFactory))
+        {
+            result = false;
+        }
+        else
+        {
+            ShowCancelButton(false);
+            RecomputeResection();
+            PopulateShotRows();
+            result = true;
+        }
+        return result;
+    }
+
+    protected override bool RecomputeResection()
+    {
+        bool result = base.RecomputeResection();
+        bool result2;
+        if (!result)
+        {
+            result2 = false;
+        }
+        else
+        {
+            StationMeasurer setupData = GetData(LocalData.TswsSetupData) as StationMeasurer;
+            if (!setupData.ComputeResection2(true))
+            {
+                result2 = false;
+            }
+            else
+            {
+                result2 = base.RecomputeResection();
+            }
+        }
+        return result2;
+    }
+
+    protected override void GetRmsValues(out double resectionHrms, out double resectionDhrms, out double resecVrms, out double scandxrms, out double scandyrms, out double scandzrms)
+    {
+        StationMeasurer setupData = GetData(LocalData.TswsSetupData) as StationMeasurer;
+        if (!setupData.IsFirstStation)
+        {
+            InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetMaxHAHDVDRmsValues(out resectionHrms, out resectionDhrms, out resecVrms);
+            InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetMaxDxDyDzRmsValues(out scandxrms, out scandyrms, out scandzrms);
+        }
+        else
+        {
+            base.GetRmsValues(out resectionHrms, out resectionDhrms, out resecVrms, out scandxrms, out scandyrms, out scandzrms);
+        }
+    }
+
+    protected override bool OnAction()
+    {
+        bool result = base.OnAction();
+        bool result2;
+        if (!result)
+        {
+            result2 = false;
+        }
+        else
+        {
+            StationMeasurer setupData = GetData(LocalData.TswsSetupData) as StationMeasurer;
+            List<ResectionShot> observations = setupData.GetResectionShots();
+            if (InstrumentsInterface.TheInstruments.GetTsSetupHelper().IsResection)
+            {
+                if (ResectionSetupSaved != null)
+                {
+                    InstrumentsInterface.TheInstruments.ResetStationData();
+
+                    TSShotData tsshotdata = new TSShotData();
+                    tsshotdata.m_shotTimeInUTC = setupData.LastUpdate;
+                    TsDeviceData deviceData = new TsDeviceData(tsshotdata);
+
+                    InstrumentsInterface.TheInstruments.SetAtStationData(jobPointRecType.RO, jobPointSubType.Resection_Setup,
+                                                          string.Empty, string.Empty,
+                                                          NLLocation.GetInvalidLoc(),
+                                                          deviceData);
+
+                    result2 = ResectionSetupSaved(!setupData.HasStation, observations, this);
+                }
+                else
+                {
+                    result2 = true;
+                }
+            }
+            else if (KnownPointSetupSaved != null)
+            {
+                InstrumentsInterface.TheInstruments.ResetStationData();
+
+                TSShotData tsshotdata2 = new TSShotData();
+                tsshotdata2.m_shotTimeInUTC = setupData.LastUpdate;
+                TsDeviceData deviceData2 = new TsDeviceData(tsshotdata2);
+
+                InstrumentsInterface.TheInstruments.SetAtStationData(jobPointRecType.RO, jobPointSubType.On_Known_Pt_Setup,
+                                                      setupData.StationName, string.Empty,
+                                                      setupData.StationPosition, deviceData2);
+
+                result2 = KnownPointSetupSaved(observations, this);
+            }
+            else
+            {
+                result2 = true;
+            }
+        }
+        return result2;
+    }
+
+    public bool CheckSetupReady()
+    {
+        StationMeasurer setupData = GetData(LocalData.TswsSetupData) as StationMeasurer;
+        if (setupData == null)
+        {
+            return false;
+        }
+        return setupData.HasUsableShot(false);
+    }
+
+    public bool IsSetupNotReady()
+    {
+        return !CheckSetupReady();
+    }
+}

@@ -1,0 +1,378 @@
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Brimeto.Notelib;
+using Brimeto.SCS900.Framework;
+using Brimeto.SCS900.Framework.Converter;
+using Brimeto.SCS900.Framework.Position;
+using Brimeto.SCS900.Framework.Utilities;
+using Brimeto.SCS900.Framework.Workflow;
+using Brimeto.SCS900.Framework.WorkflowArgs;
+using Brimeto.SCS900.Resources;
+
+namespace Brimeto.SCS900.Driver.Instrument
+{
+    public partial class InstrumentsInterface : IPositionInterface, IComponentObject
+    {
+        public double ComputeHAToDesign(StationRecord station, NLLocation designLoc, double circle)
+        {
+            return ComputeHAToDesign(CurrentStation, designLoc, circle, CoordLocToStationLoc(station.Location).Azimuth(CoordLocToStationLoc(station.BacksightLocation)));
+        }
+
+        public double ComputeHAToDesign(StationRecord station, NLLocation designLoc, double circle, double backSightAz)
+        {
+            if (station.IsVertSetup)
+            {
+                designLoc = new NLLocation(designLoc.x, designLoc.y, station.BacksightLocation.z);
+            }
+            NLLocation nLLocation = CoordLocToStationLoc(station.Location);
+
+            double az = nLLocation.Azimuth(CoordLocToStationLoc(designLoc));
+
+            az = Formatters.Instance.AdjustForGridDirection(az);
+
+            if (az == -9.99E+27)
+            {
+                return -9.99E+27;
+            }
+            return NLMath.Mod2PI(backSightAz - az + circle);
+        }
+
+        public double ComputeVAToDesign(NLLocation designLoc)
+        {
+            object result;
+            if (!StationSetupValid)
+            {
+                result = -9.99E+27;
+            }
+            else
+            {
+                result = ComputeVAToDesign(CurrentStation, designLoc, BacksightCircle);
+            }
+            return (double)result;
+        }
+
+        public double ComputeVAToDesign(StationRecord station, NLLocation designLoc, double circle)
+        {
+            if (station.IsVertSetup)
+            {
+                designLoc = new NLLocation(designLoc.x, designLoc.y, station.BacksightLocation.z);
+            }
+            NLLocation nLLocation = CoordLocToStationLoc(station.Location);
+            double result;
+            if (nLLocation.VerticalAngle(CoordLocToStationLoc(designLoc), out result))
+            {
+                return NLMath.ZenithFromVerticalAngle(result);
+            }
+            return -9.99E+27;
+        }
+
+        public double ComputeHDToDesign(NLLocation designLoc)
+        {
+            object result;
+            if (!StationSetupValid)
+            {
+                result = -9.99E+27;
+            }
+            else
+            {
+                result = ComputeHDToDesign(CurrentStation, designLoc, BacksightCircle);
+            }
+            return (double)result;
+        }
+
+        public double ComputeHDToDesign(StationRecord station, NLLocation designLoc, double circle)
+        {
+            if (station.IsVertSetup)
+            {
+                designLoc = new NLLocation(designLoc.x, designLoc.y, station.BacksightLocation.z);
+            }
+            NLLocation nLLocation = CoordLocToStationLoc(station.Location);
+            return nLLocation.Inverse(CoordLocToStationLoc(designLoc));
+        }
+
+        public bool TurnTo(double HA, double VA, bool SlowTurn)
+        {
+            return instrumentManager.ActiveConnection.TurnTo(HA, VA, SlowTurn, false);
+        }
+
+        public bool TurnToLocation(NLLocation loc)
+        {
+            InstrumentConnection activeConnection = instrumentManager.ActiveConnection;
+            if (activeConnection == null)
+            {
+                return false;
+            }
+            StationRecord currentStation = CurrentStation;
+            if (currentStation == null)
+            {
+                return false;
+            }
+            _ = currentStation.Location;
+            NLLocation nLLocation = loc;
+            double hI = InstrumentHeight;
+            double hR = HR;
+            if (nLLocation.Is1d() || nLLocation.Is3d())
+            {
+                nLLocation = new NLLocation(nLLocation.x, nLLocation.y, nLLocation.z + hR - hI);
+            }
+            double dHA = ComputeHAToDesign(nLLocation);
+            double num = ComputeVAToDesign(nLLocation);
+            if ((!nLLocation.Is1d()))
+            {
+                if (!nLLocation.Is3d())
+                {
+                    num = -9.99E+27;
+                }
+            }
+            else
+            {
+                dHA = -9.99E+27;
+            }
+            if (dHA == -9.99E+27 && num == -9.99E+27)
+            {
+                return false;
+            }
+            return TurnTo(dHA, num, false);
+        }
+
+        public InstrumentOperation JoystickTurnAsync(int horzSpeed, int vertSpeed, int acceleration)
+        {
+            InstrumentView instView = TheInstruments.InstView;
+            if (instView == InstrumentView.FromTarget)
+            {
+                horzSpeed = -horzSpeed;
+            }
+            InstrumentCommand instrumentCommand = instrumentManager.ActiveConnection.JoystickTurnAsync(horzSpeed, vertSpeed, acceleration);
+            if ((instrumentCommand == null))
+            {
+                return null;
+            }
+            return new InstrumentOperation(instrumentCommand);
+        }
+
+        public InstrumentOperation StartLevellingData()
+        {
+            InstrumentCommand instrumentCommand = instrumentManager.ActiveConnection.StartLevelingData();
+            if ((instrumentCommand == null))
+            {
+                return null;
+            }
+            return new InstrumentOperation(instrumentCommand);
+        }
+
+        public InstrumentOperation SearchAsync(double dHorizontalRange, double dVerticalRange, bool bAutoLockMode, uint dwTimeout)
+        {
+            InstrumentCommand instrumentCommand = instrumentManager.ActiveConnection.SearchAsync(dHorizontalRange, dVerticalRange, bAutoLockMode, dwTimeout);
+            if ((instrumentCommand == null))
+            {
+                return null;
+            }
+            return new InstrumentOperation(instrumentCommand);
+        }
+
+        public bool IsManualConnection()
+        {
+            int result;
+            if (instrumentManager.ActiveConnection == null)
+            {
+                result = 0;
+            }
+            else
+            {
+                result = 1;
+            }
+            bool result2;
+            if (result == 0)
+            {
+                result2 = false;
+            }
+            else
+            {
+                result2 = instrumentManager.ActiveConnection.IsManualInstrument();
+            }
+            return result2;
+        }
+
+        public bool SetManualRawAngles(double ha, double va)
+        {
+            return instrumentManager.ActiveConnection.SetManualRawAngles(ha, va);
+        }
+
+        public bool SetManualLastShot(double ha, double va, double sd)
+        {
+            return instrumentManager.ActiveConnection.SetManualLastShot(ha, va, sd);
+        }
+
+        public bool SetManualLevelData(double trunnion, double sighting)
+        {
+            return instrumentManager.ActiveConnection.SetManualLevelData(trunnion, sighting);
+        }
+
+        public bool SetManualBatteryPercentage(uint batteryId, uint batteryLevel)
+        {
+            return instrumentManager.ActiveConnection.SetManualBatteryPercentage(batteryId, batteryLevel);
+        }
+
+        public double ConvertHAToAzimuth(double dHA)
+        {
+            if (dHA == -9.99E+27)
+            {
+                return -9.99E+27;
+            }
+            return NLMath.Mod2PI(BacksightAzimuth + BacksightCircle - dHA);
+        }
+
+        public double ConvertAzimuthToHA(double dAzimuth)
+        {
+            if (dAzimuth == -9.99E+27)
+            {
+                return -9.99E+27;
+            }
+            return NLMath.Mod2PI(BacksightAzimuth + BacksightCircle - dAzimuth);
+        }
+
+        public bool ConvertXYZToHAVASD(NLLocation loc, out double dHA, out double dVA, out double dSD)
+        {
+            StationRecord currentStation = CurrentStation;
+            if (currentStation == null)
+            {
+                double num = dVA = (dSD = -9.99E+27);
+                dHA = num;
+                return false;
+            }
+            NLLocation stationLoc = CurrentStation.Location;
+            stationLoc.Inverse(loc, out double grid);
+            grid = Formatters.Instance.UnadjustForGridDirection(grid);
+            dHA = ConvertAzimuthToHA(grid);
+            if (stationLoc.VerticalAngle(loc, out var dvertAngle))
+            {
+                dVA = NLMath.ZenithFromVerticalAngle(dvertAngle);
+            }
+            else
+            {
+                dVA = -9.99E+27;
+            }
+            if (!stationLoc.SlopeDistance(loc, out dSD))
+            {
+                dSD = -9.99E+27;
+            }
+            if (dHA == -9.99E+27 || dVA == -9.99E+27)
+            {
+                return false;
+            }
+            return true;
+        }
+
+        public void UpdateMouseClickedPosition(NLLocation loc)
+        {
+            if (TheInstruments.ConnectedToEmulator)
+            {
+                TSShotData tSShotData = new TSShotData();
+                TsDeviceData tsdd = new TsDeviceData(tSShotData);
+                PositionData position = new PositionData(tsdd, loc);
+                OnNewPositionData(position, position, loc);
+                if (ConvertXYZToHAVASD(loc, out var dHA, out var dVA, out var dSD))
+                {
+                    lastHorizontalAngle = dHA;
+                    lastVerticalAngle = dVA;
+                    OnNewHA(dHA);
+                    OnNewVA(dVA);
+                    OnNewSD(dSD);
+                    instrumentManager.ActiveConnection.SetLastShot(dHA, dVA, dSD);
+                }
+            }
+        }
+
+        public void SendLastPosition()
+        {
+            NLLocation nLLocation = LastShotLocation;
+            if (nLLocation != null && LastNewShotData != null)
+            {
+                PositionData position = new PositionData(LastNewShotData, lastShotLocation);
+                OnNewPositionData(position, position, LastShotLocation);
+            }
+        }
+
+        public void UpdateManualShot(TSShotData manualShot)
+        {
+            AdjustShotData(ref manualShot);
+            NLLocation loc = new NLLocation();
+            ComputeHdVd(ref manualShot);
+            if (ShotToStationLocation(manualShot, out loc))
+            {
+                TsDeviceData tsDeviceData = new TsDeviceData(manualShot);
+                PositionData positionData = new PositionData(tsDeviceData, loc);
+                PositionData position = positionData;
+                PositionData sender = positionData;
+                OnNewPositionData(position, sender, loc);
+                OnNewHA(manualShot.m_dAngleRight);
+                OnNewVA(manualShot.m_dZenithAngle);
+                OnNewSD(manualShot.m_dSlopeDistance);
+                instrumentManager.ActiveConnection.SetLastShot(manualShot.m_dAngleRight, manualShot.m_dZenithAngle, manualShot.m_dSlopeDistance);
+            }
+        }
+
+        public bool GetScratchpadData(ref InstrumentAPIWrapper.SCRATCHPADDATA data)
+        {
+            return instrumentManager.GetScratchpadData(ref data);
+        }
+
+        public bool SendScratchpadData(ref InstrumentAPIWrapper.SCRATCHPADDATA data)
+        {
+            return instrumentManager.SendScratchpadData(ref data);
+        }
+
+        public NLSmartString GetPrismName(PrismTypes prism)
+        {
+            return prism switch
+            {
+                PrismTypes.RMT602 => SCS900Strings.TargetType_RMT602,
+                PrismTypes.RMT604_606 => SCS900Strings.TargetType_RMT604_606,
+                PrismTypes.RMTSMC => SCS900Strings.TargetType_RMT_SMC,
+                PrismTypes.RMTSLR => SCS900Strings.TargetType_RMT_SLR,
+                PrismTypes.NormalPrism => SCS900Strings.TargetType_NormalPrism,
+                PrismTypes.Custom => SCS900Strings.TargetType_Custom,
+                PrismTypes.AD360 => SCS900Strings.TargetType_AD360,
+                PrismTypes.Brimeto360 => SCS900Strings.TargetType_Brimeto360,
+                PrismTypes.Brimeto360WithID => SCS900Strings.TargetType_Brimeto360WithId,
+                PrismTypes.Acrylic => SCS900Strings.TargetType_Acrylic,
+                PrismTypes.ServoPrism => SCS900Strings.TargetType_ServoPrism,
+                PrismTypes.Lighthouse => SCS900Strings.TargetType_Lighthouse,
+                PrismTypes.MT900 => SCS900Strings.TargetType_MT900,
+                PrismTypes.AMPrism => SCS900Strings.TargetType_AMPrism,
+                PrismTypes.AMTarget => SCS900Strings.TargetType_AMTarget,
+                PrismTypes.BacksightPrism => SCS900Strings.TargetType_BacksightPrism,
+                PrismTypes.CustomTarget => ((Param)ChangeTargetArgs.CustomTargetName).Value,
+                PrismTypes.MastMeasureupTool => SCS900Strings.TargetType_MastMeasureupTool,
+                PrismTypes.MeasureupTool => SCS900Strings.TargetType_MeasureupTool,
+                PrismTypes.Leica360 => SCS900Strings.TargetType_Leica360,
+                PrismTypes.LeicaCircular => SCS900Strings.TargetType_LeicaCircular,
+                PrismTypes.LeicaHDS => SCS900Strings.TargetType_LeicaHDS,
+                PrismTypes.LeicaMiniZero => SCS900Strings.TargetType_LeicaMiniZero,
+                PrismTypes.LeicaMini360 => SCS900Strings.TargetType_LeicaMini360,
+                PrismTypes.LeicaMini => SCS900Strings.TargetType_LeicaMini,
+                PrismTypes.LeicaReflTape => SCS900Strings.TargetType_LeicaReflTape,
+                _ => NLSmartString.FromFixedText(""),
+            };
+        }
+
+        public double GetCustomPrismConstant(PrismTypes ePrism, string sCustomName)
+        {
+            bool dRState = false;
+            if (instrumentManager.ActiveConnection != null)
+            {
+                if (instrumentManager.ActiveConnection.GetDRState(out dRState) == dRState)
+                {
+                    return 0.0;
+                }
+            }
+            switch (ePrism)
+            {
+                case PrismTypes.CustomTarget:
+                    return ChangeTargetArgs.GetCustomTargetConstant(sCustomName) / 1000.0;
+                default:
+                    return 0.0;
+            }
+        }
+    }
+}

@@ -1,0 +1,61 @@
+using Brimeto.SCS900.Framework;
+using Brimeto.SCS900.Framework.Position;
+using Brimeto.SCS900.UI;
+using Brimeto.SCS900.Common;
+using Brimeto.SCS900.Framework.Workflow;
+using System.Collections.Generic;
+using Brimeto.Notelib;
+using Brimeto.SCS900.Resources;
+using Brimeto.SCS900.Driver.Instrument.Translations;
+
+namespace Brimeto.SCS900.Driver.Instrument.Workflows
+{
+  public class TraverseMeasurementWorkflow : TSSetupBaseWorkflow
+  {
+    private TraverseSetCollection m_traverseSets;
+
+    public override NLSmartString WorkflowName => SCS900Strings.Workflow_TraverseMeasurement;
+
+    public TraverseMeasurementWorkflow(IWorkflowArgs args) : base(args)
+    {
+      this.m_bNetworkMeasurement = true;
+      this.m_bTraversemeasurement = true;
+      var traverseMeasurementTask2 = new TraverseMeasurementTask2(this.Args);
+      var instrumentSetupTask2 = new InstrumentSetupTask2(this.Args);
+      var instrumentSetupTask = new InstrumentSetupTask(this.Args);
+      var traverseMeasurementTask = new TraverseMeasurementTask(this.Args);
+      var adjustmentSettingsTask = new TraverseAdjustmentSettingsTask(this.Args);
+      this.AddInitialTask((WorkflowPanelTask) traverseMeasurementTask2);
+      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTask2, (WorkflowPanelTask) instrumentSetupTask2, SpecialLink.None);
+      this.AddTaskLink((WorkflowPanelTask) instrumentSetupTask2, (WorkflowPanelTask) instrumentSetupTask);
+      this.AddTaskLink((WorkflowPanelTask) instrumentSetupTask, (WorkflowPanelTask) traverseMeasurementTask);
+      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTask, (WorkflowPanelTask) traverseMeasurementTask2);
+      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTask2, (WorkflowPanelTask) adjustmentSettingsTask);
+      this.SetFinalTask((WorkflowPanelTask) adjustmentSettingsTask);
+      this.AddWizard(NLSmartString.FromFixedText("Traverse mesurement"), (WorkflowPanelTask) traverseMeasurementTask2, (WorkflowPanelTask) adjustmentSettingsTask);
+      this.AddWizard(NLSmartString.FromFixedText("Traverse mesurement"), (WorkflowPanelTask) instrumentSetupTask2, (WorkflowPanelTask) instrumentSetupTask, (WorkflowPanelTask) traverseMeasurementTask);
+      traverseMeasurementTask.SaveOnKnownPtSetup += new OnSaveOnKnownPtSetupDelegate(this.SaveOnKnownPtSetup);
+    }
+
+    protected override bool OnInit()
+    {
+      if (InstrumentsInterface.m_theShapeObjectDB.NumberOfTsTraverseSetupGroups == 0)
+        InstrumentsInterface.m_theShapeObjectDB.AddTraverseSetupGroup();
+      this.m_traverseSets = new TraverseSetCollection();
+      this.m_traverseSets.LoadTraverseSets(InstrumentsInterface.m_theShapeObjectDB);
+      this.SetData(TranslationStrings.Key_TraverseTargetGroup, (object) this.m_traverseSets);
+      return true;
+    }
+
+    protected override void OnCleanUp()
+    {
+      this.m_traverseSets.DisposeTraverseSets();
+    }
+
+    protected override List<IWorkflowStatusItem> CreateStatusItems()
+    {
+      WorkflowArgs.CreateStatusItemsDelegate data;
+      return (data = this.GetData(TranslationStrings.Key_CreateStatusItemDelegate) as WorkflowArgs.CreateStatusItemsDelegate) != null ? data((PanelBasedWorkflow) this) : (List<IWorkflowStatusItem>) null;
+    }
+  }
+}

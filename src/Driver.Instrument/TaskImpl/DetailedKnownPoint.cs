@@ -1,0 +1,33 @@
+using Brimeto.SCS900.Framework;
+using Brimeto.SCS900.Framework.Data;
+using Brimeto.SCS900.Framework.Position;
+using Brimeto.SCS900.Framework.Providers;
+using Brimeto.Notelib;
+using Brimeto.SCS900.Resources;
+using Brimeto.SCS900.Driver.Instrument;
+using Brimeto.SCS900.Driver.Instrument.Workflows;
+using Brimeto.SCS900.Framework.Manager;
+using Brimeto.SCS900.Framework.Resource;
+using Brimeto.SCS900.Framework.Workflow;
+
+#region DetailedKnownPoint
+internal class DetailedKnownPoint : SlopeSetupPoint
+{
+    private TsSetupPoint m_knownDetail;
+
+    #region Properties
+    public TsSetupPoint KnownDetail
+    {
+        get { return m_knownDetail; }
+        set { m_knownDetail = value; }
+    }
+    #endregion
+
+    #region Constructors
+    public DetailedKnownPoint(string strName, string strDesc, double dPrismConst, ShotDirection direction, NLLocation loc)
+        : base(strName, strDesc, dPrismConst, direction, loc)
+    {
+    }
+    #endregion
+}
+#endregion

@@ -1,0 +1,12 @@
+internal sealed class StringDecoder
+{
+    public static string Decode(string text, int key)
+    {
+        char[] chars = text.ToCharArray();
+        for (int i = text.Length - 1; i >= 0; i--)
+        {
+            chars[i] = (char)(chars[i] ^ key);
+        }
+        return new string(chars);
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Linq;
+using Brimeto.Notelib;
+using Brimeto.SCS900.Framework;
+using Brimeto.SCS900.Framework.Converter;
+using Brimeto.SCS900.Framework.Data;
+using Brimeto.SCS900.Framework.Workflow;
+using Brimeto.SCS900.Resources;
+using Brimeto.SCS900.Resources.Strings;
+using Brimeto.SCS900.Framework.Utility;
+using Brimeto.SCS900.Framework.Providers;
+using Brimeto.SCS900.UI;
+
+internal class NetworkMeasurementResultTask : WorkflowPanelTask
+{
+    #region Data Members
+    private IGCReportControl m_report;
+    private Report m_reportItems;
+    private StationMeasurer m_data = null;
+    #endregion
+
+    #region Constructors
+    public NetworkMeasurementResultTask(IWorkflowArgs wfArgs)
+        : base(wfArgs)
+    {
+    }
+
+    #endregion
+
+    #region Public Properties
+
+    public override NLSmartString TaskName
+    {
+        get
+        {
+            return SCS900Strings.Task_NetworkMeasurementResult;
+        }
+    }
+    #endregion
+
+    protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
+    {
+        base.ShowCancelButton(false);
+        m_reportItems = new Report();
+        m_data = GetData(StringDecoder.Decode("ZU]SdZGj:lUM9SWGj|N", -11 - 59 - 2)) as StationMeasurer;
+        
+        {
+            SolutionParameters measureData = m_data.GetResectionResult();
+
+            {
+                ReportGroupItem sigmaDirection = new ReportGroupItem(0, SCS900Strings.Lbl_StandardDeviationOfMeasurements, NLSmartString.Empty);
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaHA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(measureData.Coefficient1));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaVA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(measureData.Coefficient2));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaSD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.SlopeDistance).ToString(measureData.Coefficient3, false, true));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaHD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.LocalCoord).ToString(measureData.Coefficient4, false, true));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaVD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(measureData.Coefficient5, false, true));
+                m_reportItems.AddGroupItem(sigmaDirection);
+            }
+
+            {
+                ReportGroupItem sigma = new ReportGroupItem(0, SCS900Strings.Lbl_StandardDeviationOfMean, NLSmartString.Empty);
+                sigma.AddItem(SCS900Strings.Lbl_SigmaHA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(measureData.Coefficient6));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaVA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(measureData.Coefficient7));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaSD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.SlopeDistance).ToString(measureData.Coefficient8, false, true));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaHD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.LocalCoord).ToString(measureData.Coefficient9, false, true));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaVD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(measureData.Coefficient10, false, true));
+                m_reportItems.AddGroupItem(sigma);
+            }
+        }
+
+        m_report = UIFactory.CreateReportControl();
+        foreach (ReportGroupItem reportItem in m_reportItems.GetReportGroupItems())
+        {
+            m_report.AddReportItem(reportItem);
+        }
+        panel.AddControl(m_report);
+        return true;
+    }
+
+    protected override bool OnAction()
+    {
+        IGCTaskLogger logger = GetData(StringDecoder.Decode("j\\^PhW&BI[kHxX\\N;GV", 14 * 137 - 73 - 237 - 1492)) as IGCTaskLogger;
+        if (logger == null)
+        {
+            return false;
+        }
+
+        IGCTaskSection section = logger.StartSection(SCS900Strings.Task_NetworkMeasurementResult, LoggerFlags.InteractiveLog);
+
+        {
+            section.AddUInt32(SCS900Strings.Lbl_NumberOfRounds, (uint)m_data.MaxRounds);
+            section.AddUInt32(SCS900Strings.Lbl_NumOfTargets, (uint)m_data.SetupPoints.Count());
+
+            foreach (var reportGroupItem in m_reportItems.GetReportGroupItems())
+            {
+                section.AddReportGroupItem(reportGroupItem);
+            }
+            section.Save();
+        }
+
+        return true;
+    }
+    #region Public Methods
+
+    public bool IsPendingOk()
+    {
+        return m_data != null && !m_data.HasStation;
+    }
+
+    public bool IsOkReady()
+    {
+        return m_data != null && m_data.HasStation;
+    }
+    #endregion
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+
+using Brimeto.TELMELIX.Framework.Position;
+using Brimeto.TELMELIX.Framework.Workflow;
+using Brimeto.TELMELIX.Framework.Data;
+using Brimeto.TELMELIX.Driver.Instrument;
+
+/// <summary>
+/// Station measurer that shoots prism targets
+/// </summary>
+internal class ShotPrismWorkflow : StationMeasurer
+{
+   /// <summary>
+   /// Initializes a new instance of the <see cref="ShotPrismWorkflow"/> class.
+   /// </summary>
+   /// <param name="points">Dedicated points to be included into survey</param>
+   /// <param name="safeInvoker">Utility interface to execute method in thread-safe manner</param>
+   /// <param name="logger">The logger to log messages while the workflow executes</param>
+   /// <param name="parameters">Parameters of the traverse.</param>
+   public ShotPrismWorkflow(IEnumerable<ITSSetupPoint> points, ISafeInvoker safeInvoker, IGCTaskLogger logger, TraverseParameters parameters)
+      :
+         base(points, safeInvoker, logger, parameters)
+   {
+   }
+
+   /// <summary>
+   /// Creates the shot information and sets the target of the point into it
+   /// </summary>
+   /// <returns></returns>
+   protected override ShotPrismInfo CreateShotPrismInfo(SetupPoint args)
+   {
+      ShotPrismInfo result = base.CreateShotPrismInfo(args);
+      ShotPrismInfo data = result;
+      data.SetTargetInfo(args.Target);
+
+      return data;
+   }
+
+   /// <summary>
+   /// Backsight guard
+   /// </summary>
+   /// <returns></returns>
+   public override bool IsBacksightPoint(SetupPoint args)
+   {
+      return (args.Location.Is3d() || CurrentRound != 1 || IsSecondFace)
+         && base.IsBacksightPoint(args);
+   }
+
+   protected override bool ActivateTargetMode(SetupPoint args)
+   {
+      InstrumentsInterface.TheInstruments.SetAutolock(args.Target.ShouldUseAutolock);
+      return base.ActivateTargetMode(args);
+   }
+}

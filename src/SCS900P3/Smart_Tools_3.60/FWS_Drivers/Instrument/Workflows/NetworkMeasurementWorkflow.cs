@@ -1,0 +1,144 @@
+using System.Collections.Generic;
+using Brimeto.Notelib;
+using Brimeto.SCS900.Framework.Position;
+using Brimeto.SCS900.Framework.Workflow;
+using Brimeto.SCS900.Framework.WorkflowArgs;
+using Brimeto.SCS900.Resources;
+
+namespace Brimeto.SCS900.Driver.Instrument.Workflows
+{
+    public class NetworkMeasurementWorkflow : TSSetupBaseWorkflow
+    {
+        #region Public Overrides
+
+        public override NLSmartString WorkflowName
+        {
+            get { return SCS900Strings.Workflow_StationSetup; }
+        }
+        #endregion
+
+        #region Constructor
+
+        public NetworkMeasurementWorkflow(IWorkflowArgs args)
+            : base(args)
+        {
+            m_bNetworkMeasurement = true;
+
+            // create panel tasks
+            NetworkMeasurementPanel2 networkPanel2 = new NetworkMeasurementPanel2(Args);
+            AddPointTask addPointTask = new AddPointTask(Args);
+            ForesightTask foresightTask = new ForesightTask(Args);
+            CheckPointResultTask checkPointTask = new CheckPointResultTask(Args);
+            EditPointTask editPointTask = new EditPointTask(Args);
+            NetworkMeasurementPanel networkPanel = new NetworkMeasurementPanel(Args);
+            NetworkMeasurementResultTask resultTask = new NetworkMeasurementResultTask(Args);
+            InstrumentPositionTask positionTask = new InstrumentPositionTask(Args);
+            KnownPointSetupTask knownPointTask = new KnownPointSetupTask(Args);
+
+            WorkflowPanelTask saveTask = new SavePointsTask(Args);
+
+            #region AddtaskLinks
+            AddInitialTask(networkPanel2);
+            AddTaskLink(networkPanel2, addPointTask, SpecialLink.Jump);
+            AddTaskLink(addPointTask, networkPanel2);
+            AddTaskLink(networkPanel2, foresightTask, SpecialLink.Jump);
+            AddTaskLink(foresightTask, networkPanel2);
+            AddTaskLink(networkPanel2, checkPointTask, SpecialLink.Jump);
+            AddTaskLink(checkPointTask, networkPanel2);
+            AddTaskLink(networkPanel2, editPointTask, SpecialLink.Jump);
+            AddTaskLink(editPointTask, networkPanel2);
+            AddTaskLink(networkPanel2, networkPanel);
+
+            AddTaskLink(networkPanel, new ConditionChecker(networkPanel.HasActiveRun), resultTask);
+            AddTaskLink(networkPanel, new ConditionChecker(networkPanel.IsNotComplete), positionTask);
+            AddTaskLink(networkPanel, new ConditionChecker(networkPanel.IsComplete), knownPointTask);
+            AddTaskLink(resultTask, new ConditionChecker(resultTask.IsPendingOk), positionTask);
+            AddTaskLink(resultTask, new ConditionChecker(resultTask.IsOkReady), knownPointTask);
+            AddTaskLink(positionTask, new ConditionChecker(positionTask.CheckSetupReady), saveTask);
+            AddTaskLink(knownPointTask, new ConditionChecker(knownPointTask.IsSetupDataValid), saveTask);
+
+            #endregion
+
+            #region Set final tasks
+            SetFinalTask(positionTask, new ConditionChecker(positionTask.IsSetupNotReady));
+            SetFinalTask(knownPointTask, new ConditionChecker(knownPointTask.IsSetupDataMissing));
+            SetFinalTask(saveTask);
+            #endregion
+
+            //added custom task wizard functions
+            AddWizard(NLSmartString.FromFixedText(" 95823S"), new WorkflowPanelTask[] { networkPanel2, networkPanel, resultTask, positionTask, saveTask });
+            AddWizard(NLSmartString.FromFixedText(" 58215E"), new WorkflowPanelTask[] { networkPanel2, networkPanel, resultTask, knownPointTask, saveTask });
+            AddWizard(NLSmartString.FromFixedText("Setup BS"), new WorkflowPanelTask[] { networkPanel2, networkPanel, positionTask, saveTask });
+            AddWizard(NLSmartString.FromFixedText(StringDecoder.Decode("", 61828)), new WorkflowPanelTask[] { networkPanel2, networkPanel, knownPointTask, saveTask });
+
+            ShouldAllTasksOpenable = true;
+
+            positionTask.ResectionSetupSaved += SaveResectionSetup;
+
+            positionTask.KnownPointSetupSaved += SaveOnKnownPtSetup;
+
+            knownPointTask.SaveOnKnownPoint += SaveOnKnownPtSetup;
+        }
+
+        #endregion
+
+        #region Protected Overrides
+
+        /// <summary>
+        /// This is automatically called when the workflow is loaded by the Workflow
+        /// Manager.
+        /// </summary>
+        protected override bool OnInit()
+        {
+            SetupPointTable isdb = new SetupPointTable(StringDecoder.Decode("", 59096));
+
+            bool result = InstrumentsInterface.TheInstruments.StationSetupValid;
+            if (result)
+            {
+                NLLocation curPtLocation = new NLLocation();
+                string curInstrumentPtName = "";
+
+                InstrumentsInterface.TheInstruments.GetCurrentInstrumentPt(out curPtLocation, out curInstrumentPtName);
+                string curInstrumentName = "";
+                SlopeSetupPoint nisp = new SlopeSetupPoint(curInstrumentPtName, curInstrumentName, InstrumentsInterface.TheInstruments.InstrumentHeight, ShotDirection.None, curPtLocation);
+                isdb.AddElement(nisp);
+            }
+            InstrumentsInterface.TheInstruments.SetDRMode(false);
+            SetData(WorkflowArgID.TMInstrSetupDB, isdb);
+            bid = ChangeTargetArgs.GetTargetArgsInfo();
+            return true;
+        }
+
+        /// <summary>
+        /// This is automatically called before the workflow is deactivated
+        /// </summary>
+        protected override void OnCleanUp()
+        {
+            SetData(WorkflowArgID.ChangeTarget_ChangeTargetXML, null);
+            SetData(StringDecoder.Decode("", 57430), null);
+            WorkflowArgsQuickModifier mod = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(ChangeTargetArgs));
+            mod.SetValue(ChangeTargetArgs.CustomTargetName, bid.CustomTargetName);
+            mod.SetIntValue(ChangeTargetArgs.ChangeTargetType, bid.ChangeTargetType);
+            mod.SetDoubleValue(ChangeTargetArgs.ChangeTargetConstant, bid.ChangeTargetConstant);
+            mod.SetValue(ChangeTargetArgs.ChangeTargetXML, bid.ChangeTargetXML);
+            mod.SetIntValue(ChangeTargetArgs.ChangeTargetPrismID, bid.ChangeTargetPrismID);
+            mod.SetIntValue(ChangeTargetArgs.ChangeTargetPrismMode, bid.ChangeTargetPrismMode);
+            mod.SetBoolValue(ChangeTargetArgs.ChangeTargetUseTiltable, bid.ChangeTargetUseTiltable);
+        }
+
+        protected override List<IWorkflowStatusItem> CreateStatusItems()
+        {
+            CreateStatusItemsDelegate CreateStatusItems = GetData(WorkflowArgID.CreateStatusItems) as CreateStatusItemsDelegate;
+            if (CreateStatusItems == null) return null;
+
+            return CreateStatusItems(this);
+        }
+        #endregion
+
+        #region Private Members
+        private TargetArgsInfo bid;
+
+
+        #endregion
+    }
+}

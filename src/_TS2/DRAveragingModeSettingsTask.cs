@@ -1,0 +1,160 @@
+using System.Collections.Generic;
+using Brimeto.Notelib;
+using Brimeto.SCS900.Driver.Instrument;
+using Brimeto.SCS900.Framework.Converter;
+using Brimeto.SCS900.Framework.Data;
+using Brimeto.SCS900.Framework.Utilities;
+using Brimeto.SCS900.Framework.WorkflowArgs;
+using Brimeto.SCS900.UI;
+using Brimeto.SCS900.Resources;
+
+internal class TraverseResultRow : BaseDynamicGridRow
+{
+	private TraverseResultPoint resultPoint;
+	
+	public TraverseResultPoint Point
+	{
+		get
+		{
+			return this.resultPoint;
+		}
+	}
+	
+	public TraverseResultRow(TraverseResultPoint tcPoint)
+	{
+		this.resultPoint = tcPoint;
+	}
+	
+	public void AddPointNameCell(string lPointName)
+	{
+		DataGridTextBoxCell dataGridTextBoxCell = base.AddTextCell(lPointName, null, new DataGridTextBoxValueValidator(this.ValidatePointName), GridLabels2.PointNameColumn);
+		dataGridTextBoxCell.IsEmptyStringValueAllowed = false;
+	}
+	
+	public string GetPointName()
+	{
+		string textCellValue = base.GetTextCellValue(GridLabels2.PointNameColumn);
+		return textCellValue;
+	}
+	
+	public void SetPointName(string lPointName)
+	{
+		base.SetTextCellValue(lPointName, GridLabels2.PointNameColumn);
+	}
+	
+	public void AddPointCodeCell(string lPointCode)
+	{
+		base.AddTextCell(lPointCode, null, null, GridLabels2.PointCodeColumn);
+	}
+	
+	public string GetPointCode()
+	{
+		string textCellValue = base.GetTextCellValue(GridLabels2.PointCodeColumn);
+		return textCellValue;
+	}
+	
+	public void AddCoordinateCells(double northing, double easting)
+	{
+		this.AddCoordinateCellsInternal(northing, easting, true);
+	}
+	
+	public void AddCoordinateCellsInternal(double northing, double easting, bool readonly_mode)
+	{
+		bool flag = OpenWOWorkflowArgs.CoordinateOrder.IntValue == 1;
+		if (flag)
+		{
+			DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell = this.AddNorthingCell(northing);
+			DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell2 = this.AddEastingCell(easting);
+			if (readonly_mode)
+			{
+				dataGridDoubleTextBoxCell.IsReadOnly = readonly_mode;
+				dataGridDoubleTextBoxCell.IsEmptyStringValueAllowed = false;
+				dataGridDoubleTextBoxCell2.IsReadOnly = readonly_mode;
+				dataGridDoubleTextBoxCell2.IsEmptyStringValueAllowed = false;
+			}
+		}
+		else
+		{
+			DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell3 = this.AddEastingCell(easting);
+			DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell4 = this.AddNorthingCell(northing);
+			if (readonly_mode)
+			{
+				dataGridDoubleTextBoxCell3.IsReadOnly = readonly_mode;
+				dataGridDoubleTextBoxCell3.IsEmptyStringValueAllowed = false;
+				dataGridDoubleTextBoxCell4.IsReadOnly = readonly_mode;
+				dataGridDoubleTextBoxCell4.IsEmptyStringValueAllowed = false;
+			}
+		}
+	}
+	
+	public DataGridDoubleTextBoxCell AddNorthingCell(double northing)
+	{
+		DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell = base.AddDoubleCell(northing, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Northing), GridLabels2.NorthingLabel);
+		return dataGridDoubleTextBoxCell;
+	}
+	
+	public double GetNorthing()
+	{
+		double doubleCellValue = base.GetDoubleCellValue(GridLabels2.NorthingLabel);
+		return doubleCellValue;
+	}
+	
+	public void SetNorthing(double northing)
+	{
+		base.SetDoubleCellValue(GridLabels2.NorthingLabel, northing);
+	}
+	
+	public DataGridDoubleTextBoxCell AddEastingCell(double easting)
+	{
+		DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell = base.AddDoubleCell(easting, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Easting), GridLabels2.EastingLabel);
+		return dataGridDoubleTextBoxCell;
+	}
+	
+	public double GetEasting()
+	{
+		double doubleCellValue = base.GetDoubleCellValue(GridLabels2.EastingLabel);
+		return doubleCellValue;
+	}
+	
+	public void SetEasting(double easting)
+	{
+		base.SetDoubleCellValue(GridLabels2.EastingLabel, easting);
+	}
+	
+	public void AddElevationCell(double elevation)
+	{
+		base.AddReadonlyCell(Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(elevation, false, false), GridLabels2.ElevationLabel);
+	}
+	
+	public void PopulateCells()
+	{
+		TraverseResultPoint traverseResultPoint = this.resultPoint;
+		bool saveIt = traverseResultPoint.SaveIt;
+		int key = saveIt ? 0 : 1;
+		base.AddComboBoxCell(GridLabels2.YesNoItems.GetByKey(key), GridLabels2.YesNoItems, new DataGridComboBoxSelectItemChangedEventHandler(this.OnSaveItemChanged), new DataGridGetDisabledItemsHandler(this.GetDisabledItems), true, GridLabels2.SavePointLabel);
+		this.AddPointNameCell(traverseResultPoint.PointName);
+		this.AddPointCodeCell(traverseResultPoint.PointCode);
+		this.AddCoordinateCells(traverseResultPoint.Y, traverseResultPoint.X);
+		this.AddElevationCell(traverseResultPoint.Z);
+	}
+	
+	protected void OnSaveItemChanged(DataGridComboBoxCell cell, int rowIndex, int columnIndex)
+	{
+		int key = cell.CurrentValue.Key;
+		this.resultPoint.SaveIt = (key == 0);
+	}
+	
+	protected virtual IEnumerable<EntryItem<int>> GetDisabledItems(DataGridComboBoxCell cell, int rowIndex, int columnIndex)
+	{
+		yield return null;
+	}
+	
+	protected void ValidatePointName(DataGridTextBoxCell cell, int rowIndex, int columnIndex)
+	{
+		string obj = cell.GetEditableSmartString().ToString();
+		if (string.IsNullOrEmpty(obj) || !InstrumentsInterface.TheInstruments.IsValidPointName(obj, false))
+		{
+			throw new FormatInvalidPointNameException(InstrumentsInterface.TheInstruments.InvalidNameMsg(SCS900Strings.Substring_Point));
+		}
+	}
+}
