@@ -1,0 +1,15 @@
+using Xunit;
+
+namespace SCS900.Tests
+{
+   public class DriverRulesTests
+   {
+      [Fact]
+      public void DecodingTwiceWithTheSameKeyGivesTheTextBack()
+      {
+         string coded = StringDecoder.Decode("Backsight", 61661);
+         Assert.NotEqual("Backsight", coded);
+         Assert.Equal("Backsight", StringDecoder.Decode(coded, 61661));
+      }
+   }
+}
