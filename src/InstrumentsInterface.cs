@@ -6,8 +6,6 @@ using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using System.Windows.Forms;
-using Brimeto.CommonCE;
-using Brimeto.SCS900.Framework.ComponentSettings;
 
 namespace Brimeto.SCS900.Driver.Instrument
 {
@@ -193,7 +191,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 			if (connectionStateHandler != null)
 				connectionStateHandler(this, new InstrumentConnectionStateEventArgs(newState));
 
-            if (newState == InstrumentConnectionState.Disconnected)
+            if (newState == InstrumentConnectionState.Good)
                 SetConnectionLostFlag(false);
             else
                 SetConnectionLostFlag(true);
@@ -261,7 +259,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                     (PrismModes)ChangeTargetArgs.ChangeTargetPrismMode.IntValue);
             }
 
-			TargetTypes type = (TargetTypes)ChangeTargetArgs.ChangeTargetType.IntValue;
+			PrismTypes type = (PrismTypes)ChangeTargetArgs.ChangeTargetType.IntValue;
 
 			prismType = (PrismTypes)type;
 			if ((PrismTypes)type == PrismTypes.Reflector)
@@ -284,8 +282,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 			bool DRState;
 			if (GetDRState(out DRState)==true) 
                 this.targetMode = (DRState == true) ? 
-                    TargetModes.InstrumentMode_DR : 
-                    TargetModes.InstrumentMode_Normal;
+                    TargetModes.DR : 
+                    TargetModes.IR;
 			OnNewTargetMode(targetMode);
 			OnNewLaserPointerState(this.IsLaserOn);
 			

@@ -200,7 +200,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             protected override bool OnStart()
             {
                 // setup for emulator
-                if (ConnectInstrumentArgs.LastInstrumentBrand.Equals(SCS900Strings.Item_Emulator))
+                if (((ConnectInstrumentArgs)Args).LastInstrumentBrand.Equals(SCS900Strings.Item_Emulator))
                 {
                     ConnectionMode = InstrumentsInterface.ConnectionModes.Manual;
                 }

@@ -1,7 +1,5 @@
 using Brimeto.SCS900.Framework.Workflow;
-using Brimeto.SCS900.Framework.Utils;
 using Brimeto.SCS900.Resources;
-using Brimeto.SCS900.Resources.Strings.Keys;
 
 namespace Brimeto.SCS900.Driver.Instrument.Workflows
 {

@@ -1,23 +1,10 @@
 using System;
 using Brimeto.SCS900.Framework;
-using Brimeto.SCS900.Framework.ProjectData;
 using Brimeto.SCS900.Framework.Data;
-using Brimeto.Networking;
-using Brimeto.SCS900.Framework.Resources;
-using Brimeto.SCS900.Framework.Wifi;
-using Brimeto.Map.Projecting;
-using Brimeto.SCS900.Framework.Precise;
-using Brimeto.SCS900.Data.DataBase;
 using Microsoft.Win32;
-using Brimeto.SCS900.Framework.Workflows;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Framework.InstrumentProfiles;
 using Brimeto.SCS900.Resources.Strings;
 using Brimeto.SCS900.Framework.WorkflowArgs;
-using Brimeto.SCS900.Framework.Globalization;
-using Brimeto.SCS900.Framework.GDLS;
-using Brimeto.SCS900.Driver.Instrument.Gps;
-using Brimeto.SCS900.Driver.Instrument.Extensions;
 
 namespace Brimeto.SCS900.Driver.Instrument
 {
@@ -89,9 +76,9 @@ namespace Brimeto.SCS900.Driver.Instrument
             if (IsInstrumentCapable(InstrumentCapabilities.DR))
             {
                 if (IsDRMode(mode))
-                    instrumentManager.ActiveConnection.SetDR(true, mode == MEASUREMODE.VD, true, (InstrumentAPIWrapper.PRISM_MODE)GetCurrentPrismMode(), autoLockRange);
+                    instrumentManager.ActiveConnection.SetDR(true, mode == MEASUREMODE.VD, true, (InstrumentAPIWrapper.PRISM_MODE)GetCurrentPrismMode(), m_iTargetId);
                 else
-                    instrumentManager.ActiveConnection.SetDR(false, mode == MEASUREMODE.VD, true, (InstrumentAPIWrapper.PRISM_MODE)GetCurrentPrismMode(), autoLockRange);
+                    instrumentManager.ActiveConnection.SetDR(false, mode == MEASUREMODE.VD, true, (InstrumentAPIWrapper.PRISM_MODE)GetCurrentPrismMode(), m_iTargetId);
             }
 
             if (IsInstrumentCapable(InstrumentCapabilities.TRACKING))

@@ -138,7 +138,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         public InstrumentOperation JoystickTurnAsync(int horzSpeed, int vertSpeed, int acceleration)
         {
             InstrumentView instView = TheInstruments.InstView;
-            if (instView == InstrumentView.FromTarget)
+            if (instView == InstrumentView.Remote)
             {
                 horzSpeed = -horzSpeed;
             }

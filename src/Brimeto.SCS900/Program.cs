@@ -1,6 +1,12 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
+using Brimeto.SCS900.Driver.Instrument;
+using Brimeto.SCS900.Framework.Application;
+using Brimeto.SCS900.Framework.Data;
+using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.UI;
+using ComponentController = Brimeto.SCS900.Framework.Utilities.ComponentController;
 
 namespace Brimeto.SCS900
 {
@@ -11,9 +17,47 @@ namespace Brimeto.SCS900
       {
          Application.EnableVisualStyles();
          Application.SetCompatibleTextRenderingDefault(false);
-         MainForm mainForm = new MainForm();
-         mainForm.SetStatus("Not connected");
+         ComponentController controller = new ComponentController();
+         SCS900Application application = new SCS900Application(controller);
+         IShapeObjectDB db = new CsvShapeObjectDB(Path.Combine(SCS900Application.DataFolder, "ControlPoints.csv"));
+         InstrumentsInterface instruments = InstrumentsInterface.TheInstruments;
+         instruments.Initialize(controller, application);
+         InstrumentsInterface.SetShapeObjectDB(db);
+
+         UIFactory factory = new UIFactory();
+         MainForm mainForm = (MainForm)factory.GetMainForm();
+         application.MainForm = mainForm;
+         foreach (WORKFLOW_TYPE type in WorkflowManager.MenuWorkflows)
+         {
+            IWorkflow workflow;
+            try
+            {
+               workflow = WorkflowManager.Instance.CreateWorkflow(type);
+            }
+            catch (NotSupportedException)
+            {
+               continue;
+            }
+            mainForm.AddWorkflowButton(workflow.WorkflowName.ToString(), () =>
+            {
+               WorkflowManager.Instance.CreateWorkflow(type).Execute(factory, mainForm);
+               ShowStatus(mainForm, instruments);
+            });
+         }
+         instruments.NewInstrumentConnectionState += (s, e) => mainForm.BeginInvoke((Action)(() => ShowStatus(mainForm, instruments)));
+         instruments.CurrentStationChanged += (s, e) => ShowStatus(mainForm, instruments);
+         ShowStatus(mainForm, instruments);
+         mainForm.FormClosed += (s, e) => instruments.StopInstruments(controller);
          Application.Run(mainForm);
+      }
+
+      private static void ShowStatus(MainForm mainForm, InstrumentsInterface instruments)
+      {
+         string instrument = instruments.ConnectedToInstrument ? "Connected: " + instruments.GetInstrumentName() : "Not connected";
+         InstrumentsInterface.StationRecord station = instruments.CurrentStation;
+         string stationText = station != null && station.Location != null && station.Location.IsValid()
+            ? string.Format("Station N {0:0.000}  E {1:0.000}", station.Location.y, station.Location.x) : "No station";
+         mainForm.SetStatus(instrument + "   |   " + stationText);
       }
    }
 }

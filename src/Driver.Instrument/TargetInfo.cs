@@ -1,5 +1,4 @@
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Framework.Providers;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.Resources.Strings;
 

@@ -1,9 +1,7 @@
 using Brimeto.Notelib;
 using Brimeto.SCS900.Framework.Converter;
-using Brimeto.SCS900.Framework.Notification;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Framework.Workflow;
-using Brimeto.SCS900.Logging;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.UI;
 

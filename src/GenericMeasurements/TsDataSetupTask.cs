@@ -6,7 +6,6 @@ using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Framework.Data;
-using Brimeto.SCS900.Framework.ExceptionManagement;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Framework.Workflow;

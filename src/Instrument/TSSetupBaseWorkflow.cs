@@ -5,8 +5,7 @@ using Brimeto.Notelib;
 
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Resources;
-using Brimeto.SCS900.WorkflowArgs;
-using GPSConversions;
+using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.UI;
 using Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Framework.Data;
@@ -123,7 +122,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
             // if no instrument point was given, then put in a default name for the suppressed log entry
             if (sEnteredStationPoint == String.Empty)
-                sStationPoint = SCS900Strings.Lbl_InstrumentPtName;
+                sStationPoint = SCS900Strings.Lbl_InstrumentPtName.ToString();
 
             // set instrument and reference station info
             InstrumentsInterface.TheInstruments.SetStationAndBacksight(instrumentLocation, refTargetLocation, sStationPoint, sStationName);

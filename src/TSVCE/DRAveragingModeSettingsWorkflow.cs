@@ -1,6 +1,4 @@
 using Brimeto.Notelib;
-using Brimeto.SCS900.Driver.Instrument.Panels;
-using Brimeto.SCS900.Framework.Interface;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Resources;
 

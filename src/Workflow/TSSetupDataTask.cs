@@ -14,7 +14,6 @@ using Brimeto.SCS900.Framework.Converter;
 using UI = Brimeto.SCS900.UI;
 using Framework = Brimeto.SCS900.Framework;
 using Position = Brimeto.SCS900.Framework.Position;
-using WorkflowArgs = Brimeto.SCS900.Framework.WorkflowArgs;
 
 // create panel for get the set up data
 internal class TsSetupTask

@@ -1,5 +1,5 @@
 using Brimeto.Notelib;
-using InstrumentsInterface;
+using static Brimeto.SCS900.Driver.Instrument.InstrumentsInterface;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

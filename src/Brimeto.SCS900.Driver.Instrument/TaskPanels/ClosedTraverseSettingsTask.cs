@@ -1,9 +1,7 @@
 using System;
 
 using Brimeto.Notelib;
-using Brimeto.Notelib.Framework.Resource;
 using Brimeto.SCS900.Framework.Converter;
-using Brimeto.SCS900.Framework.Graphic;
 using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Resources;

@@ -7,7 +7,6 @@ using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Resources;
-using Brimeto.SCS900.Tasks;
 using Brimeto.SCS900.UI;
 using InstrumentModel = Brimeto.SCS900.Driver.Instrument.InstrumentsInterface.InstrumentModel;
 

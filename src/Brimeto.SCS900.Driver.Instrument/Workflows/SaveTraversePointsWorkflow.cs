@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using Brimeto.Notelib;
-using Brimeto.SCS900.Framework.Instrument;
 using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.UI;
 using Brimeto.SCS900.Resources;

@@ -1,6 +1,5 @@
 using Brimeto.SCS900.UI;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Common;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;

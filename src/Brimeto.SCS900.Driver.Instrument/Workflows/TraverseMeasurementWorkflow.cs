@@ -1,7 +1,6 @@
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.UI;
-using Brimeto.SCS900.Common;
 using Brimeto.SCS900.Framework.Workflow;
 using System.Collections.Generic;
 using Brimeto.Notelib;

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
-using Brimeto.SCS900.Driver.Instrument.InstrumentConnection;
+using static Brimeto.SCS900.Driver.Instrument.InstrumentConnection;
 using Brimeto.SCS900.Driver.Instrument.Workflows;
 using Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Framework.Data;
@@ -204,6 +204,8 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 			m_Stage = value;
 		}
 	}
+
+	PanelState IMeasurementView.CurrentState { get { return Stage; } set { Stage = value; } }
 
 	protected void NotifyAutolockState(bool state)
 	{

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Framework.Application;
 using Brimeto.SCS900.Framework.Data;
-using Brimeto.SCS900.Framework.Messaging;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.UI;
@@ -152,6 +151,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         private PrismTypes prismType = PrismTypes.Custom;
 
         private PrismModes prismMode;
+        private int m_iTargetId;
 
         protected TsSetupHelper m_setupHelper;
 

@@ -1,13 +1,10 @@
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Framework.Providers;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Driver.Instrument.Workflows;
-using Brimeto.SCS900.Framework.Manager;
-using Brimeto.SCS900.Framework.Resource;
 using Brimeto.SCS900.Framework.Workflow;
 
 #region DetailedKnownPoint

@@ -1,9 +1,5 @@
 using Brimeto.SCS900.Framework.Data;
-using Brimeto.SCS900.Framework.Logging;
-using Brimeto.SCS900.Framework.Provider.ProviderBase;
-using Brimeto.SCS900.Framework.Providers;
 using Brimeto.Notelib;
-using Brimeto.SCS900.Framework.Resource;
 
 #region Delegates
 internal delegate void LocationCallback(NLLocation loc);
@@ -14,5 +10,8 @@ internal enum ShotDirection
 {
     Forward = 0,
     Backward = 1,
+    Vertical = 2,
+    Slope = 3,
+    None = 4,
 }
 #endregion

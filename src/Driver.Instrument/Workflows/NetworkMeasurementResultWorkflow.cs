@@ -7,8 +7,6 @@ using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.Resources.Strings;
-using Brimeto.SCS900.Framework.Utility;
-using Brimeto.SCS900.Framework.Providers;
 using Brimeto.SCS900.UI;
 
 internal class NetworkMeasurementResultTask : WorkflowPanelTask

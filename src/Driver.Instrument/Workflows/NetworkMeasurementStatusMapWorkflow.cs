@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Brimeto.SCS900.Framework.Utility;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Resources.Strings;
 

@@ -21,7 +21,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 					}
 				
 					//Version
-					System.Version sVersion = Brimeto.SCS900.Framework.Application.ProgramVersion;
+					System.Version sVersion = Application.ProgramVersion;
 					sData.iMajorVersion = sVersion.Major;
 					sData.iMinorVersion = sVersion.Minor;
 					sData.iBuildNumber = sVersion.Revision;
@@ -140,7 +140,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 						return false;
 					}
 
-					if (Brimeto.SCS900.Framework.Application.IsOptionInstalled("MC3D"))
+					if (Application.IsOptionInstalled("MC3D"))
 					{
 						ApplicationLogger.Log(Framework.Data.LoggingLevels.LEVEL_DEBUG, "SetupMachineControl: OEM Apps licence not found in the installed options on instrument.");
 						return false;
@@ -255,12 +255,12 @@ namespace Brimeto.SCS900.Driver.Instrument
 				
 			if (instrumentManager.ActiveConnection.MeasureCollimationC1())
 			{
-				Brimeto.SCS900.Framework.Application.SoundManager.PlayAsyncSound(Brimeto.SCS900.Framework.Sounds.SoundType.sound19);  
+				Application.SoundManager.PlayAsyncSound(Brimeto.SCS900.Framework.Sounds.SoundType.sound19);  
 				return true;
 			}
 			else
 			{
-				Brimeto.SCS900.Framework.Application.SoundManager.PlayAsyncSound(Brimeto.SCS900.Framework.Sounds.SoundType.FinePhaseAbort);
+				Application.SoundManager.PlayAsyncSound(Brimeto.SCS900.Framework.Sounds.SoundType.FinePhaseAbort);
 				return false;
 			}
 		}
@@ -284,12 +284,12 @@ namespace Brimeto.SCS900.Driver.Instrument
 			
 			if (instrumentManager.ActiveConnection.MeasureCollimationC2())
 			{
-				Brimeto.SCS900.Framework.Application.SoundManager.PlayAsyncSound(Brimeto.SCS900.Framework.Sounds.SoundType.sound19);  
+				Application.SoundManager.PlayAsyncSound(Brimeto.SCS900.Framework.Sounds.SoundType.sound19);  
 				return true;
 			}
 			else
 			{
-				Brimeto.SCS900.Framework.Application.SoundManager.PlayAsyncSound(Brimeto.SCS900.Framework.Sounds.SoundType.FinePhaseAbort);
+				Application.SoundManager.PlayAsyncSound(Brimeto.SCS900.Framework.Sounds.SoundType.FinePhaseAbort);
 				return false;
 			}
 

@@ -57,7 +57,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 return false;
             }
 
-            SetHAToBacksight(TheInstruments.CurrentStation, -9.99e+27, blog: false);
+            SetHAToBacksight(TheInstruments.CurrentStation, -9.99e+27, false);
 
             GenerateTsScaleFactorFromProjection(inst);
             return true;

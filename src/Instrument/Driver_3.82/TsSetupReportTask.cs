@@ -1,11 +1,9 @@
 using System;
 
 using Brimeto.Notelib;
-using Brimeto.SCS900.Base;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Framework.Data;
-using Brimeto.SCS900.Framework.HWStatus;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.UI;
 using Brimeto.SCS900.Resources;

@@ -2,19 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-using Brimeto.SCS900.Base;
-using Brimeto.SCS900.Framework.CoreSystem;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Framework.Data;
-using Brimeto.SCS900.Framework.Events;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.Resources.Strings;
-using Brimeto.SCS900.Framework.Messages;
-using Brimeto.SCS900.Framework.UI.Dialog;
 
 namespace Brimeto.SCS900.Driver.Instrument
 {

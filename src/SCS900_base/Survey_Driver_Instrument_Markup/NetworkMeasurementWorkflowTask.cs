@@ -1,6 +1,5 @@
 using System.Drawing;
 using Brimeto.Notelib;
-using Brimeto.SCS900.Framework.Map;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.UI;
 using Brimeto.SCS900.Framework.Converter;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Base;
 
 namespace Brimeto.SCS900.Driver.Instrument
 {

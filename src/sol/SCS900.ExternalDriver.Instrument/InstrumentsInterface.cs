@@ -1,12 +1,8 @@
 namespace Brimeto.SCS900.Driver.Instrument
 {
     using Brimeto.Notelib;
-    using Brimeto.SCS900.Framework.ControllerSetup;
-    using Brimeto.SCS900.Framework.LocalHelpers;
     using Brimeto.SCS900.Framework.Position;
-    using Brimeto.SCS900.Framework.Resources;
     using Brimeto.SCS900.Framework.Utilities;
-    using Brimeto.SCS900.Framework.UI.MapView;
     using Brimeto.SCS900.Framework.WorkflowArgs;
     using System;
     using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
-using Brimeto.SCS900.Framework.Instrument;
 using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Workflow;
 
@@ -122,7 +121,7 @@ class SavePointsTask2 : WorkflowPanelTask
         {
             if( report.SaveIt == true )
             {
-                ShapeObjectDB shapeDB = InstrumentsInterface.m_theShapeObjectDB;
+                IShapeObjectDB shapeDB = InstrumentsInterface.m_theShapeObjectDB;
                 if( shapeDB.GetPointByName( report.PointName ) != null )
                 {
                     ShowErrorMessage( SCS900Strings.Err_Next_PointFormat( NLSmartString.FromFixedText( report.PointName ), NLSmartString.FromFixedText( shapeDB.GetNextAvailablePointName( report.PointName ) ) ) );

@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Data;
-using Brimeto.SCS900.Framework.Instrument;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.UI;
 using Brimeto.SCS900.Resources;

@@ -1,6 +1,4 @@
-using Brimeto.SCS900.Base;
 using Brimeto.SCS900.Framework;
-using Brimeto.SCS900.Framework.Instrument;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.UI;

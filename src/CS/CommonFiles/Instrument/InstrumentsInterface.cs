@@ -425,7 +425,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 			OrionHCC,
 			OrionSurvey,
 			OrionUnknownDivision,
-			OrionHilti,
+			OrionElteza,
 			OrionBC,
 			SPS920,
 			Unknown

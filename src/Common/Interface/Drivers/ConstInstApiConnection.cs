@@ -37,6 +37,8 @@ namespace Brimeto.SCS900.Driver.Instrument
     internal static readonly Guid SpectraTs515ModelId;
     internal static readonly Guid SpectraFocus6ModelId;
     internal static readonly Guid EltezaPosModelId;
+    internal static Guid HiltiPosModelId => EltezaPosModelId;
+    internal const string BT_DEFAULT_PIN = "0000";
     private static readonly InstrumentModelEntry[] InstrumentInfo;
     private static bool m_batCalled;
     private static bool m_radioBatCalled;

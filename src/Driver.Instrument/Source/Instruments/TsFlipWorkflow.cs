@@ -1,10 +1,7 @@
 using Brimeto.Notelib;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.UI;
-using Brimeto.SCS900.UI.Tasks;
 using Brimeto.SCS900.Framework.Workflow;
-using Brimeto.SCS900.Platform;
-using Brimeto.SCS900.ProjectManagement;
 using Brimeto.SCS900.Resources;
 
 using ThreadState = System.Threading.ThreadState;

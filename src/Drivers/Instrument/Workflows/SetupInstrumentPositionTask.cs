@@ -64,7 +64,7 @@ internal class SetupInstrumentPositionTask : TsSetupTask
 		NLLocation instrumentLocation = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetInstrumentLoc();
 		NLLocation targetLocation = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetRefTargetLocation(ref horizontalAngle, ref targetName);
 		InstrumentsInterface.TheInstruments.SetStationAndBacksight(instrumentLocation, targetLocation, TsSetupArgs.LastStationPt.StringValue, targetName);
-		InstrumentsInterface.TheInstruments.SetHAToBacksight(InstrumentsInterface.TheInstruments.CurrentStation, horizontalAngle, bUpdateStation: false);
+		InstrumentsInterface.TheInstruments.SetHAToBacksight(InstrumentsInterface.TheInstruments.CurrentStation, horizontalAngle, bSetInstrumentCircle: false);
 		InstrumentsInterface.TheInstruments.SetBacksightCircle(refShot.PositionRawData.ShotData.m_dRawAngleRight);
 	}
 

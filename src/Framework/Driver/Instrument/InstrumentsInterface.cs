@@ -6,7 +6,6 @@ namespace Brimeto.SCS900.Driver.Instrument
     using Microsoft.Win32;
     using Brimeto.Notelib;
     using Brimeto.SCS900.Framework.Data;
-    using Brimeto.SCS900.Framework.Localization;
     using Brimeto.SCS900.Framework.Position;
     using Brimeto.SCS900.Framework.Utilities;
 

@@ -15,7 +15,6 @@ using Brimeto.SCS900.UI;
 
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Driver.Instrument;
-using Brimeto.SCS900.Driver.Instrument.Infrastructure;
 
 internal class ManualShotPanelTask : WorkflowPanelTask
 {

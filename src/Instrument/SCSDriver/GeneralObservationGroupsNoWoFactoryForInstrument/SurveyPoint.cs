@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 
-using Brimeto.TELMELIX.Framework.Position;
-using Brimeto.TELMELIX.Framework.Workflow;
-using Brimeto.TELMELIX.Framework.Data;
-using Brimeto.TELMELIX.Driver.Instrument;
+using Brimeto.SCS900.Framework.Position;
+using Brimeto.SCS900.Framework.Workflow;
+using Brimeto.SCS900.Framework.Data;
+using Brimeto.SCS900.Driver.Instrument;
 
 /// <summary>
 /// Station measurer that shoots prism targets

@@ -8,7 +8,6 @@ using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.UI;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.Framework.Converter;
-using Brimeto.SCS900.Base;
 
 class FakeShotPanelTask : WorkflowPanelTask
 {

@@ -1,7 +1,7 @@
 using System.Linq;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
-using Brimeto.SCS900.Driver.Instrument.InstrumentsInterface;
+using static Brimeto.SCS900.Driver.Instrument.InstrumentsInterface;
 using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;

@@ -3,7 +3,6 @@ using System.Threading;
 
 using Brimeto.Notelib;
 using Brimeto.SCS900.Resources;
-using InstrumentsInterface = Brimeto.SCS900.Resources.Strings.Instruments;
 
 namespace Brimeto.SCS900.Driver.Instrument {
     public class MakeConnectionCommand : ThreadedInstrumentCommand {

@@ -3,7 +3,7 @@ using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.Notelib;
-using Brimeto.SCS900.Device;
+using Brimeto.SCS900.Driver.Instrument;
 
 internal class EditPointTask : AddPointTask
 {

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 
-using Brimeto.SCS900.Driver.CommonBase;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Framework.Utilities;
 
@@ -278,7 +277,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             }
             switch (edm)
             {
-                case InstrumentsInterface.EdmModes.IM_EDM_MODE_FAST_TRACK:
+                case InstrumentsInterface.EdmModes.TRACKING:
                     if (this.IsInDRMode && !this.IsLaserOn && this.instrumentManager.ActiveConnection.IsInstrumentCapable(InstrumentCapabilities.CanSupportFiberOpticLaser | InstrumentCapabilities.CanSupportInfraredLaser | InstrumentCapabilities.CanSupportRedLaser))
                     {
                         this.SetLaserPointerState(true);
@@ -319,12 +318,12 @@ namespace Brimeto.SCS900.Driver.Instrument
             if (useDR)
             {
                 prismMode = this.GetCurrentPrismMode();
-                targetID = this.age;
+                targetID = this.m_iTargetId;
             }
             else
             {
                 this.SetCurrentPrismMode(prismMode);
-                this.age = targetID;
+                this.m_iTargetId = targetID;
             }
             InstrumentAPIWrapper.PRISM_MODE prism_MODE;
             switch (prismMode)

@@ -2,15 +2,10 @@ using System.Windows.Forms;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Framework;
-using Brimeto.SCS900.Framework.Error;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.UI;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.Framework.WorkflowArgs;
-using Brimeto.SCS900.Framework.Coordinate;
-using Brimeto.SCS900.UI.ProgressIndicator;
-using Brimeto.SCS900.UI.ProgressIndicator.WaitControlBox;
-using Brimeto.SCS900.Framework.Constants;
 
 namespace Brimeto.SCS900.Driver.Instrument
 {

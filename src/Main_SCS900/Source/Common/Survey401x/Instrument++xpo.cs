@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using Brimeto.SCS900.Framework.Error;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.Notelib;
@@ -7,10 +6,7 @@ using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.UI;
-using Brimeto.SCS900.UI.ProgressIndicator;
 using Brimeto.SCS900.Framework;
-using Brimeto.SCS900.UI.ProgressIndicator.WaitControlBox;
-using BrimetoServices;
 
 
 //This task uses an async command to display progress and handle cancellations while the instrument turns

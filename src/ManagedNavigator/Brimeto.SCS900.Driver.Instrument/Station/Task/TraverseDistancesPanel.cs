@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework.WorkflowArgs;
-using Brimeto.SCS900.Station.WorkflowArgs;
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.UI;
 using Brimeto.SCS900.Resources;

@@ -9,8 +9,6 @@ using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Framework.Converter;
 using Brimeto.Notelib;
 using Brimeto.SCS900.UI;
-using Brimeto.SCS900.Instrument;
-using Brimeto.SCS900.Framework.Params;
 using Brimeto.SCS900.Driver.Instrument;
 
 class DrSetupTask : WorkflowPanelTask

@@ -1,15 +1,11 @@
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
-using Brimeto.SCS900.Driver.Instrument.Enums;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Data;
-using Brimeto.SCS900.Framework.Tasks;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
-using Brimeto.SCS900.Framework.Settings;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.UI;
-using Brimeto.SCS900.StarUI.SCWorkflows;
 
 class SettingsPanelTask : WorkflowPanelTask
 {

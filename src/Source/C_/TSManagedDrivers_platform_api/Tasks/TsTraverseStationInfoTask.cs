@@ -1,15 +1,12 @@
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Framework.Data;
-using Brimeto.SCS900.Framework.Tasks;
 using Brimeto.SCS900.UI;
 using System;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Resources;
 using System.Linq;
-using Brimeto.SCS900.Framework.MngdInstruments;
-using Brimeto.SCS900.StarUI.SCWorkflows;
 
 class TraverseDataPanelTask : WorkflowPanelTask
 {

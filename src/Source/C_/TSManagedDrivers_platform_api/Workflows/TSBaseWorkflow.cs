@@ -1,12 +1,7 @@
 using Brimeto.Notelib;
-using Brimeto.SCS900.Data;
-using Brimeto.SCS900.Driver.Instrument.Enums;
-using Brimeto.SCS900.Driver.Instrument.TsTasks;
 using Brimeto.SCS900.Framework;
-using Brimeto.SCS900.Framework.Tasks;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Resources;
-using Brimeto.SCS900.StarUI.SCWorkflows;
 using Brimeto.SCS900.UI;
 using System;
 

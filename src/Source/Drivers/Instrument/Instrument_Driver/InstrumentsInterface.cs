@@ -1,29 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Brimeto.SCS900.Base;
-using Brimeto.SCS900.Base.Extensibility;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Framework.Data;
-using Brimeto.SCS900.Framework.Diagnostics;
-using Brimeto.SCS900.Framework.Enums;
-using Brimeto.SCS900.Framework.Events;
-using Brimeto.SCS900.Framework.ExceptionManagement;
-using Brimeto.SCS900.Framework.General;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Framework.Resources;
 using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
-using Brimeto.SCS900.Mathlib.Interfaces.Dtos;
 using Brimeto.SCS900.Resources;
-using Brimeto.SCS900.Framework.UserInterface;
-using Brimeto.SCS900.Driver.Instrument.Properties;
 using Brimeto.SCS900.Driver.Instrument.Workflows;
-using Brimeto.SCS900.Framework.Settings;
-using Brimeto.SCS900.Framework.Settings.SettingsData;
-using Brimeto.SCS900.InstrumentAPIWrapper;
+using static Brimeto.SCS900.Driver.Instrument.InstrumentAPIWrapper;
 
 namespace Brimeto.SCS900.Driver.Instrument
 {

@@ -3,11 +3,6 @@ using System.Collections.Generic;
 using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Framework.Display;
-using Brimeto.SCS900.Framework.Session;
-using Brimeto.SCS900.Driver.Instrument.SCDA;
-using Brimeto.SCS900.Framework.PVOR;
-using Brimeto.SCS900.Framework.Communication;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.UI;
@@ -314,7 +309,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             List<InstrumentModel> blah;
             GetSupportedInstrumentModels(out blah);
 
-            return blah.Find(delegate(InstrumentModel model) { return model.ID == modelId; });
+            return blah.Find(delegate(InstrumentModel model) { return model.DriverModelId == modelId; });
         }
 
         protected bool IsStandingMode(MEASUREMODE eMeasureMode)

@@ -1,9 +1,7 @@
 using System;
 
 using Brimeto.Notelib;
-using Brimeto.Notelib.Data;
 using Brimeto.SCS900;
-using Brimeto.SCS900.Base;
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Framework.Position;
@@ -209,7 +207,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public int GetCurrentTargetId()
         {
-            return age;
+            return m_iTargetId;
         }
 
         public TSShotData CreateFakeShot(double dNewHA, double dNewZA, double dNewHD, DateTime shotTime, bool bAdjustData)

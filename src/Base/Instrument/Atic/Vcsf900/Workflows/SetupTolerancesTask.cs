@@ -4,7 +4,6 @@ using Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.UI;
-using WorkflowArgs = Brimeto.SCS900.Framework.WorkflowArgs;
 
 internal class SetupTolerancesTask : WorkflowPanelTask
 {

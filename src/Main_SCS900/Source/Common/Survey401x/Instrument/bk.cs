@@ -4,12 +4,9 @@ using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Converter;
-using Brimeto.SCS900.Framework.Coordinate;
-using Brimeto.SCS900.Framework.Error;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Resources;
-using BrimetoServices;
 using Brimeto.SCS900.UI;
 
 internal class SetupPointGridRow : BaseDynamicGridRow {

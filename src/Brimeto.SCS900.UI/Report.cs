@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+using Brimeto.Notelib;
+
+namespace Brimeto.SCS900.UI
+{
+   /// <summary>A group of a report: a title (with an optional value) and its label/value lines, indented by level.</summary>
+   public class ReportGroupItem
+   {
+      private readonly List<KeyValuePair<NLSmartString, NLSmartString>> m_items = new List<KeyValuePair<NLSmartString, NLSmartString>>();
+
+      public ReportGroupItem()
+         : this(0, null, null)
+      {
+      }
+
+      public ReportGroupItem(uint level, NLSmartString title, NLSmartString value)
+      {
+         Level = level;
+         Title = title ?? NLSmartString.Empty;
+         Value = value ?? NLSmartString.Empty;
+      }
+
+      public uint Level { get; }
+      public NLSmartString Title { get; }
+      public NLSmartString Value { get; }
+      public IList<KeyValuePair<NLSmartString, NLSmartString>> Items => m_items;
+
+      public void AddItem(NLSmartString label, object value)
+      {
+         m_items.Add(new KeyValuePair<NLSmartString, NLSmartString>(label ?? NLSmartString.Empty, value as NLSmartString ?? NLSmartString.From(value)));
+      }
+   }
+
+   public class GCReportControl : GCControl, IGCReportControl
+   {
+      public GCReportControl()
+      {
+         FlowDirection = FlowDirection.TopDown;
+      }
+
+      public void AddReportItem(ReportGroupItem item)
+      {
+         int indent = (int)item.Level * 12;
+         if (!item.Title.IsEmpty() || !item.Value.IsEmpty())
+            Controls.Add(Line(item.Title, item.Value, indent, GCControl.FontOf(UIFontType.SectionHeader)));
+         foreach (KeyValuePair<NLSmartString, NLSmartString> line in item.Items)
+            Controls.Add(Line(line.Key, line.Value, indent + 12, SystemFonts.DefaultFont));
+      }
+
+      private static Control Line(NLSmartString label, NLSmartString value, int indent, Font font)
+      {
+         FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(indent, 1, 0, 1) };
+         row.Controls.Add(new Label { Text = Text(label), Font = font, AutoSize = false, Width = 220 - indent });
+         row.Controls.Add(new Label { Text = Text(value), Font = font, AutoSize = true });
+         return row;
+      }
+   }
+}
