@@ -11,5 +11,12 @@ namespace SCS900.Tests
          Assert.NotEqual("Backsight", coded);
          Assert.Equal("Backsight", StringDecoder.Decode(coded, 61661));
       }
+
+      [Fact]
+      public void KeysWhoseCodedTextIsLostStayApart()
+      {
+         Assert.Equal(StringDecoder.Decode("", 57641), StringDecoder.Decode("", 57641));
+         Assert.NotEqual(StringDecoder.Decode("", 57641), StringDecoder.Decode("", 57882));
+      }
    }
 }

@@ -23,13 +23,13 @@ namespace SCS900.Tests
       }
 
       [Fact]
-      public void InverseGivesNorthAzimuthAndTraverseReturnsThePoint()
+      public void InverseGivesTheAzimuthFromEastAndTraverseReturnsThePoint()
       {
          NLLocation from = new NLLocation(10.0, 10.0, 1.0);
          NLLocation to = new NLLocation(10.0 - 3.0, 10.0 - 4.0, 2.0);
          double hd = from.Inverse(to, out double az);
          Assert.Equal(5.0, hd, 9);
-         Assert.Equal(Math.PI + Math.Atan2(3.0, 4.0), az, 9);
+         Assert.Equal(Math.PI + Math.Atan2(4.0, 3.0), az, 9);
          Assert.True(from.Traverse3D(az, hd, 1.0).IsEqual(to));
          Assert.False(from.Traverse2D(az, hd, false).IsVerticalValid());
          Assert.True(from.VerticalAngle(to, out double va));

@@ -155,6 +155,7 @@ namespace SCS900.Tests
       {
          public object GetData(object key) => null;
          public void SetData(object key, object value) { }
+         public bool HideUI { get; set; }
       }
 
       private class Task : WorkflowPanelTask

@@ -77,7 +77,7 @@ namespace Brimeto.Notelib
          return Inverse(other, out azimuth);
       }
 
-      /// <summary>Horizontal distance to the other location and the grid azimuth (clockwise from north) towards it.</summary>
+      /// <summary>Horizontal distance to the other location and the grid azimuth (counterclockwise from east, as the driver computes with it) towards it.</summary>
       public double Inverse(NLLocation other, out double azimuth)
       {
          if (!IsValid() || IsNullOrInvalid(other))
@@ -87,7 +87,7 @@ namespace Brimeto.Notelib
          }
          double dx = other.x - x;
          double dy = other.y - y;
-         azimuth = NLMath.Mod2PI(Math.Atan2(dx, dy));
+         azimuth = NLMath.Mod2PI(Math.Atan2(dy, dx));
          return Math.Sqrt(dx * dx + dy * dy);
       }
 
@@ -146,7 +146,7 @@ namespace Brimeto.Notelib
       {
          if (!IsValid())
             return GetInvalidLoc();
-         return new NLLocation(x + horizontalDistance * Math.Sin(azimuth), y + horizontalDistance * Math.Cos(azimuth),
+         return new NLLocation(x + horizontalDistance * Math.Cos(azimuth), y + horizontalDistance * Math.Sin(azimuth),
             keepElevation ? z : NLConstants.NL_MISSING_DOUBLE);
       }
 
@@ -156,6 +156,13 @@ namespace Brimeto.Notelib
          if (result.IsValid() && IsVerticalValid() && !NLConstants.IsMissingValue(verticalDistance))
             result.z = z + verticalDistance;
          return result;
+      }
+
+      /// <summary>The coordinate differences a - b; a difference with a missing coordinate is missing.</summary>
+      public static NLLocation operator -(NLLocation a, NLLocation b)
+      {
+         Func<double, double, double> d = (u, v) => NLConstants.IsMissingValue(u) || NLConstants.IsMissingValue(v) ? NLConstants.NL_MISSING_DOUBLE : u - v;
+         return new NLLocation(d(a.x, b.x), d(a.y, b.y), d(a.z, b.z));
       }
    }
 }

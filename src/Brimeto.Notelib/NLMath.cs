@@ -115,8 +115,8 @@ namespace Brimeto.Notelib
             return;
          double dx = sourceLoc.x - instrumentLoc.x;
          double dy = sourceLoc.y - instrumentLoc.y;
-         inOut = dx * Math.Sin(azimuth) + dy * Math.Cos(azimuth) - targetDistance;
-         leftRight = dx * Math.Cos(azimuth) - dy * Math.Sin(azimuth);
+         inOut = dx * Math.Cos(azimuth) + dy * Math.Sin(azimuth) - targetDistance;
+         leftRight = dx * Math.Sin(azimuth) - dy * Math.Cos(azimuth);
       }
    }
 }

@@ -9,6 +9,7 @@ namespace Brimeto.SCS900.UI
    public class ReportGroupItem
    {
       private readonly List<KeyValuePair<NLSmartString, NLSmartString>> m_items = new List<KeyValuePair<NLSmartString, NLSmartString>>();
+      private readonly List<int> m_highlighted = new List<int>();
 
       public ReportGroupItem()
          : this(0, null, null)
@@ -31,6 +32,19 @@ namespace Brimeto.SCS900.UI
       {
          m_items.Add(new KeyValuePair<NLSmartString, NLSmartString>(label ?? NLSmartString.Empty, value as NLSmartString ?? NLSmartString.From(value)));
       }
+
+      /// <summary>Adds a line; highlight marks a value out of tolerance, shown in red.</summary>
+      public void AddItem(NLSmartString label, object value, bool highlight)
+      {
+         if (highlight)
+            m_highlighted.Add(m_items.Count);
+         AddItem(label, value);
+      }
+
+      public bool IsHighlighted(int index)
+      {
+         return m_highlighted.Contains(index);
+      }
    }
 
    public class GCReportControl : GCControl, IGCReportControl
@@ -45,8 +59,13 @@ namespace Brimeto.SCS900.UI
          int indent = (int)item.Level * 12;
          if (!item.Title.IsEmpty() || !item.Value.IsEmpty())
             Controls.Add(Line(item.Title, item.Value, indent, GCControl.FontOf(UIFontType.SectionHeader)));
-         foreach (KeyValuePair<NLSmartString, NLSmartString> line in item.Items)
-            Controls.Add(Line(line.Key, line.Value, indent + 12, SystemFonts.DefaultFont));
+         for (int i = 0; i < item.Items.Count; i++)
+         {
+            Control row = Line(item.Items[i].Key, item.Items[i].Value, indent + 12, SystemFonts.DefaultFont);
+            if (item.IsHighlighted(i))
+               row.ForeColor = Color.Red;
+            Controls.Add(row);
+         }
       }
 
       private static Control Line(NLSmartString label, NLSmartString value, int indent, Font font)

@@ -31,10 +31,10 @@ namespace Brimeto.SCS900.Framework.Data
    /// <summary>Units of the site; only the scale factor enters the computation.</summary>
    public class TraverseSiteSettings
    {
-      public Enum AngleUnits { get; set; }
-      public Enum AzimuthFormats { get; set; }
-      public Enum GridCoordinate { get; set; }
-      public Enum SurveyUnits { get; set; }
+      public Notelib.Units.AngleUnits AngleUnits { get; set; }
+      public Notelib.Units.AzimuthFormats AzimuthFormats { get; set; }
+      public Notelib.Units.GridCoordinate GridCoordinate { get; set; }
+      public Notelib.Units.SurveyUnits SurveyUnits { get; set; }
       public double ScaleFactor { get; set; } = 1.0;
    }
 
@@ -182,10 +182,10 @@ namespace Brimeto.SCS900.Framework.Data
          TraverseHeader<double> h = report.Header;
          h.StartingPointId = setups[0].Station.wzPointName;
          h.BacksightPointId = setups[0].Backsight.wzPointName;
-         h.BacksightAzimuth = start.Azimuth(Design(setups[0].Backsight));
+         h.BacksightAzimuth = NLMath.Mod2PI(Math.PI / 2 - start.Azimuth(Design(setups[0].Backsight)));
          h.EndPointId = closesAngles ? last.Station.wzPointName : last.Foresight.wzPointName;
          h.ForesightPointId = closesAngles ? last.Foresight.wzPointName : string.Empty;
-         h.ForesightAzimuth = closesAngles ? end.Azimuth(Design(last.Foresight)) : NLConstants.NL_MISSING_DOUBLE;
+         h.ForesightAzimuth = closesAngles ? NLMath.Mod2PI(Math.PI / 2 - end.Azimuth(Design(last.Foresight))) : NLConstants.NL_MISSING_DOUBLE;
 
          // Azimuths carried from the backsight azimuth with the angles right (foresight less backsight reading).
          double azimuth = h.BacksightAzimuth;

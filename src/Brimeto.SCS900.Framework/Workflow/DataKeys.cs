@@ -57,7 +57,7 @@ namespace Brimeto.SCS900.Framework.Workflow
 
    public static class WorkflowDataKeys
    {
-      public const string LoggerKey = LoggerDataSet.IGCTaskLogger_Manager, RWFileNameKey = "RWFileName", ReportFolderKey = "ReportFolder";
+      public const string LoggerKey = LoggerDataSet.IGCTaskLogger_Manager, RWFileNameKey = "FileName", ReportFolderKey = "NotePath";
       public const string TraverseReportKey = "TraverseReport";
    }
 

@@ -9,6 +9,7 @@ namespace Brimeto.SCS900.Framework.Workflow
    {
       object GetData(object key);
       void SetData(object key, object value);
+      bool HideUI { get; set; }
    }
 
    public interface IWorkflow

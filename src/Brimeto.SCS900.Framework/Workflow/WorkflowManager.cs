@@ -39,9 +39,10 @@ namespace Brimeto.SCS900.Framework.Workflow
          { WORKFLOW_TYPE.ACQ_SD_ONLY, "TsTakeShotWorkflow" }, { WORKFLOW_TYPE.SingleMeasurementWorkflow, "TsTakeShotWorkflow" },
          { WORKFLOW_TYPE.TPS_SETTINGS_CHECK_POINT_MSREMENT, "TsTakeShotWorkflow" },
          { WORKFLOW_TYPE.WFTYPE_SERVO_TURN_TS_REP, "TsFlipWorkflow" }, { WORKFLOW_TYPE.WF_INSTRUMENT_FACE_PROMPT, "TsFlipWorkflow" },
+         { WORKFLOW_TYPE.TPS_SETTINGS_CHECK_AIM_TILT, "TsFlipWorkflow" }, { WORKFLOW_TYPE.NETWORK_MEASUREMENT_OPERATOR_ERROR, "TsFlipWorkflow" },
          { WORKFLOW_TYPE.TRAVERSE_MEASUREMENT_SETTINGS, "TraverseMeasurementSettingsWorkflow" },
          { WORKFLOW_TYPE.TS_TRAVERSE_MEASUREMENT_SETTINGS, "TraverseMeasurementSettingsWorkflow" },
-         { WORKFLOW_TYPE.WT_TRAVERSE_REPORT, "TraverseReportWorkflow" },
+         { WORKFLOW_TYPE.WT_TRAVERSE_REPORT, "TraverseReportWorkflow" }, { WORKFLOW_TYPE.WT_TRAVERSE_GRAPHIC, "SaveTraversePointsWorkflow" },
          { WORKFLOW_TYPE.TPS_SETTINGS_SETTINGS, "NetworkMeasurementSettingsWorkflow" },
          { WORKFLOW_TYPE.NETWORK_MEASUREMENT_MAP, "NetworkMeasurementStatusMapWorkflow" },
          { WORKFLOW_TYPE.TS_CONNECT, "TSConnectWorkflow" }, { WORKFLOW_TYPE.TS_DISCONNECT, "TsDisconnectWorkflow" },
@@ -80,6 +81,7 @@ namespace Brimeto.SCS900.Framework.Workflow
          WORKFLOW_TYPE.TS_CONNECT, WORKFLOW_TYPE.TS_DISCONNECT, WORKFLOW_TYPE.TS_KNOWN_STATION_SETUP, WORKFLOW_TYPE.TS_RESECTION_SETUP,
          WORKFLOW_TYPE.TS_NO_CONTROL_SETUP, WORKFLOW_TYPE.ENSURE_ELEVATION, WORKFLOW_TYPE.TS_TAKE_AVERAGING_SHOT, WORKFLOW_TYPE.TS_AVERAGING_SHOT_RESULTS,
          WORKFLOW_TYPE.AVERAGING_MODE_SETTINGS, WORKFLOW_TYPE.DR_AVERAGING_MODE_SETTINGS, WORKFLOW_TYPE.DR_TARGET_SETTINGS, WORKFLOW_TYPE.TS_AIM,
+         WORKFLOW_TYPE.TSSHOTFLOW, WORKFLOW_TYPE.WFTYPE_SERVO_TURN_TS_REP,
          WORKFLOW_TYPE.TRAVERSE_MEASUREMENT, WORKFLOW_TYPE.SAVE_TRAVERSE_POINTS, WORKFLOW_TYPE.NETWORK_MEASUREMENT
       };
 
@@ -101,6 +103,7 @@ namespace Brimeto.SCS900.Framework.Workflow
             argsClass = typeof(WorkflowArg);
          IWorkflowArgs args = (IWorkflowArgs)Activator.CreateInstance(argsClass);
          args.SetData(LoggerDataSet.IGCTaskLogger_Manager, TaskLogger.Instance);
+         args.SetData(WorkflowDataKeys.ReportFolderKey, Application.SCS900Application.DataFolder);
          return (IWorkflow)Activator.CreateInstance(workflowClass, args);
       }
 

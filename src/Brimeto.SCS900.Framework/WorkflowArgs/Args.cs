@@ -36,6 +36,7 @@ namespace Brimeto.SCS900.Framework.WorkflowArgs
    {
       public const string IsTsSetup = "IsTsSetup";
       static TsSetupArgs() { Param.Register(typeof(TsSetupArgs)); }
+      public TsSetupArgs() { SetData(Driver.Instrument.TSBaseWorkflow.g_ContinuousUpdatesAvailableFlag, false); }
       public static readonly Param LastSetupMethod = new Param(), LastSetupComputingStrategy = new Param(), LastSetupSiteName = new Param(), LastSetupTsSerialNumber = new Param();
       public static readonly Param LastStationPt = new Param(), LastStationPtCode = new Param(), LastRefPt = new Param();
       public static readonly Param LastStationN = Distance(), LastStationE = Distance(), LastStationZ = Distance();

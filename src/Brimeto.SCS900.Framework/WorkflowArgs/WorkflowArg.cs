@@ -18,6 +18,9 @@ namespace Brimeto.SCS900.Framework.WorkflowArgs
 
       private readonly Dictionary<string, object> m_data = new Dictionary<string, object>();
 
+      /// <summary>The workflow is run by a command, without showing its panels.</summary>
+      public bool HideUI { get; set; }
+
       public object GetData(object key)
       {
          object value;

@@ -161,7 +161,7 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 			this.Runner.SetStationInfo(station, backsight, stationName, backsightName, InstrumentsInterface.TheInstruments.InstrumentHeight);
 		}
 		this.ConfigureInstrumentModes();
-		this.Runner.Prepare();
+		this.Runner.InitializeSetup();
 		this.Runner.StartWorkflow(this, global::PanelState.Start);
 		this.SubscribeLockEvents();
 		return true;
@@ -205,7 +205,7 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		}
 	}
 
-	PanelState IMeasurementView.CurrentState { get { return Stage; } set { Stage = value; } }
+	global::PanelState IMeasurementView.CurrentState { get { return Stage; } set { Stage = value; } }
 
 	protected void NotifyAutolockState(bool state)
 	{
@@ -243,6 +243,7 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 	private void ShowMap()
 	{
 		IWorkflow workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.NETWORK_MEASUREMENT_MAP);
+		workflow.Args.SetData(SCS900TaskStringKey.NWMStatus_NMCE, this.Runner);
 		base.ExecuteWorkflow(workflow);
 	}
 

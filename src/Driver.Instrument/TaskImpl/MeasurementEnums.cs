@@ -15,11 +15,15 @@ internal enum PanelStep
     Finished = 11,
     Saving = 12,
     Closed = 13,
+    Start, Started, Turning, AimPoint, AimPointAgain, Stop, Stopping, Restart, Resumed, NextRound, RoundReview, Completed,
+    Remeasure, RemeasureMessage, CheckForRemeasure, MeasureError, MeasureFail, TargetNotLocked,
+    WaitForOperatorObstruction, WaitForOperatorBlunderMeasure,
 };
 internal enum PanelState
 {
     Off = 0,
     On = 1,
+    Start, Network, Traverse, Running,
 };
 internal enum MeasureStage
 {
@@ -30,6 +34,8 @@ internal enum MeasureStage
     Angle = 4,
     Height = 5,
     Complete = 6,
+    Measuring, Turning, Waiting, NotCompared, InTolerance, OutOfTolerance, FirstFaceDone, Pass, Fail, Adjusted, Unmeasured,
+    Face1Measured,
 };
 internal enum ResultKind
 {
@@ -41,5 +47,6 @@ internal enum ReadingKind
 {
     Primary = 0,
     Secondary = 1,
+    Reversed,
 }
 #endregion

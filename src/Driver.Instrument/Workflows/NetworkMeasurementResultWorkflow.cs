@@ -40,7 +40,7 @@ internal class NetworkMeasurementResultTask : WorkflowPanelTask
     {
         base.ShowCancelButton(false);
         m_reportItems = new Report();
-        m_data = GetData(StringDecoder.Decode("ZU]SdZGj:lUM9SWGj|N", -11 - 59 - 2)) as StationMeasurer;
+        m_data = GetData(SCS900TaskStringKey.NWMStatus_NMCE) as StationMeasurer;
         
         {
             SolutionParameters measureData = m_data.GetResectionResult();
@@ -77,7 +77,7 @@ internal class NetworkMeasurementResultTask : WorkflowPanelTask
 
     protected override bool OnAction()
     {
-        IGCTaskLogger logger = GetData(StringDecoder.Decode("j\\^PhW&BI[kHxX\\N;GV", 14 * 137 - 73 - 237 - 1492)) as IGCTaskLogger;
+        IGCTaskLogger logger = GetData(AppConstants.TASK_LOGGER_ARG) as IGCTaskLogger;
         if (logger == null)
         {
             return false;

@@ -7,6 +7,7 @@ namespace Brimeto.SCS900.Driver.Instrument
     {
         Foresight = 0,
         Backsight = 1,
+        Control = 2,
     }
 }
 
@@ -17,6 +18,7 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
         faceF1Only = 0,
         faceSweep = 1,
         faceAlternate = 2,
+        Face1 = faceF1Only,
     }
 
     public enum MeasurementMessageTypes

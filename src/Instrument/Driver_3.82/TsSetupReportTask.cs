@@ -3,6 +3,7 @@ using System;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Converter;
+using Converter = Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.UI;
@@ -164,7 +165,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 dxdyGrp.AddItem(SCS900Strings.Lbl_HA, Converter.Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DBLFMT_TS_REDO_SETUP_HZ_ANGLE).ToString(dHA));
                 dxdyGrp.AddItem(SCS900Strings.Lbl_HD, Converter.Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DBLFMT_TS_DXDYDZ).ToString(dHD, false, true));
 
-                if( WorkflowArgs.OpenWOWorkflowArgs.CoordinateOrder.IntValue == (int) Brimeto.SCS900.Base.CoordinateOrder.NORTH_EASTING )
+                if( WorkflowArgs.OpenWOWorkflowArgs.CoordinateOrder.IntValue == (int) CoordinateOrder.NorthingEasting )
                 {
                     dxdyGrp.AddItem(SCS900Strings.Lbl_DeltaNorthing, Converter.Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DBLFMT_TS_DXDYDZ).ToString(dDy, false, true));
                     dxdyGrp.AddItem(SCS900Strings.Lbl_DeltaEasting, Converter.Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DBLFMT_TS_DXDYDZ).ToString(dDx, false, true));
@@ -183,7 +184,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 dxdyGrp.AddItem(SCS900Strings.Lbl_HA, Converter.Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DBLFMT_TS_REDO_SETUP_HZ_ANGLE).ToString(dHA));
                 dxdyGrp.AddItem(SCS900Strings.Lbl_HD, Converter.Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DBLFMT_TS_DXDYDZ).ToString(dHD, false, true));
                 
-                if( WorkflowArgs.OpenWOWorkflowArgs.CoordinateOrder.IntValue == (int) Brimeto.SCS900.Base.CoordinateOrder.NORTH_EASTING )
+                if( WorkflowArgs.OpenWOWorkflowArgs.CoordinateOrder.IntValue == (int) CoordinateOrder.NorthingEasting )
                 {
                     dxdyGrp.AddItem(SCS900Strings.Lbl_DeltaNorthing, Converter.Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DBLFMT_TS_DXDYDZ).ToString(dDy, false, true));
                     dxdyGrp.AddItem(SCS900Strings.Lbl_DeltaEasting, Converter.Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.DBLFMT_TS_DXDYDZ).ToString(dDx, false, true));

@@ -279,7 +279,7 @@ using Brimeto.SCS900.Framework;
 
          ResetRangeLimit(2d, 5000d);
 
-         EDMMODE oldShotEdmMode = InstrumentsInterface.TheInstruments.ShotEdmMode;
+         InstrumentsInterface.EdmModes oldShotEdmMode = InstrumentsInterface.TheInstruments.ShotEdmMode;
          InstrumentsInterface.TheInstruments.SetShotEdmMode(InstrumentsInterface.EdmModes.STANDARD);
          shotMeasurementWorkflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.ACQ_SD_ONLY);
          shotMeasurementWorkflow.Args.SetData(WorkflowArgs.AcqDistanceArgs.AlwaysProvidesLastMeasurementValues, true);
@@ -321,7 +321,7 @@ using Brimeto.SCS900.Framework;
 
          ResetRangeLimit(2d, 5000d);
 
-         EDMMODE oldShotEdmMode = InstrumentsInterface.TheInstruments.ShotEdmMode;
+         InstrumentsInterface.EdmModes oldShotEdmMode = InstrumentsInterface.TheInstruments.ShotEdmMode;
          InstrumentsInterface.TheInstruments.SetShotEdmMode(InstrumentsInterface.EdmModes.STANDARD);
          shotMeasurementWorkflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.ACQ_SD_ONLY);
          shotMeasurementWorkflow.Args.SetData(WorkflowArgs.AcqDistanceArgs.AlwaysProvidesLastMeasurementValues, true);

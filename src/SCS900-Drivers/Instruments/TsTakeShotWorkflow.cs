@@ -93,7 +93,7 @@ internal class TakeMeasurementTask : WorkflowPanelTask
     {
         get
         {
-            return (bool)GetData(TakeShotData.KEY_ISAVERAGESHOT);
+            return (bool)(GetData(TakeShotData.KEY_ISAVERAGESHOT) ?? false);
         }
     }
 

@@ -715,14 +715,14 @@ internal class StationMeasurer
         Thread.Sleep(1000);
 
         IWorkflow workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.WORKFLOW_TYPE_TS_MEASURE_SHOT);
-        workflow.Args.SetData(StringDecoder.Decode("", 58208), point.Target.IsAngleOnly);
+        workflow.Args.SetData(SCS900Data.Tag_IsAngleShot, point.Target.IsAngleOnly);
         workflow.Args.SetData(StringDecoder.Decode("", 57795), false);
 
         bool success = false;
         while (!success)
         {
             workflow.Args.HideUI = !InstrumentsInterface.TheInstruments.IsManualConnection();
-            workflow.Args.SetData(StringDecoder.Decode("", 59755), this.pauseEvent);
+            workflow.Args.SetData(SCS900Data.Tag_TSCancelEvent, this.pauseEvent);
             workflow.Args.SetData(StringDecoder.Decode("", 62834), false);
 
             if (!this.pauseEvent.WaitOne(0))
@@ -739,7 +739,7 @@ internal class StationMeasurer
             }
 
             workflow.Args.HideUI = false;
-            workflow.Args.SetData(StringDecoder.Decode("", 59755), null);
+            workflow.Args.SetData(SCS900Data.Tag_TSCancelEvent, null);
             workflow.Args.SetData(StringDecoder.Decode("", 62834), true);
 
             if (!success)
@@ -758,7 +758,7 @@ internal class StationMeasurer
             }
         }
 
-        shot = workflow.Args.GetData(StringDecoder.Decode("", 61661)) as TSShotData;
+        shot = workflow.Args.GetData(SCS900Data.Tag_TSShotData) as TSShotData;
 
         if (InstrumentsInterface.TheInstruments.IsInDRMode)
         {

@@ -69,7 +69,7 @@ class SavePointsTask2 : WorkflowPanelTask
 
     private void FillData()
     {
-        TraverseReport_Formatted report = GetData( StringDecoder.Decode( "", 63250 ) ) as TraverseReport_Formatted;
+        TraverseReport_Formatted report = GetData( WorkflowDataKeys.TraverseReportKey ) as TraverseReport_Formatted;
         selectedPoints.Clear();
         foreach( TraverseResultPoint point in report.AdjustedPoints )
         {

@@ -109,7 +109,7 @@ internal class TraverseMeasurementTask : NetworkMeasurementPanel
 			InstrumentsInterface.TheInstruments.InstrumentHeight = ((SlopeSetupPoint)knownPoint).VerticalHeight;
 		}
 		ConfigureInstrumentModes();
-		workflow.Initialize();
+		workflow.InitializeSetup();
 		workflow.StartWorkflow(this, PanelState.Running);
 		SubscribeLockEvents();
 		return true;

@@ -89,7 +89,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
 
         panel.AddControl(m_compoundHeader);
 
-        m_dataTable = GetData(StringDecoder.Decode("", 58495)) as SetupPointTable;
+        m_dataTable = GetData(WorkflowArgID.TMInstrSetupDB) as SetupPointTable;
 
         // Create the network grid
         m_gridNetworkPoints = UIFactory.CreateDataGrid();
@@ -322,7 +322,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
 
         // Measure the point
         var task = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TPS_SETTINGS_CHECK_POINT_MSREMENT);
-        task.Args.SetData(StringDecoder.Decode("", 58208), point.Target.IsAngleOnly);
+        task.Args.SetData(SCS900Data.Tag_IsAngleShot, point.Target.IsAngleOnly);
         task.Args.SetData(StringDecoder.Decode("", 57795), false);
 
         if (!ExecuteWorkflow(task))
@@ -330,7 +330,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
             return;
         }
 
-        var shotData = task.Args.GetData(StringDecoder.Decode("", 61661)) as TSShotData;
+        var shotData = task.Args.GetData(SCS900Data.Tag_TSShotData) as TSShotData;
 
         dDeltaHA = ValueNotSet;
         dDeltaVA = ValueNotSet;
@@ -431,7 +431,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
 
         report.AddGroupItem(itemCoords);
 
-        SetData(StringDecoder.Decode("", 60854), report);
+        SetData(WorkflowArgID.CPResultReport_Report, report);
 
         OnClickToTask(typeof(CheckPointResultTask));
     }
@@ -462,7 +462,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
 
         // Change to the editpoint task
         SetData(StringDecoder.Decode("", 58372), m_dataTable.GetElementAt(row));
-        SetData(StringDecoder.Decode("", 63659), row);
+        SetData(WDATA.EditIndex, row);
         OnClickToTask(typeof(EditPointTask));
     }
 
@@ -601,7 +601,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
             }
         }
 
-        var fieldBook = GetData(StringDecoder.Decode("", 57669)) as IGCTaskLogger;
+        var fieldBook = GetData(AppConstants.TASK_LOGGER_ARG) as IGCTaskLogger;
         if (fieldBook == null)
         {
             return false;

@@ -258,7 +258,7 @@ class DrSetupTask : WorkflowPanelTask
         ApplyDrSettings(minDist, maxDist);
 
         TSShotData shot;
-        EDMMODE edmMode;            
+        InstrumentsInterface.EdmModes edmMode;            
 
         //move shot mode STANDARD
         edmMode = InstrumentsInterface.TheInstruments.ShotEdmMode;
@@ -300,7 +300,7 @@ class DrSetupTask : WorkflowPanelTask
         ApplyDrSettings(minDist, maxDist);
 
         TSShotData shot;
-        EDMMODE edmMode;
+        InstrumentsInterface.EdmModes edmMode;
         //move shot mode STANDARD
         edmMode = InstrumentsInterface.TheInstruments.ShotEdmMode;
         InstrumentsInterface.TheInstruments.SetShotEdmMode(InstrumentsInterface.EdmModes.STANDARD);

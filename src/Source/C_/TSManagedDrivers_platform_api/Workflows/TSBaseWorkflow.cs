@@ -9,6 +9,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 {
   public abstract class TSBaseWorkflow : PanelBasedWorkflow
   {
+    public const string g_ContinuousUpdatesAvailableFlag = "ContinuousUpdatesAvailable";
+
     public TSBaseWorkflow(IWorkflowArgs args)
       : base(args)
     {

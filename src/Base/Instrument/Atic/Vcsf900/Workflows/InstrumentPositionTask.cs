@@ -76,7 +76,7 @@ internal class InstrumentPositionTask : TsDataSetupTask
         return result2;
     }
 
-    protected override void GetRmsValues(out double resectionHrms, out double resectionDhrms, out double resecVrms, out double scandxrms, out double scandyrms, out double scandzrms)
+    protected override void GetTsSetupErrorStatistics(out double resectionHrms, out double resectionDhrms, out double resecVrms, out double scandxrms, out double scandyrms, out double scandzrms)
     {
         StationMeasurer setupData = GetData(LocalData.TswsSetupData) as StationMeasurer;
         if (!setupData.IsFirstStation)
@@ -86,7 +86,7 @@ internal class InstrumentPositionTask : TsDataSetupTask
         }
         else
         {
-            base.GetRmsValues(out resectionHrms, out resectionDhrms, out resecVrms, out scandxrms, out scandyrms, out scandzrms);
+            base.GetTsSetupErrorStatistics(out resectionHrms, out resectionDhrms, out resecVrms, out scandxrms, out scandyrms, out scandzrms);
         }
     }
 
