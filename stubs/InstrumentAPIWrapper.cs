@@ -4,6 +4,7 @@
 // position, with an optional 5th value, the instrument height; the other lines are the targets.
 // Angles are radians: HA = alidade azimuth - HA adjust (circle orientation), VA = zenith angle (> PI in face 2).
 // A shot measures the target nearest the line of sight after a turn, else the next target in scene order.
+// Rewriting the scene file while connected moves the instrument: the next shot reads the new scene.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -137,6 +138,8 @@ namespace Brimeto.SCS900.Driver.Instrument
       private static string m_id = "";
 
       private static double[] m_station = new double[3];
+      private static string m_scenePath;
+      private static DateTime m_sceneTime;
       private static List<double[]> m_targets = new List<double[]>();
       private static double m_hz, m_va = Math.PI / 2, m_haAdjust;
       private static bool m_turned;
@@ -196,6 +199,11 @@ namespace Brimeto.SCS900.Driver.Instrument
       private static nint OpenConnection(CONNECTIONTYPE type, TS_NIKON_MODEL model)
       {
          LoadScene();
+         m_hz = 0.0;
+         m_va = Math.PI / 2;
+         m_turned = false;
+         m_nextTarget = 0;
+         m_shot = null;
          m_connectionType = type;
          m_model = model;
          nint h = NewHandle();
@@ -235,11 +243,18 @@ namespace Brimeto.SCS900.Driver.Instrument
             points.RemoveAt(station);
          }
          m_targets = points;
-         m_hz = 0.0;
-         m_va = Math.PI / 2;
-         m_turned = false;
-         m_nextTarget = 0;
-         m_shot = null;
+         m_scenePath = path;
+         m_sceneTime = File.Exists(path) ? File.GetLastWriteTimeUtc(path) : DateTime.MinValue;
+      }
+
+      // The scene file rewritten while connected: the instrument has been carried to another station.
+      private static void MoveIfSceneChanged()
+      {
+         if (m_scenePath != null && File.Exists(m_scenePath) && File.GetLastWriteTimeUtc(m_scenePath) != m_sceneTime)
+         {
+            LoadScene();
+            m_nextTarget = 0;
+         }
       }
 
       private static double Norm(double a)
@@ -298,6 +313,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
       private static int Measure()
       {
+         MoveIfSceneChanged();
          if (m_targets.Count == 0)
          {
             m_lastError = TSERRORCODE.tsErrorNoTargetFound;
@@ -408,7 +424,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
       public static void GetSerialNumber(nint h, StringBuilder serial, uint size) => serial.Append(SerialNumber);
 
-      public static void GetFirmwareVersion(nint h, StringBuilder version, uint size) => version.Append("1.0.0");
+      public static void GetFirmwareVersion(nint h, StringBuilder version, uint size) => version.Append("v2.51");
 
       public static void GetInstrumentID(nint h, StringBuilder id, uint size) => id.Append(m_id);
 
@@ -692,7 +708,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 
       public static bool GetServoMode(nint h, out SERVOMODE servoMode) => Get(h, m_servoMode, out servoMode);
 
-      public static bool IsTargetLocked(nint h) => Ok(h) && (m_servoMode == SERVOMODE.AUTOLOCK || m_servoMode == SERVOMODE.AUTOLOCKC2) && OnTarget();
+      // Not turned, the operator aims by hand at the target the next shot measures, and the lock holds it.
+      public static bool IsTargetLocked(nint h) => Ok(h) && (m_servoMode == SERVOMODE.AUTOLOCK || m_servoMode == SERVOMODE.AUTOLOCKC2) && (OnTarget() || !m_turned);
 
       public static int GetTargetLockStatus(nint h) => IsTargetLocked(h) ? 1 : 0;
 

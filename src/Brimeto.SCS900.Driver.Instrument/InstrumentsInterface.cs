@@ -352,7 +352,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 PrismTypes.LeicaMini360 => SCS900Strings.TargetType_LeicaMini360,
                 PrismTypes.LeicaMini => SCS900Strings.TargetType_LeicaMini,
                 PrismTypes.LeicaReflTape => SCS900Strings.TargetType_LeicaReflTape,
-                _ => NLSmartString.FromFixedText(""),
+                _ => NLSmartString.FromFixedText(prism == PrismTypes.None ? "" : prism.ToString()),
             };
         }
 

@@ -435,7 +435,7 @@ namespace Brimeto.SCS900.Resources
       public static NLSmartString Msg_AimTargetAndMeasureFormat(object a0) => F("Unable to turn to the target. Aim at the target and press {0}.", a0);
       public static NLSmartString Msg_InstrumentLocationENZFormat(object a0, object a1, object a2) => F("E: {0}\nN: {1}\nZ: {2}", a0, a1, a2);
       public static NLSmartString Msg_InstrumentLocationNEZFormat(object a0, object a1, object a2) => F("N: {0}\nE: {1}\nZ: {2}", a0, a1, a2);
-      public static NLSmartString Msg_RectionLocationFormat(object a0, object a1, object a2) => F("Resection location\nN: {0}  E: {1}  Z: {2}", a0, a1, a2);
+      public static NLSmartString Msg_RectionLocationFormat(object a0, object a1, object a2) => F("Resection location  N: {0}  E: {1}  Z: {2}", a0, a1, a2);
       public static NLSmartString Msg_SaveInstrumentPtFormat(object a0) => F("Save the instrument point?\n{0}", a0);
       public static NLSmartString Msg_SelectedPtInListFormat(object a0) => F("Point {0} is already in the list.", a0);
       public static NLSmartString Msg_TakingFace1MeasurementFormat(object a0, object a1) => F("Taking face 1 measurement {0} of {1}...", a0, a1);

@@ -178,9 +178,17 @@ namespace Brimeto.SCS900.UI
          m_combo.SelectedIndexChanged += (s, e) =>
          {
             ShowAttachedControls();
-            OnSelectedItemChanged?.Invoke(this, e);
+            string text = m_combo.SelectedIndex < 0 ? null : m_combo.Items[m_combo.SelectedIndex].ToString();
+            if (text == null || text == m_selectedText)
+               return;
+            m_selectedText = text;
+            if (Parent != null) // a choice made while the task builds its panel is no change
+               OnSelectedItemChanged?.Invoke(this, e);
          };
       }
+
+      /// <summary>The item last selected: emptying the list and selecting the same item again is no change.</summary>
+      private string m_selectedText;
 
       public event EventHandler OnSelectedItemChanged;
 
@@ -246,6 +254,28 @@ namespace Brimeto.SCS900.UI
       {
          m_attached[index] = controls;
          ShowAttachedControls();
+         PlaceAttachedControls();
+      }
+
+      protected override void OnParentChanged(EventArgs e)
+      {
+         base.OnParentChanged(e);
+         PlaceAttachedControls();
+      }
+
+      /// <summary>The attached controls stand under the combo box in its panel.</summary>
+      private void PlaceAttachedControls()
+      {
+         if (Parent == null)
+            return;
+         int at = Parent.Controls.GetChildIndex(this);
+         foreach (IGCUIControl[] controls in m_attached.Values)
+            foreach (Control c in controls)
+               if (c.Parent != Parent)
+               {
+                  Parent.Controls.Add(c);
+                  Parent.Controls.SetChildIndex(c, ++at);
+               }
       }
 
       public void SetSelectedIndexAndRefresh(int index)

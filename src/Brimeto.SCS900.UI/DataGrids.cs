@@ -225,6 +225,11 @@ namespace Brimeto.SCS900.UI
       protected override void OnCellFormatting(DataGridViewCellFormattingEventArgs e)
       {
          base.OnCellFormatting(e);
+         if (e.Value != null && !(e.Value is string) && e.DesiredType == typeof(string)) // values of interface-typed columns show their text
+         {
+            e.Value = e.Value.ToString();
+            e.FormattingApplied = true;
+         }
          Color fore;
          if (e.RowIndex == m_activated && !m_rowBack.IsEmpty)
          {

@@ -124,7 +124,7 @@ namespace Brimeto.SCS900.UI
             m_panel.Title = task.TaskName;
             m_form.ShowTaskPanel(m_panel, OnButton);
             bool final = m_workflow.IsFinalTask;
-            string next = !task.OkButtonVisible ? null : final ? GCControl.Text(m_workflow.ActionButtonText ?? NLSmartString.FromFixedText("Accept")) : "Next";
+            string next = !task.OkButtonVisible ? null : final || task.ActionButtonText != null ? GCControl.Text(m_workflow.ActionButtonText ?? NLSmartString.FromFixedText("Accept")) : "Next";
             string cancel = task.CancelButtonVisible ? GCControl.Text(m_workflow.CancelButtonText ?? NLSmartString.FromFixedText("Cancel")) : null;
             m_form.SetTaskButtons(task.BackButtonVisible, next, final, cancel, true);
             m_form.SetWaitMessage(m_workflow.WaitMessage == null ? null : m_workflow.WaitMessage.ToString());

@@ -57,6 +57,14 @@ namespace Brimeto.SCS900
          InstrumentsInterface.StationRecord station = instruments.CurrentStation;
          string stationText = station != null && station.Location != null && station.Location.IsValid()
             ? string.Format("Station N {0:0.000}  E {1:0.000}", station.Location.y, station.Location.x) : "No station";
+         Brimeto.SCS900.Framework.Position.TSShotData shot = new Brimeto.SCS900.Framework.Position.TSShotData();
+         Brimeto.Notelib.NLLocation at;
+         if (instruments.ConnectedToInstrument && instruments.GetLastShot(ref shot, false, true))
+         {
+            stationText += string.Format("   |   Shot HA {0:0.0000}° VA {1:0.0000}° SD {2:0.000}", shot.m_dRawAngleRight * 180 / Math.PI, shot.m_dRawZenithAngle * 180 / Math.PI, shot.m_dRawSlopeDistance);
+            if (instruments.ShotToStationLocation(shot, out at))
+               stationText += string.Format(" at N {0:0.000} E {1:0.000} Z {2:0.000}", at.y, at.x, at.z);
+         }
          mainForm.SetStatus(instrument + "   |   " + stationText);
       }
    }

@@ -151,7 +151,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
 			SetParamValue(TsSetupArgs.LastRefPt, NLSmartString.FromFixedText(point.Name));
 
-			TSShotData shotData = (TSShotData)Args.GetData(ShotFlowArgs.ShotData);
+			TSShotData shotData = (TSShotData)addShotFlow.Args.GetData(ShotFlowArgs.ShotData);
 			List<TsRepShotData> allShots;
 			if (Args.GetData(ShotFlowArgs.TsRepShotDataList) == null)
 				allShots = new List<TsRepShotData>();

@@ -174,7 +174,7 @@ class NetworkMeasurementSettingsPanelTask : WorkflowPanelTask
         if (this.m_stdDevAngleTol.Visible)
         {
             string angleTol = this.m_stdDevAngleTol.ValueText.ToString();
-            if (angleTol.StartsWith(StringDecoder.Decode("", 59183)))
+            if (angleTol.StartsWith("<"))
             {
                 errorMsg = SCS900Strings.Err_NotAValidValue;
                 return false;

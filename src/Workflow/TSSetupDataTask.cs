@@ -319,7 +319,7 @@ internal class TsSetupTask
         m_dtResult = new DataTable("Setup_DataTable");
 
         // Create the column and add to the result data table
-        m_dtResult.Columns.Add("Col_PointName", System.Type.GetType("System.Boolean"));
+        m_dtResult.Columns.Add("Col_PointName", typeof(string));
         m_dtResult.Columns.Add("Col_Used", typeof(UI.CheckBoxState));
         m_dtResult.Columns.Add("Col_HAError", typeof(NLSmartString));
         m_dtResult.Columns.Add("Col_HDError", typeof(NLSmartString));

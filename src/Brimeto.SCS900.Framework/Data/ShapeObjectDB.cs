@@ -209,7 +209,7 @@ namespace Brimeto.SCS900.Framework.Data
 
       public ITsSetupRecord CreateTsTraverseSetupRecord(int group)
       {
-         TsSetupRecord record = new TsSetupRecord();
+         TsSetupRecord record = new TsSetupRecord { IsTraverse = true };
          m_traverseGroups[group].Add(record);
          return record;
       }

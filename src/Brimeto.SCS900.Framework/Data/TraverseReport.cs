@@ -285,7 +285,7 @@ namespace Brimeto.SCS900.Framework.Data
          {
             TraverseLeg leg = report.Legs[i];
             bool isEnd = i == report.Legs.Count - 1;
-            string code = i + 1 < setups.Count ? setups[i + 1].Station.wzPointDescription : last.Foresight.wzPointDescription;
+            string code = setups[i].Foresight.wzPointDescription;
             report.AdjustedPoints.Add(isEnd ? new TraverseResultPoint(leg.ToStation, code, end.x, end.y, end.z, true, false)
                : new TraverseResultPoint(leg.ToStation, code, leg.Easting, leg.Northing, leg.Elevation, false, true));
          }

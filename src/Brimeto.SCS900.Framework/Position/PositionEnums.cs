@@ -46,7 +46,7 @@ namespace Brimeto.SCS900.Framework.Position
       CanDoPrecisionTrackingMeasurements, CanDoPrismLongRange, CanDoRemoteTargetIdentification, CanDoServo,
       CanDoTrackligthsLock, CanDoWeakSignalMode, CanHaveKnobModes, CanJoystick, CanSearchFastAndSlow,
       CanSearchForPassiveTargets, CanSendLowBatteryWarnings, CanSendStakeoutData, CanSetDRRange, CanSetDRStdDev,
-      CanSetSignalVolume, CanStoreStationInfo, CanSupportAutomaticTargetTracking, CanSupportCanSupportIllumination,
+      CanSetSignalVolume, CanStoreStationInfo, CanSupportCanSupportIllumination,
       CanSupportFiberOpticLaser, CanSupportInfraredLaser, CanSupportLockIllumination, CanSupportRedLaser,
       CanSupportSearchIllumination, CanTakeTrackingMeasurements, CheckAccuracyGeneric, CommStars,
       Compensator, ControlBothHorzVert, CreepAndLeapGeneric, DR_CUSTOM_STD,
@@ -74,7 +74,8 @@ namespace Brimeto.SCS900.Framework.Position
       Servo = CanDoServo, SERVO = CanDoServo, CanSupportServo = CanDoServo,
       DR = CanDoDirectReflex, DIRECT_REFLEX = CanDoDirectReflex, TRACKING = CanTakeTrackingMeasurements,
       WeakSignalMode = CanDoWeakSignalMode, WEAK_SIGNAL = CanDoWeakSignalMode, IC_WEAKSIGNAL = CanDoWeakSignalMode,
-      DR_DISTANCE_RANGE = CanSetDRRange, DR_STD_DEV = CanSetDRStdDev, BLUETOOTH = BTRadio, INTERNAL_RADIO = UhfRadio
+      DR_DISTANCE_RANGE = CanSetDRRange, DR_STD_DEV = CanSetDRStdDev, BLUETOOTH = BTRadio, INTERNAL_RADIO = UhfRadio,
+      CanSupportAutomaticTargetTracking = Tracker
    }
 
    public enum ConnectionInterfaces
@@ -83,15 +84,14 @@ namespace Brimeto.SCS900.Framework.Position
       Null = Emulation, USB = Usb, Radio = RemoteControl, Wlan = WiFi
    }
 
-   // A setup point is the station (instrument point), the backsight or a foresight (a control point measured from the station).
+   // A setup point is the station (instrument point), the backsight (a control point measured from the station) or a foresight (a new point).
    public enum TSSetupPointType
    {
       Station, BackSight, Foresight,
       STATION = Station, Known = Station, PriorRef = Station, InstrumentPoint = Station,
       TSSetupPointTypeInstrumentSetup = Station, TSSPT_ConfiguredPrism = Station,
       Backsight = BackSight, BACKSIGHT = BackSight, TS_BACKSIGHT = BackSight, TSSetupPointTypeBacksight = BackSight,
-      TSSPT_InstrumentData = BackSight,
-      Point = Foresight, FORESIGHT = Foresight, TS_FORESIGHT = Foresight, TSSPT_SmartData = Foresight,
-      TSSetupPointTypeControl = Foresight
+      TSSPT_InstrumentData = BackSight, TSSetupPointTypeControl = BackSight,
+      Point = Foresight, FORESIGHT = Foresight, TS_FORESIGHT = Foresight, TSSPT_SmartData = Foresight
    }
 }

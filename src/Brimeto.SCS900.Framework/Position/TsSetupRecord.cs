@@ -51,8 +51,14 @@ namespace Brimeto.SCS900.Framework.Position
 
       public void SaveAttributesToTsSetupRecord(TsSetupDataAttributes attribute, object value) => m_attributes[attribute] = value;
 
+      /// <summary>A setup of a traverse: its points are saved as the station, the backsight (the setup's reference) and the foresight.</summary>
+      public bool IsTraverse { get; set; }
+
       public void SaveTsStationSetupPoint(TsSetupDataAttributes attribute, int index, JOB_TS_SETUP_POINT point, int repetitionShotCount)
       {
+         if (IsTraverse && point.ePointRecSubType < jobPointSubType.ptsType_TS_StationPoint)
+            point.ePointRecSubType = index == 0 ? jobPointSubType.ptsType_TS_StationPoint
+               : point.ePointRecSubType == jobPointSubType.ReferencePoint ? jobPointSubType.ptsType_TS_BackSightPoint : jobPointSubType.ptsType_TS_ForeSightPoint;
          m_points[index] = point;
          m_repetitionShots[index] = new List<JOB_REPETITION_SHOT>(repetitionShotCount);
       }

@@ -17,15 +17,18 @@ namespace Brimeto.SCS900.Framework.Sounds
    {
       public void PlayAsyncSound(SoundType sound)
       {
+         SystemSound systemSound;
          switch (sound)
          {
             case SoundType.ERROR_EDM: case SoundType.Error: case SoundType.FinePhaseAbort: case SoundType.NM_TARGET_LOST_SND:
-               SystemSounds.Hand.Play();
+               systemSound = SystemSounds.Hand;
                break;
             default:
-               SystemSounds.Asterisk.Play();
+               systemSound = SystemSounds.Asterisk;
                break;
          }
+         // Under Mono a system sound holds a pool thread while it plays; the driver's commands run on those threads.
+         new System.Threading.Thread(systemSound.Play) { IsBackground = true }.Start();
       }
    }
 }

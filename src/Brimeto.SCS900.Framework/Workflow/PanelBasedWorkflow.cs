@@ -267,7 +267,7 @@ namespace Brimeto.SCS900.Framework.Workflow
          WorkflowPanelTask task = CurrentTask;
          if (task == null || IsFinished || RunningCommand != null)
             return;
-         IsAccepting = IsFinalTask;
+         IsAccepting = true; // the user moves on with the data entered
          try
          {
             if (!task.Complete() || CurrentTask != task)

@@ -8,7 +8,7 @@ using Brimeto.SCS900.Framework.Converter;
 
 namespace Brimeto.SCS900.Framework.Workflow
 {
-   /// <summary>A named setting of a workflow args class. The Last… params are kept from one run to the next in the settings file.</summary>
+   /// <summary>A named setting of a workflow args class. The Last… params and those of the …SettingsArgs classes are kept from one run to the next in the settings file.</summary>
    public class Param
    {
       private static readonly CultureInfo s_inv = CultureInfo.InvariantCulture;
@@ -28,7 +28,7 @@ namespace Brimeto.SCS900.Framework.Workflow
 
       private bool Persistent
       {
-         get { return Name != null && Name.Substring(Name.IndexOf('.') + 1).Contains("Last"); }
+         get { return Name != null && (Name.Substring(Name.IndexOf('.') + 1).Contains("Last") || Name.Contains("SettingsArgs.")); }
       }
 
       public bool IsValid
@@ -43,7 +43,7 @@ namespace Brimeto.SCS900.Framework.Workflow
 
       public NLSmartString Value
       {
-         get { return NLSmartString.FromFixedText(StringValue); }
+         get { return m_format != DoubleFormatTypes.DECIMAL && IsValid ? Formatter.ToString(DoubleValue) : NLSmartString.FromFixedText(StringValue); }
       }
 
       public int IntValue
@@ -80,7 +80,7 @@ namespace Brimeto.SCS900.Framework.Workflow
 
       public NLSmartString ValueWithUnit
       {
-         get { return Formatter.ToString(DoubleValue, false, true); }
+         get { return IsValid ? Formatter.ToString(DoubleValue, false, true) : NLSmartString.Empty; }
       }
 
       public override string ToString()

@@ -34,7 +34,10 @@ namespace Brimeto.SCS900.Framework.Workflow
          { WORKFLOW_TYPE.WF_SETUP, "TSSetupWorkflow" }, { WORKFLOW_TYPE.StationSetupWorkflow, "TSSetupWorkflow" },
          { WORKFLOW_TYPE.TS_SETUP_SETTINGS, "TsSetupTolerancesWorkflow" }, { WORKFLOW_TYPE.TSSETTINGS, "TsSetupTolerancesWorkflow" },
          { WORKFLOW_TYPE.REP_NO_REP_SHOT_WITH_ADJUST_ATTS, "TsSetupReportWorkflow" },
-         { WORKFLOW_TYPE.TSSHOTFLOW, "TsTakeShotWorkflow" }, { WORKFLOW_TYPE.WORKFLOW_TYPE_TS_MEASURE_SHOT, "TsTakeShotWorkflow" },
+         { WORKFLOW_TYPE.TSSHOTFLOW, "TsSetupShotWorkflow" }, { WORKFLOW_TYPE.ADD_POINT, "TsSetupShotWorkflow" },
+         { WORKFLOW_TYPE.SelectPoint, "TsSelectPointWorkflow" }, { WORKFLOW_TYPE.QUERYPOINTINFO, "TsQueryPointInfoWorkflow" },
+         { WORKFLOW_TYPE.GENERIC_REPORT_SELECTOR, "TsSetupReportWorkflow" }, { WORKFLOW_TYPE.MEASURE_POINT, "TsMeasureBenchmarkWorkflow" },
+         { WORKFLOW_TYPE.CAPTURESURVEYBENCHMARK, "TsMeasureBenchmarkWorkflow" }, { WORKFLOW_TYPE.CAPTURESURVEYATSTATIONHI, "TsMeasureBenchmarkWorkflow" }, { WORKFLOW_TYPE.WORKFLOW_TYPE_TS_MEASURE_SHOT, "TsTakeShotWorkflow" },
          { WORKFLOW_TYPE.WFTYPE_TS_REP_SINGLE_SHOT, "TsTakeShotWorkflow" }, { WORKFLOW_TYPE.SIMP_RAW_OBS_SUB_FLOW, "TsTakeShotWorkflow" },
          { WORKFLOW_TYPE.ACQ_SD_ONLY, "TsTakeShotWorkflow" }, { WORKFLOW_TYPE.SingleMeasurementWorkflow, "TsTakeShotWorkflow" },
          { WORKFLOW_TYPE.TPS_SETTINGS_CHECK_POINT_MSREMENT, "TsTakeShotWorkflow" },
@@ -42,9 +45,15 @@ namespace Brimeto.SCS900.Framework.Workflow
          { WORKFLOW_TYPE.TPS_SETTINGS_CHECK_AIM_TILT, "TsFlipWorkflow" }, { WORKFLOW_TYPE.NETWORK_MEASUREMENT_OPERATOR_ERROR, "TsFlipWorkflow" },
          { WORKFLOW_TYPE.TRAVERSE_MEASUREMENT_SETTINGS, "TraverseMeasurementSettingsWorkflow" },
          { WORKFLOW_TYPE.TS_TRAVERSE_MEASUREMENT_SETTINGS, "TraverseMeasurementSettingsWorkflow" },
-         { WORKFLOW_TYPE.WT_TRAVERSE_REPORT, "TraverseReportWorkflow" }, { WORKFLOW_TYPE.WT_TRAVERSE_GRAPHIC, "SaveTraversePointsWorkflow" },
+         { WORKFLOW_TYPE.WT_TRAVERSE_REPORT, "TraverseReportWorkflow" }, { WORKFLOW_TYPE.Test, "IconHelpWorkflow" },
+         { WORKFLOW_TYPE.WF_SELECT_OBJECTS, "SelectPointWorkflow" }, { WORKFLOW_TYPE.SHAPE_AND_POINT_SELECT, "SelectPointWorkflow" },
+         { WORKFLOW_TYPE.POINT_ATTRIBUTE_NAME_SELECT, "SelectPointWorkflow" }, { WORKFLOW_TYPE.WT_TRAVERSE_GRAPHIC, "SaveTraversePointsWorkflow" },
          { WORKFLOW_TYPE.TPS_SETTINGS_SETTINGS, "NetworkMeasurementSettingsWorkflow" },
          { WORKFLOW_TYPE.NETWORK_MEASUREMENT_MAP, "NetworkMeasurementStatusMapWorkflow" },
+         { WORKFLOW_TYPE.TASK_LOG, "TaskLogWorkflow" }, { WORKFLOW_TYPE.ICON_HELP, "IconHelpWorkflow" },
+         { WORKFLOW_TYPE.SEARCH_TARGET, "SearchTargetWorkflow" }, { WORKFLOW_TYPE.TPS_LOCK_ON_TARGET, "SearchTargetWorkflow" },
+         { WORKFLOW_TYPE.CHANGE_TARGET, "ChangeTargetWorkflow" }, { WORKFLOW_TYPE.ChangeTarget, "ChangeTargetWorkflow" },
+         { WORKFLOW_TYPE.TARGET_TYPE_CHANGE_WF, "ChangeTargetWorkflow" }, { WORKFLOW_TYPE.Targetcustom, "ChangeTargetWorkflow" },
          { WORKFLOW_TYPE.TS_CONNECT, "TSConnectWorkflow" }, { WORKFLOW_TYPE.TS_DISCONNECT, "TsDisconnectWorkflow" },
          { WORKFLOW_TYPE.TS_KNOWN_STATION_SETUP, "TSKnownStationSetupWorkflow" }, { WORKFLOW_TYPE.TS_RESECTION_SETUP, "TSResectionSetupWorkflow" },
          { WORKFLOW_TYPE.TS_NO_CONTROL_SETUP, "TSNoControlSetupWorkflow" }, { WORKFLOW_TYPE.ENSURE_ELEVATION, "EnsureElevationExistsWorkflow" },
@@ -58,14 +67,14 @@ namespace Brimeto.SCS900.Framework.Workflow
       /// <summary>The args class of each type; the others get a plain WorkflowArg.</summary>
       private static readonly Dictionary<WORKFLOW_TYPE, Type> s_args = new Dictionary<WORKFLOW_TYPE, Type>
       {
-         { WORKFLOW_TYPE.TS_CONNECT, typeof(ConnectInstrumentArgs) }, { WORKFLOW_TYPE.WF_SETUP, typeof(TsSetupArgs) },
+         { WORKFLOW_TYPE.TS_CONNECT, typeof(ConnectInstrumentArgs) }, { WORKFLOW_TYPE.ADD_POINT, typeof(ShotFlowArgs) }, { WORKFLOW_TYPE.WF_SETUP, typeof(TsSetupArgs) },
          { WORKFLOW_TYPE.StationSetupWorkflow, typeof(TsSetupArgs) }, { WORKFLOW_TYPE.TS_KNOWN_STATION_SETUP, typeof(TsSetupArgs) },
          { WORKFLOW_TYPE.TS_RESECTION_SETUP, typeof(TsSetupArgs) }, { WORKFLOW_TYPE.TS_NO_CONTROL_SETUP, typeof(TsNoCtrlPtSetupArgs) },
          { WORKFLOW_TYPE.TS_SETUP_SETTINGS, typeof(TsSetupSettingsArgs) }, { WORKFLOW_TYPE.TSSETTINGS, typeof(TsSetupSettingsArgs) },
          { WORKFLOW_TYPE.TSSHOTFLOW, typeof(ShotFlowArgs) }, { WORKFLOW_TYPE.ACQ_SD_ONLY, typeof(AcqDistanceArgs) },
          { WORKFLOW_TYPE.CHANGE_TARGET, typeof(ChangeTargetArgs) }, { WORKFLOW_TYPE.ChangeTarget, typeof(ChangeTargetArgs) },
          { WORKFLOW_TYPE.TARGET_TYPE_CHANGE_WF, typeof(ChangeTargetArgs) }, { WORKFLOW_TYPE.Targetcustom, typeof(ChangeTargetArgs) },
-         { WORKFLOW_TYPE.SEARCH_TARGET, typeof(SearchTargetArgs) }, { WORKFLOW_TYPE.ICON_HELP, typeof(IconHelpArgs) },
+         { WORKFLOW_TYPE.SEARCH_TARGET, typeof(SearchTargetArgs) }, { WORKFLOW_TYPE.ICON_HELP, typeof(IconHelpArgs) }, { WORKFLOW_TYPE.Test, typeof(IconHelpArgs) },
          { WORKFLOW_TYPE.SelectObjects, typeof(SelectObjectsWorkflowArgs) }, { WORKFLOW_TYPE.WF_SELECT_OBJECTS, typeof(SelectObjectsWorkflowArgs) },
          { WORKFLOW_TYPE.SHAPE_AND_POINT_SELECT, typeof(SelectObjectsWorkflowArgs) }, { WORKFLOW_TYPE.CAPTURESURVEYBENCHMARK, typeof(CaptureSurveyBenchmarkWorkflowArgs) },
          { WORKFLOW_TYPE.CAPTURESURVEYATSTATIONHI, typeof(CaptureSurveyAtStationHIWorkflowArgs) }, { WORKFLOW_TYPE.QUERYPOINTINFO, typeof(QueryPointInfoWorkflowArgs) },
@@ -79,10 +88,11 @@ namespace Brimeto.SCS900.Framework.Workflow
       public static readonly WORKFLOW_TYPE[] MenuWorkflows =
       {
          WORKFLOW_TYPE.TS_CONNECT, WORKFLOW_TYPE.TS_DISCONNECT, WORKFLOW_TYPE.TS_KNOWN_STATION_SETUP, WORKFLOW_TYPE.TS_RESECTION_SETUP,
-         WORKFLOW_TYPE.TS_NO_CONTROL_SETUP, WORKFLOW_TYPE.ENSURE_ELEVATION, WORKFLOW_TYPE.TS_TAKE_AVERAGING_SHOT, WORKFLOW_TYPE.TS_AVERAGING_SHOT_RESULTS,
+         WORKFLOW_TYPE.TS_NO_CONTROL_SETUP, WORKFLOW_TYPE.ENSURE_ELEVATION, WORKFLOW_TYPE.WF_SETUP, WORKFLOW_TYPE.TS_SETUP_SETTINGS,
+         WORKFLOW_TYPE.REP_NO_REP_SHOT_WITH_ADJUST_ATTS, WORKFLOW_TYPE.TS_TAKE_AVERAGING_SHOT, WORKFLOW_TYPE.TS_AVERAGING_SHOT_RESULTS,
          WORKFLOW_TYPE.AVERAGING_MODE_SETTINGS, WORKFLOW_TYPE.DR_AVERAGING_MODE_SETTINGS, WORKFLOW_TYPE.DR_TARGET_SETTINGS, WORKFLOW_TYPE.TS_AIM,
-         WORKFLOW_TYPE.TSSHOTFLOW, WORKFLOW_TYPE.WFTYPE_SERVO_TURN_TS_REP,
-         WORKFLOW_TYPE.TRAVERSE_MEASUREMENT, WORKFLOW_TYPE.SAVE_TRAVERSE_POINTS, WORKFLOW_TYPE.NETWORK_MEASUREMENT
+         WORKFLOW_TYPE.WORKFLOW_TYPE_TS_MEASURE_SHOT, WORKFLOW_TYPE.WFTYPE_SERVO_TURN_TS_REP,
+         WORKFLOW_TYPE.TRAVERSE_MEASUREMENT_SETTINGS, WORKFLOW_TYPE.TRAVERSE_MEASUREMENT, WORKFLOW_TYPE.TPS_SETTINGS_SETTINGS, WORKFLOW_TYPE.NETWORK_MEASUREMENT
       };
 
       public static WorkflowManager Instance

@@ -159,19 +159,30 @@ namespace Brimeto.SCS900.Framework.Workflow
          return OnBack();
       }
 
-      /// <summary>Validates the entered data (showing the error) and does the task's action and its post command.</summary>
+      /// <summary>Validates the entered data (showing the error), runs the post command, whose result the action may use, then the action.</summary>
       internal bool Complete()
       {
          NLSmartString error;
-         if (!OnValidateData(out error))
+         bool valid;
+         try
+         {
+            valid = OnValidateData(out error);
+         }
+         catch (FormatException)
+         {
+            // a formatter refused the entered text
+            error = SCS900Strings.Err_NotAValidValue;
+            valid = false;
+         }
+         if (!valid)
          {
             if (!NLSmartString.IsNullOrEmpty(error))
                ShowErrorMessage(error);
             return false;
          }
-         if (!OnAction())
+         if (!PostCommandOnly && m_postCommand != null && !RunCommandUntilFinish(m_postCommand))
             return false;
-         return PostCommandOnly || m_postCommand == null || RunCommandUntilFinish(m_postCommand);
+         return OnAction();
       }
 
       internal bool RunPostCommand()

@@ -143,8 +143,8 @@ namespace Brimeto.SCS900.Framework.WorkflowArgs
    public class NetworkMeasurementSettingsArgs : WorkflowArg
    {
       static NetworkMeasurementSettingsArgs() { Param.Register(typeof(NetworkMeasurementSettingsArgs)); }
-      public static readonly Param AreSettingsDefined = new Param(), FaceOrder = new Param(), RoundOrder = new Param();
-      public static readonly IntParam NumberOfRounds = new IntParam();
+      public static readonly Param AreSettingsDefined = new Param(), FaceOrder = new Param(0), RoundOrder = new Param(0);
+      public static readonly IntParam NumberOfRounds = new IntParam(1);
       public static readonly Param StdDevAngleTol = Angle(), StdDevDistanceTol = Distance();
    }
 

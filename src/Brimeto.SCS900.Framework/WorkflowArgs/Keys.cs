@@ -75,7 +75,7 @@ namespace Brimeto.SCS900.Framework.WorkflowArgs
 
    public static class WDATA
    {
-      public const string SetupPoints = "SetupPoints", TsSetupResults = "TsSetupResults", EditIndex = "EditIndex", IsTargetPoint = "IsTargetPoint";
+      public const string SetupPoints = WorkflowArgID.TMInstrSetupDB, TsSetupResults = "TsSetupResults", EditIndex = "EditIndex", IsTargetPoint = "IsTargetPoint";
       public const string PointFilter = "PointFilter", ObjectFilter = "ObjectFilter", SelectedPoint = "SelectedPoint", Pt = SelectedPoint;
       public const string ReferenceLocation = "ReferenceLocation", ExcludedLocations = "ExcludedLocations";
    }

@@ -15,15 +15,19 @@ internal enum PanelStep
     Finished = 11,
     Saving = 12,
     Closed = 13,
-    Start, Started, Turning, AimPoint, AimPointAgain, Stop, Stopping, Restart, Resumed, NextRound, RoundReview, Completed,
-    Remeasure, RemeasureMessage, CheckForRemeasure, MeasureError, MeasureFail, TargetNotLocked,
+    Start, Stop, Stopping, Restart, NextRound, Remeasure, RemeasureMessage, CheckForRemeasure, MeasureError, MeasureFail = ShotFailed,
     WaitForOperatorObstruction, WaitForOperatorBlunderMeasure,
+    // the steps the station measurer raises, as the measurement panel shows them
+    Started = Start, Resumed = Restart, Turning = Measuring, AimPoint = Remeasure, AimPointAgain = WaitForOperatorBlunderMeasure,
+    TargetNotLocked = WaitForOperatorObstruction, RoundReview = RemeasureMessage, Completed = Stop,
 };
 internal enum PanelState
 {
     Off = 0,
     On = 1,
-    Start, Network, Traverse, Running,
+    Start, Running,
+    // the kinds of measurement the station measurer logs, as the panels start it
+    Network = Start, Traverse = Running,
 };
 internal enum MeasureStage
 {
@@ -34,8 +38,9 @@ internal enum MeasureStage
     Angle = 4,
     Height = 5,
     Complete = 6,
-    Measuring, Turning, Waiting, NotCompared, InTolerance, OutOfTolerance, FirstFaceDone, Pass, Fail, Adjusted, Unmeasured,
-    Face1Measured,
+    Measuring, Turning, Waiting, NotCompared, Pass, Fail, Adjusted, Unmeasured, Face1Measured,
+    // the results the station measurer raises, as the measurement panel shows them
+    InTolerance = Pass, OutOfTolerance = Fail, FirstFaceDone = Face1Measured,
 };
 internal enum ResultKind
 {

@@ -220,7 +220,7 @@ using Brimeto.SCS900.Framework;
          SetParamValue(TsSetupArgs.LastDRAveragingOffset, m_offsetCtrl.ValueText);
          
          string valueText = angleToleranceCtrl.ValueText.ToString();
-         if (valueText.StartsWith(""))
+         if (valueText.StartsWith("<"))
          {
             errorMsg = SCS900Strings.Err_NotAValidValue;
             return false;

@@ -30,7 +30,9 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             TsSetupTask knownPtTask = new TsSetupTask( Args );
 
-            AddInitialTask( knownPtTask );
+            KnownStationTask stationTask = new KnownStationTask( Args );
+            AddInitialTask( stationTask );
+            AddTaskLink( stationTask, knownPtTask );
             SetFinalTask( knownPtTask );
             setupTask = knownPtTask;
         }

@@ -105,7 +105,7 @@ class ConnectionTypeTask : WorkflowPanelTask
             return false;
         }
 
-        if (ConnectInstrumentArgs.LastConnectionTypeParam.IntValue != (int)(_ConnectionTypeCombo.SelectedItem as EntryItem<TSConnectionTypes>).Key)
+        if (!ConnectInstrumentArgs.LastConnectionTypeParam.IsValid || ConnectInstrumentArgs.LastConnectionTypeParam.IntValue != (int)(_ConnectionTypeCombo.SelectedItem as EntryItem<TSConnectionTypes>).Key)
             SetIntParamValue(ConnectInstrumentArgs.LastConnectionTypeParam, (int)(_ConnectionTypeCombo.SelectedItem as EntryItem<TSConnectionTypes>).Key);
         return true;
     }

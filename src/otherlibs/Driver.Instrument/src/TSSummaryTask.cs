@@ -84,7 +84,7 @@ class TraverseRow :BaseDynamicGridRow
     {
         ITSSetupPoint bksgt = _TraversePointSet.BacksightPoint;
         base.AddReadonlyCell(NLSmartString.FromFixedText(bksgt.PointName),
-				PointLabels.StationPointLabel);
+				PointLabels.BacksightPointLabel);
         base.AddReadonlyCell(bksgt.Height != MISSING_DOUBLE ? Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Meters3_FOOT4)
             .ToString(bksgt.Height, false, false) : NLConstants.NL_MISSING_SMARTSTRING,
                     PointLabels.BacksightTargetHeightLabel);
@@ -99,7 +99,7 @@ class TraverseRow :BaseDynamicGridRow
     {
         ITSSetupPoint fs = _TraversePointSet.ForesightPoint;
         base.AddReadonlyCell(NLSmartString.FromFixedText(fs.PointName),
-				PointLabels.StationPointLabel);
+				PointLabels.ForesightPointLabel);
         base.AddReadonlyCell(fs.Height != MISSING_DOUBLE ? Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Meters3_FOOT4)
             .ToString(fs.Height, false, false) : NLConstants.NL_MISSING_SMARTSTRING,
                     PointLabels.ForesightTargetHeightLabel);

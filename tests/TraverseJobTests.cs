@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Brimeto.Notelib;
+using Brimeto.SCS900.Driver.Instrument;
+using Brimeto.SCS900.Framework.Application;
+using Brimeto.SCS900.Framework.Data;
+using Brimeto.SCS900.Framework.Position;
+using Brimeto.SCS900.Framework.Utilities;
+using Brimeto.SCS900.Framework.Workflow;
+using Brimeto.SCS900.Framework.WorkflowArgs;
+using Brimeto.SCS900.UI;
+using Xunit;
+
+namespace SCS900.Tests
+{
+   // The traverse jobs through WorkflowManager: a closed traverse S1 (backsight R1), P2, P3, back to S1 (foresight R1);
+   // from P3 the prism over S1 stands 3 cm north and 4 cm west of the mark.
+   public class TraverseJobTests
+   {
+      private static readonly NLLocation S1 = new NLLocation(1000, 5000, 100), R1 = new NLLocation(1000, 5100, 101),
+         P2 = new NLLocation(1120, 5050, 100.5), P3 = new NLLocation(1090, 4940, 99.8), S1Prism = new NLLocation(999.96, 5000.03, 100);
+      private readonly InstrumentsInterface m_ti = InstrumentsInterface.TheInstruments;
+      private readonly string m_folder = Path.Combine(Path.GetTempPath(), "TraverseJobTests");
+      private readonly CsvShapeObjectDB m_db;
+
+      // Runs each workflow shown to it: the next step fills the panel, then Next.
+      private sealed class Host : UIFactory, IGCUIFactory, IWorkflowHost
+      {
+         public readonly Queue<Action<Control>> Steps = new Queue<Action<Control>>();
+
+         MessageBoxResultType IGCUIFactory.ShowMessageBox(NLSmartString title, NLSmartString text, MessageBoxType type) => MessageBoxResultType.Yes;
+
+         void IWorkflowHost.ShowWorkflow(PanelBasedWorkflow workflow, IGCForm owner)
+         {
+            while (!workflow.IsFinished && Steps.Count > 0)
+            {
+               ExpandablePanel panel = new ExpandablePanel();
+               Assert.True(workflow.CurrentTask.CreatePanel(panel, this));
+               Steps.Dequeue()(panel);
+               workflow.Next();
+            }
+         }
+      }
+
+      public TraverseJobTests()
+      {
+         if (Directory.Exists(m_folder))
+            Directory.Delete(m_folder, true);
+         Directory.CreateDirectory(m_folder);
+         File.WriteAllLines(Path.Combine(m_folder, "ControlPoints.csv"), new[] { "S1,5000,1000,100,STN", "R1,5100,1000,101,BS" });
+         lock (typeof(InstrumentsInterface))
+         {
+            if (m_ti.Application == null)
+            {
+               ComponentController controller = new ComponentController();
+               m_ti.Initialize(controller, new SCS900Application(controller));
+            }
+         }
+         m_db = new CsvShapeObjectDB(Path.Combine(m_folder, "ControlPoints.csv"));
+         InstrumentsInterface.SetShapeObjectDB(m_db);
+      }
+
+      private static TSShotData Shot(NLLocation from, NLLocation to)
+      {
+         double dN = to.y - from.y, dE = to.x - from.x, dZ = to.z - from.z - 1.5, hd = Math.Sqrt(dN * dN + dE * dE);
+         return new TSShotData { m_dRawAngleRight = NLMath.Mod2PI(Math.Atan2(dE, dN)), m_dRawZenithAngle = Math.Atan2(hd, dZ), m_dRawSlopeDistance = Math.Sqrt(hd * hd + dZ * dZ) };
+      }
+
+      // What the traverse measurement writes for a station: the station, the backsight (the reference) and the foresight.
+      private void WriteSetup(string station, NLLocation at, string backsight, NLLocation bs, string foresight, NLLocation fs, NLLocation prism)
+      {
+         m_ti.ResetStationData();
+         m_ti.InstrumentHeight = 1.5;
+         m_ti.SetAtStationData(jobPointRecType.RefInfo, jobPointSubType.Standard, station, string.Empty, at, new TsDeviceData(new TSShotData()));
+         NLLocation fsDesign = m_db.GetPointByName(foresight) != null ? fs : NLLocation.GetInvalidLoc();
+         m_ti.AddBacksightStationData(jobPointRecType.Resection, jobPointSubType.BacksightPoint, foresight, "TRV", prism, fsDesign, new TsDeviceData(Shot(at, prism)), 0.0, new List<TsRepShotData>(), new ShotPrismInfo(), -9.99e+27);
+         m_ti.AddBacksightStationData(jobPointRecType.Resection, jobPointSubType.ReferencePoint, backsight, string.Empty, bs, bs, new TsDeviceData(Shot(at, bs)), 0.0, new List<TsRepShotData>(), new ShotPrismInfo(), -9.99e+27);
+         m_ti.WriteStationDataRecord(true, true);
+      }
+
+      private void MeasureTraverse()
+      {
+         m_db.AddTraverseSetupGroup();
+         WriteSetup("S1", S1, "R1", R1, "P2", P2, P2);
+         WriteSetup("P2", P2, "S1", S1, "P3", P3, P3);
+         WriteSetup("P3", P3, "P2", P2, "S1", S1, S1Prism);
+         WriteSetup("S1", S1, "P3", P3, "R1", R1, R1);
+      }
+
+      private static void PickFirst(Control panel)
+      {
+         foreach (ComboBox list in All(panel).OfType<ComboBox>())
+            list.SelectedIndex = 0;
+      }
+
+      private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+      [Fact]
+      public void SettingsRefuseAnEmptyNumberOfRoundsAndKeepTheFaceOrder()
+      {
+         PanelBasedWorkflow workflow = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT_SETTINGS);
+         Assert.True(workflow.Start());
+         ExpandablePanel panel = new ExpandablePanel();
+         Assert.True(workflow.CurrentTask.CreatePanel(panel, new UIFactory()));
+         PickFirst(panel);
+         TextBox rounds = All(panel).OfType<TextBox>().First();
+         rounds.Text = "";
+         workflow.Next();
+         Assert.False(workflow.IsFinished);
+         rounds.Text = "2";
+         workflow.Next();
+         Assert.True(workflow.Accepted);
+         Assert.Equal(2, TraverseMeasurementSettingsArgs.NumberOfRounds.IntValue);
+         Assert.Equal(0, TraverseMeasurementSettingsArgs.FaceOrder.IntValue);
+         Assert.True(TraverseMeasurementSettingsArgs.AreSettingsDefined.BoolValue);
+      }
+
+      [Fact]
+      public void MeasurementTableListsTheStationsAndAdjustingNeedsTwoOfThem()
+      {
+         m_db.AddTraverseSetupGroup();
+         WriteSetup("S1", S1, "R1", R1, "P2", P2, P2);
+         PanelBasedWorkflow workflow = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
+         Host host = new Host();
+         string[] row = null;
+         host.Steps.Enqueue(panel => row = ((System.Data.DataTable)All(panel).OfType<DataGridView>().Single().DataSource).Rows[0].ItemArray.Select(v => v.ToString()).ToArray());
+         workflow.Execute(host, null);
+         Assert.Equal(new[] { "S1", "1.500", "R1", "0.000", "P2", "0.000" }, row);
+         Assert.IsType<TraverseMeasurementTask2>(workflow.CurrentTask);
+      }
+
+      [Fact]
+      public void AdjustmentReportAndSaveGiveTheMisclosureOfThePrismOffAndAppendTheAdjustedPoints()
+      {
+         MeasureTraverse();
+         PanelBasedWorkflow workflow = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
+         workflow.Args.SetData(WorkflowDataKeys.ReportFolderKey, m_folder);
+         Host host = new Host();
+         host.Steps.Enqueue(panel => { });
+         host.Steps.Enqueue(panel =>
+         {
+            PickFirst(panel);
+            TextBox[] fields = All(panel).OfType<TextBox>().ToArray();
+            fields[0].Text = fields[1].Text = "10000";
+            fields[2].Text = "trav";
+         });
+         for (int i = 0; i < 4; i++)
+            host.Steps.Enqueue(PickFirst);
+         Assert.True(workflow.Execute(host, null));
+
+         string[] report = File.ReadAllLines(Path.Combine(m_folder, "trav.dat"));
+         // the legs run with the means of the forward and reverse distances: computed from the scene
+         Assert.Contains("   Northing Misclosure: 0.016 m", report);
+         Assert.Contains("   Easting Misclosure: -0.019 m", report);
+         Assert.Contains("   Horizontal Misclosure: 0.025 m", report);
+         Assert.Contains("   Angular Misclosure: 0°00'05\"", report);
+         Assert.True(File.Exists(Path.Combine(m_folder, "TraverseReport.xml")));
+         string[] points = File.ReadAllLines(Path.Combine(m_folder, "ControlPoints.csv"));
+         Assert.Equal(4, points.Length);
+         Assert.StartsWith("P2,5049.99", points[2]);
+         Assert.EndsWith(",TRV", points[3]);
+      }
+   }
+}
