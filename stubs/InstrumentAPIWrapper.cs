@@ -433,7 +433,7 @@ namespace Brimeto.SCS900.Driver.Instrument
       public static bool GetAngleAccuracy(nint h, ref ANGLEACCURACY accuracy)
       {
          accuracy.bIsValid = Ok(h);
-         accuracy.dAngleAccuracyHA = accuracy.dAngleAccuracyVA = (m_model == TS_NIKON_MODEL.NM_UNKNOWN ? 1.0 : 5.0) * Math.PI / 648000.0;
+         accuracy.dAngleAccuracyHA = accuracy.dAngleAccuracyVA = m_model == TS_NIKON_MODEL.NM_UNKNOWN ? 1.0 : 5.0; // seconds
          return accuracy.bIsValid;
       }
 

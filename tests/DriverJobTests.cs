@@ -1,16 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
-using Brimeto.SCS900.Framework.Application;
-using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Resources;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace SCS900.Tests
 {
@@ -18,37 +12,15 @@ namespace SCS900.Tests
    public class DriverJobTests : IDisposable
    {
       private readonly InstrumentsInterface m_ti = InstrumentsInterface.TheInstruments;
-      private readonly string m_scene = Path.Combine(Path.GetTempPath(), "DriverJobTests.csv");
 
       public DriverJobTests()
       {
-         lock (typeof(InstrumentsInterface))
-         {
-            if (m_ti.Application == null)
-            {
-               ComponentController controller = new ComponentController();
-               m_ti.Initialize(controller, new SCS900Application(controller));
-            }
-         }
-         InstrumentsInterface.SetShapeObjectDB(new CsvShapeObjectDB(Path.Combine(Path.GetTempPath(), "DriverJobTests.ControlPoints.csv")));
-         File.WriteAllLines(m_scene, new[] { "STATION,5000,1000,100,1.5", "BS,5150,1000,101.5", "P2,5000,1080,96.5", "P3,4940,950,100" });
+         ProgramStart.Start();
       }
 
       public void Dispose() => m_ti.DisconnectFromInstrument(false, false);
 
-      private void Connect()
-      {
-         m_ti.DisconnectFromInstrument(false, false);
-         Environment.SetEnvironmentVariable("SCS900_SCENE", m_scene);
-         m_ti.GetSupportedInstrumentModels(out List<InstrumentsInterface.InstrumentModel> models);
-         InstrumentsInterface.InstrumentModel model = models.Find(m => !m.Emulated && m.SupportsCable);
-         InstrumentsInterface.InstrumentConnectionEventHandler found = (s, e) => m_ti.InitializeConnection(e.Connection);
-         m_ti.NewInstrumentConnectionFound += found;
-         bool connected = m_ti.ConnectToInstrument(model, InstrumentsInterface.ConnectionModes.Cable, new NLManualResetEvent(false));
-         m_ti.NewInstrumentConnectionFound -= found;
-         Environment.SetEnvironmentVariable("SCS900_SCENE", null);
-         Assert.True(connected && m_ti.ConnectedToInstrument);
-      }
+      private static void Connect() => ProgramStart.Connect("STATION,5000,1000,100,1.5", "BS,5150,1000,101.5", "P2,5000,1080,96.5", "P3,4940,950,100");
 
       [Fact]
       public void ConnectsToAPhysicalModelReadsItsDataAndDisconnects()

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Framework.Position;
 using Xunit;
@@ -11,9 +10,7 @@ namespace SCS900.Tests
       [Fact]
       public void ShotAfterATurnMeasuresTheNearestSceneTargetFromTheStation()
       {
-         string scene = Path.Combine(Path.GetTempPath(), "InstrumentStubTests.csv");
-         File.WriteAllLines(scene, new[] { "A,5100,1000,101.5", "STATION,5000,1000,100,1.5", "B,5000,1050,96.5" });
-         Environment.SetEnvironmentVariable("SCS900_SCENE", scene);
+         Environment.SetEnvironmentVariable("SCS900_SCENE", ProgramStart.Scene("A,5100,1000,101.5", "STATION,5000,1000,100,1.5", "B,5000,1050,96.5"));
          nint h = ConstInstApiConnection.Connect(IntPtr.Zero, ConstInstApiConnection.BrimetoSSeriesModelId, 1, IntPtr.Zero);
          Environment.SetEnvironmentVariable("SCS900_SCENE", null);
          Assert.True(h != IntPtr.Zero);

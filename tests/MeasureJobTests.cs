@@ -1,18 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Windows.Forms;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
-using Brimeto.SCS900.Framework.Application;
-using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
-using Brimeto.SCS900.UI;
 using Xunit;
+using static SCS900.Tests.Panels;
 
 namespace SCS900.Tests
 {
@@ -20,29 +15,12 @@ namespace SCS900.Tests
    public class MeasureJobTests : IDisposable
    {
       private readonly InstrumentsInterface m_ti = InstrumentsInterface.TheInstruments;
-      private readonly string m_scene = Path.Combine(Path.GetTempPath(), "MeasureJobTests.csv");
       private static readonly NLLocation A = new NLLocation(3000, 2100, 53.5), B = new NLLocation(3050, 2000, 51.5), C = new NLLocation(2960, 1970, 46.5);
 
       public MeasureJobTests()
       {
-         lock (typeof(InstrumentsInterface))
-         {
-            if (m_ti.Application == null)
-            {
-               ComponentController controller = new ComponentController();
-               m_ti.Initialize(controller, new SCS900Application(controller));
-               InstrumentsInterface.SetShapeObjectDB(new CsvShapeObjectDB(Path.Combine(Path.GetTempPath(), "MeasureJobTests.ControlPoints.csv")));
-            }
-         }
-         File.WriteAllLines(m_scene, new[] { "STATION,2000,3000,50,1.5", "A,2100,3000,53.5", "B,2000,3050,51.5", "C,1970,2960,46.5" });
-         Environment.SetEnvironmentVariable("SCS900_SCENE", m_scene);
-         m_ti.GetSupportedInstrumentModels(out List<InstrumentsInterface.InstrumentModel> models);
-         InstrumentsInterface.InstrumentModel model = models.Find(m => !m.Emulated && m.SupportsCable);
-         InstrumentsInterface.InstrumentConnectionEventHandler found = (s, e) => m_ti.InitializeConnection(e.Connection);
-         m_ti.NewInstrumentConnectionFound += found;
-         Assert.True(m_ti.ConnectToInstrument(model, InstrumentsInterface.ConnectionModes.Cable, new NLManualResetEvent(false)));
-         m_ti.NewInstrumentConnectionFound -= found;
-         Environment.SetEnvironmentVariable("SCS900_SCENE", null);
+         ProgramStart.Start();
+         ProgramStart.Connect("STATION,2000,3000,50,1.5", "A,2100,3000,53.5", "B,2000,3050,51.5", "C,1970,2960,46.5");
       }
 
       public void Dispose() => m_ti.DisconnectFromInstrument(false, false);
@@ -118,11 +96,8 @@ namespace SCS900.Tests
 
       private static TextBox[] Open(WORKFLOW_TYPE type, out PanelBasedWorkflow workflow)
       {
-         workflow = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(type);
-         Assert.True(workflow.Start());
-         ExpandablePanel panel = new ExpandablePanel();
-         Assert.True(workflow.CurrentTask.CreatePanel(panel, new UIFactory()));
-         return All(panel).OfType<TextBox>().ToArray();
+         workflow = Create(type);
+         return Find<TextBox>(Panels.Open(workflow));
       }
 
       [Fact]
@@ -131,12 +106,7 @@ namespace SCS900.Tests
          TextBox[] fields = Open(WORKFLOW_TYPE.AVERAGING_MODE_SETTINGS, out PanelBasedWorkflow workflow);
          fields[0].Text = "4";
          fields[1].Text = "<1";
-         workflow.Next();
-         Assert.False(workflow.IsFinished);
-         fields[1].Text = "0.002";
-         fields[2].Text = "0.015";
-         workflow.Next();
-         Assert.True(workflow.Accepted);
+         RefusedThenAccepted(workflow, () => { fields[1].Text = "0.002"; fields[2].Text = "0.015"; });
          Assert.Equal(4, AveragingModeSettingsArgs.AveragingModeMeasurementSets.IntValue);
          Assert.Contains("AveragingModeSettingsArgs.AveragingModeDistanceTolerance=0.015", File.ReadAllLines(Param.SettingsFile));
       }
@@ -150,11 +120,7 @@ namespace SCS900.Tests
          fields[2].Text = "3";
          fields[3].Text = "<2";
          fields[4].Text = "0.005";
-         workflow.Next();
-         Assert.False(workflow.IsFinished);
-         fields[3].Text = "0.002";
-         workflow.Next();
-         Assert.True(workflow.Accepted);
+         RefusedThenAccepted(workflow, () => fields[3].Text = "0.002");
          Assert.Equal(3, AveragingModeSettingsArgs.DRAveragingModeMeasurementSets.IntValue);
       }
 
@@ -166,15 +132,9 @@ namespace SCS900.Tests
          fields[1].Text = "60";
          fields[2].Text = "10";
          fields[3].Text = "0";
-         workflow.Next();
-         Assert.False(workflow.IsFinished);
-         fields[1].Text = "5";
-         workflow.Next();
-         Assert.True(workflow.Accepted);
+         RefusedThenAccepted(workflow, () => fields[1].Text = "5");
          Assert.Equal(5.0, TsSetupArgs.LastDrMinDist.DoubleValue);
          Assert.Equal(10.0, TsSetupArgs.LastDrMaxDist.DoubleValue);
       }
-
-      private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
    }
 }

@@ -1,20 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Driver.Instrument.Workflows;
-using Brimeto.SCS900.Framework.Application;
-using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.UI;
 using Xunit;
+using static SCS900.Tests.Panels;
 
 namespace SCS900.Tests
 {
@@ -22,33 +19,15 @@ namespace SCS900.Tests
    public class NetworkJobTests : IDisposable
    {
       private readonly InstrumentsInterface m_ti = InstrumentsInterface.TheInstruments;
-      private readonly string m_scene = Path.Combine(Path.GetTempPath(), "NetworkJobTests.csv");
 
       public NetworkJobTests()
       {
-         lock (typeof(InstrumentsInterface))
-         {
-            if (m_ti.Application == null)
-            {
-               ComponentController controller = new ComponentController();
-               m_ti.Initialize(controller, new SCS900Application(controller));
-               InstrumentsInterface.SetShapeObjectDB(new CsvShapeObjectDB(Path.Combine(Path.GetTempPath(), "NetworkJobTests.ControlPoints.csv")));
-            }
-         }
-         File.WriteAllLines(m_scene, new[] { "STATION,2000,3000,50,1.5", "N1,2100,3000,51", "N2,2000,3080,49.5", "N3,1940,2950,52.2" });
-         Environment.SetEnvironmentVariable("SCS900_SCENE", m_scene);
-         m_ti.GetSupportedInstrumentModels(out List<InstrumentsInterface.InstrumentModel> models);
-         InstrumentsInterface.InstrumentConnectionEventHandler found = (s, e) => m_ti.InitializeConnection(e.Connection);
-         m_ti.NewInstrumentConnectionFound += found;
-         Assert.True(m_ti.ConnectToInstrument(models.Find(m => !m.Emulated && m.SupportsCable), InstrumentsInterface.ConnectionModes.Cable, new NLManualResetEvent(false)));
-         m_ti.NewInstrumentConnectionFound -= found;
-         Environment.SetEnvironmentVariable("SCS900_SCENE", null);
+         ProgramStart.Start();
+         ProgramStart.Connect("STATION,2000,3000,50,1.5", "N1,2100,3000,51", "N2,2000,3080,49.5", "N3,1940,2950,52.2");
          m_ti.InvalidateStationSetup();
       }
 
       public void Dispose() => m_ti.DisconnectFromInstrument(false, false);
-
-      private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
       // The measurement panel as the station measurer sees it: the operator presses Measure at each prompt.
       private class Operator : WorkflowPanelTask, IMeasurementView
@@ -106,19 +85,13 @@ namespace SCS900.Tests
       [Fact]
       public void SettingsRefuseAnAngleToleranceBelowDisplayAndKeepTheFaceOrder()
       {
-         PanelBasedWorkflow workflow = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TPS_SETTINGS_SETTINGS);
-         Assert.True(workflow.Start());
-         ExpandablePanel panel = new ExpandablePanel();
-         Assert.True(workflow.CurrentTask.CreatePanel(panel, new UIFactory()));
-         All(panel).OfType<ComboBox>().First().SelectedIndex = 2;
-         TextBox[] fields = All(panel).OfType<TextBox>().ToArray();
+         PanelBasedWorkflow workflow = Create(WORKFLOW_TYPE.TPS_SETTINGS_SETTINGS);
+         ExpandablePanel panel = Open(workflow);
+         Find<ComboBox>(panel)[0].SelectedIndex = 2;
+         TextBox[] fields = Find<TextBox>(panel);
          fields[0].Text = "3";
          fields[1].Text = "<1";
-         workflow.Next();
-         Assert.False(workflow.IsFinished);
-         fields[1].Text = "0 00 05";
-         workflow.Next();
-         Assert.True(workflow.Accepted);
+         RefusedThenAccepted(workflow, () => fields[1].Text = "0 00 05");
          Assert.Equal(2, NetworkMeasurementSettingsArgs.FaceOrder.IntValue);
          Assert.Equal(3, NetworkMeasurementSettingsArgs.NumberOfRounds.IntValue);
       }
@@ -127,9 +100,8 @@ namespace SCS900.Tests
       public void MeasurementRefusesOneBacksightThenFindsTheSceneStationFromThreePointsInTwoFaces()
       {
          WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(NetworkMeasurementSettingsArgs)).SetBoolValue(NetworkMeasurementSettingsArgs.AreSettingsDefined, true);
-         PanelBasedWorkflow network = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.NETWORK_MEASUREMENT);
-         Assert.True(network.Start());
-         Assert.True(network.CurrentTask.CreatePanel(new ExpandablePanel(), new UIFactory()));
+         PanelBasedWorkflow network = Create(WORKFLOW_TYPE.NETWORK_MEASUREMENT);
+         Open(network);
          ((SetupPointTable)network.Args.GetData(WorkflowArgID.TMInstrSetupDB)).AddElement(Point("N1", 2100, 3000, 51));
          network.Next();
          Assert.IsNotType<NetworkMeasurementPanel>(network.CurrentTask);
@@ -142,26 +114,19 @@ namespace SCS900.Tests
       [Fact]
       public void StatusMapAndResultShowTheMeasurementAndTheResultGoesToTheTaskLog()
       {
-         PanelBasedWorkflow network = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.NETWORK_MEASUREMENT);
+         PanelBasedWorkflow network = Create(WORKFLOW_TYPE.NETWORK_MEASUREMENT);
          Assert.True(network.Start());
          StationMeasurer measurer = Measure(network);
-         PanelBasedWorkflow map = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.NETWORK_MEASUREMENT_MAP);
+         PanelBasedWorkflow map = Create(WORKFLOW_TYPE.NETWORK_MEASUREMENT_MAP);
          map.Args.SetData(SCS900TaskStringKey.NWMStatus_NMCE, measurer);
-         Assert.True(map.Start());
-         ExpandablePanel panel = new ExpandablePanel();
-         Assert.True(map.CurrentTask.CreatePanel(panel, new UIFactory()));
-         Assert.Contains(All(panel), c => c.Text.Contains("N: 1940.000"));
+         Assert.Contains(All(Open(map)), c => c.Text.Contains("N: 1940.000"));
          IWorkflowArgs args = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.NETWORK_MEASUREMENT).Args;
          args.SetData(SCS900TaskStringKey.NWMStatus_NMCE, measurer);
          ResultRun result = new ResultRun(args);
-         Assert.True(result.Start() && result.CurrentTask.CreatePanel(new ExpandablePanel(), new UIFactory()));
+         Open(result);
          result.Next();
          Assert.True(result.Accepted);
-         PanelBasedWorkflow log = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TASK_LOG);
-         Assert.True(log.Start());
-         panel = new ExpandablePanel();
-         Assert.True(log.CurrentTask.CreatePanel(panel, new UIFactory()));
-         string text = string.Join("\n", All(panel).Select(c => c.Text));
+         string text = string.Join("\n", All(Open(Create(WORKFLOW_TYPE.TASK_LOG))).Select(c => c.Text));
          Assert.Contains("Network Measurement Result", text.Substring(text.LastIndexOf("Network Measurement Shot")));
       }
 

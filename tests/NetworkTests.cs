@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Driver.Instrument.Workflows;
-using Brimeto.SCS900.Framework.Application;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Framework.Utilities;
 using Xunit;
 
 namespace SCS900.Tests
@@ -19,13 +16,7 @@ namespace SCS900.Tests
       [Fact]
       public void AveragingShotsAcrossNorthKeepsTheDirectionAndAveragesOnlyTheDistances()
       {
-         InstrumentsInterface ti = InstrumentsInterface.TheInstruments;
-         lock (ti)
-            if (ti.Application == null)
-            {
-               ComponentController controller = new ComponentController();
-               ti.Initialize(controller, new SCS900Application(controller));
-            }
+         ProgramStart.Start();
          StationMeasurer measurer = new StationMeasurer(new List<ITSSetupPoint>(), null, null,
             new TraverseParameters(FaceOrder.faceSweep, ReadingKind.Primary, 2, -9.99e+27, 0.01, 0.001));
          TSShotData avg;

@@ -1,19 +1,14 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Windows.Forms;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
-using Brimeto.SCS900.Framework.Application;
-using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Resources;
-using Brimeto.SCS900.UI;
 using Xunit;
+using static SCS900.Tests.Panels;
 
 namespace SCS900.Tests
 {
@@ -21,57 +16,14 @@ namespace SCS900.Tests
    public class SetupJobTests : IDisposable
    {
       private readonly InstrumentsInterface m_ti = InstrumentsInterface.TheInstruments;
-      private readonly string m_scene = Path.Combine(Path.GetTempPath(), "SetupJobTests.csv");
       private readonly string m_points = Path.Combine(Path.GetTempPath(), "SetupJobTests.ControlPoints.csv");
-      private readonly Host m_host = new Host();
-
-      // Runs each workflow shown to it by the next step, then presses Next; it answers No to the scratchpad retry.
-      private sealed class Host : UIFactory, IGCUIFactory, IWorkflowHost
-      {
-         public readonly Queue<Action<Control>> Steps = new Queue<Action<Control>>();
-         public readonly List<string> Messages = new List<string>();
-
-         MessageBoxResultType IGCUIFactory.ShowMessageBox(NLSmartString title, NLSmartString text, MessageBoxType type)
-         {
-            Messages.Add(text.ToString());
-            if (type != MessageBoxType.YesNo)
-               return MessageBoxResultType.OK;
-            return text.ToString().StartsWith(SCS900Strings.Err_FailedToWriteScratchpadIgnore.ToString()) ? MessageBoxResultType.No : MessageBoxResultType.Yes;
-         }
-
-         void IWorkflowHost.ShowWorkflow(PanelBasedWorkflow workflow, IGCForm owner)
-         {
-            while (!workflow.IsFinished)
-            {
-               ExpandablePanel panel = new ExpandablePanel();
-               Assert.True(workflow.CurrentTask.CreatePanel(panel, this));
-               Steps.Dequeue()(panel);
-               workflow.Next();
-            }
-         }
-      }
+      private readonly TestHost m_host = new TestHost();
 
       public SetupJobTests()
       {
          File.WriteAllLines(m_points, new[] { "STN,2000,3000,50,CP", "P1,2100,3000,51,CP", "P2,2000,3080,49.5,CP", "P3,1940,2950,52,CP" });
-         lock (typeof(InstrumentsInterface))
-         {
-            if (m_ti.Application == null)
-            {
-               ComponentController controller = new ComponentController();
-               m_ti.Initialize(controller, new SCS900Application(controller));
-            }
-            InstrumentsInterface.SetShapeObjectDB(new CsvShapeObjectDB(m_points));
-         }
-         File.WriteAllLines(m_scene, new[] { "STATION,2000,3000,50,1.5", "P1,2100,3000,51", "P2,2000,3080,49.5", "P3,1940,2950,52" });
-         Environment.SetEnvironmentVariable("SCS900_SCENE", m_scene);
-         m_ti.GetSupportedInstrumentModels(out List<InstrumentsInterface.InstrumentModel> models);
-         InstrumentsInterface.InstrumentModel model = models.Find(m => !m.Emulated && m.SupportsCable);
-         InstrumentsInterface.InstrumentConnectionEventHandler found = (s, e) => m_ti.InitializeConnection(e.Connection);
-         m_ti.NewInstrumentConnectionFound += found;
-         Assert.True(m_ti.ConnectToInstrument(model, InstrumentsInterface.ConnectionModes.Cable, new NLManualResetEvent(false)));
-         m_ti.NewInstrumentConnectionFound -= found;
-         Environment.SetEnvironmentVariable("SCS900_SCENE", null);
+         ProgramStart.Start(m_points);
+         ProgramStart.Connect("STATION,2000,3000,50,1.5", "P1,2100,3000,51", "P2,2000,3080,49.5", "P3,1940,2950,52");
          TsSetupSettingsArgs.LastSetupHTol.Set(0.01);
          TsSetupSettingsArgs.LastSetupVTol.Set(0.01);
          TsSetupSettingsArgs.LastSetupAngleTol.Set(0.001);
@@ -79,29 +31,10 @@ namespace SCS900.Tests
 
       public void Dispose() => m_ti.DisconnectFromInstrument(false, false);
 
-      private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-      private static T[] Find<T>(Control panel) => All(panel).OfType<T>().ToArray();
-      private static Action<Control> Pick(string name) => p => Find<ComboBox>(p)[0].SelectedItem = name;
-      private static Action<Control> Press(string caption, int times) => p =>
-      {
-         Button button = Find<Button>(p).First(b => b.Text == caption);
-         for (int i = 0; i < times; i++)
-            button.PerformClick();
-      };
-
-      private bool Run(WORKFLOW_TYPE type, params Action<Control>[] steps)
-      {
-         foreach (Action<Control> step in steps)
-            m_host.Steps.Enqueue(step);
-         bool accepted = WorkflowManager.Instance.CreateWorkflow(type).Execute(m_host, null);
-         Assert.Empty(m_host.Steps);
-         return accepted;
-      }
-
       [Fact]
       public void KnownStationIsSetOnTheInstrumentAndOrientedOnTheBacksight()
       {
-         Assert.True(Run(WORKFLOW_TYPE.TS_KNOWN_STATION_SETUP, p => { Pick("STN")(p); Find<TextBox>(p)[0].Text = "1.5"; }, Press("Add Point", 1), Pick("P1")));
+         Assert.True(m_host.Run(WORKFLOW_TYPE.TS_KNOWN_STATION_SETUP, p => { Pick("STN")(p); Find<TextBox>(p)[0].Text = "1.5"; }, Press("Add Point", 1), Pick("P1")));
          Assert.True(m_ti.CurrentStation.Location.IsEqual(new NLLocation(3000, 2000, 50)));
          Assert.Equal("P1", TsSetupArgs.LastRefPt.StringValue);
          Assert.True(m_ti.TakeShot(out TSShotData shot));
@@ -120,7 +53,7 @@ namespace SCS900.Tests
             Assert.True(helper.GetHAHDVDResidualValues("P2", out double hd, out double vd, out double ha));
             Assert.Equal(0.0, hd, 6);
          };
-         Assert.True(Run(WORKFLOW_TYPE.TS_RESECTION_SETUP, p => { Press("Add Point", 3)(p); check(p); }, p => { }, Pick("P1"), Pick("P2"), Pick("P3"),
+         Assert.True(m_host.Run(WORKFLOW_TYPE.TS_RESECTION_SETUP, p => { Press("Add Point", 3)(p); check(p); }, p => { }, Pick("P1"), Pick("P2"), Pick("P3"),
             p => { TextBox[] f = Find<TextBox>(p); f[0].Text = "RS1"; f[2].Text = "1.5"; }));
          Assert.Contains(SCS900Strings.Err_NotAValidValue.ToString(), m_host.Messages);
          Assert.True(m_ti.CurrentStation.Location.IsEqual(new NLLocation(3000, 2000, 50)));
@@ -131,7 +64,7 @@ namespace SCS900.Tests
       public void NoControlSetupTakesTheEnteredStationAndTheCurrentDirectionAsNorth()
       {
          Assert.True(m_ti.TakeShot(out TSShotData _) && m_ti.TakeShot(out TSShotData _));
-         Assert.True(Run(WORKFLOW_TYPE.TS_NO_CONTROL_SETUP, p =>
+         Assert.True(m_host.Run(WORKFLOW_TYPE.TS_NO_CONTROL_SETUP, p =>
          {
             TextBox[] f = Find<TextBox>(p);
             f[0].Text = "1000"; f[1].Text = "500"; f[2].Text = "20"; f[3].Text = "NC1"; f[5].Text = "1.5";
@@ -145,7 +78,7 @@ namespace SCS900.Tests
       [Fact]
       public void TolerancesRefuseAnEmptyValueAndKeepTheEnteredOnes()
       {
-         Assert.True(Run(WORKFLOW_TYPE.TS_SETUP_SETTINGS, p => Find<TextBox>(p)[0].Text = "",
+         Assert.True(m_host.Run(WORKFLOW_TYPE.TS_SETUP_SETTINGS, p => Find<TextBox>(p)[0].Text = "",
             p => { TextBox[] f = Find<TextBox>(p); f[0].Text = "0.02"; f[1].Text = "0.03"; f[2].Text = "0 01 00"; }));
          Assert.Contains(SCS900Strings.Err_NotAValidValue.ToString(), m_host.Messages);
          Assert.Equal(0.03, TsSetupSettingsArgs.LastSetupVTol.DoubleValue, 9);
@@ -158,7 +91,7 @@ namespace SCS900.Tests
          m_ti.InitializeTsSetupHeper(true);
          Assert.True(m_ti.TakeShot(out TSShotData shot));
          m_ti.GetTsSetupHelper().AddShot("P1", "", new NLLocation(3000, 2100, 51), shot, 0);
-         Assert.True(Run(WORKFLOW_TYPE.REP_NO_REP_SHOT_WITH_ADJUST_ATTS, p => Assert.Contains(Find<Control>(p), c => c.Text == SCS900Strings.Err_MorePointsNeeded_Resection.ToString())));
+         Assert.True(m_host.Run(WORKFLOW_TYPE.REP_NO_REP_SHOT_WITH_ADJUST_ATTS, p => Assert.Contains(Find<Control>(p), c => c.Text == SCS900Strings.Err_MorePointsNeeded_Resection.ToString())));
       }
 
       [Fact]
@@ -166,16 +99,14 @@ namespace SCS900.Tests
       {
          m_ti.InstrumentHeight = 1.5;
          IWorkflow workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.ENSURE_ELEVATION);
-         m_host.Steps.Enqueue(p => { });
-         m_host.Steps.Enqueue(Pick("P1"));
-         Assert.True(workflow.Execute(m_host, null));
+         Assert.True(m_host.Run(workflow, p => { }, Pick("P1")));
          Assert.Equal(50.0, (double)workflow.Args.GetData(TSWorkflowDefDescriptions.ELEVATION_DESCRIPTION), 6);
       }
 
       [Fact]
       public void MethodChoiceNamesTheKnownStationSetup()
       {
-         Assert.True(Run(WORKFLOW_TYPE.WF_SETUP, p => Find<RadioButton>(p)[0].Checked = true));
+         Assert.True(m_host.Run(WORKFLOW_TYPE.WF_SETUP, p => Find<RadioButton>(p)[0].Checked = true));
          Assert.Equal(1, TsSetupArgs.LastSetupMethod.IntValue);
          Assert.Equal(SCS900Strings.Workflow_Ts_DataSetup, WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TS_KNOWN_STATION_SETUP).WorkflowName);
       }

@@ -5,14 +5,13 @@ using System.Linq;
 using System.Windows.Forms;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
-using Brimeto.SCS900.Framework.Application;
 using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Position;
-using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.UI;
 using Xunit;
+using static SCS900.Tests.Panels;
 
 namespace SCS900.Tests
 {
@@ -26,41 +25,13 @@ namespace SCS900.Tests
       private readonly string m_folder = Path.Combine(Path.GetTempPath(), "TraverseJobTests");
       private readonly CsvShapeObjectDB m_db;
 
-      // Runs each workflow shown to it: the next step fills the panel, then Next.
-      private sealed class Host : UIFactory, IGCUIFactory, IWorkflowHost
-      {
-         public readonly Queue<Action<Control>> Steps = new Queue<Action<Control>>();
-
-         MessageBoxResultType IGCUIFactory.ShowMessageBox(NLSmartString title, NLSmartString text, MessageBoxType type) => MessageBoxResultType.Yes;
-
-         void IWorkflowHost.ShowWorkflow(PanelBasedWorkflow workflow, IGCForm owner)
-         {
-            while (!workflow.IsFinished && Steps.Count > 0)
-            {
-               ExpandablePanel panel = new ExpandablePanel();
-               Assert.True(workflow.CurrentTask.CreatePanel(panel, this));
-               Steps.Dequeue()(panel);
-               workflow.Next();
-            }
-         }
-      }
-
       public TraverseJobTests()
       {
          if (Directory.Exists(m_folder))
             Directory.Delete(m_folder, true);
          Directory.CreateDirectory(m_folder);
          File.WriteAllLines(Path.Combine(m_folder, "ControlPoints.csv"), new[] { "S1,5000,1000,100,STN", "R1,5100,1000,101,BS" });
-         lock (typeof(InstrumentsInterface))
-         {
-            if (m_ti.Application == null)
-            {
-               ComponentController controller = new ComponentController();
-               m_ti.Initialize(controller, new SCS900Application(controller));
-            }
-         }
-         m_db = new CsvShapeObjectDB(Path.Combine(m_folder, "ControlPoints.csv"));
-         InstrumentsInterface.SetShapeObjectDB(m_db);
+         m_db = ProgramStart.Start(Path.Combine(m_folder, "ControlPoints.csv"));
       }
 
       private static TSShotData Shot(NLLocation from, NLLocation to)
@@ -90,29 +61,15 @@ namespace SCS900.Tests
          WriteSetup("S1", S1, "P3", P3, "R1", R1, R1);
       }
 
-      private static void PickFirst(Control panel)
-      {
-         foreach (ComboBox list in All(panel).OfType<ComboBox>())
-            list.SelectedIndex = 0;
-      }
-
-      private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
-
       [Fact]
       public void SettingsRefuseAnEmptyNumberOfRoundsAndKeepTheFaceOrder()
       {
-         PanelBasedWorkflow workflow = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT_SETTINGS);
-         Assert.True(workflow.Start());
-         ExpandablePanel panel = new ExpandablePanel();
-         Assert.True(workflow.CurrentTask.CreatePanel(panel, new UIFactory()));
+         PanelBasedWorkflow workflow = Create(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT_SETTINGS);
+         ExpandablePanel panel = Open(workflow);
          PickFirst(panel);
-         TextBox rounds = All(panel).OfType<TextBox>().First();
+         TextBox rounds = Find<TextBox>(panel)[0];
          rounds.Text = "";
-         workflow.Next();
-         Assert.False(workflow.IsFinished);
-         rounds.Text = "2";
-         workflow.Next();
-         Assert.True(workflow.Accepted);
+         RefusedThenAccepted(workflow, () => rounds.Text = "2");
          Assert.Equal(2, TraverseMeasurementSettingsArgs.NumberOfRounds.IntValue);
          Assert.Equal(0, TraverseMeasurementSettingsArgs.FaceOrder.IntValue);
          Assert.True(TraverseMeasurementSettingsArgs.AreSettingsDefined.BoolValue);
@@ -123,11 +80,9 @@ namespace SCS900.Tests
       {
          m_db.AddTraverseSetupGroup();
          WriteSetup("S1", S1, "R1", R1, "P2", P2, P2);
-         PanelBasedWorkflow workflow = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
-         Host host = new Host();
+         PanelBasedWorkflow workflow = Create(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
          string[] row = null;
-         host.Steps.Enqueue(panel => row = ((System.Data.DataTable)All(panel).OfType<DataGridView>().Single().DataSource).Rows[0].ItemArray.Select(v => v.ToString()).ToArray());
-         workflow.Execute(host, null);
+         new TestHost().Run(workflow, panel => row = ((System.Data.DataTable)All(panel).OfType<DataGridView>().Single().DataSource).Rows[0].ItemArray.Select(v => v.ToString()).ToArray());
          Assert.Equal(new[] { "S1", "1.500", "R1", "0.000", "P2", "0.000" }, row);
          Assert.IsType<TraverseMeasurementTask2>(workflow.CurrentTask);
       }
@@ -136,20 +91,15 @@ namespace SCS900.Tests
       public void AdjustmentReportAndSaveGiveTheMisclosureOfThePrismOffAndAppendTheAdjustedPoints()
       {
          MeasureTraverse();
-         PanelBasedWorkflow workflow = (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
+         PanelBasedWorkflow workflow = Create(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
          workflow.Args.SetData(WorkflowDataKeys.ReportFolderKey, m_folder);
-         Host host = new Host();
-         host.Steps.Enqueue(panel => { });
-         host.Steps.Enqueue(panel =>
+         Assert.True(new TestHost().Run(workflow, panel => { }, panel =>
          {
             PickFirst(panel);
-            TextBox[] fields = All(panel).OfType<TextBox>().ToArray();
+            TextBox[] fields = Find<TextBox>(panel);
             fields[0].Text = fields[1].Text = "10000";
             fields[2].Text = "trav";
-         });
-         for (int i = 0; i < 4; i++)
-            host.Steps.Enqueue(PickFirst);
-         Assert.True(workflow.Execute(host, null));
+         }, PickFirst, PickFirst, PickFirst, PickFirst));
 
          string[] report = File.ReadAllLines(Path.Combine(m_folder, "trav.dat"));
          // the legs run with the means of the forward and reverse distances: computed from the scene

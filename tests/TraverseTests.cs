@@ -9,21 +9,12 @@ using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.UI;
 using Xunit;
+using static SCS900.Tests.Panels;
 
 namespace SCS900.Tests
 {
    public class TraverseTests
    {
-      private static IEnumerable<Control> All(Control root)
-      {
-         foreach (Control c in root.Controls)
-         {
-            yield return c;
-            foreach (Control d in All(c))
-               yield return d;
-         }
-      }
-
       [Fact]
       public void ReportShowsOutOfToleranceAndMarksTheWorsePrecisionAfterAngularAdjustment()
       {

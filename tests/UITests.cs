@@ -6,6 +6,7 @@ using Brimeto.Notelib;
 using Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework.Workflow;
+using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.UI;
 using Xunit;
 
@@ -151,27 +152,18 @@ namespace SCS900.Tests
          Assert.Equal(new[] { 0 }, clicked);
       }
 
-      private class Args : IWorkflowArgs
-      {
-         public object GetData(object key) => null;
-         public void SetData(object key, object value) { }
-         public bool HideUI { get; set; }
-      }
-
-      private class Task : WorkflowPanelTask
-      {
-         public IGCExpandablePanel Panel;
-         public Task() : base(new Args()) { }
-         public override NLSmartString TaskName => NLSmartString.Empty;
-         protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory factory) { Panel = panel; return true; }
-         protected override bool OnValidateData(out NLSmartString errorMsg) { errorMsg = null; return true; }
-         protected override bool OnAction() => true;
-      }
-
       private class TwoTasks : PanelBasedWorkflow
       {
-         public readonly Task First = new Task(), Last = new Task();
-         public TwoTasks() : base(new Args()) { AddInitialTask(First); AddTaskLink(First, Last); SetFinalTask(Last); }
+         public readonly StepTask First, Last;
+
+         public TwoTasks(IWorkflowArgs args) : base(args)
+         {
+            First = new StepTask(args);
+            Last = new StepTask(args);
+            AddInitialTask(First);
+            AddTaskLink(First, Last);
+            SetFinalTask(Last);
+         }
       }
 
       [Fact]
@@ -180,7 +172,7 @@ namespace SCS900.Tests
          UIFactory factory = new UIFactory();
          MainForm form = (MainForm)factory.GetMainForm();
          IntPtr handle = form.Handle;
-         TwoTasks workflow = new TwoTasks();
+         TwoTasks workflow = new TwoTasks(new WorkflowArg());
          bool firstShown = false;
          form.BeginInvoke(new Action(() => { firstShown = form.IsTaskShown && workflow.First.Panel != null; workflow.Next(); }));
          form.BeginInvoke(new Action(() => workflow.Next()));

@@ -1,31 +1,13 @@
 using System;
 using System.IO;
-using Brimeto.Notelib;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
-using Brimeto.SCS900.UI;
 using Xunit;
 
 namespace SCS900.Tests
 {
    public class WorkflowTests
    {
-      private class StepTask : WorkflowPanelTask
-      {
-         public Action Action;
-         public WorkflowCommand Command;
-
-         public StepTask(IWorkflowArgs args, bool postCommandOnly = false) : base(args)
-         {
-            PostCommandOnly = postCommandOnly;
-         }
-
-         public override NLSmartString TaskName => NLSmartString.Empty;
-         protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory) => true;
-         protected override bool OnAction() { Action?.Invoke(); return true; }
-         public void PostCommand(WorkflowCommand command) => SetPostCommand(command);
-      }
-
       private class FlagCommand : AsynchronousCommand
       {
          private readonly bool m_result;

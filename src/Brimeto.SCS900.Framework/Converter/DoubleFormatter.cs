@@ -6,7 +6,7 @@ using Brimeto.SCS900.Framework.Converter.Validators;
 
 namespace Brimeto.SCS900.Framework.Converter
 {
-   /// <summary>Formatter of one kind of number: angles (radians) as degrees-minutes-seconds, decimal degrees or seconds;
+   /// <summary>Formatter of one kind of number: angles (radians) as degrees-minutes-seconds or decimal degrees; accuracies in seconds;
    /// distances and coordinates in metres; plain numbers. Text is written and read in the invariant culture.</summary>
    public class DoubleFormatter : IDoubleFormatter
    {
@@ -85,7 +85,7 @@ namespace Brimeto.SCS900.Framework.Converter
                text = (value * 180.0 / Math.PI).ToString(fixedFormat, s_culture) + "°";
                break;
             case Kind.Seconds:
-               text = (value * 648000.0 / Math.PI).ToString(fixedFormat, s_culture) + "\"";
+               text = value.ToString(fixedFormat, s_culture) + "\"";
                break;
             default:
                text = value.ToString(fixedFormat, s_culture) + (showUnits && m_kind == Kind.Metres ? " m" : "");
@@ -115,8 +115,6 @@ namespace Brimeto.SCS900.Framework.Converter
                throw new FormatException(text);
             if (m_kind == Kind.Degrees)
                value = value * Math.PI / 180.0;
-            else if (m_kind == Kind.Seconds)
-               value = value * Math.PI / 648000.0;
          }
          if (m_validator != null && !m_validator.IsValid(value))
             throw new FormatException(text);

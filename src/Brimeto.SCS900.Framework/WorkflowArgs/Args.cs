@@ -50,7 +50,7 @@ namespace Brimeto.SCS900.Framework.WorkflowArgs
    public class TsSetupSettingsArgs : WorkflowArg
    {
       static TsSetupSettingsArgs() { Param.Register(typeof(TsSetupSettingsArgs)); }
-      public static readonly Param LastSetupAngleTol = Angle(), LastSetupHTol = Distance(), LastSetupVTol = Distance(), LastToleranceSettingReady = new Param();
+      public static readonly Param LastSetupAngleTol = Angle(2.42406840554768E-05), LastSetupHTol = Distance(0.04), LastSetupVTol = Distance(0.04), LastToleranceSettingReady = new Param();
    }
 
    public class TsNoCtrlPtSetupArgs : WorkflowArg
@@ -128,15 +128,15 @@ namespace Brimeto.SCS900.Framework.WorkflowArgs
    public class TraverseAdjustmentSettingsArgs : WorkflowArg
    {
       static TraverseAdjustmentSettingsArgs() { Param.Register(typeof(TraverseAdjustmentSettingsArgs)); }
-      public static readonly Param AdjustmentMethod = new Param(), AngularDistribution = new Param(), ElevationDistribution = new Param();
+      public static readonly Param AdjustmentMethod = new Param(1), AngularDistribution = new Param(0), ElevationDistribution = new Param(0);
       public static readonly IntParam HorizontalPrecision = new IntParam(), VerticalPrecision = new IntParam();
    }
 
    public class TraverseMeasurementSettingsArgs : WorkflowArg
    {
       static TraverseMeasurementSettingsArgs() { Param.Register(typeof(TraverseMeasurementSettingsArgs)); }
-      public static readonly Param AreSettingsDefined = new Param(), FaceOrder = new Param(), RoundOrder = new Param();
-      public static readonly IntParam NumberOfRounds = new IntParam();
+      public static readonly Param AreSettingsDefined = new Param(), FaceOrder = new Param(0), RoundOrder = new Param(0);
+      public static readonly IntParam NumberOfRounds = new IntParam(1);
       public static readonly Param StdDevAngleTol = Angle(), StdDevDistanceTol = Distance();
    }
 

@@ -32,14 +32,14 @@ namespace Brimeto.SCS900.Framework.WorkflowArgs
          m_data[key.ToString()] = value;
       }
 
-      protected static Param Angle()
+      protected static Param Angle(object defaultValue = null)
       {
-         return new Param(null, DoubleFormatTypes.Angle);
+         return new Param(defaultValue, DoubleFormatTypes.Angle);
       }
 
-      protected static Param Distance()
+      protected static Param Distance(object defaultValue = null)
       {
-         return new Param(null, DoubleFormatTypes.Distance);
+         return new Param(defaultValue, DoubleFormatTypes.Distance);
       }
    }
 

@@ -120,6 +120,7 @@ class TraverseDistancesPanel : WorkflowPanelTask
         {
             this.reportComboBox.AddItem(item);
         }
+        this.reportComboBox.SelectedIndex = selectedReport;
         panel.AddControl(this.reportComboBox);
         TraverseReport_Formatted report;
         if ((report = base.Args.GetData(SCS900StationDriverConstants.SB_DATA_ReducedMeasurements) as TraverseReport_Formatted) == null)
