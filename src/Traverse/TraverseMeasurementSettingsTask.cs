@@ -133,7 +133,7 @@ class TraverseMeasurementSettingsTask : WorkflowPanelTask
         if (this._anglestextControl.Visible)
         {
             string textchar = this._anglestextControl.ValueText.ToString();
-            if (textchar.StartsWith(""))
+            if (textchar.StartsWith("<"))
             {
                 errorMsg = Brimeto.SCS900.Resources.SCS900Strings.Err_NotAValidValue;
                 return false;
