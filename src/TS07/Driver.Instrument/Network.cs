@@ -2284,8 +2284,9 @@ internal class StationMeasurer
                     this.stationPoint == null ? 0.0 : this.stationPoint.VerticalHeight);
             }
 
+            IGCPoint control = NLLocation.IsNullOrInvalid(point.Location) ? InstrumentsInterface.m_theShapeObjectDB.GetPointByName(point.PointName) : null;
             shots.Add(this.CreateResectionShot(
-                type, point.PointName, point.PointCode, point.Location, measured, shot, point.Target.TargetHeight, report, prismInfo));
+                type, point.PointName, point.PointCode, control != null ? control.Location : point.Location, measured, shot, point.Target.TargetHeight, report, prismInfo));
         }
 
         return shots;
