@@ -46,7 +46,7 @@ namespace Brimeto.SCS900.Framework.Workflow
          { WORKFLOW_TYPE.TRAVERSE_MEASUREMENT_SETTINGS, "TraverseMeasurementSettingsWorkflow" },
          { WORKFLOW_TYPE.TS_TRAVERSE_MEASUREMENT_SETTINGS, "TraverseMeasurementSettingsWorkflow" },
          { WORKFLOW_TYPE.WT_TRAVERSE_REPORT, "TraverseReportWorkflow" }, { WORKFLOW_TYPE.Test, "IconHelpWorkflow" },
-         { WORKFLOW_TYPE.WF_SELECT_OBJECTS, "SelectPointWorkflow" }, { WORKFLOW_TYPE.SHAPE_AND_POINT_SELECT, "SelectPointWorkflow" },
+         { WORKFLOW_TYPE.SelectObjects, "SelectPointWorkflow" }, { WORKFLOW_TYPE.WF_SELECT_OBJECTS, "SelectPointWorkflow" }, { WORKFLOW_TYPE.SHAPE_AND_POINT_SELECT, "SelectPointWorkflow" },
          { WORKFLOW_TYPE.POINT_ATTRIBUTE_NAME_SELECT, "SelectPointWorkflow" }, { WORKFLOW_TYPE.WT_TRAVERSE_GRAPHIC, "SaveTraversePointsWorkflow" },
          { WORKFLOW_TYPE.TPS_SETTINGS_SETTINGS, "NetworkMeasurementSettingsWorkflow" },
          { WORKFLOW_TYPE.NETWORK_MEASUREMENT_MAP, "NetworkMeasurementStatusMapWorkflow" },
