@@ -256,11 +256,6 @@ namespace Brimeto.SCS900.Framework.Workflow
          return true;
       }
 
-      public List<IWorkflowStatusItem> GetStatusItems()
-      {
-         return CreateStatusItems();
-      }
-
       /// <summary>The Next button; on a final task it is Accept.</summary>
       public void Next()
       {
