@@ -58,10 +58,15 @@ namespace SCS900.Tests
       }
 
       [Fact]
-      public void AimTurnsToTheLocationSoTheShotLandsOnIt()
+      public void AimRefusesAnEmptyPickThenTurnsToThePickedPointSoTheShotLandsOnIt()
       {
+         string points = Path.Combine(Path.GetTempPath(), "MeasureJobTests.ControlPoints.csv");
+         File.WriteAllLines(points, new[] { "A,2100,3000,53.5,CP", "C,1970,2960,46.5,CP" });
+         ProgramStart.Start(points);
          SetStation();
-         Run(WORKFLOW_TYPE.TS_AIM, WorkflowConstants.AIM_LOCATION, C);
+         TestHost host = new TestHost();
+         Assert.True(host.Run(WORKFLOW_TYPE.TS_AIM, p => { }, Pick("C")));
+         Assert.Contains(Brimeto.SCS900.Resources.SCS900Strings.Err_NotAValidValue.ToString(), host.Messages);
          Assert.True(m_ti.TakeShot(out TSShotData shot));
          Assert.Equal(Math.Sqrt(30 * 30 + 40 * 40 + 5 * 5), shot.m_dRawSlopeDistance, 6);
          Assert.True(m_ti.ShotToStationLocation(shot, out NLLocation position) && position.IsEqual(C));

@@ -9,6 +9,7 @@ using Brimeto.SCS900.Driver.Instrument.Workflows;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
+using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.UI;
 using Xunit;
 using static SCS900.Tests.Panels;
@@ -128,6 +129,29 @@ namespace SCS900.Tests
          Assert.True(result.Accepted);
          string text = string.Join("\n", All(Open(Create(WORKFLOW_TYPE.TASK_LOG))).Select(c => c.Text));
          Assert.Contains("Network Measurement Result", text.Substring(text.LastIndexOf("Network Measurement Shot")));
+      }
+
+      [Fact]
+      public void ForesightRefusesAnEmptyNameThenLocksOnAgainAndMeasuresThePointAimedAt()
+      {
+         Assert.True(m_ti.TakeShot(out TSShotData backsight));
+         m_ti.InstrumentHeight = 1.5;
+         m_ti.HR = 0;
+         m_ti.SetStationAndBacksight(new NLLocation(3000, 2000, 50), new NLLocation(3000, 2100, 51), "STATION", "N1");
+         m_ti.SetHAToBacksight(m_ti.CurrentStation, backsight.m_dRawAngleRight, false);
+         m_ti.SetBacksightCircle(backsight.m_dRawAngleRight);
+         m_ti.SetAutolock(true);
+         m_ti.TurnToLocation(new NLLocation(3080, 2003, 49.5)); // 2° beside N2: the lock is lost
+         Assert.False(m_ti.IsLockedOnTarget());
+         TestHost host = new TestHost();
+         host.Run(WORKFLOW_TYPE.NETWORK_MEASUREMENT,
+            p => { System.Threading.SynchronizationContext.SetSynchronizationContext(null); Press("Measure Foresight", 1)(p); }, // (the jump is not posted) Measure with no name
+            p => { Find<TextBox>(p)[0].Text = "F1"; Find<ComboBox>(p)[1].SelectedIndex = 0; }, // standing: the target type is asked
+            PickFirst, p => Find<TextBox>(p)[2].Text = "0",                                   // not locked: OK, then the search
+            p => { });
+         Assert.Equal(new[] { SCS900Strings.Err_ValueCannotBeEmpty.ToString(), SCS900Strings.Err_TargetNotLockedFormat(SCS900Strings.Btn_OK).ToString() }, host.Messages);
+         Assert.True(m_ti.GetLastShot(ref backsight, false, true));
+         Assert.True(m_ti.ShotToStationLocation(backsight, out NLLocation at) && at.IsEqual(new NLLocation(3080, 2000, 49.5)));
       }
 
       private class ResultRun : SingleTaskWorkflow

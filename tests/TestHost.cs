@@ -49,16 +49,19 @@ namespace SCS900.Tests
       }
 
       // Runs the workflow through the steps, which must all be used; true when it was accepted.
-      public bool Run(IWorkflow workflow, params Action<Control>[] steps)
+      public bool Run(IWorkflow workflow, params Action<Control>[] steps) => Run(() => workflow.Execute(this, null), steps);
+
+      // A workflow of the main window's menu, started as the menu starts it.
+      public bool Run(WORKFLOW_TYPE type, params Action<Control>[] steps) => Run(() => Brimeto.SCS900.Program.Run(type, this, null), steps);
+
+      private bool Run(Func<bool> start, Action<Control>[] steps)
       {
          foreach (Action<Control> step in steps)
             m_steps.Enqueue(step);
-         bool accepted = workflow.Execute(this, null);
+         bool accepted = start();
          Assert.Empty(m_steps);
          return accepted;
       }
-
-      public bool Run(WORKFLOW_TYPE type, params Action<Control>[] steps) => Run(WorkflowManager.Instance.CreateWorkflow(type), steps);
    }
 
    // Finding and filling the controls of a task's panel.

@@ -5,6 +5,7 @@ using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Framework.Application;
 using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Workflow;
+using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.UI;
 using ComponentController = Brimeto.SCS900.Framework.Utilities.ComponentController;
 
@@ -40,7 +41,7 @@ namespace Brimeto.SCS900
             }
             mainForm.AddWorkflowButton(workflow.WorkflowName.ToString(), () =>
             {
-               WorkflowManager.Instance.CreateWorkflow(type).Execute(factory, mainForm);
+               Run(type, factory, mainForm);
                ShowStatus(mainForm, instruments);
             });
          }
@@ -49,6 +50,20 @@ namespace Brimeto.SCS900
          ShowStatus(mainForm, instruments);
          mainForm.FormClosed += (s, e) => instruments.StopInstruments(controller);
          Application.Run(mainForm);
+      }
+
+      /// <summary>Runs a workflow of the menu. Turn to is handed its aim location as the map would: the control point the user picks.</summary>
+      internal static bool Run(WORKFLOW_TYPE type, IGCUIFactory factory, IGCForm owner)
+      {
+         IWorkflow workflow = WorkflowManager.Instance.CreateWorkflow(type);
+         if (type == WORKFLOW_TYPE.TS_AIM)
+         {
+            IWorkflow select = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.SelectPoint);
+            if (!select.Execute(factory, owner))
+               return false;
+            workflow.Args.SetData(WorkflowConstants.AIM_LOCATION, ((IGCPoint)select.Args.GetData(WDATA.SelectedPoint)).Location);
+         }
+         return workflow.Execute(factory, owner);
       }
 
       private static void ShowStatus(MainForm mainForm, InstrumentsInterface instruments)

@@ -31,7 +31,7 @@ namespace Brimeto.SCS900.Framework.Workflow
       /// <summary>The workflow class (by name) of each type; a type missing here has no workflow yet.</summary>
       private static readonly Dictionary<WORKFLOW_TYPE, string> s_workflows = new Dictionary<WORKFLOW_TYPE, string>
       {
-         { WORKFLOW_TYPE.WF_SETUP, "TSSetupWorkflow" }, { WORKFLOW_TYPE.StationSetupWorkflow, "TSSetupWorkflow" },
+         { WORKFLOW_TYPE.WF_SETUP, "TSSetupWorkflow" },
          { WORKFLOW_TYPE.TS_SETUP_SETTINGS, "TsSetupTolerancesWorkflow" }, { WORKFLOW_TYPE.TSSETTINGS, "TsSetupTolerancesWorkflow" },
          { WORKFLOW_TYPE.REP_NO_REP_SHOT_WITH_ADJUST_ATTS, "TsSetupReportWorkflow" },
          { WORKFLOW_TYPE.TSSHOTFLOW, "TsSetupShotWorkflow" }, { WORKFLOW_TYPE.ADD_POINT, "TsSetupShotWorkflow" },
@@ -52,6 +52,7 @@ namespace Brimeto.SCS900.Framework.Workflow
          { WORKFLOW_TYPE.NETWORK_MEASUREMENT_MAP, "NetworkMeasurementStatusMapWorkflow" },
          { WORKFLOW_TYPE.TASK_LOG, "TaskLogWorkflow" }, { WORKFLOW_TYPE.ICON_HELP, "IconHelpWorkflow" },
          { WORKFLOW_TYPE.SEARCH_TARGET, "SearchTargetWorkflow" }, { WORKFLOW_TYPE.TPS_LOCK_ON_TARGET, "SearchTargetWorkflow" },
+         { WORKFLOW_TYPE.StationSetupWorkflow, "SearchTargetWorkflow" }, { WORKFLOW_TYPE.LeveledSetupWorkflow, "SearchTargetWorkflow" },
          { WORKFLOW_TYPE.CHANGE_TARGET, "ChangeTargetWorkflow" }, { WORKFLOW_TYPE.ChangeTarget, "ChangeTargetWorkflow" },
          { WORKFLOW_TYPE.TARGET_TYPE_CHANGE_WF, "ChangeTargetWorkflow" }, { WORKFLOW_TYPE.Targetcustom, "ChangeTargetWorkflow" },
          { WORKFLOW_TYPE.TS_CONNECT, "TSConnectWorkflow" }, { WORKFLOW_TYPE.TS_DISCONNECT, "TsDisconnectWorkflow" },
@@ -68,7 +69,7 @@ namespace Brimeto.SCS900.Framework.Workflow
       private static readonly Dictionary<WORKFLOW_TYPE, Type> s_args = new Dictionary<WORKFLOW_TYPE, Type>
       {
          { WORKFLOW_TYPE.TS_CONNECT, typeof(ConnectInstrumentArgs) }, { WORKFLOW_TYPE.ADD_POINT, typeof(ShotFlowArgs) }, { WORKFLOW_TYPE.WF_SETUP, typeof(TsSetupArgs) },
-         { WORKFLOW_TYPE.StationSetupWorkflow, typeof(TsSetupArgs) }, { WORKFLOW_TYPE.TS_KNOWN_STATION_SETUP, typeof(TsSetupArgs) },
+         { WORKFLOW_TYPE.StationSetupWorkflow, typeof(SearchTargetArgs) }, { WORKFLOW_TYPE.TS_KNOWN_STATION_SETUP, typeof(TsSetupArgs) },
          { WORKFLOW_TYPE.TS_RESECTION_SETUP, typeof(TsSetupArgs) }, { WORKFLOW_TYPE.TS_NO_CONTROL_SETUP, typeof(TsNoCtrlPtSetupArgs) },
          { WORKFLOW_TYPE.TS_SETUP_SETTINGS, typeof(TsSetupSettingsArgs) }, { WORKFLOW_TYPE.TSSETTINGS, typeof(TsSetupSettingsArgs) },
          { WORKFLOW_TYPE.TSSHOTFLOW, typeof(ShotFlowArgs) }, { WORKFLOW_TYPE.ACQ_SD_ONLY, typeof(AcqDistanceArgs) },
