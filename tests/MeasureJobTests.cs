@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Brimeto.Notelib;
 using Brimeto.SCS900.Driver.Instrument;
@@ -97,6 +98,8 @@ namespace SCS900.Tests
          Assert.Equal(Math.PI / 2, AveragingModeSettingsArgs.AveragedVA.DoubleValue, 9);
          Assert.Equal(0.0, AveragingModeSettingsArgs.StdDevSD.DoubleValue, 6);
          Assert.True(AveragingModeSettingsArgs.InTolerance.BoolValue);
+         string results = string.Join("\n", All(Panels.Open(Create(WORKFLOW_TYPE.TS_AVERAGING_SHOT_RESULTS))).Select(c => c.Text));
+         Assert.Contains("50.000", results);
       }
 
       private static TextBox[] Open(WORKFLOW_TYPE type, out PanelBasedWorkflow workflow)
