@@ -145,13 +145,22 @@ namespace SCS900.Tests
          Assert.False(m_ti.IsLockedOnTarget());
          TestHost host = new TestHost();
          host.Run(WORKFLOW_TYPE.NETWORK_MEASUREMENT,
-            p => { System.Threading.SynchronizationContext.SetSynchronizationContext(null); Press("Measure Foresight", 1)(p); }, // (the jump is not posted) Measure with no name
+            p => Unposted(() => Press("Measure Foresight", 1)(p)),                          // Measure with no name
             p => { Find<TextBox>(p)[0].Text = "F1"; Find<ComboBox>(p)[1].SelectedIndex = 0; }, // standing: the target type is asked
             PickFirst, p => Find<TextBox>(p)[2].Text = "0",                                   // not locked: OK, then the search
             p => { });
          Assert.Equal(new[] { SCS900Strings.Err_ValueCannotBeEmpty.ToString(), SCS900Strings.Err_TargetNotLockedFormat(SCS900Strings.Btn_OK).ToString() }, host.Messages);
          Assert.True(m_ti.GetLastShot(ref backsight, false, true));
          Assert.True(m_ti.ShotToStationLocation(backsight, out NLLocation at) && at.IsEqual(new NLLocation(3080, 2000, 49.5)));
+      }
+
+      // Runs what a click posts (the jump to another task) at once: the test thread may not be the one whose queue takes posts.
+      private static void Unposted(Action click)
+      {
+         System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current;
+         System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+         click();
+         System.Threading.SynchronizationContext.SetSynchronizationContext(context);
       }
 
       private class ResultRun : SingleTaskWorkflow

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Media;
 
 namespace Brimeto.SCS900.Framework.Sounds
@@ -15,8 +17,14 @@ namespace Brimeto.SCS900.Framework.Sounds
    /// <summary>Plays the system sounds: the error kind for failures, the plain one for the rest.</summary>
    public class SoundManager : ISoundManager
    {
+      /// <summary>Mono plays through ALSA; with no playback device its player never ends and spins on a pool thread.</summary>
+      private static readonly bool s_canPlay = Environment.OSVersion.Platform != PlatformID.Unix
+         || (Directory.Exists("/dev/snd") && Directory.GetFiles("/dev/snd", "pcmC*p").Length > 0);
+
       public void PlayAsyncSound(SoundType sound)
       {
+         if (!s_canPlay)
+            return;
          SystemSound systemSound;
          switch (sound)
          {
