@@ -210,8 +210,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 
 namespace Brimeto.SCS900.Driver.Instrument
 {
-   /// <summary>MEASURE_POINT, CAPTURESURVEYBENCHMARK, CAPTURESURVEYATSTATIONHI: a shot to a picked benchmark gives the
-   /// elevation of the instrument point (less the instrument height set) under the key each caller reads.</summary>
+   /// <summary>MEASURE_POINT, CAPTURESURVEYBENCHMARK, CAPTURESURVEYATSTATIONHI, TS_SCALE_FACTOR: a shot to a picked benchmark
+   /// gives the elevation of the instrument point (less the instrument height set) under the key each caller reads.</summary>
    public class TsMeasureBenchmarkWorkflow : TsSetupShotWorkflow
    {
       public TsMeasureBenchmarkWorkflow(IWorkflowArgs args)
@@ -234,7 +234,28 @@ namespace Brimeto.SCS900.Driver.Instrument
          Args.SetData(TSWorkflowDefDescriptions.DOUBLE_RESULT_DESCRIPTION, elevation);
          Args.SetData(CaptureSurveyBenchmarkWorkflowArgs.MEASURED_ELEV, elevation);
          Args.SetData(CaptureSurveyAtStationHIWorkflowArgs.HEIGHT, elevation);
+         Args.SetData(SCS900Strings.Cmd_Ts_SetScaleFactor, elevation);
+         TsSetupArgs.MeasureBenchmarkHI.Set(instruments.InstrumentHeight);
          return base.OnWorkflowAccept();
+      }
+   }
+
+   /// <summary>TS_SETUP_MEASUREBH: the shot to a benchmark gives the instrument height over the station elevation of the
+   /// no-control setup (TsSetupArgs.LastHI).</summary>
+   public class TsMeasureBenchmarkHeightWorkflow : TsMeasureBenchmarkWorkflow
+   {
+      public TsMeasureBenchmarkHeightWorkflow(IWorkflowArgs args)
+         : base(args)
+      {
+      }
+
+      protected override bool OnWorkflowAccept()
+      {
+         if (!base.OnWorkflowAccept())
+            return false;
+         double pointElevation = (double)Args.GetData(CaptureSurveyBenchmarkWorkflowArgs.MEASURED_ELEV);
+         TsSetupArgs.LastHI.Set(pointElevation + InstrumentsInterface.TheInstruments.InstrumentHeight - TsNoCtrlPtSetupArgs.LastStationElev.DoubleValue);
+         return true;
       }
    }
 }

@@ -83,7 +83,6 @@ namespace Brimeto.SCS900.Framework.Utilities
 
       public NLSmartString Name { get; }
       public NLSmartString Description { get; }
-      public IList<KeyValuePair<NLSmartString, NLSmartString>> Subcomponents => m_subcomponents;
 
       public void AddSubcomponent(NLSmartString name, NLSmartString value)
       {
