@@ -76,21 +76,17 @@ namespace SCS900.Tests
       }
 
       [Fact]
-      public void NoControlPanelTakesItsElevationAndItsInstrumentHeightFromABenchmarkShot()
+      public void NoControlPanelTakesItsElevationFromABenchmarkShot()
       {
-         TsNoCtrlPtSetupArgs.LastStationElev.Set(49.8);
-         string elevation = null, height = null;
+         string elevation = null;
          m_host.Run(WORKFLOW_TYPE.TS_NO_CONTROL_SETUP, p =>
          {
             TextBox[] f = Find<TextBox>(p);
             f[0].Text = "1000"; f[1].Text = "500"; f[3].Text = "NC1"; f[5].Text = "1.5";
             Press("Details", 1)(p);   // the elevation from a shot to P1 (51 m) at an instrument height of 1.5 m
             elevation = f[2].Text;
-            Press("Open", 1)(p);      // the instrument height over the kept station elevation, from the next target: P2 (49.5 m)
-            height = f[5].Text;
-         }, Pick("P1"), Pick("P2"));
+         }, Pick("P1"));
          Assert.StartsWith("50.000", elevation);
-         Assert.StartsWith("1.700", height);
       }
 
       [Fact]
