@@ -154,15 +154,6 @@ namespace SCS900.Tests
          Assert.True(m_ti.ShotToStationLocation(backsight, out NLLocation at) && at.IsEqual(new NLLocation(3080, 2000, 49.5)));
       }
 
-      // Runs what a click posts (the jump to another task) at once: the test thread may not be the one whose queue takes posts.
-      private static void Unposted(Action click)
-      {
-         System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current;
-         System.Threading.SynchronizationContext.SetSynchronizationContext(null);
-         click();
-         System.Threading.SynchronizationContext.SetSynchronizationContext(context);
-      }
-
       private class ResultRun : SingleTaskWorkflow
       {
          public ResultRun(IWorkflowArgs args) : base(args, new NetworkMeasurementResultTask(args)) { }

@@ -83,6 +83,15 @@ namespace SCS900.Tests
             list.SelectedIndex = 0;
       }
 
+      // Runs what a click posts (the jump to another task) at once: the test thread may not be the one whose queue takes posts.
+      public static void Unposted(Action click)
+      {
+         System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current;
+         System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+         click();
+         System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+      }
+
       public static PanelBasedWorkflow Create(WORKFLOW_TYPE type) => (PanelBasedWorkflow)WorkflowManager.Instance.CreateWorkflow(type);
 
       // Starts the workflow and shows its first task's panel.

@@ -8,6 +8,7 @@ using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Framework.Workflow;
+using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.UI;
 using Xunit;
@@ -85,6 +86,21 @@ namespace SCS900.Tests
          new TestHost().Run(workflow, panel => row = ((System.Data.DataTable)All(panel).OfType<DataGridView>().Single().DataSource).Rows[0].ItemArray.Select(v => v.ToString()).ToArray());
          Assert.Equal(new[] { "S1", "1.500", "R1", "0.000", "P2", "0.000" }, row);
          Assert.IsType<TraverseMeasurementTask2>(workflow.CurrentTask);
+      }
+
+      [Fact]
+      public void InstrumentSetupAddsATypedGroundPointAndRefusesABadNumber()
+      {
+         TestHost host = new TestHost();
+         string[] shown = null;
+         host.Run(Create(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT),
+            p => Unposted(() => Press("Add Point", 1)(p)),
+            p => { Press("Add", 1)(p); shown = Find<TextBox>(p).Select(t => t.Text).ToArray(); },
+            p => { TextBox[] f = Find<TextBox>(p); f[0].Text = "G1"; f[2].Text = "abc"; },
+            p => { TextBox[] f = Find<TextBox>(p); f[1].Text = "GP"; f[2].Text = "1100"; f[3].Text = "5020"; f[4].Text = "99.5"; });
+         Assert.Contains(SCS900Strings.Err_InvalidNumber.ToString(), host.Messages);
+         Assert.True(m_db.GetPointByName("G1").Location.IsEqual(new NLLocation(5020, 1100, 99.5)));
+         Assert.Contains("G1", shown);
       }
 
       [Fact]

@@ -1,5 +1,6 @@
 using System;
 using Brimeto.Notelib;
+using Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Framework.Data;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Framework.Workflow;
@@ -173,8 +174,7 @@ namespace Brimeto.SCS900.Driver.Instrument
       protected override bool OnValidateData(out NLSmartString errorMsg)
       {
          errorMsg = InstrumentsInterface.TheInstruments.InvalidNameMsg(SCS900Strings.Substring_Point);
-         string name = m_name.ValueText.ToString();
-         if (!InstrumentsInterface.TheInstruments.IsValidPointName(name, false) || InstrumentsInterface.m_theShapeObjectDB.GetPointByName(name) != null)
+         if (!IsFreePointName(m_name.ValueText.ToString()))
             return false;
          try
          {
@@ -191,11 +191,94 @@ namespace Brimeto.SCS900.Driver.Instrument
          return true;
       }
 
+      /// <summary>A valid name that no point has yet.</summary>
+      internal static bool IsFreePointName(string name)
+      {
+         return InstrumentsInterface.TheInstruments.IsValidPointName(name, false) && InstrumentsInterface.m_theShapeObjectDB.GetPointByName(name) == null;
+      }
+
       protected override bool OnAction()
       {
          NLLocation location = (NLLocation)GetData(QueryPointInfoWorkflowArgs.LOCATION);
          location = new NLLocation(location.x, location.y, location.z - TsSetupArgs.LastHI.DoubleValue);
          return InstrumentsInterface.m_theShapeObjectDB.AppendControlPoint(location, TsSetupArgs.LastStationPt.StringValue, TsSetupArgs.LastStationPtCode.StringValue) != null;
+      }
+   }
+
+   /// <summary>WF_ADD_GROUND_POINT: a new point typed in (name, code, northing, easting, elevation if known), saved as a control
+   /// point and handed back as the picked point.</summary>
+   internal class AddGroundPointTask : WorkflowPanelTask
+   {
+      private IGCEditableTextControl m_name, m_code, m_northing, m_easting, m_elevation;
+      private NLLocation m_location;
+
+      public AddGroundPointTask(IWorkflowArgs args)
+         : base(args)
+      {
+      }
+
+      public override NLSmartString TaskName
+      {
+         get { return SCS900Strings.Btn_AddPoint; }
+      }
+
+      protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
+      {
+         m_name = Field(panel, UIFactory, SCS900Strings.Lbl_PointName);
+         m_code = Field(panel, UIFactory, SCS900Strings.Lbl_PointCode);
+         m_northing = Field(panel, UIFactory, SCS900Strings.Lbl_Northing);
+         m_easting = Field(panel, UIFactory, SCS900Strings.Lbl_Easting);
+         m_elevation = Field(panel, UIFactory, SCS900Strings.Lbl_Elevation);
+         return true;
+      }
+
+      private static IGCEditableTextControl Field(IGCExpandablePanel panel, IGCUIFactory UIFactory, NLSmartString label)
+      {
+         IGCEditableTextControl field = UIFactory.CreateEditableTextControl();
+         field.LabelText = label;
+         panel.AddControl(field);
+         return field;
+      }
+
+      protected override bool OnValidateData(out NLSmartString errorMsg)
+      {
+         errorMsg = InstrumentsInterface.TheInstruments.InvalidNameMsg(SCS900Strings.Substring_Point);
+         if (!QueryPointInfoTask.IsFreePointName(m_name.ValueText.ToString()))
+            return false;
+         try
+         {
+            double northing = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NorthingDisplay).FromString(m_northing.ValueText.ToString());
+            double easting = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.EastingDisplay).FromString(m_easting.ValueText.ToString());
+            m_location = m_elevation.ValueText.IsEmpty() ? new NLLocation(easting, northing)
+               : new NLLocation(easting, northing, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.ElevationDisplay).FromString(m_elevation.ValueText.ToString()));
+         }
+         catch (Exception)
+         {
+            errorMsg = SCS900Strings.Err_InvalidNumber;
+            return false;
+         }
+         errorMsg = null;
+         return true;
+      }
+
+      protected override bool OnAction()
+      {
+         IGCPoint point = InstrumentsInterface.m_theShapeObjectDB.AppendControlPoint(m_location, m_name.ValueText.ToString(), m_code.ValueText.ToString());
+         if (point == null)
+         {
+            ShowErrorMessage(SCS900Strings.Err_FailedToCreatePt);
+            return false;
+         }
+         SetData(StringDecoder.Decode("", 58503), point);
+         return true;
+      }
+   }
+
+   public class AddGroundPointWorkflow : SingleTaskWorkflow
+   {
+      public AddGroundPointWorkflow(IWorkflowArgs args)
+         : base(args, new AddGroundPointTask(args))
+      {
       }
    }
 
