@@ -114,7 +114,8 @@ namespace Brimeto.SCS900.Driver.Instrument
          TS_CAPABILITIES.tsHasPressureSensor, TS_CAPABILITIES.tsSupportsRemoteOperation, TS_CAPABILITIES.tsSupportsServo,
          TS_CAPABILITIES.tsSupportsFastSlowSearch, TS_CAPABILITIES.tsSupportsBT, TS_CAPABILITIES.tsSupportsStartupMode,
          TS_CAPABILITIES.tsIsConstructionInstrument, TS_CAPABILITIES.tsHasTracklight, TS_CAPABILITIES.tsSupportsCustomPPM,
-         TS_CAPABILITIES.tsSupportsLaserPlummet, TS_CAPABILITIES.tsSupportsLeveling, TS_CAPABILITIES.tsAdjustsForPrismConstants
+         TS_CAPABILITIES.tsSupportsLaserPlummet, TS_CAPABILITIES.tsSupportsLeveling, TS_CAPABILITIES.tsAdjustsForPrismConstants,
+         TS_CAPABILITIES.tsCanStoreStationInfo
       };
       private static readonly TS_CAPABILITIES[] m_mechanicalCaps =
       {
@@ -254,6 +255,7 @@ namespace Brimeto.SCS900.Driver.Instrument
          {
             LoadScene();
             m_nextTarget = 0;
+            m_turned = false;
          }
       }
 

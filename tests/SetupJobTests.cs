@@ -37,6 +37,13 @@ namespace SCS900.Tests
          Assert.True(m_host.Run(WORKFLOW_TYPE.TS_KNOWN_STATION_SETUP, p => { Pick("STN")(p); Find<TextBox>(p)[0].Text = "1.5"; }, Press("Add Point", 1), Pick("P1")));
          Assert.True(m_ti.CurrentStation.Location.IsEqual(new NLLocation(3000, 2000, 50)));
          Assert.Equal("P1", TsSetupArgs.LastRefPt.StringValue);
+         // the instrument keeps the station setup: no scratchpad question, and its scratchpad holds station and backsight
+         Assert.DoesNotContain(SCS900Strings.Err_FailedToWriteScratchpadIgnore.ToString(), m_host.Messages);
+         InstrumentAPIWrapper.SCRATCHPADDATA pad = new InstrumentAPIWrapper.SCRATCHPADDATA();
+         Assert.True(m_ti.GetScratchpadData(ref pad));
+         Assert.Equal(new object[] { "STN", 2000.0, 3000.0, 50.0, 1.5, "P1", 2100.0, 3000.0 }, new object[] { pad.mcData.sInstrumentPointName,
+            pad.mcData.dStationNorthing, pad.mcData.dStationEasting, pad.mcData.dStationElevation, pad.mcData.dHi, pad.mcData.sReferencePointName,
+            pad.mcData.dReferenceNorthing, pad.mcData.dReferenceEasting });
          Assert.True(m_ti.TakeShot(out TSShotData shot));
          Assert.True(m_ti.ShotToStationLocation(shot, out NLLocation p2));
          Assert.True(p2.IsEqual(new NLLocation(3080, 2000, 49.5)));
@@ -109,12 +116,18 @@ namespace SCS900.Tests
       }
 
       [Fact]
-      public void ElevationFromABenchmarkShotIsTheInstrumentPointElevation()
+      public void InstrumentElevationTypedOrFromABenchmarkShotBecomesTheStationElevation()
       {
          m_ti.InstrumentHeight = 1.5;
-         IWorkflow workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.ENSURE_ELEVATION);
-         Assert.True(m_host.Run(workflow, p => { }, Pick("P1")));
-         Assert.Equal(50.0, (double)workflow.Args.GetData(TSWorkflowDefDescriptions.ELEVATION_DESCRIPTION), 6);
+         m_ti.SetStationAndBacksight(new NLLocation(3000, 2000, NLConstants.NL_MISSING_DOUBLE), new NLLocation(3000, 2100, 51), "STN", "P1");
+         Action<Control> enter(string text) => p => { Find<RadioButton>(p)[1].Checked = true; Find<TextBox>(p)[0].Text = text; };
+         Assert.True(m_host.Run(WORKFLOW_TYPE.ENSURE_ELEVATION, enter(""), enter("60.000")));
+         Assert.Contains(SCS900Strings.Err_ValueCannotBeEmpty.ToString(), m_host.Messages);
+         Assert.True(m_ti.TakeShot(out TSShotData shot));
+         Assert.True(m_ti.ShotToStationLocation(shot, out NLLocation p1));
+         Assert.Equal(61.0, p1.z, 6);   // P1 stands 1 m above the station's ground
+         Assert.True(m_host.Run(WORKFLOW_TYPE.ENSURE_ELEVATION, p => { }, Pick("P2")));
+         Assert.Equal(50.0, m_ti.CurrentStation.Location.z, 6);
       }
 
       [Fact]

@@ -71,7 +71,7 @@ namespace Brimeto.SCS900.UI
       private static Control Line(NLSmartString label, NLSmartString value, int indent, Font font)
       {
          FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Margin = new Padding(indent, 1, 0, 1) };
-         row.Controls.Add(new Label { Text = Text(label), Font = font, AutoSize = false, Width = 220 - indent });
+         row.Controls.Add(new Label { Text = Text(label), Font = font, AutoSize = true, MinimumSize = new Size(220 - indent, 0) });
          row.Controls.Add(new Label { Text = Text(value), Font = font, AutoSize = true });
          return row;
       }

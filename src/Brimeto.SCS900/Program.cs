@@ -52,7 +52,8 @@ namespace Brimeto.SCS900
          Application.Run(mainForm);
       }
 
-      /// <summary>Runs a workflow of the menu. Turn to is handed its aim location as the map would: the control point the user picks.</summary>
+      /// <summary>Runs a workflow of the menu. Turn to is handed its aim location as the map would: the control point the user picks;
+      /// the elevation the instrument elevation workflow leaves becomes the station's.</summary>
       internal static bool Run(WORKFLOW_TYPE type, IGCUIFactory factory, IGCForm owner)
       {
          IWorkflow workflow = WorkflowManager.Instance.CreateWorkflow(type);
@@ -63,7 +64,12 @@ namespace Brimeto.SCS900
                return false;
             workflow.Args.SetData(WorkflowConstants.AIM_LOCATION, ((IGCPoint)select.Args.GetData(WDATA.SelectedPoint)).Location);
          }
-         return workflow.Execute(factory, owner);
+         if (!workflow.Execute(factory, owner))
+            return false;
+         InstrumentsInterface.StationRecord station = InstrumentsInterface.TheInstruments.CurrentStation;
+         if (workflow.Args.GetData(TSWorkflowDefDescriptions.ELEVATION_DESCRIPTION) is double elevation && station != null)
+            station.Location.z = elevation;
+         return true;
       }
 
       private static void ShowStatus(MainForm mainForm, InstrumentsInterface instruments)

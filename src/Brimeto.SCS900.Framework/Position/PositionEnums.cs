@@ -61,7 +61,7 @@ namespace Brimeto.SCS900.Framework.Position
       IsSurveyInstrument, LEICA_3DOT99_ONLY, LaserPlummet, LaserPlummetBrightnessDetection, MPRFW390ONLY,
       MT900Interference, MT900ShowingDate, MachineControl, MachineControlMode, MeasureModeDrWithTracking,
       MotionLessCapable, NO_NR1_SUPPORT, NoEncoder, OEM, OperateWhenVerticalIsMinus90Deg, PinPointSTS,
-      PositioningMode, RDM, REMOTE_SETTINGS, RadioNetworkList, RestrictedMaxDistance, RobotHasIntegratedRadio,
+      PositioningMode, RDM, RadioNetworkList, RestrictedMaxDistance, RobotHasIntegratedRadio,
       SCAN_3DOT99_NR1, SETTING_PRISM_CONSTANT, SSeries, SVCS2, SVCSX, SearchCanBeStopped,
       SearchDistanceGeneric, Sequencing_AutolockOperationsAreQueued, Sequencing_MeasureNavTargets,
       Sequencing_MeasureRadioTargets, Sequencing_PL7, Sequencing_Rapid, Sequencing_SingleAutolockOneApiCall,
@@ -75,7 +75,7 @@ namespace Brimeto.SCS900.Framework.Position
       DR = CanDoDirectReflex, DIRECT_REFLEX = CanDoDirectReflex, TRACKING = CanTakeTrackingMeasurements,
       WeakSignalMode = CanDoWeakSignalMode, WEAK_SIGNAL = CanDoWeakSignalMode, IC_WEAKSIGNAL = CanDoWeakSignalMode,
       DR_DISTANCE_RANGE = CanSetDRRange, DR_STD_DEV = CanSetDRStdDev, BLUETOOTH = BTRadio, INTERNAL_RADIO = UhfRadio,
-      CanSupportAutomaticTargetTracking = Tracker
+      CanSupportAutomaticTargetTracking = Tracker, REMOTE_SETTINGS = CanStoreStationInfo
    }
 
    public enum ConnectionInterfaces
