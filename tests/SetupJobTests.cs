@@ -90,6 +90,21 @@ namespace SCS900.Tests
       }
 
       [Fact]
+      public void NoControlPanelTakesItsInstrumentHeightFromABenchmarkShotOverTheTypedElevation()
+      {
+         TsNoCtrlPtSetupArgs.LastStationElev.Set(49.8);
+         string height = null;
+         m_host.Run(WORKFLOW_TYPE.TS_NO_CONTROL_SETUP, p =>
+         {
+            TextBox[] f = Find<TextBox>(p);
+            f[0].Text = "1000"; f[1].Text = "500"; f[2].Text = "50"; f[3].Text = "NC1"; f[5].Text = "";
+            Press("Open", 1)(p);   // a shot to P1 (51 m) over the typed 50 m, not the kept 49.8 m
+            height = f[5].Text;
+         }, Pick("P1"));
+         Assert.StartsWith("1.500", height);
+      }
+
+      [Fact]
       public void TolerancesRefuseAnEmptyValueAndKeepTheEnteredOnes()
       {
          Assert.True(m_host.Run(WORKFLOW_TYPE.TS_SETUP_SETTINGS, p => Find<TextBox>(p)[0].Text = "",

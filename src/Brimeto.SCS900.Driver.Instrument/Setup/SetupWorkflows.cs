@@ -322,4 +322,23 @@ namespace Brimeto.SCS900.Driver.Instrument
          return base.OnWorkflowAccept();
       }
    }
+
+   /// <summary>TS_SETUP_MEASUREBH: the same benchmark shot the other way round gives the instrument height over the station
+   /// elevation of the no-control setup (TsSetupArgs.LastHI).</summary>
+   public class TsMeasureBenchmarkHeightWorkflow : TsMeasureBenchmarkWorkflow
+   {
+      public TsMeasureBenchmarkHeightWorkflow(IWorkflowArgs args)
+         : base(args)
+      {
+      }
+
+      protected override bool OnWorkflowAccept()
+      {
+         if (!base.OnWorkflowAccept())
+            return false;
+         double pointElevation = (double)Args.GetData(CaptureSurveyBenchmarkWorkflowArgs.MEASURED_ELEV);
+         TsSetupArgs.LastHI.Set(pointElevation + InstrumentsInterface.TheInstruments.InstrumentHeight - TsNoCtrlPtSetupArgs.LastStationElev.DoubleValue);
+         return true;
+      }
+   }
 }

@@ -38,7 +38,7 @@ namespace Brimeto.SCS900.Framework.Workflow
          { WORKFLOW_TYPE.SelectPoint, "TsSelectPointWorkflow" }, { WORKFLOW_TYPE.QUERYPOINTINFO, "TsQueryPointInfoWorkflow" },
          { WORKFLOW_TYPE.GENERIC_REPORT_SELECTOR, "TsSetupReportWorkflow" }, { WORKFLOW_TYPE.MEASURE_POINT, "TsMeasureBenchmarkWorkflow" },
          { WORKFLOW_TYPE.CAPTURESURVEYBENCHMARK, "TsMeasureBenchmarkWorkflow" }, { WORKFLOW_TYPE.CAPTURESURVEYATSTATIONHI, "TsMeasureBenchmarkWorkflow" },
-         { WORKFLOW_TYPE.TS_SCALE_FACTOR, "TsMeasureBenchmarkWorkflow" }, { WORKFLOW_TYPE.WF_ADD_GROUND_POINT, "AddGroundPointWorkflow" }, { WORKFLOW_TYPE.WORKFLOW_TYPE_TS_MEASURE_SHOT, "TsTakeShotWorkflow" },
+         { WORKFLOW_TYPE.TS_SCALE_FACTOR, "TsMeasureBenchmarkWorkflow" }, { WORKFLOW_TYPE.TS_SETUP_MEASUREBH, "TsMeasureBenchmarkHeightWorkflow" }, { WORKFLOW_TYPE.WF_ADD_GROUND_POINT, "AddGroundPointWorkflow" }, { WORKFLOW_TYPE.WORKFLOW_TYPE_TS_MEASURE_SHOT, "TsTakeShotWorkflow" },
          { WORKFLOW_TYPE.WFTYPE_TS_REP_SINGLE_SHOT, "TsTakeShotWorkflow" }, { WORKFLOW_TYPE.SIMP_RAW_OBS_SUB_FLOW, "TsTakeShotWorkflow" },
          { WORKFLOW_TYPE.ACQ_SD_ONLY, "TsTakeShotWorkflow" }, { WORKFLOW_TYPE.SingleMeasurementWorkflow, "TsTakeShotWorkflow" },
          { WORKFLOW_TYPE.TPS_SETTINGS_CHECK_POINT_MSREMENT, "TsTakeShotWorkflow" },

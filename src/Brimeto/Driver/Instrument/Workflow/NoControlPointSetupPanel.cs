@@ -305,6 +305,12 @@ internal class NoControlPointSetupPanel : WorkflowPanelTask
     }
     private void m_benchmarkButton_Click(object sender, EventArgs e)
     {
+        if (m_editableControlElevationValue.ValueText.IsEmpty())
+        {
+            ShowErrorMessage(SCS900Strings.Err_NotAValidValue);
+            return;
+        }
+        SetParamValue(TsNoCtrlPtSetupArgs.LastStationElev, m_editableControlElevationValue.ValueText);
         IWorkflow workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TS_SETUP_MEASUREBH);
 
         if (!ExecuteWorkflow(workflow))
