@@ -378,7 +378,10 @@ namespace Brimeto.SCS900.UI
             m_label.MaximumSize = Size.Empty;
             return;
          }
-         int width = Parent == null || Parent.ClientSize.Width < 100 ? 400 : Parent.ClientSize.Width - 30;
+         Control host = Parent;   // a row that sizes to its content (a compound control's side) gives no width: the panel's
+         while (host != null && host.AutoSize && host.Parent != null)
+            host = host.Parent;
+         int width = host == null || host.ClientSize.Width < 100 ? 400 : host.ClientSize.Width - 30;
          if (m_autoWidth > 0 && m_autoWidth < 100)
             width = width * m_autoWidth / 100;
          m_label.MaximumSize = new Size(width, 0);
