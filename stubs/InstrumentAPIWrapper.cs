@@ -5,11 +5,13 @@
 // Angles are radians: HA = alidade azimuth - HA adjust (circle orientation), VA = zenith angle (> PI in face 2).
 // A shot measures the target nearest the line of sight after a turn, else the next target in scene order.
 // Rewriting the scene file while connected moves the instrument: the next shot reads the new scene.
+// As the device does, it posts the window registered for data-changed notifications the item that changed.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Windows.Forms;
 
 namespace Brimeto.SCS900.Driver.Instrument
 {
@@ -101,6 +103,7 @@ namespace Brimeto.SCS900.Driver.Instrument
       }
       public struct SCRATCHPADDATA { public int iMajorVersion, iMinorVersion, iBuildNumber; public bool mcDataValid; public MCDATA mcData; }
 
+      public const int WM_DATACHANGED = 0x8000 + 1; // WM_APP + 1: wParam the TS_DATAITEM that changed, lParam its value
       private const double TwoPi = 2 * Math.PI;
       private const double Unknown = -9.99e+27;
       private const uint RadioPort = 1;
@@ -148,6 +151,9 @@ namespace Brimeto.SCS900.Driver.Instrument
       private static DateTime m_shotTime;
       private static uint m_shotTick;
       private static TSERRORCODE m_lastError;
+      private static nint m_window;
+      private static double m_postedHA, m_postedVA;
+      private static bool m_postedLock;
 
       private static SERVOMODE m_servoMode;
       private static bool m_drMode, m_laserPointer, m_compensatorOn = true, m_weakSignal;
@@ -304,11 +310,41 @@ namespace Brimeto.SCS900.Driver.Instrument
 
       private static bool OnTarget() => Nearest(out double angle) >= 0 && angle < 1e-3;
 
+      // Not turned, the operator aims by hand at the target the next shot measures, and the lock holds it.
+      private static bool Locked => (m_servoMode == SERVOMODE.AUTOLOCK || m_servoMode == SERVOMODE.AUTOLOCKC2) && (OnTarget() || !m_turned);
+
       private static bool Turned()
       {
          m_hz = Norm(m_hz);
          m_va = Norm(m_va);
-         return m_turned = true;
+         return Changed(m_turned = true);
+      }
+
+      // Posts the registered window the angles and the lock that changed since the last post; gives result back.
+      private static bool Changed(bool result)
+      {
+         bool locked = Locked;
+         if (HA != m_postedHA)
+            Post(TS_DATAITEM.TSDI_HA, 0);
+         if (m_va != m_postedVA)
+            Post(TS_DATAITEM.TSDI_VA, 0);
+         if (locked != m_postedLock)
+            Post(TS_DATAITEM.TSDI_LOCKED, locked ? 1 : 0);
+         m_postedHA = HA;
+         m_postedVA = m_va;
+         m_postedLock = locked;
+         return result;
+      }
+
+      // A posted message (angles and shots are read back, lParam 0). Mono has no user32 PostMessage: the message goes
+      // through the window to its own window procedure, run later on the window's thread.
+      private static void Post(TS_DATAITEM item, int value)
+      {
+         Control window = Control.FromHandle(m_window);
+         if (window == null)
+            return;
+         Message message = Message.Create(m_window, WM_DATACHANGED, (nint) (int) item, (nint) value);
+         window.BeginInvoke((Action) (() => window.WindowTarget.OnMessage(ref message)));
       }
 
       private static int Measure()
@@ -327,6 +363,9 @@ namespace Brimeto.SCS900.Driver.Instrument
          m_shotTime = DateTime.UtcNow;
          m_shotTick = (uint) Environment.TickCount;
          m_lastError = TSERRORCODE.tsNoError;
+         Changed(true);
+         Post(TS_DATAITEM.TSDI_SD, 0);
+         Post(TS_DATAITEM.TSDI_DISTANCESHOT, 0);
          return i;
       }
 
@@ -400,7 +439,11 @@ namespace Brimeto.SCS900.Driver.Instrument
 
       public static bool InitializeInstrument(nint h) => Ok(h);
 
-      public static bool RegisterDataChangedNotification(nint h, nint hWnd, nint lParam) => Ok(h);
+      public static bool RegisterDataChangedNotification(nint h, nint hWnd, nint lParam)
+      {
+         m_window = hWnd;
+         return Changed(Ok(h));
+      }
 
       public static bool CloseConnection(nint h)
       {
@@ -627,7 +670,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                found = 1;
             }
          }
-         return true;
+         return Changed(true);
       }
       #endregion
 
@@ -666,11 +709,11 @@ namespace Brimeto.SCS900.Driver.Instrument
 
       public static bool HasLevelingData(nint h) => Ok(h);
 
-      public static bool SetCircle(nint h, double dNewHA, double dHAReading) => Set(h, ref m_haAdjust, Norm(m_haAdjust + (dHAReading == Unknown ? HA : dHAReading) - dNewHA));
+      public static bool SetCircle(nint h, double dNewHA, double dHAReading) => Changed(Set(h, ref m_haAdjust, Norm(m_haAdjust + (dHAReading == Unknown ? HA : dHAReading) - dNewHA)));
 
       public static bool GetCurrentHAAdjust(nint h, out double adjust) => Get(h, m_haAdjust, out adjust);
 
-      public static bool SetCurrentHAAdjust(nint h, double adjust) => Set(h, ref m_haAdjust, Norm(adjust));
+      public static bool SetCurrentHAAdjust(nint h, double adjust) => Changed(Set(h, ref m_haAdjust, Norm(adjust)));
 
       public static bool Turn(nint h, TURNTYPE type, double angle, bool wait)
       {
@@ -704,12 +747,11 @@ namespace Brimeto.SCS900.Driver.Instrument
       #endregion
 
       #region Instrument state
-      public static bool SetServoMode(nint h, SERVOMODE servoMode, PRISM_MODE prismMode) => Set(h, ref m_servoMode, servoMode);
+      public static bool SetServoMode(nint h, SERVOMODE servoMode, PRISM_MODE prismMode) => Changed(Set(h, ref m_servoMode, servoMode));
 
       public static bool GetServoMode(nint h, out SERVOMODE servoMode) => Get(h, m_servoMode, out servoMode);
 
-      // Not turned, the operator aims by hand at the target the next shot measures, and the lock holds it.
-      public static bool IsTargetLocked(nint h) => Ok(h) && (m_servoMode == SERVOMODE.AUTOLOCK || m_servoMode == SERVOMODE.AUTOLOCKC2) && (OnTarget() || !m_turned);
+      public static bool IsTargetLocked(nint h) => Ok(h) && Locked;
 
       public static int GetTargetLockStatus(nint h) => IsTargetLocked(h) ? 1 : 0;
 

@@ -85,6 +85,22 @@ namespace SCS900.Tests
       }
 
       [Fact]
+      public void AngleOnlyShotAfterAFlipTakesTheAnglesTheInstrumentPostedToTheProgramsWindow()
+      {
+         using (Control window = Brimeto.SCS900.Program.ReceiveInstrumentMessages(m_ti))
+         {
+            ProgramStart.Connect("STATION,2000,3000,50,1.5", "A,2100,3000,53.5");
+            TSShotData face1 = (TSShotData)Run(WORKFLOW_TYPE.WORKFLOW_TYPE_TS_MEASURE_SHOT, SCS900Data.Tag_IsAngleShot, true).Args.GetData(SCS900Data.Tag_TSShotData);
+            Run(WORKFLOW_TYPE.WFTYPE_SERVO_TURN_TS_REP);
+            Application.DoEvents(); // the window's thread takes the posted messages
+            TSShotData face2 = (TSShotData)Run(WORKFLOW_TYPE.WORKFLOW_TYPE_TS_MEASURE_SHOT, SCS900Data.Tag_IsAngleShot, true).Args.GetData(SCS900Data.Tag_TSShotData);
+            Assert.True(face2.m_bAngleOnly);
+            Assert.Equal(Math.PI, Math.Abs(face2.m_dRawAngleRight - face1.m_dRawAngleRight), 9);
+            Assert.Equal(2 * Math.PI, face1.m_dRawZenithAngle + face2.m_dRawZenithAngle, 9);
+         }
+      }
+
+      [Fact]
       public void AveragingShotMeansBothFacesOfEachSetWithinTolerance()
       {
          WorkflowArgsQuickModifier settings = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(AveragingModeSettingsArgs));

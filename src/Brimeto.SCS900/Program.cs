@@ -24,6 +24,7 @@ namespace Brimeto.SCS900
          InstrumentsInterface instruments = InstrumentsInterface.TheInstruments;
          instruments.Initialize(controller, application);
          InstrumentsInterface.SetShapeObjectDB(db);
+         ReceiveInstrumentMessages(instruments);
 
          UIFactory factory = new UIFactory();
          MainForm mainForm = (MainForm)factory.GetMainForm();
@@ -81,6 +82,15 @@ namespace Brimeto.SCS900
                stationText += string.Format(" at N {0:0.000} E {1:0.000} Z {2:0.000}", at.y, at.x, at.z);
          }
          mainForm.SetStatus(instrument + "   |   " + stationText);
+      }
+
+      /// <summary>Makes the window that receives the instrument's data-changed messages, before any connect, and hands them to the driver.</summary>
+      internal static MessageWindow ReceiveInstrumentMessages(InstrumentsInterface instruments)
+      {
+         MessageWindow window = new MessageWindow();
+         window.DataUpdated += instruments.HandleDataUpdateMessage;
+         instruments.SetWndHandle(window.Handle);
+         return window;
       }
    }
 }
