@@ -120,7 +120,7 @@ namespace SCS900.Tests
       }
 
       [Fact]
-      public void DrAveragingSettingsRefuseAnInvalidToleranceAndTakeAValidOne()
+      public void DrAveragingSettingsRefuseAnInvalidToleranceAndTakeAValidOneShownAsTheyReadIt()
       {
          TextBox[] fields = Open(WORKFLOW_TYPE.DR_AVERAGING_MODE_SETTINGS, out PanelBasedWorkflow workflow);
          fields[0].Text = "1.5";
@@ -130,6 +130,9 @@ namespace SCS900.Tests
          fields[4].Text = "0.005";
          RefusedThenAccepted(workflow, () => fields[3].Text = "0.002");
          Assert.Equal(3, AveragingModeSettingsArgs.DRAveragingModeMeasurementSets.IntValue);
+         Assert.Equal("0.0020°", Open(WORKFLOW_TYPE.DR_AVERAGING_MODE_SETTINGS, out workflow)[3].Text);
+         workflow.Next();                                   // accepted unchanged
+         Assert.Equal(0.002 * Math.PI / 180, AveragingModeSettingsArgs.DRAveragingModeAngleTolerance.DoubleValue, 12);
       }
 
       [Fact]

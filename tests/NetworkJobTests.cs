@@ -83,6 +83,18 @@ namespace SCS900.Tests
          return measurer;
       }
 
+      // The station set in code at the scene's station, oriented on a shot to N1 (the first target); returns that shot.
+      private TSShotData SetStation()
+      {
+         Assert.True(m_ti.TakeShot(out TSShotData backsight));
+         m_ti.InstrumentHeight = 1.5;
+         m_ti.HR = 0;
+         m_ti.SetStationAndBacksight(new NLLocation(3000, 2000, 50), new NLLocation(3000, 2100, 51), "STATION", "N1");
+         m_ti.SetHAToBacksight(m_ti.CurrentStation, backsight.m_dRawAngleRight, false);
+         m_ti.SetBacksightCircle(backsight.m_dRawAngleRight);
+         return backsight;
+      }
+
       [Fact]
       public void SettingsRefuseAnAngleToleranceBelowDisplayAndKeepTheFaceOrder()
       {
@@ -134,12 +146,7 @@ namespace SCS900.Tests
       [Fact]
       public void ForesightRefusesAnEmptyNameThenLocksOnAgainAndMeasuresThePointAimedAt()
       {
-         Assert.True(m_ti.TakeShot(out TSShotData backsight));
-         m_ti.InstrumentHeight = 1.5;
-         m_ti.HR = 0;
-         m_ti.SetStationAndBacksight(new NLLocation(3000, 2000, 50), new NLLocation(3000, 2100, 51), "STATION", "N1");
-         m_ti.SetHAToBacksight(m_ti.CurrentStation, backsight.m_dRawAngleRight, false);
-         m_ti.SetBacksightCircle(backsight.m_dRawAngleRight);
+         TSShotData backsight = SetStation();
          m_ti.SetAutolock(true);
          m_ti.TurnToLocation(new NLLocation(3080, 2003, 49.5)); // 2° beside N2: the lock is lost
          Assert.False(m_ti.IsLockedOnTarget());
@@ -152,6 +159,27 @@ namespace SCS900.Tests
          Assert.Equal(new[] { SCS900Strings.Err_ValueCannotBeEmpty.ToString(), SCS900Strings.Err_TargetNotLockedFormat(SCS900Strings.Btn_OK).ToString() }, host.Messages);
          Assert.True(m_ti.GetLastShot(ref backsight, false, true));
          Assert.True(m_ti.ShotToStationLocation(backsight, out NLLocation at) && at.IsEqual(new NLLocation(3080, 2000, 49.5)));
+      }
+
+      [Fact]
+      public void DrForesightIsListedAsDrAndMeasuresTheNextTarget()
+      {
+         TSShotData shot = SetStation();
+         new TestHost().Run(WORKFLOW_TYPE.NETWORK_MEASUREMENT,
+            p => Unposted(() => Press("Measure Foresight", 1)(p)),
+            p =>
+            {
+               TextBox[] fields = Find<TextBox>(p);
+               fields[0].Text = "F1";
+               Find<ComboBox>(p)[1].SelectedIndex = 1;   // DR: its target height, range and standard deviation
+               fields[3].Text = fields[7].Text = "0";
+               fields[5].Text = "2";
+               fields[6].Text = "500";
+            },
+            p => Assert.Contains(((System.Data.DataTable)Find<DataGridView>(p)[0].DataSource).Rows.Cast<System.Data.DataRow>(),
+               r => r[0].ToString() == "F1" && r.ItemArray.Any(c => c.ToString() == "Yes")));
+         Assert.True(m_ti.GetLastShot(ref shot, false, true));
+         Assert.True(m_ti.ShotToStationLocation(shot, out NLLocation at) && at.IsEqual(new NLLocation(3080, 2000, 49.5)));
       }
 
       private class ResultRun : SingleTaskWorkflow

@@ -62,7 +62,7 @@ namespace Brimeto.SCS900.UI
          FitControls();
       }
 
-      /// <summary>Rows (compound controls, grids) take the panel's width; the main control takes the height left.</summary>
+      /// <summary>Rows (compound controls, grids) and the map take the panel's width; the main control takes the height left.</summary>
       private void FitControls()
       {
          if (m_layingOut)
@@ -74,7 +74,7 @@ namespace Brimeto.SCS900.UI
             int used = 0;
             foreach (Control c in m_flow.Controls)
             {
-               if (c is GCCompoundControl || c is GCGridBase)
+               if (c is GCCompoundControl || c is GCGridBase || c is GCMap)
                   c.Width = width;
                if (c != m_main && c.Visible)
                   used += c.Height + c.Margin.Vertical;

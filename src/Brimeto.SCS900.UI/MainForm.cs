@@ -22,6 +22,7 @@ namespace Brimeto.SCS900.UI
       {
          Text = "SCS900";
          Size = new Size(1000, 680);
+         m_statusStrip.Font = SystemFonts.DefaultFont;
          m_statusStrip.Items.Add(m_status);
          foreach (Button b in new[] { m_next, m_cancel, m_back, m_function })
          {

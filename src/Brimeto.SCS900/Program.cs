@@ -78,7 +78,7 @@ namespace Brimeto.SCS900
          {
             stationText += string.Format("   |   Shot HA {0:0.0000}° VA {1:0.0000}° SD {2:0.000}", shot.m_dRawAngleRight * 180 / Math.PI, shot.m_dRawZenithAngle * 180 / Math.PI, shot.m_dRawSlopeDistance);
             if (instruments.ShotToStationLocation(shot, out at))
-               stationText += string.Format(" at N {0:0.000} E {1:0.000} Z {2:0.000}", at.y, at.x, at.z);
+               stationText += string.Format(" at N {0:0.000} E {1:0.000}", at.y, at.x) + (at.IsVerticalValid() ? string.Format(" Z {0:0.000}", at.z) : "");
          }
          mainForm.SetStatus(instrument + "   |   " + stationText);
       }

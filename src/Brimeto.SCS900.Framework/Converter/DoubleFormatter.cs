@@ -36,7 +36,7 @@ namespace Brimeto.SCS900.Framework.Converter
             case DoubleFormatTypes.AngleDelta: case DoubleFormatTypes.AngleTolerance: case DoubleFormatTypes.DBLFMT_TS_REDO_SETUP_HZ_ANGLE:
                m_kind = Kind.Dms; m_decimals = 0; break;
             case DoubleFormatTypes.AccAngleInSecPrecRound0: m_kind = Kind.Seconds; m_decimals = 0; break;
-            case DoubleFormatTypes.ANGLE_DECIMAL_1: m_kind = Kind.Degrees; m_decimals = 1; break;
+            case DoubleFormatTypes.ANGLE_DECIMAL_1: m_kind = Kind.Degrees; m_decimals = 4; break;
             case DoubleFormatTypes.DECIMAL_ANGLE_CONTROL_CONTROL: m_kind = Kind.Degrees; m_decimals = 4; break;
             case DoubleFormatTypes.DISTANCE_2: case DoubleFormatTypes.TWO_DECIMAL_POSTIVE_ONLY_FIELD_FORMAT:
             case DoubleFormatTypes.D2Filler_D1UserDistanceUnit:

@@ -80,9 +80,9 @@ namespace Brimeto.SCS900.Framework.WorkflowArgs
    public class AveragingModeSettingsArgs : WorkflowArg
    {
       static AveragingModeSettingsArgs() { Param.Register(typeof(AveragingModeSettingsArgs)); }
-      public static readonly Param AveragingModeMeasurementSets = new Param(), AveragingModeUseAutolock = new Param(), DRAveragingModeMeasurementSets = new Param();
+      public static readonly Param AveragingModeMeasurementSets = new Param(1), AveragingModeUseAutolock = new Param(), DRAveragingModeMeasurementSets = new Param(1);
       public static readonly Param AveragingModeAngleTolerance = Angle(), AveragingModeDistanceTolerance = Distance(), CTCT_AveragingModeAngleTolerance = Angle();
-      public static readonly Param DRAveragingModeAngleTolerance = Angle(), DRAveragingModeDistanceTolerance = Distance();
+      public static readonly Param DRAveragingModeAngleTolerance = new Param(null, Converter.DoubleFormatTypes.ANGLE_DECIMAL_1), DRAveragingModeDistanceTolerance = Distance();
       public static readonly Param AveragedHA = Angle(), AveragedVA = Angle(), AveragedSD = Distance(), StdDevHA = Angle(), StdDevVA = Angle(), StdDevSD = Distance();
       public static readonly Param HorzError = Angle(), VertError = Angle(), InTolerance = new Param();
       public static readonly Param LastManualHAF1 = Angle(), LastManualVAF1 = Angle(), LastManualSDF1 = Distance(), LastManualHAF2 = Angle(), LastManualVAF2 = Angle(), LastManualSDF2 = Distance();
