@@ -7,6 +7,7 @@ using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Resources;
+using Brimeto.SCS900.UI;
 using Xunit;
 using static SCS900.Tests.Panels;
 
@@ -150,6 +151,14 @@ namespace SCS900.Tests
       {
          Assert.True(m_host.Run(WORKFLOW_TYPE.WF_SETUP, p => Find<RadioButton>(p)[0].Checked = true));
          Assert.Equal(1, TsSetupArgs.LastSetupMethod.IntValue);
+         // opened again in the main window: its title names the last setup, which the task reads from the list its panel makes
+         UIFactory factory = new UIFactory();
+         MainForm form = (MainForm)factory.GetMainForm();
+         IntPtr handle = form.Handle;
+         PanelBasedWorkflow again = Create(WORKFLOW_TYPE.WF_SETUP);
+         form.BeginInvoke(new Action(() => again.Cancel()));
+         Assert.False(again.Execute(factory, form));
+         form.Dispose();
          Assert.Equal(SCS900Strings.Workflow_Ts_DataSetup, WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TS_KNOWN_STATION_SETUP).WorkflowName);
       }
    }

@@ -100,6 +100,7 @@ namespace Brimeto.SCS900.UI
          private readonly PanelBasedWorkflow m_workflow;
          private WorkflowPanelTask m_task;
          private ExpandablePanel m_panel;
+         private bool m_creating;
 
          public WorkflowView(UIFactory factory, MainForm form, PanelBasedWorkflow workflow)
          {
@@ -112,14 +113,16 @@ namespace Brimeto.SCS900.UI
          public void Update()
          {
             WorkflowPanelTask task = m_workflow.CurrentTask;
-            if (m_workflow.IsFinished || task == null || m_form.IsDisposed)
-               return;
+            if (m_workflow.IsFinished || task == null || m_form.IsDisposed || m_creating)
+               return;   // a task that sets its buttons while it makes its panel is shown once the panel is made
             if (task != m_task || m_panel == null)
             {
                Close();
                m_task = task;
                m_panel = new ExpandablePanel();
+               m_creating = true;
                task.CreatePanel(m_panel, m_factory);
+               m_creating = false;
             }
             m_panel.Title = task.TaskName;
             m_form.ShowTaskPanel(m_panel, OnButton);
