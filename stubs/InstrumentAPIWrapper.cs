@@ -118,7 +118,7 @@ namespace Brimeto.SCS900.Driver.Instrument
          TS_CAPABILITIES.tsSupportsFastSlowSearch, TS_CAPABILITIES.tsSupportsBT, TS_CAPABILITIES.tsSupportsStartupMode,
          TS_CAPABILITIES.tsIsConstructionInstrument, TS_CAPABILITIES.tsHasTracklight, TS_CAPABILITIES.tsSupportsCustomPPM,
          TS_CAPABILITIES.tsSupportsLaserPlummet, TS_CAPABILITIES.tsSupportsLeveling, TS_CAPABILITIES.tsAdjustsForPrismConstants,
-         TS_CAPABILITIES.tsCanStoreStationInfo
+         TS_CAPABILITIES.tsCanStoreStationInfo, TS_CAPABILITIES.tsSupportsWeakSignalMode
       };
       private static readonly TS_CAPABILITIES[] m_mechanicalCaps =
       {

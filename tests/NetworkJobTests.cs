@@ -165,7 +165,10 @@ namespace SCS900.Tests
       public void DrForesightIsListedAsDrAndMeasuresTheNextTarget()
       {
          TSShotData shot = SetStation();
-         new TestHost().Run(WORKFLOW_TYPE.NETWORK_MEASUREMENT,
+         TestHost host = new TestHost();
+         Action<Control> listed = p => Assert.Contains(((System.Data.DataTable)Find<DataGridView>(p)[0].DataSource).Rows.Cast<System.Data.DataRow>(),
+            r => r[0].ToString() == "F1" && r.ItemArray.Any(c => c.ToString() == "Yes"));
+         host.Run(WORKFLOW_TYPE.NETWORK_MEASUREMENT,
             p => Unposted(() => Press("Measure Foresight", 1)(p)),
             p =>
             {
@@ -176,8 +179,13 @@ namespace SCS900.Tests
                fields[5].Text = "2";
                fields[6].Text = "500";
             },
-            p => Assert.Contains(((System.Data.DataTable)Find<DataGridView>(p)[0].DataSource).Rows.Cast<System.Data.DataRow>(),
-               r => r[0].ToString() == "F1" && r.ItemArray.Any(c => c.ToString() == "Yes")));
+            p =>
+            {
+               listed(p);
+               Unposted(() => Press("Edit", 1)(p));
+               Assert.Equal("DR", Find<ComboBox>(host.Shown)[0].Text);   // the row reopened with its mode; Next keeps it
+            },
+            listed);
          Assert.True(m_ti.GetLastShot(ref shot, false, true));
          Assert.True(m_ti.ShotToStationLocation(shot, out NLLocation at) && at.IsEqual(new NLLocation(3080, 2000, 49.5)));
       }

@@ -16,6 +16,7 @@ namespace SCS900.Tests
    {
       private readonly Queue<Action<Control>> m_steps = new Queue<Action<Control>>();
       public readonly List<string> Messages = new List<string>(), Tasks = new List<string>();
+      public ExpandablePanel Shown { get; private set; }   // the panel of the task shown last
 
       MessageBoxResultType IGCUIFactory.ShowMessageBox(NLSmartString title, NLSmartString text, MessageBoxType type)
       {
@@ -34,7 +35,7 @@ namespace SCS900.Tests
             if (workflow.IsFinished || workflow.CurrentTask == shown)
                return;
             shown = workflow.CurrentTask;
-            panel = new ExpandablePanel();
+            Shown = panel = new ExpandablePanel();
             Assert.True(shown.CreatePanel(panel, this));
          };
          workflow.StateChanged += show;
