@@ -120,6 +120,22 @@ namespace SCS900.Tests
       }
 
       [Fact]
+      public void MultiLineTextInARowWrapsAtThePanelsWidthOnceThePanelIsPlaced()
+      {
+         ExpandablePanel panel = new ExpandablePanel();   // a task's panel is filled before the main window places it
+         GCCompoundControl row = new GCCompoundControl();
+         GCStaticTextControl text = new GCStaticTextControl { IsMultiLine = true, AutoWidth = 85 };
+         panel.AddControl(row);
+         row.AddLeftControl(text);
+         text.StaticText = NLSmartString.FromFixedText("Setup is out of tolerance\nHA: 0.0000°  HD: 42.918  ΔE: 38.387  ΔN: 19.193  ΔZ: 1.400");
+         using (Form form = new Form { Width = 1000, Height = 700 })
+         {
+            form.Controls.Add(panel);
+            Assert.True(text.Controls.OfType<Label>().Single().MaximumSize.Width > 700);
+         }
+      }
+
+      [Fact]
       public void FirmwareVersionsCompare()
       {
          Assert.Equal(new Version(4, 46), VersionedComponentItem.VersionFromString("4.46 build"));

@@ -311,7 +311,7 @@ namespace Brimeto.SCS900.UI
       private UIFontType m_fontType = UIFontType.Standard;
       private bool m_multiLine;
       private int m_autoWidth;
-      private Control m_parent;
+      private Control m_host;   // the control whose width multi-line text wraps at: its resizing rewraps the text
 
       public GCStaticTextControl()
       {
@@ -358,11 +358,6 @@ namespace Brimeto.SCS900.UI
       protected override void OnParentChanged(EventArgs e)
       {
          base.OnParentChanged(e);
-         if (m_parent != null)
-            m_parent.Resize -= OnParentResize;
-         m_parent = Parent;
-         if (m_parent != null)
-            m_parent.Resize += OnParentResize;
          FitWidth();
       }
 
@@ -373,14 +368,22 @@ namespace Brimeto.SCS900.UI
 
       private void FitWidth()
       {
+         Control host = Parent;   // a row that sizes to its content (a compound control's side) gives no width: the panel's
+         while (host != null && host.AutoSize && host.Parent != null)
+            host = host.Parent;
+         if (host != m_host)
+         {
+            if (m_host != null)
+               m_host.Resize -= OnParentResize;
+            m_host = host;
+            if (host != null)
+               host.Resize += OnParentResize;
+         }
          if (!m_multiLine)
          {
             m_label.MaximumSize = Size.Empty;
             return;
          }
-         Control host = Parent;   // a row that sizes to its content (a compound control's side) gives no width: the panel's
-         while (host != null && host.AutoSize && host.Parent != null)
-            host = host.Parent;
          int width = host == null || host.ClientSize.Width < 100 ? 400 : host.ClientSize.Width - 30;
          if (m_autoWidth > 0 && m_autoWidth < 100)
             width = width * m_autoWidth / 100;
