@@ -344,7 +344,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public NLLocation StationLocToCoordLoc(StationRecord station, NLLocation stationLoc)
         {
-            return StationLocToCoordLoc(false, station.BacksightLocation, stationLoc);
+            return StationLocToCoordLoc(station.IsVertSetup, station.BacksightLocation, stationLoc);
         }
 
         public static NLLocation StationLocToCoordLoc(bool isVertSetup, NLLocation backsightLoc, NLLocation stationLoc)
@@ -401,10 +401,10 @@ namespace Brimeto.SCS900.Driver.Instrument
             // Backsight reading, as known by the MRF/SDR
             this.backsightHAReading = dBacksightHAReading;
 
+            CurrentStation = newStation;
+
             // Calculate current backsight
             this.BacksightCircle = Math.PI / 2.0 - this.BacksightAzimuth;
-
-            CurrentStation = newStation;
 
             OnCurrentStationChanged();
 
