@@ -315,6 +315,7 @@ namespace Brimeto.SCS900.UI
    public class GCDynamicDataGrid : GCGridBase, IGCDynamicDataGrid
    {
       private DynamicGridDataTable m_table;
+      private NLSmartString m_editError;
 
       public GCDynamicDataGrid()
       {
@@ -355,7 +356,11 @@ namespace Brimeto.SCS900.UI
       {
          errorMsg = null;
          if (IsCurrentCellInEditMode && !EndEdit())
+         {
+            errorMsg = m_editError;
+            Focus();
             return false;
+         }
          if (m_table == null)
             return true;
          DataGridCell cell;
@@ -395,6 +400,7 @@ namespace Brimeto.SCS900.UI
 
       protected override void OnCellValidating(DataGridViewCellValidatingEventArgs e)
       {
+         m_editError = null;
          base.OnCellValidating(e);
          IDataGridDynamicCell cell = CellAt(e.RowIndex, e.ColumnIndex);
          if (cell == null || cell.IsReadOnly || !IsCurrentCellInEditMode)
@@ -407,7 +413,8 @@ namespace Brimeto.SCS900.UI
          }
          catch (Exception ex)
          {
-            Rows[e.RowIndex].ErrorText = DynamicGridDataTable.ErrorText(ex).ToString();
+            m_editError = DynamicGridDataTable.ErrorText(ex);
+            Rows[e.RowIndex].ErrorText = m_editError.ToString();
             e.Cancel = true;
          }
          finally
