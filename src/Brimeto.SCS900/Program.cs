@@ -24,7 +24,7 @@ namespace Brimeto.SCS900
          InstrumentsInterface instruments = InstrumentsInterface.TheInstruments;
          instruments.Initialize(controller, application);
          InstrumentsInterface.SetShapeObjectDB(db);
-         ReceiveInstrumentMessages(instruments);
+         MessageWindow messageWindow = ReceiveInstrumentMessages(instruments);
 
          UIFactory factory = new UIFactory();
          MainForm mainForm = (MainForm)factory.GetMainForm();
@@ -51,6 +51,7 @@ namespace Brimeto.SCS900
          ShowStatus(mainForm, instruments);
          mainForm.FormClosed += (s, e) => instruments.StopInstruments(controller);
          Application.Run(mainForm);
+         messageWindow.Dispose();
       }
 
       /// <summary>Runs a workflow of the menu. Turn to is handed its aim location as the map would: the control point the user picks;
