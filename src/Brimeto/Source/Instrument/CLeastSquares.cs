@@ -38,11 +38,11 @@ namespace Brimeto.SCS900.Driver.Instrument
             }
 
             diff = angle2 - angle1;
-            while (diff > twoPI)
+            while (diff > Math.PI)
             {
                 diff -= twoPI;
             }
-            while (diff < -twoPI)
+            while (diff < -Math.PI)
             {
                 diff += twoPI;
             }
