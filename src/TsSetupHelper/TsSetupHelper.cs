@@ -80,7 +80,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 errors.bUseH = shot.UseHD;
                 errors.bUseV = shot.UseVD;
                 errors.dHError = shot.HDDelta;
-                errors.dVError = shot.VDToTarget;
+                errors.dVError = GetVertDiff(shot);
                 ptErrors.Add(errors);
                 return true;
             }
@@ -568,6 +568,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             double dDelta = RESIDUAL_RESET_VALUE;
             for (int i = 0; i < Shots.Count; ++i)
             {
+                dDelta = RESIDUAL_RESET_VALUE;
                 if (Shots[i].TargetLoc.IsValid())
                     instrumentLoc.Inverse(Shots[i].TargetLoc, out dDelta);
                 Shots[i].HADelta = dDelta;
