@@ -473,7 +473,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 return NLLocation.GetInvalidLoc();
             }
 
-            double rootAngle = ds2.HA - ds1.HA; // this will decide which way to sum the angle.
+            double rootAngle = NLMath.Mod2PI(ds2.HA - ds1.HA); // this will decide which way to sum the angle.
             double azimuth;
             if (rootAngle < Math.PI)
             {
