@@ -73,7 +73,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public bool GetReticlePercentage(out int percentage)
         {
-            return this.instrumentManager.ActiveConnection.GetReticlePercentage(out percentage);
+            percentage = 0;
+            return this.instrumentManager.ActiveConnection != null && this.instrumentManager.ActiveConnection.GetReticlePercentage(out percentage);
         }
 
         public bool HasAutoTracker()
@@ -104,8 +105,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public bool GetServoMode(out InstrumentsInterface.ServoModes servoMode)
         {
-            InstrumentAPIWrapper.SERVOMODE servomode;
-            bool result = this.instrumentManager.ActiveConnection.GetServoMode(out servomode);
+            InstrumentAPIWrapper.SERVOMODE servomode = InstrumentAPIWrapper.SERVOMODE.MANUAL;
+            bool result = this.instrumentManager.ActiveConnection != null && this.instrumentManager.ActiveConnection.GetServoMode(out servomode);
             switch (servomode)
             {
                 case InstrumentAPIWrapper.SERVOMODE.MANUAL:
@@ -256,12 +257,13 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public bool SupportsTracklightHighMode()
         {
-            return this.instrumentManager.ActiveConnection.GetNumTracklightModes() > 2U;
+            return this.instrumentManager.ActiveConnection != null && this.instrumentManager.ActiveConnection.GetNumTracklightModes() > 2U;
         }
 
         public bool ReadInstrumentPressureGauge(out double pressure)
         {
-            return this.instrumentManager.ActiveConnection.ReadInstrumentPressureGauge(out pressure);
+            pressure = 0.0;
+            return this.instrumentManager.ActiveConnection != null && this.instrumentManager.ActiveConnection.ReadInstrumentPressureGauge(out pressure);
         }
 
         public bool SetCompensatorState(bool on)
