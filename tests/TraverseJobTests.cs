@@ -85,7 +85,7 @@ namespace SCS900.Tests
          string[] row = null;
          new TestHost().Run(workflow, panel => row = ((System.Data.DataTable)All(panel).OfType<DataGridView>().Single().DataSource).Rows[0].ItemArray.Select(v => v.ToString()).ToArray());
          Assert.Equal(new[] { "S1", "1.500", "R1", "0.000", "P2", "0.000" }, row);
-         Assert.IsType<TraverseMeasurementTask2>(workflow.CurrentTask);
+         Assert.IsType<TraverseMeasurementTableTask>(workflow.CurrentTask);
       }
 
       [Fact]

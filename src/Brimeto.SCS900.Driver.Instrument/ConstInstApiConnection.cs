@@ -476,7 +476,7 @@ namespace Brimeto.SCS900.Driver.Instrument
       nint hOperation = InstrumentAPIWrapper.TakeMeasurementAsync(hphDriver, mode);
       if (hOperation == IntPtr.Zero)
         return null;
-      return new InstrumentOperation2(this.hphDriver, hOperation);
+      return new ApiOperationCommand(this.hphDriver, hOperation);
     }
 
     public override bool FlipScope() => InstrumentAPIWrapper.Flip(hphDriver, true);
@@ -522,7 +522,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public override bool CalculatePPM(double dTempInC, double dPressureInMBar, out double dPPM) => InstrumentAPIWrapper.CalculatePPM(hphDriver, dTempInC, dPressureInMBar, out dPPM);
 
-    public InstrumentCommand StartMeasurement(InstrumentAPIWrapper.EDMMODE eMode) => new InstrumentOperation2(hphDriver, InstrumentAPIWrapper.TakeMeasurementAsync(hphDriver, eMode));
+    public InstrumentCommand StartMeasurement(InstrumentAPIWrapper.EDMMODE eMode) => new ApiOperationCommand(hphDriver, InstrumentAPIWrapper.TakeMeasurementAsync(hphDriver, eMode));
 
     private void UpdateAnglesAndDistance()
     {
@@ -599,7 +599,7 @@ namespace Brimeto.SCS900.Driver.Instrument
       nint hOperation = InstrumentAPIWrapper.StartLevelingData(hphDriver);
       if (hOperation == IntPtr.Zero)
         return null;
-      return new InstrumentOperation2(this.hphDriver, hOperation);
+      return new ApiOperationCommand(this.hphDriver, hOperation);
     }
 
     public override InstrumentCommand SearchAsync(
@@ -611,7 +611,7 @@ namespace Brimeto.SCS900.Driver.Instrument
       nint hOperation = InstrumentAPIWrapper.SearchAsyncEx(hphDriver, dHorizontalRange, dVerticalRange, bAutoLockMode, dwTimeout);
       if (hOperation == IntPtr.Zero)
         return null;
-      return new InstrumentOperation2(this.hphDriver, hOperation);
+      return new ApiOperationCommand(this.hphDriver, hOperation);
     }
 
     public override bool IsInstrumentCapable(InstrumentCapabilities capability)
@@ -935,7 +935,7 @@ namespace Brimeto.SCS900.Driver.Instrument
     public InstrumentCommand JoystickTurn(int horzSpeed, int vertSpeed, int acceleration)
     {
       nint hOperation = InstrumentAPIWrapper.JoystickTurn(hphDriver, horzSpeed, vertSpeed, acceleration);
-      return new InstrumentOperation2(hphDriver, hOperation);
+      return new ApiOperationCommand(hphDriver, hOperation);
     }
 
     public bool IsDeviceCapable(InstrumentAPIWrapper.TS_CAPABILITIES capability) => InstrumentAPIWrapper.IsDeviceCapable(hphDriver, capability);
@@ -1012,7 +1012,7 @@ namespace Brimeto.SCS900.Driver.Instrument
       nint hOperation = InstrumentAPIWrapper.JoystickTurn(hphDriver, horzSpeed, vertSpeed, acceleration);
       if (hOperation == IntPtr.Zero)
         return null;
-      return new InstrumentOperation2(this.hphDriver, hOperation);
+      return new ApiOperationCommand(this.hphDriver, hOperation);
     }
 
     public override void SetLastShot(double dHA, double dVA, double dSD)

@@ -33,12 +33,12 @@ namespace Brimeto.SCS900.Driver.Instrument
         public abstract bool IsSearchTargetFound();
     }
 }
-internal class InstrumentOperation2 : Brimeto.SCS900.Driver.Instrument.InstrumentCommand
+internal class ApiOperationCommand : Brimeto.SCS900.Driver.Instrument.InstrumentCommand
 {
     private IntPtr m_instrumentHandle;
     private IntPtr m_operationHandle;
 
-    public InstrumentOperation2(System.IntPtr instrumentHandle, System.IntPtr operationHandle)
+    public ApiOperationCommand(System.IntPtr instrumentHandle, System.IntPtr operationHandle)
     {
         m_instrumentHandle = instrumentHandle;
         m_operationHandle = operationHandle;

@@ -27,12 +27,12 @@ class TraverseResultPointTable : BaseElementTable<TraverseResultPoint>
 	{
 		get
 		{
-			yield return GridLabels2.SavePointLabel;
-			yield return GridLabels2.PointNameColumn;
-			yield return GridLabels2.PointCodeColumn;
-			yield return GridLabels2.NorthingLabel;
-			yield return GridLabels2.EastingLabel;
-			yield return GridLabels2.ElevationLabel;
+			yield return TraverseResultLabels.SavePointLabel;
+			yield return TraverseResultLabels.PointNameColumn;
+			yield return TraverseResultLabels.PointCodeColumn;
+			yield return TraverseResultLabels.NorthingLabel;
+			yield return TraverseResultLabels.EastingLabel;
+			yield return TraverseResultLabels.ElevationLabel;
 		}
 	}
 

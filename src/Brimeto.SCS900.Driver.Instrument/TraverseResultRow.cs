@@ -27,29 +27,29 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	
 	public void AddPointNameCell(string lPointName)
 	{
-		DataGridTextBoxCell dataGridTextBoxCell = base.AddTextCell(lPointName, null, new DataGridTextBoxValueValidator(this.ValidatePointName), GridLabels2.PointNameColumn);
+		DataGridTextBoxCell dataGridTextBoxCell = base.AddTextCell(lPointName, null, new DataGridTextBoxValueValidator(this.ValidatePointName), TraverseResultLabels.PointNameColumn);
 		dataGridTextBoxCell.IsEmptyStringValueAllowed = false;
 	}
 	
 	public string GetPointName()
 	{
-		string textCellValue = base.GetTextCellValue(GridLabels2.PointNameColumn);
+		string textCellValue = base.GetTextCellValue(TraverseResultLabels.PointNameColumn);
 		return textCellValue;
 	}
 	
 	public void SetPointName(string lPointName)
 	{
-		base.SetTextCellValue(lPointName, GridLabels2.PointNameColumn);
+		base.SetTextCellValue(lPointName, TraverseResultLabels.PointNameColumn);
 	}
 	
 	public void AddPointCodeCell(string lPointCode)
 	{
-		base.AddTextCell(lPointCode, null, null, GridLabels2.PointCodeColumn);
+		base.AddTextCell(lPointCode, null, null, TraverseResultLabels.PointCodeColumn);
 	}
 	
 	public string GetPointCode()
 	{
-		string textCellValue = base.GetTextCellValue(GridLabels2.PointCodeColumn);
+		string textCellValue = base.GetTextCellValue(TraverseResultLabels.PointCodeColumn);
 		return textCellValue;
 	}
 	
@@ -89,41 +89,41 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	
 	public DataGridDoubleTextBoxCell AddNorthingCell(double northing)
 	{
-		DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell = base.AddDoubleCell(northing, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Northing), GridLabels2.NorthingLabel);
+		DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell = base.AddDoubleCell(northing, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Northing), TraverseResultLabels.NorthingLabel);
 		return dataGridDoubleTextBoxCell;
 	}
 	
 	public double GetNorthing()
 	{
-		double doubleCellValue = base.GetDoubleCellValue(GridLabels2.NorthingLabel);
+		double doubleCellValue = base.GetDoubleCellValue(TraverseResultLabels.NorthingLabel);
 		return doubleCellValue;
 	}
 	
 	public void SetNorthing(double northing)
 	{
-		base.SetDoubleCellValue(GridLabels2.NorthingLabel, northing);
+		base.SetDoubleCellValue(TraverseResultLabels.NorthingLabel, northing);
 	}
 	
 	public DataGridDoubleTextBoxCell AddEastingCell(double easting)
 	{
-		DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell = base.AddDoubleCell(easting, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Easting), GridLabels2.EastingLabel);
+		DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell = base.AddDoubleCell(easting, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Easting), TraverseResultLabels.EastingLabel);
 		return dataGridDoubleTextBoxCell;
 	}
 	
 	public double GetEasting()
 	{
-		double doubleCellValue = base.GetDoubleCellValue(GridLabels2.EastingLabel);
+		double doubleCellValue = base.GetDoubleCellValue(TraverseResultLabels.EastingLabel);
 		return doubleCellValue;
 	}
 	
 	public void SetEasting(double easting)
 	{
-		base.SetDoubleCellValue(GridLabels2.EastingLabel, easting);
+		base.SetDoubleCellValue(TraverseResultLabels.EastingLabel, easting);
 	}
 	
 	public void AddElevationCell(double elevation)
 	{
-		base.AddReadonlyCell(Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(elevation, false, false), GridLabels2.ElevationLabel);
+		base.AddReadonlyCell(Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(elevation, false, false), TraverseResultLabels.ElevationLabel);
 	}
 	
 	public void PopulateCells()
@@ -131,7 +131,7 @@ internal class TraverseResultRow : BaseDynamicGridRow
 		TraverseResultPoint traverseResultPoint = this.resultPoint;
 		bool saveIt = traverseResultPoint.SaveIt;
 		int key = saveIt ? 0 : 1;
-		base.AddComboBoxCell(GridLabels2.YesNoItems.GetByKey(key), GridLabels2.YesNoItems, new DataGridComboBoxSelectItemChangedEventHandler(this.OnSaveItemChanged), new DataGridGetDisabledItemsHandler(this.GetDisabledItems), true, GridLabels2.SavePointLabel);
+		base.AddComboBoxCell(TraverseResultLabels.YesNoItems.GetByKey(key), TraverseResultLabels.YesNoItems, new DataGridComboBoxSelectItemChangedEventHandler(this.OnSaveItemChanged), new DataGridGetDisabledItemsHandler(this.GetDisabledItems), true, TraverseResultLabels.SavePointLabel);
 		this.AddPointNameCell(traverseResultPoint.PointName);
 		this.AddPointCodeCell(traverseResultPoint.PointCode);
 		this.AddCoordinateCells(traverseResultPoint.Y, traverseResultPoint.X);

@@ -12,7 +12,7 @@ using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.UI;
 
-internal class InstrumentSetupTask : InstrumentSetupTask2
+internal class InstrumentSetupTask : PointNameHeightSetupTask
 {
 	private const double InvalidHeight = -9.99e+27;
 

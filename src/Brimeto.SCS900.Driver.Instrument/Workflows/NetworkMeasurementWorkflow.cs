@@ -25,7 +25,7 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
             m_bNetworkMeasurement = true;
 
             // create panel tasks
-            NetworkMeasurementPanel2 networkPanel2 = new NetworkMeasurementPanel2(Args);
+            NetworkPointsPanel pointsPanel = new NetworkPointsPanel(Args);
             AddPointTask addPointTask = new AddPointTask(Args);
             ForesightTask foresightTask = new ForesightTask(Args);
             CheckPointResultTask checkPointTask = new CheckPointResultTask(Args);
@@ -38,16 +38,16 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
             WorkflowPanelTask saveTask = new SavePointsTask(Args);
 
             #region AddtaskLinks
-            AddInitialTask(networkPanel2);
-            AddTaskLink(networkPanel2, addPointTask, SpecialLink.Jump);
-            AddTaskLink(addPointTask, networkPanel2);
-            AddTaskLink(networkPanel2, foresightTask, SpecialLink.Jump);
-            AddTaskLink(foresightTask, networkPanel2);
-            AddTaskLink(networkPanel2, checkPointTask, SpecialLink.Jump);
-            AddTaskLink(checkPointTask, networkPanel2);
-            AddTaskLink(networkPanel2, editPointTask, SpecialLink.Jump);
-            AddTaskLink(editPointTask, networkPanel2);
-            AddTaskLink(networkPanel2, networkPanel);
+            AddInitialTask(pointsPanel);
+            AddTaskLink(pointsPanel, addPointTask, SpecialLink.Jump);
+            AddTaskLink(addPointTask, pointsPanel);
+            AddTaskLink(pointsPanel, foresightTask, SpecialLink.Jump);
+            AddTaskLink(foresightTask, pointsPanel);
+            AddTaskLink(pointsPanel, checkPointTask, SpecialLink.Jump);
+            AddTaskLink(checkPointTask, pointsPanel);
+            AddTaskLink(pointsPanel, editPointTask, SpecialLink.Jump);
+            AddTaskLink(editPointTask, pointsPanel);
+            AddTaskLink(pointsPanel, networkPanel);
 
             AddTaskLink(networkPanel, new ConditionChecker(networkPanel.HasActiveRun), resultTask);
             AddTaskLink(networkPanel, new ConditionChecker(networkPanel.IsNotComplete), positionTask);
@@ -66,10 +66,10 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
             #endregion
 
             //added custom task wizard functions
-            AddWizard(NLSmartString.FromFixedText(" 95823S"), new WorkflowPanelTask[] { networkPanel2, networkPanel, resultTask, positionTask, saveTask });
-            AddWizard(NLSmartString.FromFixedText(" 58215E"), new WorkflowPanelTask[] { networkPanel2, networkPanel, resultTask, knownPointTask, saveTask });
-            AddWizard(NLSmartString.FromFixedText("Setup BS"), new WorkflowPanelTask[] { networkPanel2, networkPanel, positionTask, saveTask });
-            AddWizard(NLSmartString.FromFixedText(StringDecoder.Decode("", 61828)), new WorkflowPanelTask[] { networkPanel2, networkPanel, knownPointTask, saveTask });
+            AddWizard(NLSmartString.FromFixedText(" 95823S"), new WorkflowPanelTask[] { pointsPanel, networkPanel, resultTask, positionTask, saveTask });
+            AddWizard(NLSmartString.FromFixedText(" 58215E"), new WorkflowPanelTask[] { pointsPanel, networkPanel, resultTask, knownPointTask, saveTask });
+            AddWizard(NLSmartString.FromFixedText("Setup BS"), new WorkflowPanelTask[] { pointsPanel, networkPanel, positionTask, saveTask });
+            AddWizard(NLSmartString.FromFixedText(StringDecoder.Decode("", 61828)), new WorkflowPanelTask[] { pointsPanel, networkPanel, knownPointTask, saveTask });
 
             ShouldAllTasksOpenable = true;
 

@@ -47,7 +47,7 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
         public SaveTraversePointsWorkflow( IWorkflowArgs args )
             : base( args )
         {
-            SavePointsTask2 task = new SavePointsTask2( args );
+            SaveTraversePointTask task = new SaveTraversePointTask( args );
             AddInitialTask( task );
             SetFinalTask( task );
             SetActionButtonText( SCS900Strings.Btn_Save );

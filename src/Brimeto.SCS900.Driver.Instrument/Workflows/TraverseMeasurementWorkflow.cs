@@ -19,20 +19,20 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
     {
       this.m_bNetworkMeasurement = true;
       this.m_bTraversemeasurement = true;
-      var traverseMeasurementTask2 = new TraverseMeasurementTask2(this.Args);
-      var instrumentSetupTask2 = new InstrumentSetupTask2(this.Args);
+      var traverseMeasurementTableTask = new TraverseMeasurementTableTask(this.Args);
+      var pointNameHeightSetupTask = new PointNameHeightSetupTask(this.Args);
       var instrumentSetupTask = new InstrumentSetupTask(this.Args);
       var traverseMeasurementTask = new TraverseMeasurementTask(this.Args);
       var adjustmentSettingsTask = new TraverseAdjustmentSettingsTask(this.Args);
-      this.AddInitialTask((WorkflowPanelTask) traverseMeasurementTask2);
-      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTask2, (WorkflowPanelTask) instrumentSetupTask2, SpecialLink.None);
-      this.AddTaskLink((WorkflowPanelTask) instrumentSetupTask2, (WorkflowPanelTask) instrumentSetupTask);
+      this.AddInitialTask((WorkflowPanelTask) traverseMeasurementTableTask);
+      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTableTask, (WorkflowPanelTask) pointNameHeightSetupTask, SpecialLink.None);
+      this.AddTaskLink((WorkflowPanelTask) pointNameHeightSetupTask, (WorkflowPanelTask) instrumentSetupTask);
       this.AddTaskLink((WorkflowPanelTask) instrumentSetupTask, (WorkflowPanelTask) traverseMeasurementTask);
-      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTask, (WorkflowPanelTask) traverseMeasurementTask2);
-      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTask2, (WorkflowPanelTask) adjustmentSettingsTask);
+      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTask, (WorkflowPanelTask) traverseMeasurementTableTask);
+      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTableTask, (WorkflowPanelTask) adjustmentSettingsTask);
       this.SetFinalTask((WorkflowPanelTask) adjustmentSettingsTask);
-      this.AddWizard(NLSmartString.FromFixedText("Traverse mesurement"), (WorkflowPanelTask) traverseMeasurementTask2, (WorkflowPanelTask) adjustmentSettingsTask);
-      this.AddWizard(NLSmartString.FromFixedText("Traverse mesurement"), (WorkflowPanelTask) instrumentSetupTask2, (WorkflowPanelTask) instrumentSetupTask, (WorkflowPanelTask) traverseMeasurementTask);
+      this.AddWizard(NLSmartString.FromFixedText("Traverse mesurement"), (WorkflowPanelTask) traverseMeasurementTableTask, (WorkflowPanelTask) adjustmentSettingsTask);
+      this.AddWizard(NLSmartString.FromFixedText("Traverse mesurement"), (WorkflowPanelTask) pointNameHeightSetupTask, (WorkflowPanelTask) instrumentSetupTask, (WorkflowPanelTask) traverseMeasurementTask);
       traverseMeasurementTask.SaveOnKnownPtSetup += new OnSaveOnKnownPtSetupDelegate(this.SaveOnKnownPtSetup);
     }
 

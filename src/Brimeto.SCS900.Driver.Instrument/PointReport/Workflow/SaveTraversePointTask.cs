@@ -9,8 +9,8 @@ using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.UI;
 using Brimeto.SCS900.Resources;
 
-#region SavePointsTask2
-class SavePointsTask2 : WorkflowPanelTask
+#region SaveTraversePointTask
+class SaveTraversePointTask : WorkflowPanelTask
 {
     #region Variables
 
@@ -89,11 +89,11 @@ class SavePointsTask2 : WorkflowPanelTask
 
     #region Methods
 
-    public SavePointsTask2( IWorkflowArgs parameters )
+    public SaveTraversePointTask( IWorkflowArgs parameters )
         : base( parameters )
     {
         CreateDataTable();
-    }//end SavePointsTask2          
+    }//end SaveTraversePointTask          
 
     protected override bool OnCreatePanel( IGCExpandablePanel panel, IGCUIFactory UIFactory )
     {
@@ -167,5 +167,5 @@ class SavePointsTask2 : WorkflowPanelTask
 
     #endregion
 
-}//end SavePointsTask2
+}//end SaveTraversePointTask
 #endregion

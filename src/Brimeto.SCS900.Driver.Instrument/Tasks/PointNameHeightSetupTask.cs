@@ -11,7 +11,7 @@ using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.UI;
 
-internal class InstrumentSetupTask2 : DrSetupTask
+internal class PointNameHeightSetupTask : DrSetupTask
 {
     private IGCStaticTextControl label1;
 
@@ -68,7 +68,7 @@ internal class InstrumentSetupTask2 : DrSetupTask
         return WorkflowPanelTask.StatusItemVisible.SetupDone;
     }
 
-    public InstrumentSetupTask2(IWorkflowArgs args)
+    public PointNameHeightSetupTask(IWorkflowArgs args)
         : base(args)
     {
     }

@@ -1,4 +1,4 @@
-internal class GridLabels2 {
+internal class TraverseResultLabels {
     public static readonly Brimeto.Notelib.NLSmartString SavePointLabel;
     
     public static readonly Brimeto.Notelib.NLSmartString PointNameColumn;
@@ -13,7 +13,7 @@ internal class GridLabels2 {
     
     public static readonly Brimeto.SCS900.Framework.Utilities.EntryItemList<int> YesNoItems;
     
-    static GridLabels2() {
+    static TraverseResultLabels() {
         SavePointLabel = Brimeto.SCS900.Resources.SCS900Strings.Task_SavePoint;
         PointNameColumn = Brimeto.SCS900.Resources.SCS900Strings.Col_PointName;
         PointCodeColumn = Brimeto.SCS900.Resources.SCS900Strings.Col_PointCode;

@@ -16,7 +16,7 @@ using Brimeto.SCS900.UI;
 /// <summary>
 /// Task panel that lists the points of a network measurement and the actions on them.
 /// </summary>
-internal class NetworkMeasurementPanel2 : WorkflowPanelTask
+internal class NetworkPointsPanel : WorkflowPanelTask
 {
     private const double ValueNotSet = -9.99e+27;
 
@@ -47,10 +47,10 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
     /// Class constructor
     /// </summary>
     /// <param name="e">Task arguments</param>
-    public NetworkMeasurementPanel2(IWorkflowArgs e)
+    public NetworkPointsPanel(IWorkflowArgs e)
         : base(e)
     {
-    }  // End NetworkMeasurementPanel2.Constructor
+    }  // End NetworkPointsPanel.Constructor
 
     /// <summary>
     /// Override to create the task UI.
@@ -171,7 +171,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
         m_btnDeleteAllPoints.Visible = m_dataTable.DataTable.Rows.Count > 0;
 
         return true;
-    }  // End NetworkMeasurementPanel2.CreateUI
+    }  // End NetworkPointsPanel.CreateUI
 
     /// <summary>
     /// Handles the grid header text setting at the first time the task is loaded
@@ -201,14 +201,14 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
         }
 
         return m_dataTable.DefaultColumnNames;
-    }  // End NetworkMeasurementPanel2.OnGetGridHeaderText
+    }  // End NetworkPointsPanel.OnGetGridHeaderText
 
     /// <summary>
     /// Override to handle cleanup when our panel is destroyed.
     /// </summary>
     protected override void OnDestroyPanel()
     {
-    }  // End NetworkMeasurementPanel2.OnDestroyPanel
+    }  // End NetworkPointsPanel.OnDestroyPanel
 
     /// <summary>
     /// Called to change to the add point task.
@@ -218,7 +218,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
     private void OnClickAddNewPoint(object sender, EventArgs e)
     {
         OnClickToTask(typeof(AddPointTask));
-    }  // End NetworkMeasurementPanel2.OnClickAddNewPoint
+    }  // End NetworkPointsPanel.OnClickAddNewPoint
 
     /// <summary>
     /// Called to change to the foresight task.
@@ -228,7 +228,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
     private void OnClickMeasureForesightPoint(object sender, EventArgs e)
     {
         OnClickToTask(typeof(ForesightTask));
-    }  // End NetworkMeasurementPanel2.OnClickMeasureForesightPoint
+    }  // End NetworkPointsPanel.OnClickMeasureForesightPoint
 
     /// <summary>
     /// Called to check the selected point.
@@ -444,7 +444,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
     private void OnClickEditSettings(object sender, EventArgs e)
     {
         ShowNetworkMeasurementSettingsUI();
-    }  // End NetworkMeasurementPanel2.OnClickEditSettings
+    }  // End NetworkPointsPanel.OnClickEditSettings
 
     /// <summary>
     /// Called to change to the edit point task
@@ -536,7 +536,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
 
         // Turn off the delete all points button
         m_btnDeleteAllPoints.Visible = false;
-    }  // End NetworkMeasurementPanel2.OnClickDeleteAllPoints
+    }  // End NetworkPointsPanel.OnClickDeleteAllPoints
 
     /// <summary>
     /// Validates the data on the task panel.
@@ -576,7 +576,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
         }
 
         return true;
-    }  // End NetworkMeasurementPanel2.OnValidateData
+    }  // End NetworkPointsPanel.OnValidateData
 
     /// <summary>
     /// Called when we are clicking through to the next task.
@@ -640,7 +640,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
             SetParamValue(TsSetupArgs.LastStationPt, NLSmartString.FromFixedText(m_dataTable.FindInstrumentPoint().PointName));
         }
         return true;
-    }  // End NetworkMeasurementPanel2.OnAction
+    }  // End NetworkPointsPanel.OnAction
 
  #endregion
 
@@ -659,7 +659,7 @@ internal class NetworkMeasurementPanel2 : WorkflowPanelTask
         m_gridNetworkPoints.Enabled = true;
 
         return bResult;
-    }  // End NetworkMeasurementPanel2.ShowNetworkMeasurementSettingsUI
+    }  // End NetworkPointsPanel.ShowNetworkMeasurementSettingsUI
 
     /// <summary>
     /// Gets the selected point name.
@@ -923,4 +923,4 @@ private class MeasureCommand : AsynchronousCommand
 
     #endregion
 
-}  // End NetworkMeasurementPanel2
+}  // End NetworkPointsPanel

@@ -13,7 +13,7 @@ using Brimeto.SCS900.Framework.WorkflowArgs;
 using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.UI;
 
-internal class TraverseMeasurementTask2 : WorkflowPanelTask
+internal class TraverseMeasurementTableTask : WorkflowPanelTask
 {
     #region UI fields
     private IGCDataGrid SetupTable;
@@ -49,7 +49,7 @@ internal class TraverseMeasurementTask2 : WorkflowPanelTask
         }
     }
 
-    public TraverseMeasurementTask2(IWorkflowArgs e)
+    public TraverseMeasurementTableTask(IWorkflowArgs e)
         : base(e)
     {
         SetActionButtonText(SCS900Strings.Btn_Adjust);
@@ -205,7 +205,7 @@ internal class TraverseMeasurementTask2 : WorkflowPanelTask
     private void AddTraverseMeasurementBtn_Click(object sender, EventArgs events)
     {
         this.SetData(StringDecoder.Decode("", 57641), null);
-        this.OnClickToTask(typeof(InstrumentSetupTask2));
+        this.OnClickToTask(typeof(PointNameHeightSetupTask));
         this.SetData(StringDecoder.Decode("", 57882), null);
     }
 
@@ -223,7 +223,7 @@ internal class TraverseMeasurementTask2 : WorkflowPanelTask
 
         SetData(StringDecoder.Decode("", 57882), traverseMeasurementForSelectedRow);
 
-        OnClickToTask(typeof(InstrumentSetupTask2));
+        OnClickToTask(typeof(PointNameHeightSetupTask));
     }
 
     private void DeleteAllTraverseMeasurementBtn_Click(object sender, EventArgs events)
