@@ -7,6 +7,7 @@ using Brimeto.SCS900.Framework.Converter;
 using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework.Workflow;
 using Brimeto.SCS900.Framework.WorkflowArgs;
+using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.UI;
 using Xunit;
 
@@ -86,6 +87,17 @@ namespace SCS900.Tests
          Assert.Equal(0, cell.ColumnNumber);
          table.DeleteElementAt(1);
          Assert.True(table.ValidateData(out error, out cell));
+         // the grid refuses an edit still open with the cell's message
+         using (Form form = new Form())
+         {
+            GCDynamicDataGrid grid = new GCDynamicDataGrid { Parent = form };
+            grid.SetDataTable(table);
+            form.Show();
+            grid.SetFocusToCell(0, 1);
+            grid.EditingControl.Text = "abc";
+            Assert.False(grid.ValidateData(out error, true));
+            Assert.Equal(SCS900Strings.Err_NotAValidValue.ToString(), error?.ToString());
+         }
       }
 
       [Fact]
