@@ -2442,7 +2442,7 @@ internal class StationMeasurer
                 return true;
             }
 
-            if (!this.StationPosition.Equals((object)position))
+            if (!this.StationPosition.Equals(position))
             {
                 return true;
             }

@@ -15,8 +15,8 @@ namespace Brimeto.SCS900.Driver.Instrument
           : base(args)
         {
             NoControlPointSetupPanel setupPanel = new NoControlPointSetupPanel(this.Args);
-            this.AddInitialTask((WorkflowPanelTask)setupPanel);
-            this.SetFinalTask((WorkflowPanelTask)setupPanel);
+            this.AddInitialTask(setupPanel);
+            this.SetFinalTask(setupPanel);
         }
     }
 }

@@ -101,7 +101,7 @@ internal class PointNameHeightSetupTask : DrSetupTask
         ptnameEditControl.LabelText = SCS900Strings.Lbl_InstrumentPt;
         if (fControlPoint)
         {
-            ptnameEditControl.ValueText = (NLSmartString)NLSmartString.FromFixedText(thisTraversal.StationPoint.PointName);
+            ptnameEditControl.ValueText = NLSmartString.FromFixedText(thisTraversal.StationPoint.PointName);
             ptnameEditControl.Enabled = false;
         }
         else
@@ -113,7 +113,7 @@ internal class PointNameHeightSetupTask : DrSetupTask
             }
             else
             {
-                ptnameEditControl.ValueText = (NLSmartString)NLSmartString.FromFixedText(traverse.TraversePointSets.Last().ForesightPoint.PointName);
+                ptnameEditControl.ValueText = NLSmartString.FromFixedText(traverse.TraversePointSets.Last().ForesightPoint.PointName);
                 ptnameEditControl.Enabled = false;
             }
         }
@@ -164,14 +164,14 @@ internal class PointNameHeightSetupTask : DrSetupTask
         if (InstrumentsInterface.m_theShapeObjectDB.GetPointByName(ptnameEditControl.ValueText.ToString()) != null)
         {
             string nextName = InstrumentsInterface.m_theShapeObjectDB.GetNextAvailablePointName(ptnameEditControl.ValueText.ToString());
-            ptnameEditControl.ValueText = (NLSmartString)NLSmartString.FromFixedText(nextName);
-            base.ShowErrorMessage((NLSmartString)SCS900Strings.Err_PtNameExistsNextIsFormat(ptnameEditControl.ValueText));
+            ptnameEditControl.ValueText = NLSmartString.FromFixedText(nextName);
+            base.ShowErrorMessage(SCS900Strings.Err_PtNameExistsNextIsFormat(ptnameEditControl.ValueText));
         }
     }
 
     protected virtual void ApplyPoint(IGCPoint inPoint)
     {
-        ptnameEditControl.ValueText = (NLSmartString)NLSmartString.FromFixedText(inPoint.Name);
+        ptnameEditControl.ValueText = NLSmartString.FromFixedText(inPoint.Name);
         mEditPoint = inPoint;
     }
 
@@ -240,7 +240,7 @@ internal class PointNameHeightSetupTask : DrSetupTask
         {
             ApplyPoint(iGCShapeObject as IGCPoint);
         }
-        if (ptheightEditControl.ValueText == (NLSmartString)NLSmartString.Empty)
+        if (ptheightEditControl.ValueText == NLSmartString.Empty)
         {
             errorMsg = SCS900Strings.Err_NotAValidValue;
             return false;

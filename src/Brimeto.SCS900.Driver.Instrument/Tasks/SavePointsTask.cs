@@ -160,9 +160,9 @@ internal class SavePointsTask : WorkflowPanelTask
           NLSmartString.FromFixedText(aResult.Path),
           CheckBoxState.CheckBoxChecked,
           NLSmartString.FromFixedText(aResult.Name),
-          (NLSmartString)Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Northing).ToString(aResult.Location.y, false, false),
-          (NLSmartString)Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Easting).ToString(aResult.Location.x, false, false),
-          (NLSmartString)Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(aResult.Location.z, false, false),
+          Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Northing).ToString(aResult.Location.y, false, false),
+          Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Easting).ToString(aResult.Location.x, false, false),
+          Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(aResult.Location.z, false, false),
         });
       }
       else
@@ -172,9 +172,9 @@ internal class SavePointsTask : WorkflowPanelTask
           NLSmartString.FromFixedText(aResult.Path),
           CheckBoxState.CheckBoxChecked,
           NLSmartString.FromFixedText(aResult.Name),
-          (NLSmartString)Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Easting).ToString(aResult.Location.x, false, false),
-          (NLSmartString)Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Northing).ToString(aResult.Location.y, false, false),
-          (NLSmartString)Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(aResult.Location.z, false, false),
+          Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Easting).ToString(aResult.Location.x, false, false),
+          Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Northing).ToString(aResult.Location.y, false, false),
+          Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(aResult.Location.z, false, false),
         });
       }
     }

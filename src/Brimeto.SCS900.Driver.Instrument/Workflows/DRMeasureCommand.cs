@@ -13,7 +13,7 @@ internal class DRMeasureCommand : AsynchronousCommand
 
   public override bool IsCancelEnabled => false;
 
-  protected override NLSmartString InitMsg => (NLSmartString) SCS900Strings.Lbl_ConfiguringInstrument;
+  protected override NLSmartString InitMsg => SCS900Strings.Lbl_ConfiguringInstrument;
 
   public DRMeasureCommand(WorkflowPanelTask parent) : base(parent) => this.Configure(false, InstrumentsInterface.PrismModes.IM_PRISM, 0);
 
