@@ -174,11 +174,11 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// </summary>
         public void SendInvalidData()
         {
-            lastHorizontalAngle = -9.99e+27;
-            lastVerticalAngle = -9.99e+27;
-            OnNewHA(-9.99e+27);
-            OnNewVA(-9.99e+27);
-            OnNewSD(-9.99e+27);
+            lastHorizontalAngle = NLConstants.NL_MISSING_DOUBLE;
+            lastVerticalAngle = NLConstants.NL_MISSING_DOUBLE;
+            OnNewHA(NLConstants.NL_MISSING_DOUBLE);
+            OnNewVA(NLConstants.NL_MISSING_DOUBLE);
+            OnNewSD(NLConstants.NL_MISSING_DOUBLE);
         }
         
         /// <summary>
@@ -331,7 +331,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             shotData.m_bAngleOnly = true;
             shotData.m_dRawAngleRight = dHA;
             shotData.m_dRawZenithAngle = dVA;
-            shotData.m_dRawSlopeDistance = -9.99e+27;
+            shotData.m_dRawSlopeDistance = NLConstants.NL_MISSING_DOUBLE;
             shotData.m_shotTimeInUTC = DateTime.UtcNow;
             shotData.m_bValidData = true;
 
@@ -356,9 +356,9 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <returns></returns>
         public bool GetLastShot(out double dHA, out double dVA, out double dSD, out DateTime shotTime, bool FromTakeShotFunction)
         {
-            dHA = -9.99e+27;
-            dVA = -9.99e+27;
-            dSD = -9.99e+27;
+            dHA = NLConstants.NL_MISSING_DOUBLE;
+            dVA = NLConstants.NL_MISSING_DOUBLE;
+            dSD = NLConstants.NL_MISSING_DOUBLE;
             shotTime = new DateTime();
 
             InstrumentConnection devToUse = instrumentManager.ActiveConnection;
@@ -429,8 +429,8 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <returns></returns>
         public bool MeasureAngles(out double dHA, out double dVA, bool bPlaySound)
         {
-            dHA = -9.99e+27;
-            dVA = -9.99e+27;
+            dHA = NLConstants.NL_MISSING_DOUBLE;
+            dVA = NLConstants.NL_MISSING_DOUBLE;
             InstrumentConnection activeConnection = instrumentManager.ActiveConnection;
 
             if (activeConnection == null)
@@ -521,7 +521,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public bool GetCurrentRawData(out double ha, out double va, out double sd)
         {
-            ha = va = sd = -9.99e+27;
+            ha = va = sd = NLConstants.NL_MISSING_DOUBLE;
             
             InstrumentConnection devToUse = instrumentManager.ActiveConnection;
             if(devToUse == null)

@@ -106,10 +106,10 @@ namespace Brimeto.SCS900.Driver.Instrument
             shotData.m_dZenithAngle = shotData.m_dRawZenithAngle;
 
             shotData.m_dSlopeDistance = shotData.m_dRawSlopeDistance;
-            shotData.m_dRawHorizontalDistance = -9.99e+27;
-            shotData.m_dRawVerticalDistance = -9.99e+27;
-            shotData.m_dHorizontalDistance = -9.99e+27;
-            shotData.m_dVerticalDistance = -9.99e+27;
+            shotData.m_dRawHorizontalDistance = NLConstants.NL_MISSING_DOUBLE;
+            shotData.m_dRawVerticalDistance = NLConstants.NL_MISSING_DOUBLE;
+            shotData.m_dHorizontalDistance = NLConstants.NL_MISSING_DOUBLE;
+            shotData.m_dVerticalDistance = NLConstants.NL_MISSING_DOUBLE;
 
             // Convert zenith to [0, 2PI] and the RA
             // to [0, PI] to be consistent with the
@@ -122,7 +122,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 shotData.m_dZenithAngle = Brimeto.Notelib.NLMath.Mod2PI(2.0 * Math.PI - shotData.m_dZenithAngle);
             }
 
-            if (shotData.m_dZenithAngle != -9.99e+27 &&
+            if (shotData.m_dZenithAngle != NLConstants.NL_MISSING_DOUBLE &&
                 shotData.m_dSlopeDistance >= 0)
             {
                 double dVerticalAngle =
@@ -267,7 +267,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             double scale = 0.0;
             double convergence = 0.0;
-            double tsScaleFactor = -9.99e+27;
+            double tsScaleFactor = NLConstants.NL_MISSING_DOUBLE;
 
             // Read in the projection engine and store the current TS scale factor.
 
@@ -289,10 +289,10 @@ namespace Brimeto.SCS900.Driver.Instrument
                     return false;
                 }
 
-                if (tsScaleFactor == -9.99e+27)
+                if (tsScaleFactor == NLConstants.NL_MISSING_DOUBLE)
                 {
                     // Station scale is not available
-                    currentTsScaleFactor = -9.99e+27;
+                    currentTsScaleFactor = NLConstants.NL_MISSING_DOUBLE;
                     return false;
                 }
                 else
@@ -327,7 +327,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 return AtmosphericCorrectionsArgs.ScaleFactor.DoubleValue;
             }
             if (m_theShapeObjectDB.GetProjectionEngine().IsCalibrated() &&
-                (currentTsScaleFactor != -9.99e+27))
+                (currentTsScaleFactor != NLConstants.NL_MISSING_DOUBLE))
             {
                 return currentTsScaleFactor;
             }

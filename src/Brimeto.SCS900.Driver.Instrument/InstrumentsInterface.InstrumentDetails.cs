@@ -57,7 +57,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 return false;
             }
 
-            SetHAToBacksight(TheInstruments.CurrentStation, -9.99e+27, false);
+            SetHAToBacksight(TheInstruments.CurrentStation, NLConstants.NL_MISSING_DOUBLE, false);
 
             GenerateTsScaleFactorFromProjection(inst);
             return true;
@@ -261,7 +261,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
                 if (bIsAngleOnly)
                 {
-                    shot.m_dErrorSD = -9.99e+27;
+                    shot.m_dErrorSD = NLConstants.NL_MISSING_DOUBLE;
                 }
                 else
                 {
@@ -284,8 +284,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 
             if (bIsAngleOnly)
             {
-                dAveSd = -9.99e+27;
-                dStdDevSD = -9.99e+27;
+                dAveSd = NLConstants.NL_MISSING_DOUBLE;
+                dStdDevSD = NLConstants.NL_MISSING_DOUBLE;
             }
 
             NLLocation startPt = new NLLocation(5000.0, 5000.0, 100.0);

@@ -12,8 +12,8 @@ namespace Brimeto.SCS900.Driver.Instrument {
 			if (sourceLoc == null || !sourceLoc.IsValid()) {
 				return Brimeto.Notelib.NLSmartString.Empty;
 			}
-			double dInOut = -9.99e+27;
-			double dLeftRight = -9.99e+27;
+			double dInOut = Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE;
+			double dLeftRight = Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE;
 			if (targetLoc == null) {
 				return Brimeto.Notelib.NLSmartString.Empty;
 			}
@@ -21,16 +21,16 @@ namespace Brimeto.SCS900.Driver.Instrument {
 				Brimeto.Notelib.NLMath.ComputeDownAndOut(sourceLoc, instrumentLoc, targetLoc, out dInOut, out dLeftRight);
 			}
 			Brimeto.SCS900.Framework.Converter.DoubleFormatTypes formatType = Brimeto.SCS900.Framework.Converter.DoubleFormatTypes.Distance;
-			if (dInOut < 0d && dInOut != -9.99e+27) {
+			if (dInOut < 0d && dInOut != Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE) {
 				dInOut = Brimeto.Notelib.NLMath.Abs(dInOut);
 				inOutText = Brimeto.SCS900.Resources.SCS900Strings.ValueLabelWithValueFormat(Brimeto.SCS900.Resources.SCS900Strings.Lbl_GoFar, Brimeto.SCS900.Framework.Converter.Formatters.Instance.GetDoubleFormatter(formatType).ToString(dInOut, false, false));
 			} else {
 				inOutText = Brimeto.SCS900.Resources.SCS900Strings.ValueLabelWithValueFormat(Brimeto.SCS900.Resources.SCS900Strings.Lbl_ComeNear, Brimeto.SCS900.Framework.Converter.Formatters.Instance.GetDoubleFormatter(formatType).ToString(dInOut, false, false));
 			}
-			if (dLeftRight != -9.99e+27 && !IsInRemoteMode()) {
+			if (dLeftRight != Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE && !IsInRemoteMode()) {
 				dLeftRight = -dLeftRight;
 			}
-			if (dLeftRight < 0d && dLeftRight != -9.99e+27) {
+			if (dLeftRight < 0d && dLeftRight != Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE) {
 				dLeftRight = Brimeto.Notelib.NLMath.Abs(dLeftRight);
 				leftRightText = Brimeto.SCS900.Resources.SCS900Strings.ValueLabelWithValueFormat(Brimeto.SCS900.Resources.SCS900Strings.Lbl_GoLeft, Brimeto.SCS900.Framework.Converter.Formatters.Instance.GetDoubleFormatter(formatType).ToString(dLeftRight, false, false));
 			} else {
@@ -40,12 +40,12 @@ namespace Brimeto.SCS900.Driver.Instrument {
 		}
 		public void ComputeRms(Brimeto.Notelib.NLLocation actualLoc, Brimeto.Notelib.NLLocation designLoc, out double dRmsHorizontal, out double dRmsVertical) {
 			if (!designLoc.IsValid() || !actualLoc.IsValid()) {
-				dRmsHorizontal = -9.99e+27;
-				dRmsVertical = -9.99e+27;
+				dRmsHorizontal = Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE;
+				dRmsVertical = Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE;
 				return;
 			}
 			dRmsHorizontal = designLoc.Inverse(actualLoc);
-			dRmsVertical = -9.99e+27;
+			dRmsVertical = Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE;
 			if (designLoc.Is3d() && actualLoc.Is3d()) {
 				designLoc.VerticalDistance(actualLoc, out dRmsVertical);
 			}
@@ -92,12 +92,12 @@ namespace Brimeto.SCS900.Driver.Instrument {
 					measuredLoc = shot.MeasuredLoc;
 				}
 				if (!shot.UseHD) {
-					targetLoc = new Brimeto.Notelib.NLLocation(-9.99e+27, -9.99e+27, targetLoc.z);
-					measuredLoc = new Brimeto.Notelib.NLLocation(-9.99e+27, -9.99e+27, measuredLoc.z);
+					targetLoc = new Brimeto.Notelib.NLLocation(Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE, Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE, targetLoc.z);
+					measuredLoc = new Brimeto.Notelib.NLLocation(Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE, Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE, measuredLoc.z);
 				}
 				if (!shot.UseVD) {
-					targetLoc = new Brimeto.Notelib.NLLocation(targetLoc.x, targetLoc.y, -9.99e+27);
-					measuredLoc = new Brimeto.Notelib.NLLocation(measuredLoc.x, measuredLoc.y, -9.99e+27);
+					targetLoc = new Brimeto.Notelib.NLLocation(targetLoc.x, targetLoc.y, Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE);
+					measuredLoc = new Brimeto.Notelib.NLLocation(measuredLoc.x, measuredLoc.y, Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE);
 				}
 				shot.PositionRawData.ShotData.m_dRawAngleRight = Brimeto.Notelib.NLMath.Mod2PI(shot.PositionRawData.ShotData.m_dRawAngleRight - m_setupHelper.GetHAOffset());
 				if (shot.ControlPointName == m_setupHelper.GetRefPtName()) {

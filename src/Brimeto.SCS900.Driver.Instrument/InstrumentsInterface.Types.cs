@@ -131,8 +131,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 				this.m_sPointCode = string.Empty;
 				this.m_measuredLoc = new Brimeto.Notelib.NLLocation();
 				this.m_designLoc = new Brimeto.Notelib.NLLocation();
-				this.m_dTargetHt = -9.99E+27;
-				this.m_dDRTargetOffset = -9.99E+27;
+				this.m_dTargetHt = Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE;
+				this.m_dDRTargetOffset = Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE;
 				this.m_shotDataList = new System.Collections.Generic.List<Brimeto.SCS900.Framework.Position.TsRepShotData>();
 				this.m_shotPrismInfo = new ShotPrismInfo();
 			}
@@ -471,11 +471,11 @@ namespace Brimeto.SCS900.Driver.Instrument
 
 		public class NewShotRawDataEventArgs : System.EventArgs
 		{
-			public double HA = -9.99E+27;
+			public double HA = Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE;
 
-			public double SD = -9.99E+27;
+			public double SD = Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE;
 
-			public double VA = -9.99E+27;
+			public double VA = Brimeto.Notelib.NLConstants.NL_MISSING_DOUBLE;
 
 			public uint ShotTickCount;
 

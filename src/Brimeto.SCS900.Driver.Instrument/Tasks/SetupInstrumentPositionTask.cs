@@ -59,7 +59,7 @@ internal class SetupInstrumentPositionTask : TsSetupTask
 			}
 			return;
 		}
-		double horizontalAngle = -9.99E+27;
+		double horizontalAngle = NLConstants.NL_MISSING_DOUBLE;
 		string targetName = "";
 		NLLocation instrumentLocation = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetInstrumentLoc();
 		NLLocation targetLocation = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetRefTargetLocation(ref horizontalAngle, ref targetName);

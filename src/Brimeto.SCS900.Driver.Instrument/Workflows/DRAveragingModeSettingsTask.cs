@@ -351,7 +351,7 @@ using Brimeto.SCS900.Framework;
       public void ResetRangeLimit(double dMin, double dMax)
       {
          // Reset DR distance to signal good again in case distance was changed in workflow
-         if (InstrumentsInterface.TheInstruments.SetDRSettings(dMin, dMax, -9.99e+27) == true)
+         if (InstrumentsInterface.TheInstruments.SetDRSettings(dMin, dMax, NLConstants.NL_MISSING_DOUBLE) == true)
          {
             SetDoubleParamValue(TsSetupArgs.LastDrMaxDist, dMax);
             SetDoubleParamValue(TsSetupArgs.LastDrMinDist, dMin);
