@@ -252,8 +252,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
             if (!instrumentManager.TakeShot(ConvertToApiEdmMode(ShotEdmMode), cancelEvent))
             {
-                ISoundManager Player = Application.SoundManager;
-                Player.PlayAsyncSound(SoundType.ERROR_EDM);
+                Application.SoundManager.PlayAsyncSound(SoundType.ERROR_EDM);
                 return false;
             }
 

@@ -245,11 +245,9 @@ namespace Brimeto.SCS900.Driver.Instrument
 
             double dEarthRadius = AtmosphericCorrectionsArgs.EarthRadius.DoubleValue;
             double dAvgElevation = 0.0;
-            double dMSLScaleFactor;
 
             dAvgElevation = (dStationZ + dBackSightZ) / 2.0;
-            dMSLScaleFactor = dEarthRadius / (dEarthRadius + dAvgElevation);
-            return dMSLScaleFactor;
+            return dEarthRadius / (dEarthRadius + dAvgElevation);
         }
 
         public void SaveCurrentTsScaleFactorFromProjectionValue()

@@ -118,9 +118,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 return;
             }
 
-            ComponentItem item = InfoComponentItem.Create(name, NLSmartString.Empty);
-
-            components.Add(item);
+            components.Add(InfoComponentItem.Create(name, NLSmartString.Empty));
         }
 
         internal string GetInstrumentModelName(InstrumentConnection ic)

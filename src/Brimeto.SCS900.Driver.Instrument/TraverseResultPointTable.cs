@@ -56,10 +56,8 @@ class TraverseResultPointTable : BaseElementTable<TraverseResultPoint>
 		string pointName = traverseResultRow.GetPointName();
 		string code = traverseResultRow.GetPointCode();
 
-		TraverseResultPoint result = new TraverseResultPoint(pointName, code, traverseResultRow.Point.X, traverseResultRow.Point.Y, traverseResultRow.Point.Z,
+		return new TraverseResultPoint(pointName, code, traverseResultRow.Point.X, traverseResultRow.Point.Y, traverseResultRow.Point.Z,
 				traverseResultRow.Point.Fixed, traverseResultRow.Point.SaveIt);
-
-		return result;
 	}
 
 	/// <summary>
@@ -95,8 +93,7 @@ class TraverseResultPointTable : BaseElementTable<TraverseResultPoint>
 			TraverseResultRow traverseResultRow = GetRowAt(row) as TraverseResultRow;
 			errorCell = new DataGridCell(-1, -1);
 
-			bool saveIt = traverseResultRow.Point.SaveIt;
-			if (!saveIt)
+			if (!traverseResultRow.Point.SaveIt)
 			{
 				row++;
 				continue;

@@ -30,9 +30,7 @@ class CheckPointResultTask : WorkflowPanelTask
 
         ShowCancelButton(false);
 
-        NLSmartString text = SCS900Strings.Btn_Accept;
-
-        SetActionButtonText(text);
+        SetActionButtonText(SCS900Strings.Btn_Accept);
 
         Report theReport = GetData(WorkflowArgID.CPResultReport_Report) as Report;
 

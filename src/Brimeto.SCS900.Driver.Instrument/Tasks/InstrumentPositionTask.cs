@@ -55,9 +55,8 @@ internal class InstrumentPositionTask : TsDataSetupTask
 
     protected override bool RecomputeResection()
     {
-        bool result = base.RecomputeResection();
         bool result2;
-        if (!result)
+        if (!base.RecomputeResection())
         {
             result2 = false;
         }
@@ -92,9 +91,8 @@ internal class InstrumentPositionTask : TsDataSetupTask
 
     protected override bool OnAction()
     {
-        bool result = base.OnAction();
         bool result2;
-        if (!result)
+        if (!base.OnAction())
         {
             result2 = false;
         }

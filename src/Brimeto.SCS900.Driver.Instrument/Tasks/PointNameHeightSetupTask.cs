@@ -278,7 +278,6 @@ internal class PointNameHeightSetupTask : DrSetupTask
 
     protected override bool OnAction()
     {
-        ITSSetupPoint iTSSetupPoint = null;
         DetailedKnownPoint knownPoint = null;
         ShotDirection direction = default(ShotDirection);
         if (mEditPoint != null)
@@ -309,8 +308,7 @@ internal class PointNameHeightSetupTask : DrSetupTask
                 knownPoint.Location = knownPoint.KnownDetail.Location;
             }
         }
-        iTSSetupPoint = knownPoint;
-        SetData(StringDecoder.Decode("", 58372), iTSSetupPoint);
+        SetData(StringDecoder.Decode("", 58372), knownPoint);
         SetParamValue(TsSetupArgs.LastStationPt, NLSmartString.FromFixedText(knownPoint.PointName));
         return true;
     }

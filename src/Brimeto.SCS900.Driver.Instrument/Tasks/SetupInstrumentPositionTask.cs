@@ -52,8 +52,7 @@ internal class SetupInstrumentPositionTask : TsSetupTask
 		ResectionShot refShot = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetRefShot();
 		if (refShot == null)
 		{
-			InstrumentsInterface.StationRecord station = InstrumentsInterface.TheInstruments.CurrentStation;
-			if (station != null)
+			if (InstrumentsInterface.TheInstruments.CurrentStation != null)
 			{
 				InstrumentsInterface.TheInstruments.CurrentStation.Invalidate();
 			}
