@@ -164,25 +164,25 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             radioPort = 0;
 
-            uint[] uSBSerialPort = new uint[50];
+            uint[] usbSerialPorts = new uint[50];
 
             ApplicationLogger.Log(LoggingLevels.DetailedLogging, "Scanning for tablet radio port.");
 
-            var ports = this.instrumentManager.GetUSBSerialPorts(uSBSerialPort, (uint)uSBSerialPort.Length);
+            var ports = this.instrumentManager.GetUSBSerialPorts(usbSerialPorts, (uint)usbSerialPorts.Length);
 
             if (0u == ports)
             {
                 return false;
             }
 
-            if (ports > uSBSerialPort.Length)
+            if (ports > usbSerialPorts.Length)
             {
-                ports = (uint)uSBSerialPort.Length;
+                ports = (uint)usbSerialPorts.Length;
             }
 
             for (var i = 0; i < ports; i++)
             {
-                var port = uSBSerialPort[i];
+                var port = usbSerialPorts[i];
 
                 if (!this.instrumentManager.IsBrimetoTabletRadioConnected(port))
                 {
@@ -394,20 +394,20 @@ namespace Brimeto.SCS900.Driver.Instrument
 
             this.connectionDepth++;
 
-            InstrumentCommand ivRCom = this.instrumentManager.ConnectViaRadio(model, this.activeRadioPort, this.executionFlags, this.networkAddress, cancelEvent);
+            InstrumentCommand radioCommand = this.instrumentManager.ConnectViaRadio(model, this.activeRadioPort, this.executionFlags, this.networkAddress, cancelEvent);
 
             // Wait for command to compelte
             while (!cancelEvent.WaitOne(500))
             {
-                if (ivRCom.IsFinished())
+                if (radioCommand.IsFinished())
                 {
                     break;
                 }
             }
 
-            ivRCom.WaitForFinish();
+            radioCommand.WaitForFinish();
 
-            if (ivRCom.DidFinishSuccessfully())
+            if (radioCommand.DidFinishSuccessfully())
             {
                 return true;
             }

@@ -25,11 +25,11 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             if (instrumentManager.ActiveConnection != null)
             {
-                double dSwing;double dRawAngleRight;
-                if (instrumentManager.ActiveConnection.MeasureAngles(out dSwing, out dRawAngleRight))
+                double dHA;double dVA;
+                if (instrumentManager.ActiveConnection.MeasureAngles(out dHA, out dVA))
                 {
                     
-                        if (dRawAngleRight > Math.PI)
+                        if (dVA > Math.PI)
                         {
                             bool bLaserOn = instance.IsLaserOn;
                             if (bLaserOn == true)

@@ -64,16 +64,16 @@ namespace Brimeto.SCS900.Driver.Instrument
         }
 
 
-        private Version ParseFirmwareVersion(string ForceInstructionSet)
+        private Version ParseFirmwareVersion(string versionText)
         {
-            if (string.IsNullOrEmpty(ForceInstructionSet))
+            if (string.IsNullOrEmpty(versionText))
             {
                 return null;
             }
 
-            ForceInstructionSet = ForceInstructionSet.Substring(1);
+            versionText = versionText.Substring(1);
 
-            return VersionedComponentItem.VersionFromString(ForceInstructionSet);
+            return VersionedComponentItem.VersionFromString(versionText);
         }
 
         void IComponentObject.GetComponentItems(List<Framework.Utilities.ComponentItem> components)
@@ -88,15 +88,15 @@ namespace Brimeto.SCS900.Driver.Instrument
             NLFixedTextSmartString name = NLSmartString.FromFixedText(instrument.GetName());
 
             string firmWareVersion;
-            string description;
+            string requiredFirmwareVersion;
             if (TheInstruments.ConnectedToEmulator)
             {
-                description = instrument.GetFirmwareVersion();
-                firmWareVersion = description;
+                requiredFirmwareVersion = instrument.GetFirmwareVersion();
+                firmWareVersion = requiredFirmwareVersion;
             }
             else
             {
-                description = GetInstrumentModelName(instrument);
+                requiredFirmwareVersion = GetInstrumentModelName(instrument);
                 firmWareVersion = instrument.GetFirmwareVersion();
             }
 
@@ -105,13 +105,13 @@ namespace Brimeto.SCS900.Driver.Instrument
                 return;
             }
 
-            if (description.Length > 0 || firmWareVersion.Length > 0)
+            if (requiredFirmwareVersion.Length > 0 || firmWareVersion.Length > 0)
             {
-                Version currentVersion = ParseFirmwareVersion(description);
-                Version instructionsSet = ParseFirmwareVersion(firmWareVersion);
-                VersionCompare versionComparison = VersionedComponentItem.CompareVersions(instructionsSet, currentVersion);
+                Version requiredVersion = ParseFirmwareVersion(requiredFirmwareVersion);
+                Version installedVersion = ParseFirmwareVersion(firmWareVersion);
+                VersionCompare versionComparison = VersionedComponentItem.CompareVersions(installedVersion, requiredVersion);
 
-                ComponentItem newInstrumentComponent = VersionedComponentItem.Create(name, Resources.SCS900Strings.Value_InstrumentsFirmware, NLSmartString.FromFixedText(firmWareVersion), NLSmartString.FromFixedText(description), versionComparison);
+                ComponentItem newInstrumentComponent = VersionedComponentItem.Create(name, Resources.SCS900Strings.Value_InstrumentsFirmware, NLSmartString.FromFixedText(firmWareVersion), NLSmartString.FromFixedText(requiredFirmwareVersion), versionComparison);
                 AddInstrumentDetails(newInstrumentComponent);
 
                 components.Add(newInstrumentComponent);

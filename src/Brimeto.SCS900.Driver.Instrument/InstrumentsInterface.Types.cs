@@ -493,7 +493,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
 		public class NewShotDataEventArgs : System.EventArgs
 		{
-			private Brimeto.SCS900.Framework.Position.TSShotData shotData2;
+			private Brimeto.SCS900.Framework.Position.TSShotData shotData;
 
 			private Brimeto.Notelib.NLLocation location;
 
@@ -501,11 +501,11 @@ namespace Brimeto.SCS900.Driver.Instrument
 			{
 				get
 				{
-					return this.shotData2;
+					return this.shotData;
 				}
 				private set
 				{
-					this.shotData2 = value;
+					this.shotData = value;
 				}
 			}
 
