@@ -21,8 +21,8 @@ internal class DetailedKnownPoint : SlopeSetupPoint
     #endregion
 
     #region Constructors
-    public DetailedKnownPoint(string strName, string strDesc, double dPrismConst, ShotDirection direction, NLLocation loc)
-        : base(strName, strDesc, dPrismConst, direction, loc)
+    public DetailedKnownPoint(string pointName, string pointCode, double slopeDistance, ShotDirection direction, NLLocation location)
+        : base(pointName, pointCode, slopeDistance, direction, location)
     {
     }
     #endregion

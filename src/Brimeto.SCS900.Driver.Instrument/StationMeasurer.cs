@@ -1668,7 +1668,7 @@ internal class StationMeasurer
         view.WaitForSignals(this.abortEvent, this.resumeEvent, this.pauseEvent);
         view.ShowStep(null, PanelStep.Started);
         view.CurrentState = state;
-        ThreadPool.QueueUserWorkItem(state2 => this.Execute(view));
+        ThreadPool.QueueUserWorkItem(workItemState => this.Execute(view));
         return true;
     }
 

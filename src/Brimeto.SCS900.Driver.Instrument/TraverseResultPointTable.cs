@@ -112,8 +112,8 @@ class TraverseResultPointTable : BaseElementTable<TraverseResultPoint>
 				{
 					if (col == 1)
 					{
-						string sopointName = cell.GetEditableSmartString().ToString();
-						if (string.IsNullOrEmpty(sopointName) || !InstrumentsInterface.TheInstruments.IsValidPointName(sopointName, false))
+						string pointName = cell.GetEditableSmartString().ToString();
+						if (string.IsNullOrEmpty(pointName) || !InstrumentsInterface.TheInstruments.IsValidPointName(pointName, false))
 						{
 							errorMsg = InstrumentsInterface.TheInstruments.InvalidNameMsg(SCS900Strings.Substring_Point);
 							return false;

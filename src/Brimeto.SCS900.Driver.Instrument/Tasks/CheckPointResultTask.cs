@@ -10,8 +10,8 @@ using Brimeto.SCS900.UI;
 class CheckPointResultTask : WorkflowPanelTask
 {
     #region Constructure
-    public CheckPointResultTask(IWorkflowArgs e)
-        : base(e)
+    public CheckPointResultTask(IWorkflowArgs args)
+        : base(args)
     {
     }
     #endregion

@@ -55,24 +55,24 @@ internal class InstrumentPositionTask : TsDataSetupTask
 
     protected override bool RecomputeResection()
     {
-        bool result2;
+        bool result;
         if (!base.RecomputeResection())
         {
-            result2 = false;
+            result = false;
         }
         else
         {
             StationMeasurer setupData = GetData(LocalData.TswsSetupData) as StationMeasurer;
             if (!setupData.ComputeResection2(true))
             {
-                result2 = false;
+                result = false;
             }
             else
             {
-                result2 = base.RecomputeResection();
+                result = base.RecomputeResection();
             }
         }
-        return result2;
+        return result;
     }
 
     protected override void GetTsSetupErrorStatistics(out double resectionHrms, out double resectionDhrms, out double resecVrms, out double scandxrms, out double scandyrms, out double scandzrms)
@@ -91,10 +91,10 @@ internal class InstrumentPositionTask : TsDataSetupTask
 
     protected override bool OnAction()
     {
-        bool result2;
+        bool result;
         if (!base.OnAction())
         {
-            result2 = false;
+            result = false;
         }
         else
         {
@@ -115,33 +115,33 @@ internal class InstrumentPositionTask : TsDataSetupTask
                                                           NLLocation.GetInvalidLoc(),
                                                           deviceData);
 
-                    result2 = ResectionSetupSaved(!setupData.HasStation, observations, this);
+                    result = ResectionSetupSaved(!setupData.HasStation, observations, this);
                 }
                 else
                 {
-                    result2 = true;
+                    result = true;
                 }
             }
             else if (KnownPointSetupSaved != null)
             {
                 InstrumentsInterface.TheInstruments.ResetStationData();
 
-                TSShotData tsshotdata2 = new TSShotData();
-                tsshotdata2.m_shotTimeInUTC = setupData.LastUpdate;
-                TsDeviceData deviceData2 = new TsDeviceData(tsshotdata2);
+                TSShotData tsshotdata = new TSShotData();
+                tsshotdata.m_shotTimeInUTC = setupData.LastUpdate;
+                TsDeviceData deviceData = new TsDeviceData(tsshotdata);
 
                 InstrumentsInterface.TheInstruments.SetAtStationData(jobPointRecType.RO, jobPointSubType.On_Known_Pt_Setup,
                                                       setupData.StationName, string.Empty,
-                                                      setupData.StationPosition, deviceData2);
+                                                      setupData.StationPosition, deviceData);
 
-                result2 = KnownPointSetupSaved(observations, this);
+                result = KnownPointSetupSaved(observations, this);
             }
             else
             {
-                result2 = true;
+                result = true;
             }
         }
-        return result2;
+        return result;
     }
 
     public bool CheckSetupReady()

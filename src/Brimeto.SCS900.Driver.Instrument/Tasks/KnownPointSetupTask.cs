@@ -107,16 +107,16 @@ class KnownPointSetupTask : TsSetupTask
         // Station includes both instrument and reference stations.
         NLLocation RefStationLoc = new NLLocation();
         NLLocation InstrumentLoc = new NLLocation();
-        double PrevRefHeight = MISSING_DOUBLE;
+        double RefHAReading = MISSING_DOUBLE;
         string RefPointName = "";
 
         // get what the current values are for the instrument and reference locations.
         InstrumentLoc = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetInstrumentLoc();
-        RefStationLoc = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetRefTargetLocation(ref PrevRefHeight, ref RefPointName);
+        RefStationLoc = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetRefTargetLocation(ref RefHAReading, ref RefPointName);
 
         if (InstrumentLoc == null || 
             !RefStationLoc.IsValid() || 
-            PrevRefHeight == MISSING_DOUBLE)
+            RefHAReading == MISSING_DOUBLE)
         {
             base.ShowErrorMessage(SCS900Strings.Lbl_NotEnoughInformationToComplete);
             return false;    // nothing to do here...

@@ -13,7 +13,7 @@ using Brimeto.SCS900.UI;
 
 internal class PointNameHeightSetupTask : DrSetupTask
 {
-    private IGCStaticTextControl label1;
+    private IGCStaticTextControl instrumentInfoLabel;
 
     private IGCBitmapButtonControl listButtonControl;
 
@@ -89,10 +89,10 @@ internal class PointNameHeightSetupTask : DrSetupTask
         }
         mEditPoint = null;
         pointTable = new TraversePointTable(StringDecoder.Decode("", 61978));
-        label1 = UIFactory.CreateStaticTextControl();
-        label1.StaticText = SCS900Strings.Lbl_InstrumentInfo;
-        label1.TextFontType = UIFontType.SmallTitle;
-        panel.AddControl(label1);
+        instrumentInfoLabel = UIFactory.CreateStaticTextControl();
+        instrumentInfoLabel.StaticText = SCS900Strings.Lbl_InstrumentInfo;
+        instrumentInfoLabel.TextFontType = UIFontType.SmallTitle;
+        panel.AddControl(instrumentInfoLabel);
         listButtonControl = UIFactory.CreateBitmapButtonControl(UIBitmapButton.Select, blnScreenButton: false);
         listButtonControl.Click += OnPickPointClicked;
         addButtonControl = UIFactory.CreateBitmapButtonControl(UIBitmapButton.Add, blnScreenButton: false);
@@ -206,13 +206,13 @@ internal class PointNameHeightSetupTask : DrSetupTask
     protected override bool OnValidateData(out NLSmartString errorMsg)
     {
         errorMsg = NLSmartString.Empty;
-        IGCShapeObject iGCShapeObject = null;
-        iGCShapeObject = InstrumentsInterface.m_theShapeObjectDB.GetPointByName(ptnameEditControl.ValueText.ToString());
+        IGCShapeObject shapeObject = null;
+        shapeObject = InstrumentsInterface.m_theShapeObjectDB.GetPointByName(ptnameEditControl.ValueText.ToString());
         if (fControlPoint)
         {
-            if (iGCShapeObject is IGCPoint)
+            if (shapeObject is IGCPoint)
             {
-                ApplyPoint(iGCShapeObject as IGCPoint);
+                ApplyPoint(shapeObject as IGCPoint);
             }
         }
         else if (traverse.TraversePointSets.Count() == 0)
@@ -222,23 +222,23 @@ internal class PointNameHeightSetupTask : DrSetupTask
                 errorMsg = SCS900Strings.Err_NotAValidValue;
                 return false;
             }
-            if (iGCShapeObject is IGCPoint iGCPoint)
+            if (shapeObject is IGCPoint point)
             {
-                if (!iGCPoint.IsControlPoint() || !((INLPointLocation)iGCPoint).Location.Is3d())
+                if (!point.IsControlPoint() || !((INLPointLocation)point).Location.Is3d())
                 {
                     errorMsg = SCS900Strings.Err_NotValidControlPoint;
                     return false;
                 }
             }
-            else if (iGCShapeObject == null)
+            else if (shapeObject == null)
             {
                 errorMsg = SCS900Strings.Err_ObjectNameDoesntExistFormat(ptnameEditControl.ValueText);
                 return false;
             }
         }
-        else if (iGCShapeObject is IGCPoint)
+        else if (shapeObject is IGCPoint)
         {
-            ApplyPoint(iGCShapeObject as IGCPoint);
+            ApplyPoint(shapeObject as IGCPoint);
         }
         if (ptheightEditControl.ValueText == NLSmartString.Empty)
         {
@@ -268,7 +268,7 @@ internal class PointNameHeightSetupTask : DrSetupTask
 
     protected override void OnDestroyPanel()
     {
-        if (InstrumentsInterface.TheInstruments.MeasureAngles(out var faceLeft, out var vAngle, true) && vAngle > Math.PI && InstrumentsInterface.TheInstruments.HasServo)
+        if (InstrumentsInterface.TheInstruments.MeasureAngles(out var hAngle, out var vAngle, true) && vAngle > Math.PI && InstrumentsInterface.TheInstruments.HasServo)
         {
             IWorkflow workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.WF_INSTRUMENT_FACE_PROMPT);
             workflow.Args.SetData(StringDecoder.Decode("", 63198), false);

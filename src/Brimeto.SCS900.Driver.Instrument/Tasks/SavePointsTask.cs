@@ -59,8 +59,8 @@ internal class SavePointsTask : WorkflowPanelTask
   /// <summary>
   /// Constractor
   /// </summary>
-  public SavePointsTask(IWorkflowArgs e)
-    : base(e)
+  public SavePointsTask(IWorkflowArgs args)
+    : base(args)
   {
     SetUpDataTable();
 

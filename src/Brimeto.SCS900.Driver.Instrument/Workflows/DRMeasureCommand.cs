@@ -6,8 +6,8 @@ using Brimeto.Notelib;
 internal class DRMeasureCommand : AsynchronousCommand
 {
   private bool m_bLaserOnByDefault;
-  private InstrumentsInterface.PrismModes m_prismModes;
-  private int m_rowColumnState;
+  private InstrumentsInterface.PrismModes m_prismMode;
+  private int m_targetId;
 
   public override bool HideCancelButton => true;
 
@@ -19,19 +19,19 @@ internal class DRMeasureCommand : AsynchronousCommand
 
   public void Configure(
     bool laserOnByDefault,
-    InstrumentsInterface.PrismModes prismModes,
-    int rowColumnState)
+    InstrumentsInterface.PrismModes prismMode,
+    int targetId)
   {
     this.m_bLaserOnByDefault = laserOnByDefault;
-    this.m_prismModes = prismModes;
-    this.m_rowColumnState = rowColumnState;
+    this.m_prismMode = prismMode;
+    this.m_targetId = targetId;
   }
 
   protected override bool OnStart() => true;
 
   protected override bool OnExecute()
   {
-    InstrumentsInterface.TheInstruments.SetMeasureMode(this.m_bLaserOnByDefault, this.m_prismModes, this.m_rowColumnState);
+    InstrumentsInterface.TheInstruments.SetMeasureMode(this.m_bLaserOnByDefault, this.m_prismMode, this.m_targetId);
     InstrumentsInterface.TheInstruments.SetLaserPointerState(this.m_bLaserOnByDefault);
     return true;
   }
