@@ -1185,7 +1185,7 @@ internal class StationMeasurer
     /// Adds the shots of all control points again and recomputes the resection.
     /// </summary>
     /// <param name="keepShotUsage">A value indicating whether to keep which parts of each shot are used.</param>
-    public bool ComputeResection2(bool keepShotUsage)
+    public bool RecomputeResectionFromShots(bool keepShotUsage)
     {
         if (!this.RecomputeShots())
         {
@@ -1303,7 +1303,7 @@ internal class StationMeasurer
         if (InstrumentsInterface.TheInstruments.GetTsSetupHelper().IsResection)
         {
             InstrumentsInterface.TheInstruments.GenerateTsScaleFactorFromProjection(station);
-            if (!this.ComputeResection2(false))
+            if (!this.RecomputeResectionFromShots(false))
             {
                 return false;
             }

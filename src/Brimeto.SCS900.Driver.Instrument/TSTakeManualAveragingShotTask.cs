@@ -29,7 +29,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         #region Declaration
 
         public IGCStaticTextControl staticTextCtrl;
-        public IGCStaticTextControl staticTextCtrl1;
+        public IGCStaticTextControl faceMeasurementTextCtrl;
         int m_iNoOfAveragingSets = AveragingModeSettingsArgs.AveragingModeMeasurementSets.IntValue;
         int m_iCurrSetNo = 1;
         bool m_bRepeatLastMeasure;
@@ -64,12 +64,12 @@ namespace Brimeto.SCS900.Driver.Instrument
                 m_iNoOfAveragingSets = AveragingModeSettingsArgs.AveragingModeMeasurementSets.IntValue;
             }
 
-            staticTextCtrl1 = UIFactory.CreateStaticTextControl();
-            staticTextCtrl1.IsMultiLine = true;
-            staticTextCtrl1.StaticText = NLSS.Msg_Face1MeasurementFormat(NLSmartString.From(m_iCurrSetNo), NLSmartString.From(m_iNoOfAveragingSets));
-            staticTextCtrl1.HasBorder = false;
+            faceMeasurementTextCtrl = UIFactory.CreateStaticTextControl();
+            faceMeasurementTextCtrl.IsMultiLine = true;
+            faceMeasurementTextCtrl.StaticText = NLSS.Msg_Face1MeasurementFormat(NLSmartString.From(m_iCurrSetNo), NLSmartString.From(m_iNoOfAveragingSets));
+            faceMeasurementTextCtrl.HasBorder = false;
 
-            panel.AddControl(staticTextCtrl1);
+            panel.AddControl(faceMeasurementTextCtrl);
 
             if (base.Args.GetData(WorkflowArg.IS_REPEAT_LAST_MEASURE) != null)
             {
@@ -133,11 +133,11 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 if (m_bSecondFace)
                 {
-                    staticTextCtrl1.StaticText = NLSS.Msg_Face2MeasurementFormat(NLSmartString.From(m_iCurrSetNo), NLSmartString.From(m_iNoOfAveragingSets));
+                    faceMeasurementTextCtrl.StaticText = NLSS.Msg_Face2MeasurementFormat(NLSmartString.From(m_iCurrSetNo), NLSmartString.From(m_iNoOfAveragingSets));
                 }
                 else
                 {
-                    staticTextCtrl1.StaticText = NLSS.Msg_Face1MeasurementFormat(NLSmartString.From(m_iCurrSetNo), NLSmartString.From(m_iNoOfAveragingSets));
+                    faceMeasurementTextCtrl.StaticText = NLSS.Msg_Face1MeasurementFormat(NLSmartString.From(m_iCurrSetNo), NLSmartString.From(m_iNoOfAveragingSets));
                 }
             }
 

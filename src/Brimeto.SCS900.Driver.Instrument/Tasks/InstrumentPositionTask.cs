@@ -63,7 +63,7 @@ internal class InstrumentPositionTask : TsDataSetupTask
         else
         {
             StationMeasurer setupData = GetData(LocalData.TswsSetupData) as StationMeasurer;
-            if (!setupData.ComputeResection2(true))
+            if (!setupData.RecomputeResectionFromShots(true))
             {
                 result = false;
             }

@@ -89,7 +89,7 @@ class KnownPointSetupTask : TsSetupTask
 
         StationMeasurer setupHelperPackage = GetData(WorkflowData.SetupHelperPackage) as StationMeasurer;
 
-        if (!setupHelperPackage.ComputeResection2(true))
+        if (!setupHelperPackage.RecomputeResectionFromShots(true))
         {
             return false;
         }

@@ -31,7 +31,7 @@ internal class SetupInstrumentPositionTask : TsSetupTask
 		{
 			return false;
 		}
-		if (!shotPrismWorkflow.ComputeResection2(true))
+		if (!shotPrismWorkflow.RecomputeResectionFromShots(true))
 		{
 			return false;
 		}
