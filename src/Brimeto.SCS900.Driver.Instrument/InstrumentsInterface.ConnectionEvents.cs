@@ -261,8 +261,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 
 			PrismTypes type = (PrismTypes)ChangeTargetArgs.ChangeTargetType.IntValue;
 
-			prismType = (PrismTypes)type;
-			if ((PrismTypes)type == PrismTypes.Reflector)
+			prismType = type;
+			if (type == PrismTypes.Reflector)
 				SetAutolock(false);
 
             SetReticlePercentage(AtmosphericCorrectionsArgs.ReticlePercentage.IntValue);

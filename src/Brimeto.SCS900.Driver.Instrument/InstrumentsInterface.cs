@@ -342,7 +342,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 PrismTypes.AMPrism => SCS900Strings.TargetType_AMPrism,
                 PrismTypes.AMTarget => SCS900Strings.TargetType_AMTarget,
                 PrismTypes.BacksightPrism => SCS900Strings.TargetType_BacksightPrism,
-                PrismTypes.CustomTarget => ((Param)ChangeTargetArgs.CustomTargetName).Value,
+                PrismTypes.CustomTarget => ChangeTargetArgs.CustomTargetName.Value,
                 PrismTypes.MastMeasureupTool => SCS900Strings.TargetType_MastMeasureupTool,
                 PrismTypes.MeasureupTool => SCS900Strings.TargetType_MeasureupTool,
                 PrismTypes.Leica360 => SCS900Strings.TargetType_Leica360,

@@ -135,10 +135,10 @@ internal class SetupPointTable : BaseElementTable<ITSSetupPoint>
             {
                SlopeSetupPoint slopeSetupPoint = element as SlopeSetupPoint;
                row.AddInstrumentHeight(slopeSetupPoint.VerticalHeight, OnInstrumentHeightChanged);
-               row.AddReadonlyCell((NLSmartString)NLSmartString.Empty, GridLabels.TargetTypeLabel);
-               row.AddReadonlyCell((NLSmartString)NLSmartString.Empty, GridLabels.DrLabel);
-               row.AddReadonlyCell((NLSmartString)NLSmartString.Empty, GridLabels.AngleOnlyLabel);
-               row.AddReadonlyCell((NLSmartString)NLSmartString.Empty, GridLabels.AutolockLabel);
+               row.AddReadonlyCell(NLSmartString.Empty, GridLabels.TargetTypeLabel);
+               row.AddReadonlyCell(NLSmartString.Empty, GridLabels.DrLabel);
+               row.AddReadonlyCell(NLSmartString.Empty, GridLabels.AngleOnlyLabel);
+               row.AddReadonlyCell(NLSmartString.Empty, GridLabels.AutolockLabel);
                break;
             }
          case TSSetupPointType.Backsight:
@@ -148,7 +148,7 @@ internal class SetupPointTable : BaseElementTable<ITSSetupPoint>
                row.AddTargetHeightReadonly(setupPoint.Target.TargetHeight, OnTargetHeightChanged);
                if (setupPoint.Target.MeasureMode == MEASUREMODE.DR_STANDARD || setupPoint.Target.MeasureMode == MEASUREMODE.DR_TRACKING)
                {
-                  row.AddReadonlyCell((NLSmartString)NLConstants.NL_MISSING_SMARTSTRING, GridLabels.TargetTypeLabel);
+                  row.AddReadonlyCell(NLConstants.NL_MISSING_SMARTSTRING, GridLabels.TargetTypeLabel);
                   row.SetDrFlag(true);
                   row.SetAngleOnly(setupPoint.Target.IsAngleOnly);
                   row.SetAutolock(false);

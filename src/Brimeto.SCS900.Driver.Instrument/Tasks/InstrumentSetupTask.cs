@@ -137,19 +137,19 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 
 		backsightSelectButton = UIFactory.CreateBitmapButtonControl(UIBitmapButton.Select, false);
 		backsightSelectButton.Click += OnSelectPointClicked;
-		((IGCUIControl)backsightSelectButton).ApplicationData = TSSetupPointType.TS_BACKSIGHT;
+		backsightSelectButton.ApplicationData = TSSetupPointType.TS_BACKSIGHT;
 		backsightPickButton = UIFactory.CreateBitmapButtonControl(UIBitmapButton.Pick, false);
 		backsightPickButton.Click += OnPickPointClicked2;
-		((IGCUIControl)backsightPickButton).ApplicationData = TSSetupPointType.TS_BACKSIGHT;
+		backsightPickButton.ApplicationData = TSSetupPointType.TS_BACKSIGHT;
 
 		backsightNameText = UIFactory.CreateEditableTextControl();
-		((IGCLabeledControl)backsightNameText).LabelText = SCS900Strings.Lbl_PointName;
-		((IGCLabeledControl)backsightNameText).ValueWidthType = UIControlWidthType.Wide;
-		((IGCUIControl)backsightNameText).ApplicationData = TSSetupPointType.TS_BACKSIGHT;
+		backsightNameText.LabelText = SCS900Strings.Lbl_PointName;
+		backsightNameText.ValueWidthType = UIControlWidthType.Wide;
+		backsightNameText.ApplicationData = TSSetupPointType.TS_BACKSIGHT;
 		if (isEditing)
 		{
 			backsightNameText.ValueText = NLSmartString.FromFixedText(editedPointSet.BacksightPoint.PointName);
-			((IGCUIControl)backsightNameText).Enabled = false;
+			backsightNameText.Enabled = false;
 		}
 		else if (traverse2.TraversePointSets.Count() == 0)
 		{
@@ -159,7 +159,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		else
 		{
 			backsightNameText.ValueText = NLSmartString.FromFixedText(traverse2.TraversePointSets.Last().StationPoint.PointName);
-			((IGCUIControl)backsightNameText).Enabled = false;
+			backsightNameText.Enabled = false;
 		}
 		panel.AddControl(backsightNameText);
 
@@ -180,18 +180,18 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		if (isEditing)
 		{
 			backsightAngleOnlyGroup.SetChecked(backsightAngleOnlyItem, backsightSetupPoint.HasNoDesignElevation);
-			if (backsightSetupPoint.HasNoDesignElevation || (object)editedPointSet == traverse2.TraversePointSets.First())
+			if (backsightSetupPoint.HasNoDesignElevation || editedPointSet == traverse2.TraversePointSets.First())
 			{
-				((IGCUIControl)backsightAngleOnlyGroup).VisibleInLayout = true;
+				backsightAngleOnlyGroup.VisibleInLayout = true;
 			}
 			else
 			{
-				((IGCUIControl)backsightAngleOnlyGroup).VisibleInLayout = false;
+				backsightAngleOnlyGroup.VisibleInLayout = false;
 			}
 		}
 		else if (traverse2.TraversePointSets.Count() > 0)
 		{
-			((IGCUIControl)backsightAngleOnlyGroup).VisibleInLayout = false;
+			backsightAngleOnlyGroup.VisibleInLayout = false;
 		}
 
 		backsightTargetText = UIFactory.CreateClickableTextControl();
@@ -225,14 +225,14 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		panel.AddControl(backsightTargetText);
 
 		backsightHeightText = UIFactory.CreateEditableTextControl(true);
-		((IGCLabeledControl)backsightHeightText).LabelText = SCS900Strings.Lbl_TargetHeight;
+		backsightHeightText.LabelText = SCS900Strings.Lbl_TargetHeight;
 		bool isSlopeHeight = false;
 		if (backsightPrismInfo != null && backsightPrismInfo.ePrismType == PrismTypes.NLNR_REFLECTORLESS_MODE)
 		{
-			((IGCLabeledControl)backsightHeightText).LabelText = SCS900Strings.lbl_SlopeHeight;
+			backsightHeightText.LabelText = SCS900Strings.lbl_SlopeHeight;
 			isSlopeHeight = true;
 		}
-		((IGCLabeledControl)backsightHeightText).ValueWidthType = UIControlWidthType.Wide;
+		backsightHeightText.ValueWidthType = UIControlWidthType.Wide;
 		IDoubleFormatter theDoubleFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.X4Y4Z4);
 		if (isEditing)
 		{
@@ -290,19 +290,19 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		}
 
 		foresightNameText = UIFactory.CreateEditableTextControl();
-		((IGCLabeledControl)foresightNameText).LabelText = SCS900Strings.Lbl_PointName;
-		((IGCLabeledControl)foresightNameText).ValueWidthType = UIControlWidthType.Wide;
-		((IGCUIControl)foresightNameText).ApplicationData = TSSetupPointType.TS_BACKSIGHT;
+		foresightNameText.LabelText = SCS900Strings.Lbl_PointName;
+		foresightNameText.ValueWidthType = UIControlWidthType.Wide;
+		foresightNameText.ApplicationData = TSSetupPointType.TS_BACKSIGHT;
 		if (isEditing)
 		{
 			foresightNameText.ValueText = NLSmartString.FromFixedText(foresightSetupPoint.PointName);
-			((IGCUIControl)foresightNameText).Enabled = false;
+			foresightNameText.Enabled = false;
 		}
 		panel.AddControl(foresightNameText);
 
 		foresightCodeText = UIFactory.CreateEditableTextControl();
-		((IGCLabeledControl)foresightCodeText).LabelText = SCS900Strings.Lbl_PointCode;
-		((IGCLabeledControl)foresightCodeText).ValueWidthType = UIControlWidthType.Wide;
+		foresightCodeText.LabelText = SCS900Strings.Lbl_PointCode;
+		foresightCodeText.ValueWidthType = UIControlWidthType.Wide;
 		if (isEditing)
 		{
 			foresightCodeText.ValueText = NLSmartString.FromFixedText(foresightSetupPoint.PointCode);
@@ -320,15 +320,15 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 			foresightAngleOnlyGroup.SetChecked(foresightAngleOnlyItem, foresightSetupPoint.HasNoDesignElevation);
 		}
 		panel.AddControl(foresightAngleOnlyGroup);
-		((IGCUIControl)foresightAngleOnlyGroup).VisibleInLayout = false;
+		foresightAngleOnlyGroup.VisibleInLayout = false;
 		if (isEditing)
 		{
 			bool showAngleOnly = (editedPointSet.StationPoint as TsSetupPoint).ControlMatched
 				&& foresightSetupPoint.ControlMatched
-				&& (object)editedPointSet == traverse2.TraversePointSets.Last();
+				&& editedPointSet == traverse2.TraversePointSets.Last();
 			if (showAngleOnly)
 			{
-				((IGCUIControl)foresightAngleOnlyGroup).VisibleInLayout = true;
+				foresightAngleOnlyGroup.VisibleInLayout = true;
 			}
 		}
 
@@ -363,12 +363,12 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		panel.AddControl(foresightTargetText);
 
 		foresightHeightText = UIFactory.CreateEditableTextControl(true);
-		((IGCLabeledControl)foresightHeightText).LabelText = SCS900Strings.Lbl_TargetHeight;
+		foresightHeightText.LabelText = SCS900Strings.Lbl_TargetHeight;
 		if (foresightPrismInfo != null && foresightPrismInfo.ePrismType == PrismTypes.NLNR_REFLECTORLESS_MODE)
 		{
-			((IGCLabeledControl)foresightHeightText).LabelText = SCS900Strings.lbl_SlopeHeight;
+			foresightHeightText.LabelText = SCS900Strings.lbl_SlopeHeight;
 		}
-		((IGCLabeledControl)foresightHeightText).ValueWidthType = UIControlWidthType.Wide;
+		foresightHeightText.ValueWidthType = UIControlWidthType.Wide;
 		if (isEditing)
 		{
 			foresightHeightText.ValueText = theDoubleFormatter.ToString(foresightSetupPoint.Height, true, true);
@@ -394,26 +394,26 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		panel.RemoveControl(foresightNameText);
 		((IDisposable)foresightNameText).Dispose();
 		foresightNameText = uiFactory.CreateEditableTextControl();
-		((IGCLabeledControl)foresightNameText).LabelText = SCS900Strings.Lbl_PointName;
-		((IGCLabeledControl)foresightNameText).ValueWidthType = UIControlWidthType.Wide;
+		foresightNameText.LabelText = SCS900Strings.Lbl_PointName;
+		foresightNameText.ValueWidthType = UIControlWidthType.Wide;
 		foresightSelectButton = uiFactory.CreateBitmapButtonControl(UIBitmapButton.Select, false);
 		foresightSelectButton.Click += OnSelectPointClicked;
-		((IGCUIControl)foresightSelectButton).ApplicationData = TSSetupPointType.TS_FORESIGHT;
+		foresightSelectButton.ApplicationData = TSSetupPointType.TS_FORESIGHT;
 		foresightPickButton = uiFactory.CreateBitmapButtonControl(UIBitmapButton.Pick, false);
 		foresightPickButton.Click += OnPickPointClicked2;
-		((IGCUIControl)foresightPickButton).ApplicationData = TSSetupPointType.TS_FORESIGHT;
+		foresightPickButton.ApplicationData = TSSetupPointType.TS_FORESIGHT;
 
 		if (foresightPointTypeCombo.SelectedItem == SCS900Strings.Item_ExistingPoint)
 		{
 			foresightNameText.AddBitmapButton(foresightSelectButton);
 			foresightNameText.AddBitmapButton(foresightPickButton);
-			((IGCUIControl)foresightAngleOnlyGroup).VisibleInLayout = true;
-			((IGCUIControl)foresightCodeText).VisibleInLayout = false;
+			foresightAngleOnlyGroup.VisibleInLayout = true;
+			foresightCodeText.VisibleInLayout = false;
 		}
 		else if (foresightPointTypeCombo.SelectedItem == SCS900Strings.Item_NewPoint)
 		{
-			((IGCUIControl)foresightAngleOnlyGroup).VisibleInLayout = false;
-			((IGCUIControl)foresightCodeText).VisibleInLayout = true;
+			foresightAngleOnlyGroup.VisibleInLayout = false;
+			foresightCodeText.VisibleInLayout = true;
 		}
 
 		if (foresightPoint != null && foresightPointTypeCombo.SelectedItem == SCS900Strings.Item_ExistingPoint)
@@ -441,8 +441,8 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 
 	private void EnableBacksightTarget(bool bEnabled)
 	{
-		((IGCUIControl)backsightHeightText).Enabled = bEnabled;
-		((IGCUIControl)backsightTargetText).Enabled = bEnabled;
+		backsightHeightText.Enabled = bEnabled;
+		backsightTargetText.Enabled = bEnabled;
 	}
 
 	private void OnBacksightAngleOnlyClick(int nItem)
@@ -453,8 +453,8 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 
 	private void EnableForesightTarget(bool bEnabled)
 	{
-		((IGCUIControl)foresightHeightText).Enabled = bEnabled;
-		((IGCUIControl)foresightTargetText).Enabled = bEnabled;
+		foresightHeightText.Enabled = bEnabled;
+		foresightTargetText.Enabled = bEnabled;
 	}
 
 	private void OnForesightAngleOnlyClick(int nItem)
@@ -470,10 +470,10 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 			switch (changingTargetType)
 			{
 				case TSSetupPointType.TS_BACKSIGHT:
-					backsightTargetText.ValueText = ((Param)ChangeTargetArgs.CustomTargetName).Value;
+					backsightTargetText.ValueText = ChangeTargetArgs.CustomTargetName.Value;
 					break;
 				case TSSetupPointType.TS_FORESIGHT:
-					foresightTargetText.ValueText = ((Param)ChangeTargetArgs.CustomTargetName).Value;
+					foresightTargetText.ValueText = ChangeTargetArgs.CustomTargetName.Value;
 					break;
 			}
 		}
@@ -508,11 +508,11 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 					}
 					if (backsightPrismInfo.ePrismType == PrismTypes.NLNR_REFLECTORLESS_MODE)
 					{
-						((IGCLabeledControl)backsightHeightText).LabelText = SCS900Strings.lbl_SlopeHeight;
+						backsightHeightText.LabelText = SCS900Strings.lbl_SlopeHeight;
 					}
 					else
 					{
-						((IGCLabeledControl)backsightHeightText).LabelText = SCS900Strings.Lbl_TargetHeight;
+						backsightHeightText.LabelText = SCS900Strings.Lbl_TargetHeight;
 					}
 				}
 				backsightPrismMode = InstrumentsInterface.TheInstruments.GetCurrentPrismMode();
@@ -534,11 +534,11 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 					}
 					if (foresightPrismInfo.ePrismType == PrismTypes.NLNR_REFLECTORLESS_MODE)
 					{
-						((IGCLabeledControl)foresightHeightText).LabelText = SCS900Strings.lbl_SlopeHeight;
+						foresightHeightText.LabelText = SCS900Strings.lbl_SlopeHeight;
 					}
 					else
 					{
-						((IGCLabeledControl)foresightHeightText).LabelText = SCS900Strings.Lbl_TargetHeight;
+						foresightHeightText.LabelText = SCS900Strings.Lbl_TargetHeight;
 					}
 				}
 				foresightPrismMode = InstrumentsInterface.TheInstruments.GetCurrentPrismMode();
@@ -581,7 +581,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 
 	private void ClearData(object sender, EventArgs e)
 	{
-		TSSetupPointType eSetupPointType = (TSSetupPointType)((IGCUIControl)(IGCBitmapButtonControl)sender).ApplicationData;
+		TSSetupPointType eSetupPointType = (TSSetupPointType)((IGCBitmapButtonControl)sender).ApplicationData;
 		switch (eSetupPointType)
 		{
 			case TSSetupPointType.TS_BACKSIGHT:
@@ -595,7 +595,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 
 	private void AutoNameBlur(object sender, EventArgs e)
 	{
-		TSSetupPointType eSetupPointType = (TSSetupPointType)((IGCUIControl)(IGCBitmapButtonControl)sender).ApplicationData;
+		TSSetupPointType eSetupPointType = (TSSetupPointType)((IGCBitmapButtonControl)sender).ApplicationData;
 		switch (eSetupPointType)
 		{
 			case TSSetupPointType.TS_BACKSIGHT:
@@ -640,7 +640,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		workflow.Args.SetData(StringDecoder.Decode("", 62493), false);
 		if (base.ExecuteWorkflow(workflow))
 		{
-			TSSetupPointType eSetupPointType = (TSSetupPointType)((IGCUIControl)(IGCBitmapButtonControl)sender).ApplicationData;
+			TSSetupPointType eSetupPointType = (TSSetupPointType)((IGCBitmapButtonControl)sender).ApplicationData;
 			SetPickedPoint(workflow.Args.GetData(StringDecoder.Decode("", 58503)) as IGCPoint, eSetupPointType);
 		}
 	}
@@ -653,7 +653,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		List<object> thenewobjectlist = new List<object>();
 		theWorkflow.Args.SetData(StringDecoder.Decode("", 57522), thenewobjectlist);
 		((SelectObjectsWorkflowArgs)theWorkflow.Args).AllowPointMeasuring = false;
-		TSSetupPointType eSetupPointType = (TSSetupPointType)((IGCUIControl)(IGCBitmapButtonControl)sender).ApplicationData;
+		TSSetupPointType eSetupPointType = (TSSetupPointType)((IGCBitmapButtonControl)sender).ApplicationData;
 		if (base.ExecuteWorkflow(theWorkflow))
 		{
 			SetPickedPoint(theWorkflow.Args.GetData(StringDecoder.Decode("", 63723)) as IGCPoint, eSetupPointType);
@@ -682,7 +682,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 			if (stationPoint is IGCPoint)
 			{
 				IGCPoint thePoint = stationPoint as IGCPoint;
-				if (!thePoint.IsControlPoint() || !((INLPointLocation)thePoint).Location.Is3d())
+				if (!thePoint.IsControlPoint() || !thePoint.Location.Is3d())
 				{
 					errorMsg = SCS900Strings.Err_NotValidControlPoint;
 					return false;
@@ -737,7 +737,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 			if (theobject is IGCPoint)
 			{
 				IGCPoint thePoint1 = theobject as IGCPoint;
-				if (!thePoint1.IsControlPoint() || !((INLPointLocation)thePoint1).Location.Is3d())
+				if (!thePoint1.IsControlPoint() || !thePoint1.Location.Is3d())
 				{
 					errorMsg = SCS900Strings.Err_NotValidControlPoint;
 					return false;
@@ -790,13 +790,13 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 			}
 		}
 
-		if (((IGCLabeledControl)backsightHeightText).LabelText == SCS900Strings.lbl_SlopeHeight)
+		if (backsightHeightText.LabelText == SCS900Strings.lbl_SlopeHeight)
 		{
 			double min = NLHelper.GetMinSlopeHeight();
 			IDoubleFormatter newDoubleFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.X4Y4Z4, new MinValidator<double>(min));
 			newDoubleFormatter.FromString(backsightHeightText.ValueText.ToString());
 		}
-		if (((IGCLabeledControl)foresightHeightText).LabelText == SCS900Strings.lbl_SlopeHeight)
+		if (foresightHeightText.LabelText == SCS900Strings.lbl_SlopeHeight)
 		{
 			double min2 = NLHelper.GetMinSlopeHeight();
 			IDoubleFormatter newDoubleFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.X4Y4Z4, new MinValidator<double>(min2));
@@ -850,7 +850,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		DetailedSetupPoint FsShotInfo;
 		if (backsightPoint != null)
 		{
-			BsShotInfo = new DetailedSetupPoint(true, backsightPoint.Name, null, ((INLPointLocation)backsightPoint).Location);
+			BsShotInfo = new DetailedSetupPoint(true, backsightPoint.Name, null, backsightPoint.Location);
 			if (isEditing && previousPointSet != null)
 			{
 				BsShotInfo.Details = previousPointSet.StationPoint as TsSetupPoint;
@@ -886,8 +886,8 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 
 		if (foresightPoint != null)
 		{
-			string psDescription = (string)(object)((IGCShapeObject)foresightPoint)[PointAttributes.Description];
-			FsShotInfo = new DetailedSetupPoint(false, foresightPoint.Name, psDescription, ((INLPointLocation)foresightPoint).Location);
+			string psDescription = (string)foresightPoint[PointAttributes.Description];
+			FsShotInfo = new DetailedSetupPoint(false, foresightPoint.Name, psDescription, foresightPoint.Location);
 		}
 		else
 		{

@@ -234,13 +234,13 @@ internal class NoControlPointSetupPanel : WorkflowPanelTask
         SetDoubleParamValue(TsSetupArgs.LastStationE, StationLocation.x);
         SetDoubleParamValue(TsSetupArgs.LastStationN, StationLocation.y);
         SetDoubleParamValue(TsSetupArgs.LastStationZ, StationLocation.z);
-        SetParamValue(TsSetupArgs.LastRefPt, (NLSmartString)NLSmartString.FromFixedText( SCS900Strings.Ref_Virtual_Pt_Name));
+        SetParamValue(TsSetupArgs.LastRefPt, NLSmartString.FromFixedText( SCS900Strings.Ref_Virtual_Pt_Name));
         SetDoubleParamValue(TsSetupArgs.LastReferenceE, BacksightLocation.x);
         SetDoubleParamValue(TsSetupArgs.LastReferenceN, BacksightLocation.y);
         SetDoubleParamValue(TsSetupArgs.LastReferenceZ, BacksightLocation.z);
         SetDoubleParamValue(TsSetupArgs.LastHI,
             TsNoCtrlPtSetupArgs.LastInstrumentHeight.DoubleValue );
-        SetParamValue(TsSetupArgs.LastSetupTsSerialNumber, (NLSmartString)NLSmartString.FromFixedText(InstrumentsInterface.TheInstruments.GetInstrumentSerialNumber()));
+        SetParamValue(TsSetupArgs.LastSetupTsSerialNumber, NLSmartString.FromFixedText(InstrumentsInterface.TheInstruments.GetInstrumentSerialNumber()));
         SetParamValue(TsSetupArgs.LastSetupSiteName, OpenWOWorkflowArgs.SelectedSite.Value);
 
         bool result = false;

@@ -21,21 +21,21 @@ internal class ForesightTask : AddPointTask
 
   public ForesightTask(IWorkflowArgs args) : base(args)
   {
-    this.m_setMeasureModeCommand = new DRMeasureCommand((WorkflowPanelTask) this);
+    this.m_setMeasureModeCommand = new DRMeasureCommand(this);
   }
 
   protected override void LayoutPanelControls(IGCExpandablePanel panel)
   {
     this.SetActionButtonText(SCS900Strings.Btn_Measure);
     this.PointTypeCombo.SelectedIndex = this.ForesightIndex;
-    ((IGCUIControl) this.PointTypeCombo).Enabled = false;
-    panel.AddControl((IGCUIControl) this.PointTypeCombo);
-    panel.AddControl((IGCUIControl) this.PointNameField);
-    panel.AddControl((IGCUIControl) this.PointCodeField);
-    panel.AddControl((IGCUIControl) this.MeasurementInfoText);
-    panel.AddControl((IGCUIControl) this.MeasurementCompound);
-    panel.AddControl((IGCUIControl) this.AngleOnlyCheckGroup);
-    panel.AddControl((IGCUIControl) this.MeasureModeCombo);
+    this.PointTypeCombo.Enabled = false;
+    panel.AddControl(this.PointTypeCombo);
+    panel.AddControl(this.PointNameField);
+    panel.AddControl(this.PointCodeField);
+    panel.AddControl(this.MeasurementInfoText);
+    panel.AddControl(this.MeasurementCompound);
+    panel.AddControl(this.AngleOnlyCheckGroup);
+    panel.AddControl(this.MeasureModeCombo);
   }
 
   private bool SetupEDMMaster()
@@ -46,7 +46,7 @@ internal class ForesightTask : AddPointTask
       return this.ExecuteWorkflow(leveledWorkflow);
     }
     IWorkflow workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.StationSetupWorkflow);
-    workflow.Args.SetData(SearchTargetArgs.SaveSettingsOnly, (object) false);
+    workflow.Args.SetData(SearchTargetArgs.SaveSettingsOnly, false);
     return this.ExecuteWorkflow(workflow);
   }
 
@@ -86,7 +86,7 @@ internal class ForesightTask : AddPointTask
       targetId = 0;
     }
     this.m_setMeasureModeCommand.Configure(laserOn, prismMode, targetId);
-    this.RunCommandUntilFinish((WorkflowCommand) this.m_setMeasureModeCommand);
+    this.RunCommandUntilFinish(this.m_setMeasureModeCommand);
     this.RefreshPanelDisplay();
     if (laserOn)
       this.m_setMeasureModeCommand.Configure(false, this.PrismInfo != null ? this.PrismMode : InstrumentsInterface.PrismModes.IM_PRISM, this.PrismInfo != null ? this.TargetId : 0);
@@ -94,7 +94,7 @@ internal class ForesightTask : AddPointTask
 
   protected override bool OnAction()
   {
-    IWorkflow workflow = (IWorkflow) null;
+    IWorkflow workflow = null;
     bool angleOnly = this.AngleOnlyCheckGroup.IsChecked(this.AngleOnlyIndex);
     PrismTypes currentPrism = InstrumentsInterface.TheInstruments.GetCurrentPrismType();
     if (this.MeasureModeCombo.SelectedIndex == this.DrIndex)
@@ -116,7 +116,7 @@ internal class ForesightTask : AddPointTask
           this.ShowInfoMessage(SCS900Strings.Err_UnableToMeasureDualEdmDetected);
           return false;
         }
-        if (this.ShowMessageBox(Brimeto.SCS900.Resources.SCS900Strings.Title_Info, (NLSmartString) SCS900Strings.Err_TargetNotLockedFormat(SCS900Strings.Btn_OK), MessageBoxType.OK_Cancel) != MessageBoxResultType.OK || !this.SetupEDMMaster())
+        if (this.ShowMessageBox(Brimeto.SCS900.Resources.SCS900Strings.Title_Info, SCS900Strings.Err_TargetNotLockedFormat(SCS900Strings.Btn_OK), MessageBoxType.OK_Cancel) != MessageBoxResultType.OK || !this.SetupEDMMaster())
           return false;
       }
       InstrumentsInterface.TheInstruments.SetCurrentPrismType(this.PrismInfo == null ? PrismTypes.PRISM_THOMMEN : this.PrismInfo.ePrismType);
@@ -126,8 +126,8 @@ internal class ForesightTask : AddPointTask
       this.ApplyDrSettings();
     this.m_ShotData = new TSShotData();
     workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.SingleMeasurementWorkflow);
-    workflow.Args.SetData(TranslationStrings.Key_AppendSettings, (object) angleOnly);
-    workflow.Args.SetData(TranslationStrings.Key_RawDataOnly, (object) false);
+    workflow.Args.SetData(TranslationStrings.Key_AppendSettings, angleOnly);
+    workflow.Args.SetData(TranslationStrings.Key_RawDataOnly, false);
     bool executed = this.ExecuteWorkflow(workflow);
     InstrumentsInterface.TheInstruments.SetCurrentPrismType(currentPrism);
     if (this.MeasureModeCombo.SelectedIndex == this.DrIndex)
@@ -143,6 +143,6 @@ internal class ForesightTask : AddPointTask
   {
     if (this.MeasureModeCombo.SelectedIndex != this.DrIndex)
       return;
-    this.RunCommandUntilFinish((WorkflowCommand) this.m_setMeasureModeCommand);
+    this.RunCommandUntilFinish(this.m_setMeasureModeCommand);
   }
 }
