@@ -152,7 +152,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 			IDoubleFormatter formatter;
 			if(this.miscancelled)
 			{
-				minHeight = -9.99e+27;
+				minHeight = NLConstants.NL_MISSING_DOUBLE;
 
 				// Get appropriate formatter
 				formatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.SCSDistShort);

@@ -59,12 +59,12 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <summary>
         /// Cached horizontal angle from most recent position update event
         /// </summary>
-        private double lastHorizontalAngle = -9.99e+27;
+        private double lastHorizontalAngle = NLConstants.NL_MISSING_DOUBLE;
 
         /// <summary>
         /// Cached vertical angle from most recent position update event
         /// </summary>
-        private double lastVerticalAngle = -9.99e+27;
+        private double lastVerticalAngle = NLConstants.NL_MISSING_DOUBLE;
 
 
         private TargetModes targetMode;
@@ -163,9 +163,9 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         private EventHandler currentStationChangedHandlers;
 
-        private double currentTsScaleFactor = -9.99e+27;
+        private double currentTsScaleFactor = NLConstants.NL_MISSING_DOUBLE;
 
-        private double invalidSlope = -9.99e+27;
+        private double invalidSlope = NLConstants.NL_MISSING_DOUBLE;
 
         private bool collimationInProgress;
 

@@ -69,7 +69,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
                     return azimuth;
                 }
-                return -9.99e+27;
+                return NLConstants.NL_MISSING_DOUBLE;
             }
         }
 
@@ -257,12 +257,12 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public NLLocation CalculateNextPtFromShot(NLLocation srcPt, TSShotData shotData)
         {
-            return CalculateNextPtFromShot(srcPt, shotData, -9.99e+27);
+            return CalculateNextPtFromShot(srcPt, shotData, NLConstants.NL_MISSING_DOUBLE);
         }
 
         public NLLocation CalculateNextPtFromShot(NLLocation srcPt, TSShotData shotData, double dHR)
         {
-            return CalculateNextPtFromShot(srcPt, shotData, dHR, -9.99e+27);
+            return CalculateNextPtFromShot(srcPt, shotData, dHR, NLConstants.NL_MISSING_DOUBLE);
         }
 
         public NLLocation CalculateNextPtFromShot(NLLocation srcPt, TSShotData shotData, double dHR, double dHI)
@@ -274,7 +274,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 return NLLocation.GetInvalidLoc();
 
             double dHD = shotData.m_dHorizontalDistance;
-            double dVD = -9.99e+27;
+            double dVD = NLConstants.NL_MISSING_DOUBLE;
             if (dHD == dVD)
                 return NLLocation.GetInvalidLoc();
 
@@ -287,13 +287,13 @@ namespace Brimeto.SCS900.Driver.Instrument
             dHA = Formatters.Instance.AdjustForGridDirection(dHA);
 
             // without a valid setup and without a target height only a 2D point can be computed
-            if (!StationSetupValid && dHR == -9.99e+27)
+            if (!StationSetupValid && dHR == NLConstants.NL_MISSING_DOUBLE)
                 return srcPt.Traverse2D(dHA, dHD);
 
-            if (dHR == -9.99e+27)
+            if (dHR == NLConstants.NL_MISSING_DOUBLE)
                 dHR = StationSetupValid ? HR : 0.0;
 
-            if (dHI == -9.99e+27)
+            if (dHI == NLConstants.NL_MISSING_DOUBLE)
                 dHI = StationSetupValid ? InstrumentHeight : 0.0;
 
             dVD = shotData.m_dVerticalDistance + dHI - dHR;
@@ -326,12 +326,12 @@ namespace Brimeto.SCS900.Driver.Instrument
 			if (!isVertSetup)
 				return coordLoc;
 
-			double x = (coordLoc.x == -9.99e+27 || backsightLoc.x == -9.99e+27) ? coordLoc.x : coordLoc.x - backsightLoc.x;
-			double y = (coordLoc.y == -9.99e+27 || backsightLoc.y == -9.99e+27) ? coordLoc.y : coordLoc.y - backsightLoc.y;
-			double z = (coordLoc.z == -9.99e+27 || backsightLoc.z == -9.99e+27) ? coordLoc.z : coordLoc.z - backsightLoc.z;
+			double x = (coordLoc.x == NLConstants.NL_MISSING_DOUBLE || backsightLoc.x == NLConstants.NL_MISSING_DOUBLE) ? coordLoc.x : coordLoc.x - backsightLoc.x;
+			double y = (coordLoc.y == NLConstants.NL_MISSING_DOUBLE || backsightLoc.y == NLConstants.NL_MISSING_DOUBLE) ? coordLoc.y : coordLoc.y - backsightLoc.y;
+			double z = (coordLoc.z == NLConstants.NL_MISSING_DOUBLE || backsightLoc.z == NLConstants.NL_MISSING_DOUBLE) ? coordLoc.z : coordLoc.z - backsightLoc.z;
 			
 			// Vertical distance must be flipped.
-			if (z != -9.99e+27)
+			if (z != NLConstants.NL_MISSING_DOUBLE)
 				z = -z;
 			
 			return new NLLocation(x, z, y); 
@@ -360,12 +360,12 @@ namespace Brimeto.SCS900.Driver.Instrument
             e = stationLoc.x;
             n = stationLoc.z;
             h = stationLoc.y;
-            if (h != -9.99e+27)
+            if (h != NLConstants.NL_MISSING_DOUBLE)
                 h = -h;
             
-            e = ( e == -9.99e+27 || backsightLoc.x == -9.99e+27 ) ? e : e + backsightLoc.x;
-            n = ( n == -9.99e+27 || backsightLoc.y == -9.99e+27 ) ? n : n + backsightLoc.y;
-            h = ( h == -9.99e+27 || backsightLoc.z == -9.99e+27 ) ? h : h + backsightLoc.z; 
+            e = ( e == NLConstants.NL_MISSING_DOUBLE || backsightLoc.x == NLConstants.NL_MISSING_DOUBLE ) ? e : e + backsightLoc.x;
+            n = ( n == NLConstants.NL_MISSING_DOUBLE || backsightLoc.y == NLConstants.NL_MISSING_DOUBLE ) ? n : n + backsightLoc.y;
+            h = ( h == NLConstants.NL_MISSING_DOUBLE || backsightLoc.z == NLConstants.NL_MISSING_DOUBLE ) ? h : h + backsightLoc.z; 
                
             return new NLLocation(e, n, h);
         }
@@ -423,7 +423,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         public double ComputeHAToDesign(NLLocation designLoc)
         {
             if (!StationSetupValid)
-                return -9.99e+27;
+                return NLConstants.NL_MISSING_DOUBLE;
 
             return ComputeHAToDesign(CurrentStation, designLoc, BacksightCircle, BacksightAzimuth);
         }

@@ -30,9 +30,9 @@ namespace Brimeto.SCS900.Driver.Instrument
 
             az = Formatters.Instance.AdjustForGridDirection(az);
 
-            if (az == -9.99E+27)
+            if (az == NLConstants.NL_MISSING_DOUBLE)
             {
-                return -9.99E+27;
+                return NLConstants.NL_MISSING_DOUBLE;
             }
             return NLMath.Mod2PI(backSightAz - az + circle);
         }
@@ -42,7 +42,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             object result;
             if (!StationSetupValid)
             {
-                result = -9.99E+27;
+                result = NLConstants.NL_MISSING_DOUBLE;
             }
             else
             {
@@ -63,7 +63,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 return NLMath.ZenithFromVerticalAngle(result);
             }
-            return -9.99E+27;
+            return NLConstants.NL_MISSING_DOUBLE;
         }
 
         public double ComputeHDToDesign(NLLocation designLoc)
@@ -71,7 +71,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             object result;
             if (!StationSetupValid)
             {
-                result = -9.99E+27;
+                result = NLConstants.NL_MISSING_DOUBLE;
             }
             else
             {
@@ -121,14 +121,14 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 if (!nLLocation.Is3d())
                 {
-                    num = -9.99E+27;
+                    num = NLConstants.NL_MISSING_DOUBLE;
                 }
             }
             else
             {
-                dHA = -9.99E+27;
+                dHA = NLConstants.NL_MISSING_DOUBLE;
             }
-            if (dHA == -9.99E+27 && num == -9.99E+27)
+            if (dHA == NLConstants.NL_MISSING_DOUBLE && num == NLConstants.NL_MISSING_DOUBLE)
             {
                 return false;
             }
@@ -215,18 +215,18 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public double ConvertHAToAzimuth(double dHA)
         {
-            if (dHA == -9.99E+27)
+            if (dHA == NLConstants.NL_MISSING_DOUBLE)
             {
-                return -9.99E+27;
+                return NLConstants.NL_MISSING_DOUBLE;
             }
             return NLMath.Mod2PI(BacksightAzimuth + BacksightCircle - dHA);
         }
 
         public double ConvertAzimuthToHA(double dAzimuth)
         {
-            if (dAzimuth == -9.99E+27)
+            if (dAzimuth == NLConstants.NL_MISSING_DOUBLE)
             {
-                return -9.99E+27;
+                return NLConstants.NL_MISSING_DOUBLE;
             }
             return NLMath.Mod2PI(BacksightAzimuth + BacksightCircle - dAzimuth);
         }
@@ -236,7 +236,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             StationRecord currentStation = CurrentStation;
             if (currentStation == null)
             {
-                double num = dVA = (dSD = -9.99E+27);
+                double num = dVA = (dSD = NLConstants.NL_MISSING_DOUBLE);
                 dHA = num;
                 return false;
             }
@@ -250,13 +250,13 @@ namespace Brimeto.SCS900.Driver.Instrument
             }
             else
             {
-                dVA = -9.99E+27;
+                dVA = NLConstants.NL_MISSING_DOUBLE;
             }
             if (!stationLoc.SlopeDistance(loc, out dSD))
             {
-                dSD = -9.99E+27;
+                dSD = NLConstants.NL_MISSING_DOUBLE;
             }
-            if (dHA == -9.99E+27 || dVA == -9.99E+27)
+            if (dHA == NLConstants.NL_MISSING_DOUBLE || dVA == NLConstants.NL_MISSING_DOUBLE)
             {
                 return false;
             }

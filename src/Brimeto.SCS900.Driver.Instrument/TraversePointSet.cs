@@ -55,7 +55,7 @@ internal class TsSetupPoint : ITSSetupPoint
 	{
 		get
 		{
-			if (m_TempSetupTraversePointInfo.dSD == -9.99E+27)
+			if (m_TempSetupTraversePointInfo.dSD == NLConstants.NL_MISSING_DOUBLE)
 			{
 				return true;
 			}

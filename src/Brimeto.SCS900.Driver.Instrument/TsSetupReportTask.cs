@@ -61,12 +61,12 @@ namespace Brimeto.SCS900.Driver.Instrument
             // Flag indicates whether the tolerance bitmap is shown.
             bool bShowBitmap = false;
 
-            double dHA   = -9.99E+27;
-            double dHD   = -9.99E+27;
-            double dVD   = -9.99E+27;
-            double dDx   = -9.99E+27;
-            double dDy   = -9.99E+27;
-            double dDz   = -9.99E+27;
+            double dHA   = NLConstants.NL_MISSING_DOUBLE;
+            double dHD   = NLConstants.NL_MISSING_DOUBLE;
+            double dVD   = NLConstants.NL_MISSING_DOUBLE;
+            double dDx   = NLConstants.NL_MISSING_DOUBLE;
+            double dDy   = NLConstants.NL_MISSING_DOUBLE;
+            double dDz   = NLConstants.NL_MISSING_DOUBLE;
         
             NLSmartString sInfoMessage;
 
@@ -259,14 +259,14 @@ namespace Brimeto.SCS900.Driver.Instrument
                 if (InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetShotUsed() == 1)
                     return true;
 
-                if (dHA == -9.99E+27)
+                if (dHA == NLConstants.NL_MISSING_DOUBLE)
                     return false;
             }
 
             // RMS values 
-            if( (dHA  == -9.99E+27 || Math.Abs(dHA)  < WorkflowArgs.TsSetupSettingsArgs.LastSetupAngleTol.DoubleValue)   &&
-                (dHD  == -9.99E+27 || Math.Abs(dHD)  < WorkflowArgs.TsSetupSettingsArgs.LastSetupHTol.DoubleValue)  &&
-                (dVD  == -9.99E+27 || Math.Abs(dVD)  < WorkflowArgs.TsSetupSettingsArgs.LastSetupVTol.DoubleValue))
+            if( (dHA  == NLConstants.NL_MISSING_DOUBLE || Math.Abs(dHA)  < WorkflowArgs.TsSetupSettingsArgs.LastSetupAngleTol.DoubleValue)   &&
+                (dHD  == NLConstants.NL_MISSING_DOUBLE || Math.Abs(dHD)  < WorkflowArgs.TsSetupSettingsArgs.LastSetupHTol.DoubleValue)  &&
+                (dVD  == NLConstants.NL_MISSING_DOUBLE || Math.Abs(dVD)  < WorkflowArgs.TsSetupSettingsArgs.LastSetupVTol.DoubleValue))
                 return true;
 
 

@@ -208,7 +208,7 @@ internal class NoControlPointSetupPanel : WorkflowPanelTask
         theInstrument.SetStationAndBacksight(StationLocation, BacksightLocation,
             TsNoCtrlPtSetupArgs.LastStationName.StringValue, SCS900Strings.Ref_Virtual_Pt_Name);
 
-        InstrumentsInterface.TheInstruments.SetHAToBacksight(InstrumentsInterface.TheInstruments.CurrentStation, -9.99e+27, true);
+        InstrumentsInterface.TheInstruments.SetHAToBacksight(InstrumentsInterface.TheInstruments.CurrentStation, NLConstants.NL_MISSING_DOUBLE, true);
         InstrumentsInterface.TheInstruments.GenerateTsScaleFactorFromProjection(StationLocation);
         TSShotData shotData = new TSShotData();
         shotData.m_shotTimeInUTC = DateTime.UtcNow;

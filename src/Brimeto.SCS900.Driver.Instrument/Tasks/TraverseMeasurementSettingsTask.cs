@@ -142,7 +142,7 @@ class TraverseMeasurementSettingsTask : WorkflowPanelTask
         }
         else
         {             
-            this._stdDevAngleTolValue = -9.99e+27;                                     
+            this._stdDevAngleTolValue = NLConstants.NL_MISSING_DOUBLE;                                     
         }
         if (this._distancetextControl.Visible)
         {
@@ -150,7 +150,7 @@ class TraverseMeasurementSettingsTask : WorkflowPanelTask
         }
         else
         {                
-            this._stdDevDistanceTolValue = -9.99e+27;
+            this._stdDevDistanceTolValue = NLConstants.NL_MISSING_DOUBLE;
         }
 
         return true;
