@@ -111,8 +111,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 			panel.AddControl(mEditableMeasurementSet);
 			mEditableAngleTolerance = UIFactory.CreateEditableTextControl(true);
 			mEditableAngleTolerance.LabelText = SCS900Strings.Lbl_AngleTolerance;
-			bool byTheodolite = this.miscancelled;
-            if (byTheodolite)
+            if (this.miscancelled)
             {
 			    mEditableAngleTolerance.ValueText = Brimeto.SCS900.Framework.WorkflowArgs.AveragingModeSettingsArgs.CTCT_AveragingModeAngleTolerance.ValueWithUnit;
 			}

@@ -320,10 +320,9 @@ namespace Brimeto.SCS900.Driver.Instrument
       uint maxLaserPlummetState = GetMaxLaserPlummetState();
       if (newState > maxLaserPlummetState)
         return false;
-      nint hDriver = hphDriver;
       int on = newState <= 0U ? 0 : 1;
 
-      return InstrumentAPIWrapper.SetLaserPlummetState(hDriver, on != 0, newState);
+      return InstrumentAPIWrapper.SetLaserPlummetState(hphDriver, on != 0, newState);
     }
 
     public override bool GetLaserPointerState() => InstrumentAPIWrapper.GetLaserPointerState(hphDriver);
@@ -805,8 +804,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public override void HandleDataUpdateMessage(nint wParam, int lParam)
     {
-      TimeSpan timeSpan = DateTime.Now - m_lastBatteryCheck;
-      if (timeSpan.TotalMilliseconds >= 1000.0)
+      if ((DateTime.Now - m_lastBatteryCheck).TotalMilliseconds >= 1000.0)
       {
         if (!IsDeviceCapable(InstrumentAPIWrapper.TS_CAPABILITIES.tsCanSendLowBatteryWarnings))
         {

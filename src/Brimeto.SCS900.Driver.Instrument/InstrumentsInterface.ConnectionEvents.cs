@@ -352,8 +352,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 		{
 			if (activePlusFreezingMode == true)
 			{
-				TimeSpan TS = (DateTime.Now - m_LastTimeSendPosition);
-				if (TS.TotalMilliseconds >= 1000)
+				if ((DateTime.Now - m_LastTimeSendPosition).TotalMilliseconds >= 1000)
 				{
 					SendLastPosition();
 					m_LastTimeSendPosition = DateTime.Now;

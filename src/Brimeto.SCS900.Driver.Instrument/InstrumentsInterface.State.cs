@@ -30,8 +30,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 return false;
             }
-            EDMMODE _edm = this.instrumentManager.ActiveConnection.GetEdmMode();
-            EdmMode = this.ConvertFromApiEdmMode(_edm);
+            EdmMode = this.ConvertFromApiEdmMode(this.instrumentManager.ActiveConnection.GetEdmMode());
             return true;
         }
 
@@ -286,8 +285,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                     }
                     break;
             }
-            EDMMODE _edm = this.ConvertToApiEdmMode(edm);
-            return this.instrumentManager.ActiveConnection.SetEdmMode(_edm, bWaitForFinish, bAlwaysSet);
+            return this.instrumentManager.ActiveConnection.SetEdmMode(this.ConvertToApiEdmMode(edm), bWaitForFinish, bAlwaysSet);
         }
 
         public bool SetShotEdmMode(InstrumentsInterface.EdmModes edm)

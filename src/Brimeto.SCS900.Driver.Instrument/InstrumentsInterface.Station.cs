@@ -136,9 +136,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             set 
             {
-                double hr_Old = horizontalOffset;
-
-                if (hr_Old != value)
+                if (horizontalOffset != value)
                 {
                     horizontalOffset = value;
                     OnNewHR(horizontalOffset);

@@ -137,8 +137,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public InstrumentOperation JoystickTurnAsync(int horzSpeed, int vertSpeed, int acceleration)
         {
-            InstrumentView instView = TheInstruments.InstView;
-            if (instView == InstrumentView.Remote)
+            if (TheInstruments.InstView == InstrumentView.Remote)
             {
                 horzSpeed = -horzSpeed;
             }
@@ -236,8 +235,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             StationRecord currentStation = CurrentStation;
             if (currentStation == null)
             {
-                double num = dVA = (dSD = NLConstants.NL_MISSING_DOUBLE);
-                dHA = num;
+                dHA = dVA = (dSD = NLConstants.NL_MISSING_DOUBLE);
                 return false;
             }
             NLLocation stationLoc = CurrentStation.Location;
@@ -267,8 +265,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             if (TheInstruments.ConnectedToEmulator)
             {
-                TSShotData tSShotData = new TSShotData();
-                TsDeviceData tsdd = new TsDeviceData(tSShotData);
+                TsDeviceData tsdd = new TsDeviceData(new TSShotData());
                 PositionData position = new PositionData(tsdd, loc);
                 OnNewPositionData(position, position, loc);
                 if (ConvertXYZToHAVASD(loc, out var dHA, out var dVA, out var dSD))
@@ -285,8 +282,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public void SendLastPosition()
         {
-            NLLocation nLLocation = LastShotLocation;
-            if (nLLocation != null && LastNewShotData != null)
+            if (LastShotLocation != null && LastNewShotData != null)
             {
                 PositionData position = new PositionData(LastNewShotData, lastShotLocation);
                 OnNewPositionData(position, position, LastShotLocation);
@@ -302,9 +298,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 TsDeviceData tsDeviceData = new TsDeviceData(manualShot);
                 PositionData positionData = new PositionData(tsDeviceData, loc);
-                PositionData position = positionData;
-                PositionData sender = positionData;
-                OnNewPositionData(position, sender, loc);
+                OnNewPositionData(positionData, positionData, loc);
                 OnNewHA(manualShot.m_dAngleRight);
                 OnNewVA(manualShot.m_dZenithAngle);
                 OnNewSD(manualShot.m_dSlopeDistance);

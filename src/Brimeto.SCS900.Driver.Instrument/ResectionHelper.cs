@@ -79,8 +79,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <returns>bool </returns>
         public override bool ComputeResection()
         {
-            NLLocation intialResecLoc = NLLocation.GetInvalidLoc();
-            ResectionLocation = intialResecLoc;
+            ResectionLocation = NLLocation.GetInvalidLoc();
             if (!ComputeInitialGuess())
             {
                 ResectionLocation = NLLocation.GetInvalidLoc();
@@ -358,9 +357,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             height = (m_dHI == InvalidValue) ? 0.0 : m_dHI;
             dv = dv + height - e1.HR;
 
-            double elev = e1.TargetLoc.z - dv;
-            
-            return elev;
+            return e1.TargetLoc.z - dv;
         }
 
         /// <summary>

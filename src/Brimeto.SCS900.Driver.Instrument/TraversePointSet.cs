@@ -67,10 +67,9 @@ internal class TsSetupPoint : ITSSetupPoint
 	{
 		get
 		{
-			InstrumentsInterface.PrismModes prismModes = default(InstrumentsInterface.PrismModes);
 			if (m_pSetupTraverseJobAccessMniItf.SetupPointCount <= 0)
 			{
-				return prismModes;
+				return default(InstrumentsInterface.PrismModes);
 			}
 			m_pSetupTraverseJobAccessMniItf.GetTsStationSetupPointTargetExtraInfo(iIndex, out var pTargetExtraInfo);
 			return pTargetExtraInfo.ePrismMode;

@@ -45,10 +45,8 @@ internal class TraverseSetCollection
 		int iSetupPtIndex = 0;
 		bool isControlPoint = false;
 		DisposeTraverseSets();
-		int numberOfTsTraverseSetupGroups = ptsData.NumberOfTsTraverseSetupGroups;
-		foreach (ITsSetupRecord item in ptsData.LoadActiveTsTraverseSetupRecords(numberOfTsTraverseSetupGroups - 1))
+		foreach (ITsSetupRecord setupRecord in ptsData.LoadActiveTsTraverseSetupRecords(ptsData.NumberOfTsTraverseSetupGroups - 1))
 		{
-			ITsSetupRecord setupRecord = item;
 			if (setupRecord == null)
 			{
 				return false;
@@ -91,8 +89,7 @@ internal class TraverseSetCollection
 			{
 				return false;
 			}
-			TraversePointSet pTempPair = new TraversePointSet(station, backSight, foreSight, setupRecord);
-			m_TStraverseSetupPairList.Add(pTempPair);
+			m_TStraverseSetupPairList.Add(new TraversePointSet(station, backSight, foreSight, setupRecord));
 		}
 		return true;
 	}

@@ -836,11 +836,9 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 
 	protected override bool OnAction()
 	{
-		bool flag = TraverseMeasurementSettingsArgs.AreSettingsDefined.BoolValue;
-		if (!flag)
+		if (!TraverseMeasurementSettingsArgs.AreSettingsDefined.BoolValue)
 		{
-			bool flag2 = this.OpenMeasDlg();
-			if (!flag2)
+			if (!this.OpenMeasDlg())
 			{
 				return false;
 			}
@@ -880,8 +878,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		{
 			backsightPrismInfo.dTargetHeight = backsightTargetHeight;
 		}
-		TargetInfo BsShotOptions = new ShotTargetInfo(backsightAngleOnlyGroup.IsChecked(backsightAngleOnlyItem), backsightAutoLockGroup.IsChecked(backsightAutoLockItem), backsightPrismMode, backsightPrismId, backsightPrismInfo);
-		BsShotInfo.Target = BsShotOptions;
+		BsShotInfo.Target = new ShotTargetInfo(backsightAngleOnlyGroup.IsChecked(backsightAngleOnlyItem), backsightAutoLockGroup.IsChecked(backsightAutoLockItem), backsightPrismMode, backsightPrismId, backsightPrismInfo);
 		shots.First = BsShotInfo;
 
 		if (foresightPoint != null)
@@ -897,8 +894,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		{
 			foresightPrismInfo.dTargetHeight = foresightTargetHeight;
 		}
-		TargetInfo FsShotOptions = new ShotTargetInfo(foresightAngleOnlyGroup.IsChecked(foresightAngleOnlyItem), foresightAutoLockGroup.IsChecked(foresightAutoLockItem), foresightPrismMode, foresightPrismId, foresightPrismInfo);
-		FsShotInfo.Target = FsShotOptions;
+		FsShotInfo.Target = new ShotTargetInfo(foresightAngleOnlyGroup.IsChecked(foresightAngleOnlyItem), foresightAutoLockGroup.IsChecked(foresightAutoLockItem), foresightPrismMode, foresightPrismId, foresightPrismInfo);
 		FsShotInfo.Details = null;
 		shots.Second = FsShotInfo;
 		base.SetData(StringDecoder.Decode("", 63398), shots);

@@ -34,12 +34,11 @@ class TraverseDataPanelTask : WorkflowPanelTask
 
       protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
       {
-        TraverseReport_Formatted reportFor = Args.GetData(TsDataKeys.IS_WORKFLOW_INPUT_DATA) as TraverseReport_Formatted;
-        if (reportFor == null)
+        TraverseReport_Formatted reportData = Args.GetData(TsDataKeys.IS_WORKFLOW_INPUT_DATA) as TraverseReport_Formatted;
+        if (reportData == null)
         {
           return false;
         }
-        TraverseReport_Formatted reportData = reportFor;
         m_report = UIFactory.CreateReportControl();
         ReportGroupItem stationsReportPart = new ReportGroupItem(0, SCS900Strings.Lbl_Stations, null);
 

@@ -119,8 +119,7 @@ class TraverseMeasurementSettingsTask : WorkflowPanelTask
 
     private void DoFaceModeChange(object sender, EventArgs e)
     {
-        bool show = this._faceOrderControl.SelectedIndex != 0;
-        DoFaceModeChange(show);
+        DoFaceModeChange(this._faceOrderControl.SelectedIndex != 0);
         RefreshPanelDisplay();
     }
     protected override bool OnValidateData(out NLSmartString errorMsg)
