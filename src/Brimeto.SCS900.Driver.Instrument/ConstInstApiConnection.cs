@@ -222,10 +222,10 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public static nint Connect(nint hDriver, Guid modelId, int comPort, nint cancelEventHandle)
     {
-      nint num;
+      nint hConnection;
       if (IsBrimetoSSeriesModel(modelId))
       {
-        num = InstrumentAPIWrapper.AutoConnect(false, comPort, false, cancelEventHandle, true);
+        hConnection = InstrumentAPIWrapper.AutoConnect(false, comPort, false, cancelEventHandle, true);
       }
       else
       {
@@ -234,10 +234,10 @@ namespace Brimeto.SCS900.Driver.Instrument
           return IntPtr.Zero;
         string portName = "COM" + Convert.ToString(comPort);
         string driverType = "NIKON" + Convert.ToString((int) model);
-        num = InstrumentAPIWrapper.Connect(hDriver, portName + "," + driverType, IntPtr.Zero);
+        hConnection = InstrumentAPIWrapper.Connect(hDriver, portName + "," + driverType, IntPtr.Zero);
       }
       m_ModelId = modelId;
-      return num;
+      return hConnection;
     }
 
     public override bool Initialize()
@@ -493,22 +493,22 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public override bool TurnTo(double HA, double VA, bool TurnSlow, bool WaitForFinish)
     {
-      bool flag;
+      bool turned;
       if (HA == UnknownValue)
       {
-        flag = VA != UnknownValue ? InstrumentAPIWrapper.SetPositionV(hphDriver, VA, WaitForFinish) : false;
+        turned = VA != UnknownValue ? InstrumentAPIWrapper.SetPositionV(hphDriver, VA, WaitForFinish) : false;
       }
       else if (VA == UnknownValue)
       {
-        flag = InstrumentAPIWrapper.SetPositionH(hphDriver, HA, WaitForFinish);
+        turned = InstrumentAPIWrapper.SetPositionH(hphDriver, HA, WaitForFinish);
       }
       else
       {
-        flag = InstrumentAPIWrapper.SetPosition(hphDriver, HA, VA, WaitForFinish, TurnSlow);
+        turned = InstrumentAPIWrapper.SetPosition(hphDriver, HA, VA, WaitForFinish, TurnSlow);
       }
-      if (flag)
+      if (turned)
         Thread.Sleep(500);
-      return flag;
+      return turned;
     }
 
     public override bool GetPPM(out int ppm)
@@ -793,13 +793,13 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public override bool SetCircle(double dNewHA, double dHAReading)
     {
-      bool circle = InstrumentAPIWrapper.SetCircle(hphDriver, dNewHA, dHAReading);
-      if (circle)
+      bool circleSet = InstrumentAPIWrapper.SetCircle(hphDriver, dNewHA, dHAReading);
+      if (circleSet)
       {
         WorkflowArgsQuickModifier quickModifier = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof (ConnectInstrumentArgs));
         quickModifier.SetDoubleValue(ConnectInstrumentArgs.HAAdjust, GetCurrentHAAdjust());
       }
-      return circle;
+      return circleSet;
     }
 
     public override void HandleDataUpdateMessage(nint wParam, int lParam)
@@ -833,8 +833,8 @@ namespace Brimeto.SCS900.Driver.Instrument
           bBattFlipNeeded = false;
         m_batCalled = false;
       }
-      InstrumentAPIWrapper.TS_DATAITEM ts_dataitem = (InstrumentAPIWrapper.TS_DATAITEM) (int) wParam;
-      switch (ts_dataitem)
+      InstrumentAPIWrapper.TS_DATAITEM dataItem = (InstrumentAPIWrapper.TS_DATAITEM) (int) wParam;
+      switch (dataItem)
       {
         case InstrumentAPIWrapper.TS_DATAITEM.TSDI_HA:
         case InstrumentAPIWrapper.TS_DATAITEM.TSDI_VA:
@@ -847,12 +847,12 @@ namespace Brimeto.SCS900.Driver.Instrument
           UpdateLastShot();
           break;
         case InstrumentAPIWrapper.TS_DATAITEM.TSDI_TRUNNION:
-          InstrumentAPIWrapper.GetCurrentTrunnion(hphDriver, out double value1);
-          OnNewTrunnionValue(value1);
+          InstrumentAPIWrapper.GetCurrentTrunnion(hphDriver, out double trunnion);
+          OnNewTrunnionValue(trunnion);
           break;
         case InstrumentAPIWrapper.TS_DATAITEM.TSDI_SIGHTING:
-          InstrumentAPIWrapper.GetCurrentSighting(hphDriver, out double value2);
-          OnNewSightingValue(value2);
+          InstrumentAPIWrapper.GetCurrentSighting(hphDriver, out double sighting);
+          OnNewSightingValue(sighting);
           break;
         case InstrumentAPIWrapper.TS_DATAITEM.TSDI_LASERPOINTER:
           OnNewLaserPointerOnOff(lParam != 0);
@@ -1000,9 +1000,9 @@ namespace Brimeto.SCS900.Driver.Instrument
       out bool wasFound)
     {
       int pResult = 0;
-      bool forTarget = InstrumentAPIWrapper.Search(hphDriver, horzSearchAngle, vertSearchAngle, false, ref pResult, timeout);
+      bool searched = InstrumentAPIWrapper.Search(hphDriver, horzSearchAngle, vertSearchAngle, false, ref pResult, timeout);
       wasFound = pResult != 0;
-      return forTarget;
+      return searched;
     }
 
     public override InstrumentCommand JoystickTurnAsync(int horzSpeed, int vertSpeed, int acceleration)
@@ -1137,13 +1137,13 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public override bool SetCurrentHAAdjust(double dAdjust)
     {
-      bool currentHaAdjust = InstrumentAPIWrapper.SetCurrentHAAdjust(hphDriver, dAdjust);
-      if (currentHaAdjust)
+      bool adjustSet = InstrumentAPIWrapper.SetCurrentHAAdjust(hphDriver, dAdjust);
+      if (adjustSet)
       {
         WorkflowArgsQuickModifier quickModifier = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof (ConnectInstrumentArgs));
         quickModifier.SetDoubleValue(ConnectInstrumentArgs.HAAdjust, GetCurrentHAAdjust());
       }
-      return currentHaAdjust;
+      return adjustSet;
     }
 
     public override bool SetWeakSignalModeEnabled(bool bOn) => InstrumentAPIWrapper.SetWeakSignalModeEnabled(hphDriver, bOn);
@@ -1151,9 +1151,9 @@ namespace Brimeto.SCS900.Driver.Instrument
     public override bool GetWeakSignalModeEnabled(out bool bEnabled)
     {
       int Mode = 0;
-      bool weakSignalModeEnabled = InstrumentAPIWrapper.GetWeakSignalModeEnabled(hphDriver, ref Mode);
+      bool modeRead = InstrumentAPIWrapper.GetWeakSignalModeEnabled(hphDriver, ref Mode);
       bEnabled = Mode != 0;
-      return weakSignalModeEnabled;
+      return modeRead;
     }
 
     public override bool SetMaxMinDistAndStdDeviation(
@@ -1163,12 +1163,12 @@ namespace Brimeto.SCS900.Driver.Instrument
     {
       if (!InstrumentAPIWrapper.SetSearchRange(hphDriver, dMin, dMax))
         return false;
-      int num;
+      int deviationSet;
       if (dStandardDeviation == UnknownValue)
-        num = 1;
+        deviationSet = 1;
       else
-        num = InstrumentAPIWrapper.SetStandardDeviation(hphDriver, dStandardDeviation) ? 1 : 0;
-      return num != 0;
+        deviationSet = InstrumentAPIWrapper.SetStandardDeviation(hphDriver, dStandardDeviation) ? 1 : 0;
+      return deviationSet != 0;
     }
 
     public override bool GetMaxMinDRDist(ref double dMin, ref double dMax) => InstrumentAPIWrapper.GetSearchRange(hphDriver, ref dMin, ref dMax);
@@ -1238,20 +1238,20 @@ namespace Brimeto.SCS900.Driver.Instrument
     public override bool SetRadioNetworkList(
       InstrumentAPIWrapper.RADIONETWORKLIST list)
     {
-      InstrumentAPIWrapper.RADIONETWORKLIST_V3 list1 = new InstrumentAPIWrapper.RADIONETWORKLIST_V3();
-      list1.iNetworkID = list.iNetworkID;
-      list1.iNumOfChannels = list.iNumOfChannels;
-      list1.iChannel4 = list.iChannelList[4];
-      list1.iChannel7 = list.iChannelList[7];
-      list1.iChannel1 = list.iChannelList[1];
-      list1.iChannel0 = list.iChannelList[0];
-      list1.iChannel5 = list.iChannelList[5];
-      list1.iChannel3 = list.iChannelList[3];
-      list1.iChannel2 = list.iChannelList[2];
-      list1.iChannel8 = list.iChannelList[8];
-      list1.iChannel6 = list.iChannelList[6];
-      list1.iChannel9 = list.iChannelList[9];
-      return InstrumentAPIWrapper.SetRadioNetworkListV3(hphDriver, ref list1);
+      InstrumentAPIWrapper.RADIONETWORKLIST_V3 listV3 = new InstrumentAPIWrapper.RADIONETWORKLIST_V3();
+      listV3.iNetworkID = list.iNetworkID;
+      listV3.iNumOfChannels = list.iNumOfChannels;
+      listV3.iChannel4 = list.iChannelList[4];
+      listV3.iChannel7 = list.iChannelList[7];
+      listV3.iChannel1 = list.iChannelList[1];
+      listV3.iChannel0 = list.iChannelList[0];
+      listV3.iChannel5 = list.iChannelList[5];
+      listV3.iChannel3 = list.iChannelList[3];
+      listV3.iChannel2 = list.iChannelList[2];
+      listV3.iChannel8 = list.iChannelList[8];
+      listV3.iChannel6 = list.iChannelList[6];
+      listV3.iChannel9 = list.iChannelList[9];
+      return InstrumentAPIWrapper.SetRadioNetworkListV3(hphDriver, ref listV3);
     }
 
     public override bool SetStartupMode(InstrumentAPIWrapper.STARTUPMODE mode) => InstrumentAPIWrapper.SetStartupMode(hphDriver, mode);
@@ -1318,17 +1318,17 @@ namespace Brimeto.SCS900.Driver.Instrument
       out DateTime pShotTimeInUTC,
       out uint pdwShotTimeTickCount)
     {
-      InstrumentAPIWrapper.SYSTEMTIME pShotTimeInUTC1 = new InstrumentAPIWrapper.SYSTEMTIME();
+      InstrumentAPIWrapper.SYSTEMTIME nativeShotTime = new InstrumentAPIWrapper.SYSTEMTIME();
       pdHA = UnknownValue;
       pdVA = UnknownValue;
       pdSD = UnknownValue;
       pShotTimeInUTC = new DateTime();
       pdwShotTimeTickCount = 0U;
-      if (!InstrumentAPIWrapper.GetScanPointShot(hphDriver, iIndex, ref pdHA, ref pdVA, ref pdSD, ref pShotTimeInUTC1, ref pdwShotTimeTickCount))
+      if (!InstrumentAPIWrapper.GetScanPointShot(hphDriver, iIndex, ref pdHA, ref pdVA, ref pdSD, ref nativeShotTime, ref pdwShotTimeTickCount))
         return false;
-      pShotTimeInUTC = new DateTime(pShotTimeInUTC1.wYear, pShotTimeInUTC1.wMonth, pShotTimeInUTC1.wDay,
-                        pShotTimeInUTC1.wHour, pShotTimeInUTC1.wMinute, pShotTimeInUTC1.wSecond,
-                        pShotTimeInUTC1.wMilliseconds);
+      pShotTimeInUTC = new DateTime(nativeShotTime.wYear, nativeShotTime.wMonth, nativeShotTime.wDay,
+                        nativeShotTime.wHour, nativeShotTime.wMinute, nativeShotTime.wSecond,
+                        nativeShotTime.wMilliseconds);
       return true;
     }
 
