@@ -204,45 +204,45 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <summary>
 		/// Subscribes to the events of the InstrumentConnection object.
 		/// </summary>
-		private void SubscribeToConnection(InstrumentConnection e)
+		private void SubscribeToConnection(InstrumentConnection connection)
 		{
-			e.NewLaserPointerOnOff += new InstrumentConnection.NewOnOffEventHandler(HandleLaserPointerStateChanged);
-			e.NewHA += new InstrumentConnection.NewAngleEventHandler(HandleHorizontalAngle);
-			e.NewVA += new InstrumentConnection.NewAngleEventHandler(HandleVerticalAngle);
-			e.NewSD += new InstrumentConnection.NewDistanceEventHandler(HandleSlopeDistance);
-			e.NewTracklightState += new InstrumentConnection.NewTracklightStateHandler(HandleTrackLightStateChanged);
-			e.NewEdmModeState +=new InstrumentConnection.NewEdmModeEventHandler(HandleEdmModeChanged);
-			e.NewDRState += new EventHandler(HandleTargetModeChanged);
-			e.NewShot += new InstrumentConnection.NewShotEventHandler(HandleNewShot);			
-			e.NewTrunnionValue += new InstrumentConnection.NewAngleEventHandler(HandleTrunnionValue);
-			e.NewSightingValue += new InstrumentConnection.NewAngleEventHandler(HandleSightingValue);
-			e.NewAutolockState += new InstrumentConnection.NewOnOffEventHandler(HandleAutoLockStateChanged);
-			e.NewPrismLockedState += new InstrumentConnection.NewOnOffEventHandler(HandlePrismLockedStateChanged);
-			e.NewHasTiltDataState += new InstrumentConnection.NewOnOffEventHandler(HandleHasTiltDataChanged);
-			e.NewInstrumentIsLevelState += new InstrumentConnection.NewOnOffEventHandler(HandleInstrumentIsLevelStateChanged);
-			e.NewConnectionState += new InstrumentConnection.NewConnectionStateHandler(HandleConnectionStateChanged);
+			connection.NewLaserPointerOnOff += new InstrumentConnection.NewOnOffEventHandler(HandleLaserPointerStateChanged);
+			connection.NewHA += new InstrumentConnection.NewAngleEventHandler(HandleHorizontalAngle);
+			connection.NewVA += new InstrumentConnection.NewAngleEventHandler(HandleVerticalAngle);
+			connection.NewSD += new InstrumentConnection.NewDistanceEventHandler(HandleSlopeDistance);
+			connection.NewTracklightState += new InstrumentConnection.NewTracklightStateHandler(HandleTrackLightStateChanged);
+			connection.NewEdmModeState +=new InstrumentConnection.NewEdmModeEventHandler(HandleEdmModeChanged);
+			connection.NewDRState += new EventHandler(HandleTargetModeChanged);
+			connection.NewShot += new InstrumentConnection.NewShotEventHandler(HandleNewShot);			
+			connection.NewTrunnionValue += new InstrumentConnection.NewAngleEventHandler(HandleTrunnionValue);
+			connection.NewSightingValue += new InstrumentConnection.NewAngleEventHandler(HandleSightingValue);
+			connection.NewAutolockState += new InstrumentConnection.NewOnOffEventHandler(HandleAutoLockStateChanged);
+			connection.NewPrismLockedState += new InstrumentConnection.NewOnOffEventHandler(HandlePrismLockedStateChanged);
+			connection.NewHasTiltDataState += new InstrumentConnection.NewOnOffEventHandler(HandleHasTiltDataChanged);
+			connection.NewInstrumentIsLevelState += new InstrumentConnection.NewOnOffEventHandler(HandleInstrumentIsLevelStateChanged);
+			connection.NewConnectionState += new InstrumentConnection.NewConnectionStateHandler(HandleConnectionStateChanged);
 		}
 
 		/// <summary>
 		/// Unsubscribes from the events of the InstrumentConnection object.
 		/// </summary>
-		private void UnsubscribeFromConnection(InstrumentConnection e)
+		private void UnsubscribeFromConnection(InstrumentConnection connection)
 		{
-			e.NewConnectionState -= new InstrumentConnection.NewConnectionStateHandler(HandleConnectionStateChanged);
-			e.NewPrismLockedState -= new InstrumentConnection.NewOnOffEventHandler(HandlePrismLockedStateChanged);
-			e.NewAutolockState -= new InstrumentConnection.NewOnOffEventHandler(HandleAutoLockStateChanged);
-			e.NewSightingValue -= new InstrumentConnection.NewAngleEventHandler(HandleSightingValue);
-			e.NewTrunnionValue -= new InstrumentConnection.NewAngleEventHandler(HandleTrunnionValue);
-			e.NewShot -= new InstrumentConnection.NewShotEventHandler(this.HandleNewShot);
-			e.NewDRState -= new EventHandler(HandleTargetModeChanged);
-			e.NewEdmModeState -= new InstrumentConnection.NewEdmModeEventHandler(HandleEdmModeChanged);
-			e.NewTracklightState -= new InstrumentConnection.NewTracklightStateHandler(HandleTrackLightStateChanged);
-			e.NewSD -= new InstrumentConnection.NewDistanceEventHandler(HandleSlopeDistance);
-			e.NewVA -= new InstrumentConnection.NewAngleEventHandler(HandleVerticalAngle);
-			e.NewHA -= new InstrumentConnection.NewAngleEventHandler(HandleHorizontalAngle);
-			e.NewLaserPointerOnOff -= new InstrumentConnection.NewOnOffEventHandler(HandleLaserPointerStateChanged);
-			e.NewHasTiltDataState -= new InstrumentConnection.NewOnOffEventHandler(this.HandleHasTiltDataChanged);
-			e.NewInstrumentIsLevelState -= new InstrumentConnection.NewOnOffEventHandler(HandleInstrumentIsLevelStateChanged);
+			connection.NewConnectionState -= new InstrumentConnection.NewConnectionStateHandler(HandleConnectionStateChanged);
+			connection.NewPrismLockedState -= new InstrumentConnection.NewOnOffEventHandler(HandlePrismLockedStateChanged);
+			connection.NewAutolockState -= new InstrumentConnection.NewOnOffEventHandler(HandleAutoLockStateChanged);
+			connection.NewSightingValue -= new InstrumentConnection.NewAngleEventHandler(HandleSightingValue);
+			connection.NewTrunnionValue -= new InstrumentConnection.NewAngleEventHandler(HandleTrunnionValue);
+			connection.NewShot -= new InstrumentConnection.NewShotEventHandler(this.HandleNewShot);
+			connection.NewDRState -= new EventHandler(HandleTargetModeChanged);
+			connection.NewEdmModeState -= new InstrumentConnection.NewEdmModeEventHandler(HandleEdmModeChanged);
+			connection.NewTracklightState -= new InstrumentConnection.NewTracklightStateHandler(HandleTrackLightStateChanged);
+			connection.NewSD -= new InstrumentConnection.NewDistanceEventHandler(HandleSlopeDistance);
+			connection.NewVA -= new InstrumentConnection.NewAngleEventHandler(HandleVerticalAngle);
+			connection.NewHA -= new InstrumentConnection.NewAngleEventHandler(HandleHorizontalAngle);
+			connection.NewLaserPointerOnOff -= new InstrumentConnection.NewOnOffEventHandler(HandleLaserPointerStateChanged);
+			connection.NewHasTiltDataState -= new InstrumentConnection.NewOnOffEventHandler(this.HandleHasTiltDataChanged);
+			connection.NewInstrumentIsLevelState -= new InstrumentConnection.NewOnOffEventHandler(HandleInstrumentIsLevelStateChanged);
 		}
 		#endregion
 		

@@ -142,7 +142,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         private NewHRDelegate hrHandler;
 
-        private double horizontalOffset;
+        private double targetHeight;
 
         private double hiValue;
 
@@ -458,17 +458,17 @@ namespace Brimeto.SCS900.Driver.Instrument
             else  // Connected to an instrument, let's get more details
             {
                 // Check for lock on Target
-                bool prismMode;
+                bool prismSignal;
 
-                if (GetPrismSignalState(out prismMode) == false)
+                if (GetPrismSignalState(out prismSignal) == false)
                 {
                     statusMode |= (this.IsAutolockOn() == false && this.IsLockedOnTarget() == false) 
                         ? TSStatusMode.NoTarget : TSStatusMode.Unknown;
                 }
                 else
                 {
-                    statusMode |= (GetPrismSignalState(out prismMode) == false) ? TSStatusMode.Unknown :  
-                        prismMode ? TSStatusMode.Laser : TSStatusMode.Prism;
+                    statusMode |= (GetPrismSignalState(out prismSignal) == false) ? TSStatusMode.Unknown :  
+                        prismSignal ? TSStatusMode.Laser : TSStatusMode.Prism;
                 }
 
 
@@ -579,39 +579,39 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <returns></returns>
         public InstrumentModelGroups GetInstrumentModelGroup(InstrumentConnection connection)
         {
-            string s = connection.GetName();
-            if (s.StartsWith("SPS500SERIESPREFIX") == true)
+            string name = connection.GetName();
+            if (name.StartsWith("SPS500SERIESPREFIX") == true)
             {
-                s = s.Remove(0, "SPS500SERIESPREFIX".Length);
-                if (s.Length == 0)
+                name = name.Remove(0, "SPS500SERIESPREFIX".Length);
+                if (name.Length == 0)
                 {
                     return InstrumentModelGroups.Unknown;
                 }
 
-                if (s.StartsWith("SPS620PREFIX") == true)
+                if (name.StartsWith("SPS620PREFIX") == true)
                 {
                     return InstrumentModelGroups.SPS620;
                 }
 
-                if (s.StartsWith("SPS720PREFIX") == true)
+                if (name.StartsWith("SPS720PREFIX") == true)
                 {
                     return InstrumentModelGroups.SPS720;
                 }
 
-                if (s.StartsWith("SPS920PREFIX") == true)
+                if (name.StartsWith("SPS920PREFIX") == true)
                 {
                     return InstrumentModelGroups.SPS920;
                 }
             }
 
-            if (s.StartsWith("CCOGPREFIX") == true)
+            if (name.StartsWith("CCOGPREFIX") == true)
             {
                 return InstrumentModelGroups.OrionBC;
             }
 
             if (connection.IsInstrumentCapable(InstrumentCapabilities.CAP_SHOT_CONTROL))
             {
-                if (s.StartsWith("HILTIORIONPREFIX") == true)
+                if (name.StartsWith("HILTIORIONPREFIX") == true)
                 {
                     return InstrumentModelGroups.OrionElteza;
                 }

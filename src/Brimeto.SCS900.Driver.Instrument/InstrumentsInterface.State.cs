@@ -87,9 +87,9 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 return false;
             }
-            InstrumentsInterface.ServoModes servoModes;
-            InstrumentsInterface.TheInstruments.GetServoMode(out servoModes);
-            return servoModes != InstrumentsInterface.ServoModes.MANUAL;
+            InstrumentsInterface.ServoModes servoMode;
+            InstrumentsInterface.TheInstruments.GetServoMode(out servoMode);
+            return servoMode != InstrumentsInterface.ServoModes.MANUAL;
         }
 
         public bool IsLockedOnTarget()
@@ -104,9 +104,9 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public bool GetServoMode(out InstrumentsInterface.ServoModes servoMode)
         {
-            InstrumentAPIWrapper.SERVOMODE servomode = InstrumentAPIWrapper.SERVOMODE.MANUAL;
-            bool result = this.instrumentManager.ActiveConnection != null && this.instrumentManager.ActiveConnection.GetServoMode(out servomode);
-            switch (servomode)
+            InstrumentAPIWrapper.SERVOMODE apiServoMode = InstrumentAPIWrapper.SERVOMODE.MANUAL;
+            bool result = this.instrumentManager.ActiveConnection != null && this.instrumentManager.ActiveConnection.GetServoMode(out apiServoMode);
+            switch (apiServoMode)
             {
                 case InstrumentAPIWrapper.SERVOMODE.MANUAL:
                     servoMode = InstrumentsInterface.ServoModes.MANUAL;
@@ -325,38 +325,38 @@ namespace Brimeto.SCS900.Driver.Instrument
                 this.SetCurrentPrismMode(prismMode);
                 this.m_iTargetId = targetID;
             }
-            InstrumentAPIWrapper.PRISM_MODE prism_MODE;
+            InstrumentAPIWrapper.PRISM_MODE apiPrismMode;
             switch (prismMode)
             {
                 case InstrumentsInterface.PrismModes.IM_LIGHTHOUSE:
-                    prism_MODE = InstrumentAPIWrapper.PRISM_MODE.IM_LIGHTHOUSE;
+                    apiPrismMode = InstrumentAPIWrapper.PRISM_MODE.IM_LIGHTHOUSE;
                     break;
                 case InstrumentsInterface.PrismModes.IM_OSCAR:
-                    prism_MODE = InstrumentAPIWrapper.PRISM_MODE.IM_OSCAR;
+                    apiPrismMode = InstrumentAPIWrapper.PRISM_MODE.IM_OSCAR;
                     break;
                 case InstrumentsInterface.PrismModes.IM_LIGHTHOUSE_SEMI_ACTIVE:
-                    prism_MODE = InstrumentAPIWrapper.PRISM_MODE.IM_LIGHTHOUSE_SEMI_ACTIVE;
+                    apiPrismMode = InstrumentAPIWrapper.PRISM_MODE.IM_LIGHTHOUSE_SEMI_ACTIVE;
                     break;
                 case InstrumentsInterface.PrismModes.IM_SIMPLE_ID:
-                    prism_MODE = InstrumentAPIWrapper.PRISM_MODE.IM_SIMPLE_ID;
+                    apiPrismMode = InstrumentAPIWrapper.PRISM_MODE.IM_SIMPLE_ID;
                     break;
                 case InstrumentsInterface.PrismModes.IM_SIMPLE_ID_MEASURE:
-                    prism_MODE = InstrumentAPIWrapper.PRISM_MODE.IM_SIMPLE_ID_MEASURE;
+                    apiPrismMode = InstrumentAPIWrapper.PRISM_MODE.IM_SIMPLE_ID_MEASURE;
                     break;
                 case InstrumentsInterface.PrismModes.IM_SPLIT:
-                    prism_MODE = InstrumentAPIWrapper.PRISM_MODE.IM_SPLIT;
+                    apiPrismMode = InstrumentAPIWrapper.PRISM_MODE.IM_SPLIT;
                     break;
                 case InstrumentsInterface.PrismModes.IM_AT360:
-                    prism_MODE = InstrumentAPIWrapper.PRISM_MODE.IM_AT360;
+                    apiPrismMode = InstrumentAPIWrapper.PRISM_MODE.IM_AT360;
                     break;
                 case InstrumentsInterface.PrismModes.IM_PRISM:
-                    prism_MODE = InstrumentAPIWrapper.PRISM_MODE.IM_PRISM;
+                    apiPrismMode = InstrumentAPIWrapper.PRISM_MODE.IM_PRISM;
                     break;
                 default:
-                    prism_MODE = InstrumentAPIWrapper.PRISM_MODE.IM_PRISM;
+                    apiPrismMode = InstrumentAPIWrapper.PRISM_MODE.IM_PRISM;
                     break;
             }
-            return this.instrumentManager.ActiveConnection.SetMeasureMode(useDR, prism_MODE, targetID);
+            return this.instrumentManager.ActiveConnection.SetMeasureMode(useDR, apiPrismMode, targetID);
         }
 
         public bool SetPPM(int ppm)

@@ -136,10 +136,10 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             set 
             {
-                if (horizontalOffset != value)
+                if (targetHeight != value)
                 {
-                    horizontalOffset = value;
-                    OnNewHR(horizontalOffset);
+                    targetHeight = value;
+                    OnNewHR(targetHeight);
                 }
             }
 
@@ -148,16 +148,16 @@ namespace Brimeto.SCS900.Driver.Instrument
                 switch (prismType)
                 {
                     case PrismTypes.PaddlePrism:
-                        return horizontalOffset - 0.254;
+                        return targetHeight - 0.254;
                     case PrismTypes.FourInch360MiniPrism:
-                        return horizontalOffset;
+                        return targetHeight;
                     case PrismTypes.ReflectorLow_FourInch:
                     {
-                        return horizontalOffset;
+                        return targetHeight;
                     }
 
                     default:
-                        return horizontalOffset;
+                        return targetHeight;
                 }
             }
         }

@@ -24,9 +24,9 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 designLoc = new NLLocation(designLoc.x, designLoc.y, station.BacksightLocation.z);
             }
-            NLLocation nLLocation = CoordLocToStationLoc(station.Location);
+            NLLocation stationLoc = CoordLocToStationLoc(station.Location);
 
-            double az = nLLocation.Azimuth(CoordLocToStationLoc(designLoc));
+            double az = stationLoc.Azimuth(CoordLocToStationLoc(designLoc));
 
             az = Formatters.Instance.AdjustForGridDirection(az);
 
@@ -57,9 +57,9 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 designLoc = new NLLocation(designLoc.x, designLoc.y, station.BacksightLocation.z);
             }
-            NLLocation nLLocation = CoordLocToStationLoc(station.Location);
+            NLLocation stationLoc = CoordLocToStationLoc(station.Location);
             double result;
-            if (nLLocation.VerticalAngle(CoordLocToStationLoc(designLoc), out result))
+            if (stationLoc.VerticalAngle(CoordLocToStationLoc(designLoc), out result))
             {
                 return NLMath.ZenithFromVerticalAngle(result);
             }
@@ -86,8 +86,8 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 designLoc = new NLLocation(designLoc.x, designLoc.y, station.BacksightLocation.z);
             }
-            NLLocation nLLocation = CoordLocToStationLoc(station.Location);
-            return nLLocation.Inverse(CoordLocToStationLoc(designLoc));
+            NLLocation stationLoc = CoordLocToStationLoc(station.Location);
+            return stationLoc.Inverse(CoordLocToStationLoc(designLoc));
         }
 
         public bool TurnTo(double HA, double VA, bool SlowTurn)
@@ -108,31 +108,31 @@ namespace Brimeto.SCS900.Driver.Instrument
                 return false;
             }
             _ = currentStation.Location;
-            NLLocation nLLocation = loc;
+            NLLocation target = loc;
             double hI = InstrumentHeight;
             double hR = HR;
-            if (nLLocation.Is1d() || nLLocation.Is3d())
+            if (target.Is1d() || target.Is3d())
             {
-                nLLocation = new NLLocation(nLLocation.x, nLLocation.y, nLLocation.z + hR - hI);
+                target = new NLLocation(target.x, target.y, target.z + hR - hI);
             }
-            double dHA = ComputeHAToDesign(nLLocation);
-            double num = ComputeVAToDesign(nLLocation);
-            if ((!nLLocation.Is1d()))
+            double dHA = ComputeHAToDesign(target);
+            double dVA = ComputeVAToDesign(target);
+            if ((!target.Is1d()))
             {
-                if (!nLLocation.Is3d())
+                if (!target.Is3d())
                 {
-                    num = NLConstants.NL_MISSING_DOUBLE;
+                    dVA = NLConstants.NL_MISSING_DOUBLE;
                 }
             }
             else
             {
                 dHA = NLConstants.NL_MISSING_DOUBLE;
             }
-            if (dHA == NLConstants.NL_MISSING_DOUBLE && num == NLConstants.NL_MISSING_DOUBLE)
+            if (dHA == NLConstants.NL_MISSING_DOUBLE && dVA == NLConstants.NL_MISSING_DOUBLE)
             {
                 return false;
             }
-            return TurnTo(dHA, num, false);
+            return TurnTo(dHA, dVA, false);
         }
 
         public InstrumentOperation JoystickTurnAsync(int horzSpeed, int vertSpeed, int acceleration)
@@ -171,25 +171,25 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public bool IsManualConnection()
         {
-            int result;
+            int hasConnection;
             if (instrumentManager.ActiveConnection == null)
             {
-                result = 0;
+                hasConnection = 0;
             }
             else
             {
-                result = 1;
+                hasConnection = 1;
             }
-            bool result2;
-            if (result == 0)
+            bool isManual;
+            if (hasConnection == 0)
             {
-                result2 = false;
+                isManual = false;
             }
             else
             {
-                result2 = instrumentManager.ActiveConnection.IsManualInstrument();
+                isManual = instrumentManager.ActiveConnection.IsManualInstrument();
             }
-            return result2;
+            return isManual;
         }
 
         public bool SetManualRawAngles(double ha, double va)
@@ -239,9 +239,9 @@ namespace Brimeto.SCS900.Driver.Instrument
                 return false;
             }
             NLLocation stationLoc = CurrentStation.Location;
-            stationLoc.Inverse(loc, out double grid);
-            grid = Formatters.Instance.UnadjustForGridDirection(grid);
-            dHA = ConvertAzimuthToHA(grid);
+            stationLoc.Inverse(loc, out double azimuth);
+            azimuth = Formatters.Instance.UnadjustForGridDirection(azimuth);
+            dHA = ConvertAzimuthToHA(azimuth);
             if (stationLoc.VerticalAngle(loc, out var dvertAngle))
             {
                 dVA = NLMath.ZenithFromVerticalAngle(dvertAngle);
@@ -352,10 +352,10 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public double GetCustomPrismConstant(PrismTypes ePrism, string sCustomName)
         {
-            bool dRState = false;
+            bool drOn = false;
             if (instrumentManager.ActiveConnection != null)
             {
-                if (instrumentManager.ActiveConnection.GetDRState(out dRState) == dRState)
+                if (instrumentManager.ActiveConnection.GetDRState(out drOn) == drOn)
                 {
                     return 0.0;
                 }
