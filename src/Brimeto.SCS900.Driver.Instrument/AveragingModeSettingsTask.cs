@@ -19,7 +19,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 		IGCEditableTextControl mEditableAngleTolerance = null;
 		IGCEditableTextControl mEditableDistanceTolerance = null;
 		IGCCheckBoxGroupControl mGroupControlUse = null;
-		private bool miscancelled = false;
+		private bool mForMC = false;
 		//========================================================//
 		/// <summary>
 		/// Task name of AveragingModeSettingsTask
@@ -28,7 +28,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 		{
 			get 
 			{
-				if(this.miscancelled)
+				if(this.mForMC)
 					return SCS900Strings.Task_Target_AveragingModeSettings;
 				else
 				return SCS900Strings.Task_AveragingModeSettings;
@@ -50,7 +50,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <param name="bForMC">Is implemented for model compensate mode</param>
 		public AveragingModeSettingsTask(IWorkflowArgs args, bool bForMC) : base(args)
 		{
-			miscancelled = bForMC;
+			mForMC = bForMC;
 		}
 		//========================================================//
 		/// <summary>
@@ -61,7 +61,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 		/// <returns>false if OnInit fails, true otherwise</returns>
 		protected  override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
 		{
-			if(this.miscancelled)
+			if(this.mForMC)
             {
 				mEditableHeight = UIFactory.CreateEditableTextControl(true);
 				double height = Brimeto.SCS900.Framework.WorkflowArgs.TsSetupArgs.LastAveragingModeHt.DoubleValue;
@@ -111,7 +111,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 			panel.AddControl(mEditableMeasurementSet);
 			mEditableAngleTolerance = UIFactory.CreateEditableTextControl(true);
 			mEditableAngleTolerance.LabelText = SCS900Strings.Lbl_AngleTolerance;
-            if (this.miscancelled)
+            if (this.mForMC)
             {
 			    mEditableAngleTolerance.ValueText = Brimeto.SCS900.Framework.WorkflowArgs.AveragingModeSettingsArgs.CTCT_AveragingModeAngleTolerance.ValueWithUnit;
 			}
@@ -149,7 +149,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 			errorMsg = null;
 			double minHeight;
 			IDoubleFormatter formatter;
-			if(this.miscancelled)
+			if(this.mForMC)
 			{
 				minHeight = NLConstants.NL_MISSING_DOUBLE;
 

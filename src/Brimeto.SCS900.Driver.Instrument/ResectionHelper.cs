@@ -271,8 +271,8 @@ namespace Brimeto.SCS900.Driver.Instrument
                 return false;
             }
             
-            double dd;
-            double dist = s2.TargetLoc.Inverse(s1.TargetLoc, out dd);
+            double azimuth;
+            double dist = s2.TargetLoc.Inverse(s1.TargetLoc, out azimuth);
 
             double hd1, hd2;
             hd1 = s2.HD;
@@ -302,14 +302,14 @@ namespace Brimeto.SCS900.Driver.Instrument
             NLMath.NormalizeAngles(ref ar1, ref ar2);
             if (ar1 - ar2 < 0.0)
             {
-                dd += dr;
+                azimuth += dr;
             }
             else
             {
-                dd -= dr;
+                azimuth -= dr;
             }
 
-            ResectionLocation = s2.TargetLoc.Traverse2D(dd, hd1, false);
+            ResectionLocation = s2.TargetLoc.Traverse2D(azimuth, hd1, false);
             return true;
 
         }
@@ -349,9 +349,9 @@ namespace Brimeto.SCS900.Driver.Instrument
                 {
                     return InvalidValue;
                 }
-                double d = ResectionLocation.Inverse(e1.TargetLoc);
-                double d1 = Math.PI/2 - e1.PositionRawData.ShotData.m_dZenithAngle;
-                dv = d * Math.Sin(d1) / Math.Sin(e1.PositionRawData.ShotData.m_dZenithAngle);
+                double horizontalDistance = ResectionLocation.Inverse(e1.TargetLoc);
+                double verticalAngle = Math.PI/2 - e1.PositionRawData.ShotData.m_dZenithAngle;
+                dv = horizontalDistance * Math.Sin(verticalAngle) / Math.Sin(e1.PositionRawData.ShotData.m_dZenithAngle);
             }
             double height;
             height = (m_dHI == InvalidValue) ? 0.0 : m_dHI;
@@ -398,14 +398,14 @@ namespace Brimeto.SCS900.Driver.Instrument
             double slopeSum = 0.0;
             for (int i = 0; i < shotDataList.Count; i++)
             {
-                TsRepShotData init = shotDataList[i];
-                InstrumentsInterface.TheInstruments.ComputeHdVd(ref init.m_shotData);
-                double shotAngleRight = init.m_shotData.m_dAngleRight;
-                double zenith = init.m_shotData.m_dZenithAngle;
+                TsRepShotData repShot = shotDataList[i];
+                InstrumentsInterface.TheInstruments.ComputeHdVd(ref repShot.m_shotData);
+                double shotAngleRight = repShot.m_shotData.m_dAngleRight;
+                double zenith = repShot.m_shotData.m_dZenithAngle;
                 NLMath.NormalizeAngles(ref angleRight, ref shotAngleRight);
                 angleRight = NLMath.Mod2PI((angleRight * data_points + shotAngleRight) / (data_points + 1));
                 zenithSum += zenith;
-                slopeSum += init.m_shotData.m_dSlopeDistance;
+                slopeSum += repShot.m_shotData.m_dSlopeDistance;
                 data_points++;
             }
             angleRight = NLMath.Mod2PI(angleRight);
