@@ -50,7 +50,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 	private int foresightAutoLockItem;
 	private double backsightTargetHeight;
 	private double foresightTargetHeight;
-	protected TraverseSetCollection traverse2;
+	protected TraverseSetCollection traverseCollection;
 	internal IGCExpandablePanel panel;
 	internal IGCUIFactory uiFactory;
 	private TraversePointSet previousPointSet;
@@ -81,8 +81,8 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 
 	private IDoubleFormatter m_aDoubleFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Distance);
 
-	public InstrumentSetupTask(IWorkflowArgs e)
-		: base(e)
+	public InstrumentSetupTask(IWorkflowArgs args)
+		: base(args)
 	{
 		SetActionButtonText(SCS900Strings.Btn_Measure);
 	}
@@ -106,9 +106,9 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		LoadPanelDefaults();
 		this.panel = panel;
 		this.uiFactory = UIFactory;
-		if (traverse2 == null)
+		if (traverseCollection == null)
 		{
-			traverse2 = base.GetData(StringDecoder.Decode("", 63060)) as TraverseSetCollection;
+			traverseCollection = base.GetData(StringDecoder.Decode("", 63060)) as TraverseSetCollection;
 		}
 		previousPointSet = base.GetData(StringDecoder.Decode("", 57641)) as TraversePointSet;
 		editedPointSet = base.GetData(StringDecoder.Decode("", 57882)) as TraversePointSet;
@@ -151,14 +151,14 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 			backsightNameText.ValueText = NLSmartString.FromFixedText(editedPointSet.BacksightPoint.PointName);
 			backsightNameText.Enabled = false;
 		}
-		else if (traverse2.TraversePointSets.Count() == 0)
+		else if (traverseCollection.TraversePointSets.Count() == 0)
 		{
 			backsightNameText.AddBitmapButton(backsightSelectButton);
 			backsightNameText.AddBitmapButton(backsightPickButton);
 		}
 		else
 		{
-			backsightNameText.ValueText = NLSmartString.FromFixedText(traverse2.TraversePointSets.Last().StationPoint.PointName);
+			backsightNameText.ValueText = NLSmartString.FromFixedText(traverseCollection.TraversePointSets.Last().StationPoint.PointName);
 			backsightNameText.Enabled = false;
 		}
 		panel.AddControl(backsightNameText);
@@ -168,9 +168,9 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		{
 			backsightSetupPoint = editedPointSet.BacksightPoint as TsSetupPoint;
 		}
-		else if (traverse2.TraversePointSets.Count() > 0)
+		else if (traverseCollection.TraversePointSets.Count() > 0)
 		{
-			backsightSetupPoint = traverse2.TraversePointSets.Last().BacksightPoint as TsSetupPoint;
+			backsightSetupPoint = traverseCollection.TraversePointSets.Last().BacksightPoint as TsSetupPoint;
 		}
 
 		backsightAngleOnlyGroup = UIFactory.CreateCheckBoxGroupControl();
@@ -180,7 +180,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		if (isEditing)
 		{
 			backsightAngleOnlyGroup.SetChecked(backsightAngleOnlyItem, backsightSetupPoint.HasNoDesignElevation);
-			if (backsightSetupPoint.HasNoDesignElevation || editedPointSet == traverse2.TraversePointSets.First())
+			if (backsightSetupPoint.HasNoDesignElevation || editedPointSet == traverseCollection.TraversePointSets.First())
 			{
 				backsightAngleOnlyGroup.VisibleInLayout = true;
 			}
@@ -189,7 +189,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 				backsightAngleOnlyGroup.VisibleInLayout = false;
 			}
 		}
-		else if (traverse2.TraversePointSets.Count() > 0)
+		else if (traverseCollection.TraversePointSets.Count() > 0)
 		{
 			backsightAngleOnlyGroup.VisibleInLayout = false;
 		}
@@ -221,7 +221,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		{
 			backsightTargetText.ValueText = NLSmartString.Empty;
 		}
-		backsightTargetText.ButtonClicked += PrstOptionChange_Back;
+		backsightTargetText.ButtonClicked += BacksightTarget_Click;
 		panel.AddControl(backsightTargetText);
 
 		backsightHeightText = UIFactory.CreateEditableTextControl(true);
@@ -238,9 +238,9 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		{
 			backsightHeightText.ValueText = theDoubleFormatter.ToString(backsightSetupPoint.Height, true, true);
 		}
-		else if (traverse2.TraversePointSets.Count() > 0)
+		else if (traverseCollection.TraversePointSets.Count() > 0)
 		{
-			double stationHeight = traverse2.TraversePointSets.Last().StationPoint.Height;
+			double stationHeight = traverseCollection.TraversePointSets.Last().StationPoint.Height;
 			if (isSlopeHeight)
 			{
 				backsightHeightText.ValueText = theDoubleFormatter.ToString(NLHelper.ConvertVerticalToSlopeHeight(stationHeight), true, true);
@@ -269,7 +269,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		foresightSection.TextFontType = UIFontType.SectionHeader;
 		panel.AddControl(foresightSection);
 
-		if (traverse2.TraversePointSets.Count() > 0 && !isEditing)
+		if (traverseCollection.TraversePointSets.Count() > 0 && !isEditing)
 		{
 			foresightPointTypeCombo = UIFactory.CreateComboBoxControl();
 			foresightPointTypeCombo.LabelText = SCS900Strings.Lbl_PointType;
@@ -284,9 +284,9 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		{
 			foresightSetupPoint = editedPointSet.ForesightPoint as TsSetupPoint;
 		}
-		else if (traverse2.TraversePointSets.Count() > 0)
+		else if (traverseCollection.TraversePointSets.Count() > 0)
 		{
-			foresightSetupPoint = traverse2.TraversePointSets.Last().ForesightPoint as TsSetupPoint;
+			foresightSetupPoint = traverseCollection.TraversePointSets.Last().ForesightPoint as TsSetupPoint;
 		}
 
 		foresightNameText = UIFactory.CreateEditableTextControl();
@@ -325,7 +325,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		{
 			bool showAngleOnly = (editedPointSet.StationPoint as TsSetupPoint).ControlMatched
 				&& foresightSetupPoint.ControlMatched
-				&& editedPointSet == traverse2.TraversePointSets.Last();
+				&& editedPointSet == traverseCollection.TraversePointSets.Last();
 			if (showAngleOnly)
 			{
 				foresightAngleOnlyGroup.VisibleInLayout = true;
@@ -359,7 +359,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		{
 			foresightTargetText.ValueText = NLSmartString.Empty;
 		}
-		foresightTargetText.ButtonClicked += PrstOption;
+		foresightTargetText.ButtonClicked += ForesightTarget_Click;
 		panel.AddControl(foresightTargetText);
 
 		foresightHeightText = UIFactory.CreateEditableTextControl(true);
@@ -553,13 +553,13 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		base.ExecuteWorkflow(theWorkflow, new Action(LoadPrismConstants));
 	}
 
-	private void PrstOptionChange_Back(object sender, EventArgs e)
+	private void BacksightTarget_Click(object sender, EventArgs e)
 	{
 		changingTargetType = TSSetupPointType.TS_BACKSIGHT;
 		OpenChangeTarget();
 	}
 
-	private void PrstOption(object sender, EventArgs e)
+	private void ForesightTarget_Click(object sender, EventArgs e)
 	{
 		changingTargetType = TSSetupPointType.TS_FORESIGHT;
 		OpenChangeTarget();
@@ -650,8 +650,8 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		IWorkflow theWorkflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.SHAPE_AND_POINT_SELECT);
 		theWorkflow.Args.SetData(StringDecoder.Decode("", 61660), 256u);
 		theWorkflow.Args.SetData(StringDecoder.Decode("", 63723), null);
-		List<object> thenewobjectlist = new List<object>();
-		theWorkflow.Args.SetData(StringDecoder.Decode("", 57522), thenewobjectlist);
+		List<object> objects = new List<object>();
+		theWorkflow.Args.SetData(StringDecoder.Decode("", 57522), objects);
 		((SelectObjectsWorkflowArgs)theWorkflow.Args).AllowPointMeasuring = false;
 		TSSetupPointType eSetupPointType = (TSSetupPointType)((IGCBitmapButtonControl)sender).ApplicationData;
 		if (base.ExecuteWorkflow(theWorkflow))
@@ -672,7 +672,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		{
 			backsightPoint = stationPoint as IGCPoint;
 		}
-		if (traverse2.TraversePointSets.Count() == 0)
+		if (traverseCollection.TraversePointSets.Count() == 0)
 		{
 			if (string.IsNullOrEmpty(backsightNameText.ValueText.ToString()) || SCS900Strings.Value_Pick.Equals(backsightNameText.ValueText))
 			{
@@ -708,7 +708,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 			}
 			if (backsightTargetText.ValueText.IsEmpty())
 			{
-				this.PrstOptionChange_Back(null, null);
+				this.BacksightTarget_Click(null, null);
 				return false;
 			}
 			backsightTargetHeight = theDoubleFormatter.FromString(backsightHeightText.ValueText.ToString());
@@ -719,52 +719,52 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 			}
 		}
 
-		IGCShapeObject theobject = InstrumentsInterface.m_theShapeObjectDB.GetPointByName(foresightNameText.ValueText.ToString());
+		IGCShapeObject theForesightObject = InstrumentsInterface.m_theShapeObjectDB.GetPointByName(foresightNameText.ValueText.ToString());
 		if (isEditing)
 		{
-			if (theobject is IGCPoint)
+			if (theForesightObject is IGCPoint)
 			{
-				foresightPoint = theobject as IGCPoint;
+				foresightPoint = theForesightObject as IGCPoint;
 			}
 		}
-		else if (traverse2.TraversePointSets.Count() > 0 && foresightPointTypeCombo.SelectedItem == SCS900Strings.Item_ExistingPoint)
+		else if (traverseCollection.TraversePointSets.Count() > 0 && foresightPointTypeCombo.SelectedItem == SCS900Strings.Item_ExistingPoint)
 		{
 			if (string.IsNullOrEmpty(foresightNameText.ValueText.ToString()) || SCS900Strings.Value_Pick.Equals(foresightNameText.ValueText))
 			{
 				errorMsg = SCS900Strings.Err_NotAValidValue;
 				return false;
 			}
-			if (theobject is IGCPoint)
+			if (theForesightObject is IGCPoint)
 			{
-				IGCPoint thePoint1 = theobject as IGCPoint;
-				if (!thePoint1.IsControlPoint() || !thePoint1.Location.Is3d())
+				IGCPoint theForesightPoint = theForesightObject as IGCPoint;
+				if (!theForesightPoint.IsControlPoint() || !theForesightPoint.Location.Is3d())
 				{
 					errorMsg = SCS900Strings.Err_NotValidControlPoint;
 					return false;
 				}
 				if (foresightPoint == null)
 				{
-					foresightPoint = thePoint1;
+					foresightPoint = theForesightPoint;
 				}
 			}
-			else if (theobject == null)
+			else if (theForesightObject == null)
 			{
 				errorMsg = SCS900Strings.Err_ObjectNameDoesntExistFormat(foresightNameText.ValueText);
 				return false;
 			}
 		}
 
-		if (!isEditing && traverse2.TraversePointSets.Count() > 0 && foresightPointTypeCombo.SelectedItem == SCS900Strings.Item_NewPoint)
+		if (!isEditing && traverseCollection.TraversePointSets.Count() > 0 && foresightPointTypeCombo.SelectedItem == SCS900Strings.Item_NewPoint)
 		{
-			theobject = InstrumentsInterface.m_theShapeObjectDB.GetPointByName(foresightNameText.ValueText.ToString());
+			theForesightObject = InstrumentsInterface.m_theShapeObjectDB.GetPointByName(foresightNameText.ValueText.ToString());
 			if (string.IsNullOrEmpty(foresightNameText.ValueText.ToString()) || SCS900Strings.Value_Pick.Equals(foresightNameText.ValueText))
 			{
 				errorMsg = SCS900Strings.Err_NotAValidValue;
 				return false;
 			}
-			foreach (ITSTraversePointSet TraverseSetupSoFar in traverse2.TraversePointSets)
+			foreach (ITSTraversePointSet pointSet in traverseCollection.TraversePointSets)
 			{
-				string foresightName = TraverseSetupSoFar.ForesightPoint.PointName;
+				string foresightName = pointSet.ForesightPoint.PointName;
 				if (foresightName.ToString().Equals(foresightNameText.ValueText.ToString()))
 				{
 					if (foresightNameText.ValueText.ToString().Equals(InstrumentsInterface.m_theShapeObjectDB.GetNextAvailablePointName(foresightName)))
@@ -778,9 +778,9 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 					return false;
 				}
 			}
-			if (theobject is IGCPoint)
+			if (theForesightObject is IGCPoint)
 			{
-				IGCPoint fs = theobject as IGCPoint;
+				IGCPoint fs = theForesightObject as IGCPoint;
 				if (fs != null)
 				{
 					errorMsg = SCS900Strings.Err_Next_PointFormat(NLSmartString.FromFixedText(fs.ToString()), NLSmartString.FromFixedText(InstrumentsInterface.m_theShapeObjectDB.GetNextAvailablePointName(fs.ToString())));
@@ -792,14 +792,14 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 
 		if (backsightHeightText.LabelText == SCS900Strings.lbl_SlopeHeight)
 		{
-			double min = NLHelper.GetMinSlopeHeight();
-			IDoubleFormatter newDoubleFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.X4Y4Z4, new MinValidator<double>(min));
+			double minSlopeHeight = NLHelper.GetMinSlopeHeight();
+			IDoubleFormatter newDoubleFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.X4Y4Z4, new MinValidator<double>(minSlopeHeight));
 			newDoubleFormatter.FromString(backsightHeightText.ValueText.ToString());
 		}
 		if (foresightHeightText.LabelText == SCS900Strings.lbl_SlopeHeight)
 		{
-			double min2 = NLHelper.GetMinSlopeHeight();
-			IDoubleFormatter newDoubleFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.X4Y4Z4, new MinValidator<double>(min2));
+			double minSlopeHeight = NLHelper.GetMinSlopeHeight();
+			IDoubleFormatter newDoubleFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.X4Y4Z4, new MinValidator<double>(minSlopeHeight));
 			newDoubleFormatter.FromString(foresightHeightText.ValueText.ToString());
 		}
 
@@ -817,7 +817,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 			}
 			if (foresightTargetText.ValueText.IsEmpty())
 			{
-				this.PrstOption(null, null);
+				this.ForesightTarget_Click(null, null);
 				return false;
 			}
 			foresightTargetHeight = theDoubleFormatter.FromString(foresightHeightText.ValueText.ToString());
@@ -865,9 +865,9 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 			{
 				BsShotInfo.Details = previousPointSet.StationPoint as TsSetupPoint;
 			}
-			else if (traverse2.TraversePointSets.Count() > 0)
+			else if (traverseCollection.TraversePointSets.Count() > 0)
 			{
-				BsShotInfo.Details = traverse2.TraversePointSets.Last().StationPoint as TsSetupPoint;
+				BsShotInfo.Details = traverseCollection.TraversePointSets.Last().StationPoint as TsSetupPoint;
 			}
 			if (NLLocation.IsNullOrInvalid(BsShotInfo.Location))
 			{
