@@ -9,10 +9,10 @@ internal class NetworkMeasurementTask : MapBasedWorkflowTaskWithTopControls
 {
     IGCStaticTextControl m_neztxt;
     IGCStaticTextControl m_deltaneztxt;
-    StationMeasurer m_nmce = null;
-    Color m_clpnetstatms;
-    SetupPoint m_selectedloc = null;
-    NLLocation m_hypNLLocation = null;
+    StationMeasurer m_stationMeasurer = null;
+    Color m_selectedPointColor;
+    SetupPoint m_selectedPoint = null;
+    NLLocation m_stationLocation = null;
     NLLocation m_nezloc = null;
     NLLocation m_deltaloc = null;
     TsIconDrawOperations m_currtsloc = null;
@@ -37,8 +37,8 @@ internal class NetworkMeasurementTask : MapBasedWorkflowTaskWithTopControls
         get { return SCS900Strings.Task_NetworkMeasurementStatus; }
     }
 
-    public NetworkMeasurementTask(IWorkflowArgs e)
-        : base(e)
+    public NetworkMeasurementTask(IWorkflowArgs args)
+        : base(args)
     {
     }
 
@@ -46,92 +46,92 @@ internal class NetworkMeasurementTask : MapBasedWorkflowTaskWithTopControls
     {
         ShowOkButton(false);
         SetCancelButtonText(SCS900Strings.Btn_Close);
-        m_clpnetstatms = Color.LightGray;
-        m_selectedloc = null;
-        m_nmce = GetData(SCS900TaskStringKey.NWMStatus_NMCE) as StationMeasurer;
-        m_nmce.GetDisplayState(out m_hypNLLocation, out m_selectedloc, out m_nezloc, out m_deltaloc, out m_clpnetstatms);
-        m_nmce.StationChanged += new LocationCallback(m_nmce_StationChanged);
-        m_nmce.PointSelected += new SetupPointCallback(m_nmce_PointSelected);
-        m_nmce.PointDrawn += new ColoredLocationCallback(m_nmce_PointDrawn);
+        m_selectedPointColor = Color.LightGray;
+        m_selectedPoint = null;
+        m_stationMeasurer = GetData(SCS900TaskStringKey.NWMStatus_NMCE) as StationMeasurer;
+        m_stationMeasurer.GetDisplayState(out m_stationLocation, out m_selectedPoint, out m_nezloc, out m_deltaloc, out m_selectedPointColor);
+        m_stationMeasurer.StationChanged += new LocationCallback(m_stationMeasurer_StationChanged);
+        m_stationMeasurer.PointSelected += new SetupPointCallback(m_stationMeasurer_PointSelected);
+        m_stationMeasurer.PointDrawn += new ColoredLocationCallback(m_stationMeasurer_PointDrawn);
         m_currtsloc = new TsIconDrawOperations(new NLLocation(), GetUIFactory());
     }
 
     protected override void OnInitMap(IGCMap map)
     {
-        if (m_nmce.StationPosition != null)
+        if (m_stationMeasurer.StationPosition != null)
         {
             CurrentMapControl.AddDrawingOperations(m_currtsloc);
-            m_currtsloc.CurrentTsLocation = m_nmce.StationPosition;
-            IGCAlignmentBasedMap ms = CurrentMapControl.MapFrame as IGCAlignmentBasedMap;
-            if (ms != null)
-                ms.SetCurrentTSLocation(m_nmce.StationPosition);
+            m_currtsloc.CurrentTsLocation = m_stationMeasurer.StationPosition;
+            IGCAlignmentBasedMap alignmentMap = CurrentMapControl.MapFrame as IGCAlignmentBasedMap;
+            if (alignmentMap != null)
+                alignmentMap.SetCurrentTSLocation(m_stationMeasurer.StationPosition);
         }
     }
 
     protected override void OnDestroy()
     {
-        m_nmce.StationChanged -= new LocationCallback(m_nmce_StationChanged);
-        m_nmce.PointSelected -= new SetupPointCallback(m_nmce_PointSelected);
-        m_nmce.PointDrawn -= new ColoredLocationCallback(m_nmce_PointDrawn);
+        m_stationMeasurer.StationChanged -= new LocationCallback(m_stationMeasurer_StationChanged);
+        m_stationMeasurer.PointSelected -= new SetupPointCallback(m_stationMeasurer_PointSelected);
+        m_stationMeasurer.PointDrawn -= new ColoredLocationCallback(m_stationMeasurer_PointDrawn);
     }
 
     protected override void OnCancel()
     {
     }
 
-    void m_nmce_PointDrawn(SetupPoint pdp, NLLocation hypNLLocation, Color currClp)
+    void m_stationMeasurer_PointDrawn(SetupPoint point, NLLocation location, Color color)
     {
-        m_selectedloc = pdp;
-        m_clpnetstatms = currClp;
-        UpdateLocationTexts(pdp, hypNLLocation);
+        m_selectedPoint = point;
+        m_selectedPointColor = color;
+        UpdateLocationTexts(point, location);
     }
 
-    void m_nmce_PointSelected(SetupPoint dp)
+    void m_stationMeasurer_PointSelected(SetupPoint point)
     {
-        m_clpnetstatms = Color.Blue;
-        m_selectedloc = dp;
+        m_selectedPointColor = Color.Blue;
+        m_selectedPoint = point;
         UpdatePlanObjects();
     }
 
-    void m_nmce_StationChanged(NLLocation nlloc)
+    void m_stationMeasurer_StationChanged(NLLocation location)
     {
-        m_hypNLLocation = nlloc;
+        m_stationLocation = location;
     }
 
-    void UpdateLocationTexts(SetupPoint dp, NLLocation hloc)
+    void UpdateLocationTexts(SetupPoint point, NLLocation location)
     {
         double north = 0, east = 0, elev = 0;
-        if (hloc.Is3d() && dp != null && dp.Location.Is3d())
+        if (location.Is3d() && point != null && point.Location.Is3d())
         {
-            east = hloc.x - dp.Location.x;
-            north = hloc.y - dp.Location.y;
-            elev = hloc.z - dp.Location.z;
+            east = location.x - point.Location.x;
+            north = location.y - point.Location.y;
+            elev = location.z - point.Location.z;
             m_deltaneztxt.StaticText = SCS900Strings.Lbl_deltaNEZ_ValueFormat(Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NORTHING).ToString(north, false, false),
                 Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.EASTING).ToString(east, false, false),
                 Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.ELEVATION).ToString(elev, false, false));
         }
         else m_deltaneztxt.StaticText = SCS900Strings.Lbl_deltaNEZ_ValueFormat(NLConstants.NL_MISSING_SMARTSTRING, NLConstants.NL_MISSING_SMARTSTRING, NLConstants.NL_MISSING_SMARTSTRING);
 
-        if (hloc.IsValid())
-            m_neztxt.StaticText = SCS900Strings.Lbl_NEZ_ValueFormat(Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NORTHING).ToString(hloc.y, false, false),
-                Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.EASTING).ToString(hloc.x, false, false),
-                Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.ELEVATION).ToString(hloc.z, false, false));
+        if (location.IsValid())
+            m_neztxt.StaticText = SCS900Strings.Lbl_NEZ_ValueFormat(Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NORTHING).ToString(location.y, false, false),
+                Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.EASTING).ToString(location.x, false, false),
+                Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.ELEVATION).ToString(location.z, false, false));
         RefreshTopControls(new TopControlType[] { TopControlType.First, TopControlType.Second });
         UpdatePlanObjects();
     }
 
     protected override void OnUpdatePlanObjects(IMapTemporaryDB mapTempDB)
     {
-        foreach (SetupPoint el in m_nmce.SetupPoints)
+        foreach (SetupPoint setupPoint in m_stationMeasurer.SetupPoints)
         {
-            if (!el.Location.IsValid()) continue;
-            MapPoint pl = new MapPoint();
-            pl.Location = el.Location;
-            pl.SelectedWidth = 5;
-            pl.PointWidth = 5;
-            pl.Color = (el == m_selectedloc) ? m_clpnetstatms : Color.LightGray;
-            pl.SelectFlag = true;
-            mapTempDB.AddTempObject(pl);
+            if (!setupPoint.Location.IsValid()) continue;
+            MapPoint mapPoint = new MapPoint();
+            mapPoint.Location = setupPoint.Location;
+            mapPoint.SelectedWidth = 5;
+            mapPoint.PointWidth = 5;
+            mapPoint.Color = (setupPoint == m_selectedPoint) ? m_selectedPointColor : Color.LightGray;
+            mapPoint.SelectFlag = true;
+            mapTempDB.AddTempObject(mapPoint);
         }
     }
 
