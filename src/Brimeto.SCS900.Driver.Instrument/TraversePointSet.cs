@@ -6,9 +6,9 @@ using Brimeto.SCS900.Framework.Position;
 
 internal class TsSetupPoint : ITSSetupPoint
 {
-	private readonly ITsSetupRecord m_pSetupTraverseJobAccessMniItf;
+	private readonly ITsSetupRecord m_setupRecord;
 
-	private readonly JOB_TS_SETUP_POINT m_TempSetupTraversePointInfo;
+	private readonly JOB_TS_SETUP_POINT m_pointInfo;
 
 	private readonly NLLocation m_PointLocationAutoBrimeto;
 
@@ -20,7 +20,7 @@ internal class TsSetupPoint : ITSSetupPoint
 	{
 		get
 		{
-			switch (m_TempSetupTraversePointInfo.ePointRecSubType)
+			switch (m_pointInfo.ePointRecSubType)
 			{
 				case jobPointSubType.ptsType_TS_StationPoint:
 					return TSSetupPointType.Station;
@@ -34,17 +34,17 @@ internal class TsSetupPoint : ITSSetupPoint
 		}
 	}
 
-	public string PointName => m_TempSetupTraversePointInfo.wzPointName;
+	public string PointName => m_pointInfo.wzPointName;
 
-	public string PointCode => m_TempSetupTraversePointInfo.wzPointDescription;
+	public string PointCode => m_pointInfo.wzPointDescription;
 
 	public bool AutoLock
 	{
 		get
 		{
-			for (int i = 0; i < m_pSetupTraverseJobAccessMniItf.SetupPointCount; i++)
+			for (int i = 0; i < m_setupRecord.SetupPointCount; i++)
 			{
-				m_pSetupTraverseJobAccessMniItf.GetTsStationSetupPointTargetExtraInfo(iIndex, out var pTargetExtraInfo);
+				m_setupRecord.GetTsStationSetupPointTargetExtraInfo(iIndex, out var pTargetExtraInfo);
 				return pTargetExtraInfo.bAutoLock;
 			}
 			return false;
@@ -55,7 +55,7 @@ internal class TsSetupPoint : ITSSetupPoint
 	{
 		get
 		{
-			if (m_TempSetupTraversePointInfo.dSD == NLConstants.NL_MISSING_DOUBLE)
+			if (m_pointInfo.dSD == NLConstants.NL_MISSING_DOUBLE)
 			{
 				return true;
 			}
@@ -67,11 +67,11 @@ internal class TsSetupPoint : ITSSetupPoint
 	{
 		get
 		{
-			if (m_pSetupTraverseJobAccessMniItf.SetupPointCount <= 0)
+			if (m_setupRecord.SetupPointCount <= 0)
 			{
 				return default(InstrumentsInterface.PrismModes);
 			}
-			m_pSetupTraverseJobAccessMniItf.GetTsStationSetupPointTargetExtraInfo(iIndex, out var pTargetExtraInfo);
+			m_setupRecord.GetTsStationSetupPointTargetExtraInfo(iIndex, out var pTargetExtraInfo);
 			return pTargetExtraInfo.ePrismMode;
 		}
 	}
@@ -80,9 +80,9 @@ internal class TsSetupPoint : ITSSetupPoint
 	{
 		get
 		{
-			for (int i = 0; i < m_pSetupTraverseJobAccessMniItf.SetupPointCount; i++)
+			for (int i = 0; i < m_setupRecord.SetupPointCount; i++)
 			{
-				m_pSetupTraverseJobAccessMniItf.GetTsStationSetupPointTargetExtraInfo(iIndex, out var pTargetExtraInfo);
+				m_setupRecord.GetTsStationSetupPointTargetExtraInfo(iIndex, out var pTargetExtraInfo);
 				return pTargetExtraInfo.iPrismId;
 			}
 			return 0;
@@ -91,7 +91,7 @@ internal class TsSetupPoint : ITSSetupPoint
 
 	public NLLocation Location => m_PointLocationAutoBrimeto;
 
-	public NLLocation MeasuredLocation => new NLLocation(m_TempSetupTraversePointInfo.dMeasuredE, m_TempSetupTraversePointInfo.dMeasuredN, m_TempSetupTraversePointInfo.dMeasuredElv);
+	public NLLocation MeasuredLocation => new NLLocation(m_pointInfo.dMeasuredE, m_pointInfo.dMeasuredN, m_pointInfo.dMeasuredElv);
 
 	public bool ControlMatched => m_bControlPoint;
 
@@ -100,9 +100,9 @@ internal class TsSetupPoint : ITSSetupPoint
 		get
 		{
 			ShotPrismInfo shotPrismInfo = new ShotPrismInfo();
-			for (int i = 0; i < m_pSetupTraverseJobAccessMniItf.SetupPointCount; i++)
+			for (int i = 0; i < m_setupRecord.SetupPointCount; i++)
 			{
-				JOB_TS_SETUP_POINT_TARGET_INFO targetInfo = m_pSetupTraverseJobAccessMniItf.TempTsStationSetupPointTargetInfo(iIndex);
+				JOB_TS_SETUP_POINT_TARGET_INFO targetInfo = m_setupRecord.TempTsStationSetupPointTargetInfo(iIndex);
 				shotPrismInfo.ePrismType = targetInfo.ePrismType;
 				shotPrismInfo.dPrismOffset = targetInfo.dPrismOffset;
 				shotPrismInfo.sCustomPrismName = targetInfo.wzCustomPrismName;
@@ -119,27 +119,27 @@ internal class TsSetupPoint : ITSSetupPoint
 		{
 			return PointType switch
 			{
-				TSSetupPointType.Station => m_TempSetupTraversePointInfo.dInstrumentHeight, 
-				TSSetupPointType.BackSight => m_TempSetupTraversePointInfo.dTargetHeight, 
-				TSSetupPointType.Point => m_TempSetupTraversePointInfo.dTargetHeight, 
+				TSSetupPointType.Station => m_pointInfo.dInstrumentHeight, 
+				TSSetupPointType.BackSight => m_pointInfo.dTargetHeight, 
+				TSSetupPointType.Point => m_pointInfo.dTargetHeight, 
 				_ => 1E-08, 
 			};
 		}
 	}
 
-	public TsSetupPoint(JOB_TS_SETUP_POINT TempPt, ITsSetupRecord JobAccess, int iSetupPtIndex, bool bControlPt)
+	public TsSetupPoint(JOB_TS_SETUP_POINT pointInfo, ITsSetupRecord setupRecord, int iSetupPtIndex, bool bControlPt)
 	{
-		m_TempSetupTraversePointInfo = TempPt;
-		if (TempPt.ePointRecSubType == jobPointSubType.ptsType_TS_StationPoint_Reverse || TempPt.ePointRecSubType == jobPointSubType.ptsType_TS_StationPoint)
+		m_pointInfo = pointInfo;
+		if (pointInfo.ePointRecSubType == jobPointSubType.ptsType_TS_StationPoint_Reverse || pointInfo.ePointRecSubType == jobPointSubType.ptsType_TS_StationPoint)
 		{
-			m_PointLocationAutoBrimeto = new NLLocation(TempPt.dDesignE, TempPt.dDesignN, TempPt.dDesignElv);
+			m_PointLocationAutoBrimeto = new NLLocation(pointInfo.dDesignE, pointInfo.dDesignN, pointInfo.dDesignElv);
 		}
 		else
 		{
-			m_PointLocationAutoBrimeto = new NLLocation(TempPt.dMeasuredE, TempPt.dMeasuredN, TempPt.dMeasuredElv);
+			m_PointLocationAutoBrimeto = new NLLocation(pointInfo.dMeasuredE, pointInfo.dMeasuredN, pointInfo.dMeasuredElv);
 		}
 		iIndex = iSetupPtIndex;
-		m_pSetupTraverseJobAccessMniItf = JobAccess;
+		m_setupRecord = setupRecord;
 		m_bControlPoint = bControlPt;
 	}
 }
@@ -152,7 +152,7 @@ internal class TraversePointSet : ITSTraversePointSet, IDisposable
 
 	private TsSetupPoint m_ForeSight;
 
-	private ITsSetupRecord m_pSetupTraverseJobAccessMniItf;
+	private ITsSetupRecord m_setupRecord;
 
 	public ITSSetupPoint StationPoint => m_Station;
 
@@ -164,12 +164,12 @@ internal class TraversePointSet : ITSTraversePointSet, IDisposable
 	{
 		get
 		{
-			int pnRetVal = -1;
-			if (!m_pSetupTraverseJobAccessMniItf.GetTsTraverseSetupRecordIndex(ref pnRetVal))
+			int index = -1;
+			if (!m_setupRecord.GetTsTraverseSetupRecordIndex(ref index))
 			{
 				return -1;
 			}
-			return pnRetVal;
+			return index;
 		}
 	}
 
@@ -178,33 +178,33 @@ internal class TraversePointSet : ITSTraversePointSet, IDisposable
 	/// </summary>
 	public bool DeactivateSetup()
 	{
-		bool flag = false;
-		if (m_pSetupTraverseJobAccessMniItf.DeactivateTsTraverseSetup())
+		bool deactivated = false;
+		if (m_setupRecord.DeactivateTsTraverseSetup())
 		{
-			m_pSetupTraverseJobAccessMniItf.SaveTsSetup();
-			flag = true;
-			m_pSetupTraverseJobAccessMniItf.UnloadTsSetup();
+			m_setupRecord.SaveTsSetup();
+			deactivated = true;
+			m_setupRecord.UnloadTsSetup();
 		}
-		return flag;
+		return deactivated;
 	}
 
 	/// <summary>
 	/// constructor
 	/// </summary>
-	public TraversePointSet(TsSetupPoint Station, TsSetupPoint BackSight, TsSetupPoint ForeSight, ITsSetupRecord pAccess)
+	public TraversePointSet(TsSetupPoint Station, TsSetupPoint BackSight, TsSetupPoint ForeSight, ITsSetupRecord setupRecord)
 	{
 		m_Station = Station;
 		m_BackSight = BackSight;
 		m_ForeSight = ForeSight;
-		m_pSetupTraverseJobAccessMniItf = pAccess;
+		m_setupRecord = setupRecord;
 	}
 
 	public void Dispose()
 	{
-		if (m_pSetupTraverseJobAccessMniItf != null)
+		if (m_setupRecord != null)
 		{
-			m_pSetupTraverseJobAccessMniItf.UnloadTsSetup();
+			m_setupRecord.UnloadTsSetup();
 		}
-		m_pSetupTraverseJobAccessMniItf = null;
+		m_setupRecord = null;
 	}
 }

@@ -11,15 +11,15 @@ using Brimeto.SCS900.Framework.Position;
 /// </summary>
 internal class TraverseSetCollection
 {
-	private List<TraversePointSet> m_TStraverseSetupPairList;
+	private List<TraversePointSet> m_pointSets;
 
 	public IEnumerable<ITSTraversePointSet> TraversePointSets
 	{
 		get
 		{
-			foreach (TraversePointSet tStraverseSetupPair in m_TStraverseSetupPairList)
+			foreach (TraversePointSet pointSet in m_pointSets)
 			{
-				yield return tStraverseSetupPair;
+				yield return pointSet;
 			}
 		}
 	}
@@ -29,7 +29,7 @@ internal class TraverseSetCollection
 	/// </summary>
 	public TraverseSetCollection()
 	{
-		m_TStraverseSetupPairList = new List<TraversePointSet>();
+		m_pointSets = new List<TraversePointSet>();
 	}
 
 	/// <summary>
@@ -40,7 +40,7 @@ internal class TraverseSetCollection
 		TsSetupPoint station = null;
 		TsSetupPoint backSight = null;
 		TsSetupPoint foreSight = null;
-		JOB_TS_SETUP_POINT TimePt = default(JOB_TS_SETUP_POINT);
+		JOB_TS_SETUP_POINT pointInfo = default(JOB_TS_SETUP_POINT);
 		int curSetup = 0;
 		int iSetupPtIndex = 0;
 		bool isControlPoint = false;
@@ -58,38 +58,38 @@ internal class TraverseSetCollection
 			for (curSetup = 0; curSetup < setupPointCount; curSetup++)
 			{
 				iSetupPtIndex = 0;
-				TimePt = setupRecord.TempTsStationSetupPoint(curSetup, ref iSetupPtIndex);
-				if (TimePt.ePointRecSubType == jobPointSubType.ptsType_TS_TraversePoint)
+				pointInfo = setupRecord.TempTsStationSetupPoint(curSetup, ref iSetupPtIndex);
+				if (pointInfo.ePointRecSubType == jobPointSubType.ptsType_TS_TraversePoint)
 				{
 					continue;
 				}
 				isControlPoint = false;
 				foreach (IGCPoint controlPoint in ptsData.GetControlPoints(new NLExtents()))
 				{
-					if (TimePt.wzPointName.Equals(controlPoint.Name))
+					if (pointInfo.wzPointName.Equals(controlPoint.Name))
 					{
 						isControlPoint = true;
 						break;
 					}
 				}
-				if (TimePt.ePointRecSubType == jobPointSubType.ptsType_TS_StationPoint_Reverse || TimePt.ePointRecSubType == jobPointSubType.ptsType_TS_StationPoint)
+				if (pointInfo.ePointRecSubType == jobPointSubType.ptsType_TS_StationPoint_Reverse || pointInfo.ePointRecSubType == jobPointSubType.ptsType_TS_StationPoint)
 				{
-					station = new TsSetupPoint(TimePt, setupRecord, curSetup, isControlPoint);
+					station = new TsSetupPoint(pointInfo, setupRecord, curSetup, isControlPoint);
 				}
-				else if (TimePt.ePointRecSubType == jobPointSubType.ptsType_TS_BackSightPoint)
+				else if (pointInfo.ePointRecSubType == jobPointSubType.ptsType_TS_BackSightPoint)
 				{
-					backSight = new TsSetupPoint(TimePt, setupRecord, curSetup, isControlPoint);
+					backSight = new TsSetupPoint(pointInfo, setupRecord, curSetup, isControlPoint);
 				}
-				else if (TimePt.ePointRecSubType == jobPointSubType.ptsType_TS_ForeSightPoint_Reverse || TimePt.ePointRecSubType == jobPointSubType.ptsType_TS_ForeSightPoint)
+				else if (pointInfo.ePointRecSubType == jobPointSubType.ptsType_TS_ForeSightPoint_Reverse || pointInfo.ePointRecSubType == jobPointSubType.ptsType_TS_ForeSightPoint)
 				{
-					foreSight = new TsSetupPoint(TimePt, setupRecord, curSetup, isControlPoint);
+					foreSight = new TsSetupPoint(pointInfo, setupRecord, curSetup, isControlPoint);
 				}
 			}
 			if (station == null || backSight == null || foreSight == null)
 			{
 				return false;
 			}
-			m_TStraverseSetupPairList.Add(new TraversePointSet(station, backSight, foreSight, setupRecord));
+			m_pointSets.Add(new TraversePointSet(station, backSight, foreSight, setupRecord));
 		}
 		return true;
 	}
@@ -99,13 +99,13 @@ internal class TraverseSetCollection
 	/// </summary>
 	public void DisposeTraverseSets()
 	{
-		if (m_TStraverseSetupPairList.Count() > 0)
+		if (m_pointSets.Count() > 0)
 		{
-			foreach (TraversePointSet item in m_TStraverseSetupPairList)
+			foreach (TraversePointSet item in m_pointSets)
 			{
 				item.Dispose();
 			}
-			m_TStraverseSetupPairList.Clear();
+			m_pointSets.Clear();
 		}
 	}
 

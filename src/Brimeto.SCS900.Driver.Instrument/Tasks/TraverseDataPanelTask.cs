@@ -42,12 +42,12 @@ class TraverseDataPanelTask : WorkflowPanelTask
         m_report = UIFactory.CreateReportControl();
         ReportGroupItem stationsReportPart = new ReportGroupItem(0, SCS900Strings.Lbl_Stations, null);
 
-        int startingPoint;
+        int stationNumber;
 
         for (int index = 0; index < reportData.Header.Stations.Count(); index++)
         {
-          startingPoint = index + 1;
-          stationsReportPart.AddItem(SCS900Strings.Txt_StationNoFormat(NLSmartString.FromFixedText(startingPoint.ToString())), NLSmartString.FromFixedText(reportData.Header.Stations[index]));
+          stationNumber = index + 1;
+          stationsReportPart.AddItem(SCS900Strings.Txt_StationNoFormat(NLSmartString.FromFixedText(stationNumber.ToString())), NLSmartString.FromFixedText(reportData.Header.Stations[index]));
         }
 
         m_report.AddReportItem(stationsReportPart);

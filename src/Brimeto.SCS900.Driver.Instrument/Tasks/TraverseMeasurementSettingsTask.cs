@@ -131,8 +131,8 @@ class TraverseMeasurementSettingsTask : WorkflowPanelTask
 
         if (this._anglestextControl.Visible)
         {
-            string textchar = this._anglestextControl.ValueText.ToString();
-            if (textchar.StartsWith("<"))
+            string angleText = this._anglestextControl.ValueText.ToString();
+            if (angleText.StartsWith("<"))
             {
                 errorMsg = Brimeto.SCS900.Resources.SCS900Strings.Err_NotAValidValue;
                 return false;
