@@ -8,7 +8,7 @@ namespace Brimeto.SCS900.Driver.Instrument {
     public class MakeConnectionCommand : ThreadedInstrumentCommand {
         InstrumentManager m_instrumentManager;
         uint bluetooth_port = 1;
-        InstrumentsInterface.InstrumentModel _modelName;
+        InstrumentsInterface.InstrumentModel _model;
 
 
         // properties
@@ -35,15 +35,15 @@ namespace Brimeto.SCS900.Driver.Instrument {
                 bluetooth_port = value;
             }
         }
-		InstrumentsInterface.InstrumentModel selectedModelName
+		InstrumentsInterface.InstrumentModel selectedModel
 		{
 			get
 			{
-				return _modelName;
+				return _model;
 			}
 			set
 			{
-				_modelName = value;
+				_model = value;
 			}
 		}
 
@@ -51,7 +51,7 @@ namespace Brimeto.SCS900.Driver.Instrument {
         public MakeConnectionCommand(InstrumentsInterface.InstrumentModel model, InstrumentManager manager)
         {
             CancelEvent = new NLManualResetEvent(false);
-            selectedModelName = model;
+            selectedModel = model;
             _instrumentManager = manager;
         }
 
@@ -65,15 +65,15 @@ namespace Brimeto.SCS900.Driver.Instrument {
 
         protected override void CommandThread()
         {
-            bool directConnection = ConstInstApiConnection.IsBrimetoSSeriesModel(selectedModelName.DriverModelId);
+            bool directConnection = ConstInstApiConnection.IsBrimetoSSeriesModel(selectedModel.DriverModelId);
             IntPtr connection;
             if (directConnection)
             {
-                connection = ConstInstApiConnection.Connect(IntPtr.Zero, selectedModelName.DriverModelId, (int)BluetoothPort, CancelEvent.Handle);
+                connection = ConstInstApiConnection.Connect(IntPtr.Zero, selectedModel.DriverModelId, (int)BluetoothPort, CancelEvent.Handle);
             }
             else
             {
-                connection = ConstInstApiConnection.Connect(_instrumentManager.NikonDriver, selectedModelName.DriverModelId, (int)BluetoothPort, CancelEvent.Handle);
+                connection = ConstInstApiConnection.Connect(_instrumentManager.NikonDriver, selectedModel.DriverModelId, (int)BluetoothPort, CancelEvent.Handle);
             }
             if (connection != IntPtr.Zero)
             {
@@ -101,9 +101,9 @@ namespace Brimeto.SCS900.Driver.Instrument {
 
         public void ConnectViaBluetooth(BluetoothDevice btDevice, string sPin, NLManualResetEvent cancelEvent)
         {
-            InstrumentAPIWrapper.TS_BLUETOOTHDEVICE btDevice2 = btDevice.ToNative();
+            InstrumentAPIWrapper.TS_BLUETOOTHDEVICE nativeDevice = btDevice.ToNative();
 
-            _instrumentManager.AuthenticateBluetoothDevice(ref btDevice2, sPin);
+            _instrumentManager.AuthenticateBluetoothDevice(ref nativeDevice, sPin);
 
             if (cancelEvent.WaitOne(0))
             {
@@ -111,7 +111,7 @@ namespace Brimeto.SCS900.Driver.Instrument {
             }
 
             IntPtr bdHandle;
-            for (int i = 0; !InstrumentAPIWrapper.ActivateBtDevice(ref btDevice2, out bdHandle); i++)
+            for (int i = 0; !InstrumentAPIWrapper.ActivateBtDevice(ref nativeDevice, out bdHandle); i++)
             {
                 if (cancelEvent.WaitOne(0))
                 {
@@ -154,11 +154,11 @@ namespace Brimeto.SCS900.Driver.Instrument {
 
             InstrumentAPIWrapper.OrionEnableLinkLayers(InstrumentAPIWrapper.OrionLinkTypes.Bluetooth);
 
-            IntPtr m_connection = InstrumentAPIWrapper.AutoConnect(false, 1, false, cancelEvent.Handle, true);
-            if (m_connection == IntPtr.Zero)
+            IntPtr connection = InstrumentAPIWrapper.AutoConnect(false, 1, false, cancelEvent.Handle, true);
+            if (connection == IntPtr.Zero)
             {
                 // free the handle -- may no longer be valid!
-                InstrumentAPIWrapper.DeactivateBtDevice(ref btDevice2, bdHandle);
+                InstrumentAPIWrapper.DeactivateBtDevice(ref nativeDevice, bdHandle);
                 return;
             }
 
@@ -167,7 +167,7 @@ namespace Brimeto.SCS900.Driver.Instrument {
 
         public void ConnectViaRadio(uint commPort, uint radioChannel, uint networkAddress, NLManualResetEvent cancelEvent)
         {
-            bool bHiltiPos = selectedModelName.DriverModelId == ConstInstApiConnection.HiltiPosModelId;
+            bool bHiltiPos = selectedModel.DriverModelId == ConstInstApiConnection.HiltiPosModelId;
             if (bHiltiPos)
             {
                 networkAddress = 158;

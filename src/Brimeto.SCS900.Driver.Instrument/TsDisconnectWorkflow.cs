@@ -26,11 +26,11 @@ namespace Brimeto.SCS900.Driver.Instrument
         public TsDisconnectWorkflow(IWorkflowArgs args)
             : base(args)
 		{
-			DisconnectPanelTask Disconnect = new DisconnectPanelTask(Args);
+			DisconnectPanelTask disconnectTask = new DisconnectPanelTask(Args);
 
-            AddInitialTask(Disconnect);
+            AddInitialTask(disconnectTask);
 
-            SetFinalTask(Disconnect);
+            SetFinalTask(disconnectTask);
 		}
     }
 }

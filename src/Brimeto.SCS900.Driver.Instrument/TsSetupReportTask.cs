@@ -22,7 +22,7 @@ namespace Brimeto.SCS900.Driver.Instrument
     {
         #region Constructors and finalizers
 
-        public TsSetupReportTask(IWorkflowArgs e):base(e)
+        public TsSetupReportTask(IWorkflowArgs args):base(args)
         {
             //Remove the Cancel button
             ShowCancelButton( false );

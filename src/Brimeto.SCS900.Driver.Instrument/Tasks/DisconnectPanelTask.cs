@@ -10,8 +10,8 @@ using Brimeto.SCS900.Driver.Instrument;
 class DisconnectPanelTask : WorkflowPanelTask
 {
     public override Brimeto.Notelib.NLSmartString TaskName { get { return SCS900Strings.Task_GpsStatus; } }
-    public DisconnectPanelTask(IWorkflowArgs Args)
-        : base(Args)
+    public DisconnectPanelTask(IWorkflowArgs args)
+        : base(args)
     {
         PostCommandOnly = true;
         SetPostCommand(new DisconnectCommand(this));
@@ -54,8 +54,8 @@ class DisconnectPanelTask : WorkflowPanelTask
         {
             get { return true; }
         }
-        public DisconnectCommand(WorkflowPanelTask Args)
-            : base(Args)
+        public DisconnectCommand(WorkflowPanelTask task)
+            : base(task)
 		{
 		}
 		protected override bool OnStart()

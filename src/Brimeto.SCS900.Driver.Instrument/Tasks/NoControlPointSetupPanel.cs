@@ -219,10 +219,10 @@ internal class NoControlPointSetupPanel : WorkflowPanelTask
 
         if (TsNoCtrlPtSetupArgs.SaveLocationAsControlPt.BoolValue)
         {
-            IGCPoint AddShape;
-            AddShape = InstrumentsInterface.m_theShapeObjectDB.AppendControlPoint(StationLocation, TsNoCtrlPtSetupArgs.LastStationName.StringValue,
+            IGCPoint controlPoint;
+            controlPoint = InstrumentsInterface.m_theShapeObjectDB.AppendControlPoint(StationLocation, TsNoCtrlPtSetupArgs.LastStationName.StringValue,
                 TsNoCtrlPtSetupArgs.LastStationCode.StringValue);
-            if (AddShape == null)
+            if (controlPoint == null)
             {
                 ShowErrorMessage(SCS900Strings.Err_FailedToCreatePt);
                 return false;
