@@ -412,7 +412,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             if ((rawDataOutputPort == null || rawDataOutputPort.IsOpen == false))
             {
                 rawDataOutputPort = new SerialPort();
-                rawDataOutputPort.PortName = "COM_" + ((Brimeto.SCS900.Framework.Workflow.Param)AtmosphericCorrectionsArgs.RawDataOutputComPort).Value;
+                rawDataOutputPort.PortName = "COM_" + AtmosphericCorrectionsArgs.RawDataOutputComPort.Value;
                 rawDataOutputPort.BaudRate = AtmosphericCorrectionsArgs.RawDataOutputBaudRate.IntValue;
                 try
                 {

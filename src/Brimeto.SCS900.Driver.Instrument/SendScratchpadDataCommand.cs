@@ -34,7 +34,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         protected override bool OnStart()
         {
-            this.m_errorString = (NLSmartString)null;
+            this.m_errorString = null;
             this.UpdateWaitMessageBox(SCS900Strings.Wait_SendStationDataToInstrument);
             return true;
         }
@@ -51,7 +51,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         protected override bool OnFinish()
         {
-            if (this.m_errorString != (NLSmartString)null && this.m_errorString == SCS900Strings.Err_FailedToWriteScratchpadIgnore)
+            if (this.m_errorString != null && this.m_errorString == SCS900Strings.Err_FailedToWriteScratchpadIgnore)
             {
                 if (this.ShowYesNoMessage(this.m_errorString, SCS900Strings.Btn_Retry, SCS900Strings.Btn_Ignore) == MessageBoxResultType.Yes)
                     this.m_retry = true;

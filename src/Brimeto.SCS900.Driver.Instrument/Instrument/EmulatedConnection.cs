@@ -466,12 +466,12 @@ namespace Brimeto.SCS900.Driver.Instrument
         if (this.m_timerMeasureAngles != null)
         {
           this.m_timerMeasureAngles.Dispose();
-          this.m_timerMeasureAngles = (Timer) null;
+          this.m_timerMeasureAngles = null;
         }
         if (this.m_timer != null)
         {
           this.m_timer.Dispose();
-          this.m_timer = (Timer) null;
+          this.m_timer = null;
         }
       }
       base.Dispose(disposing);
@@ -625,7 +625,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public override InstrumentCommand TakeMeasurementAsync(EDMMODE eMode)
     {
-      return (InstrumentCommand) new TimedFakeCommand(500);
+      return new TimedFakeCommand(500);
     }
 
     public override bool CalculatePPM(double dTempInC, double dPressureInMBar, out double dPPM)
@@ -889,17 +889,17 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public override InstrumentCommand JoystickTurnAsync(int horzSpeed, int vertSpeed, int acceleration)
     {
-      return (InstrumentCommand) new TimedFakeCommand(1000);
+      return new TimedFakeCommand(1000);
     }
 
     public override InstrumentCommand StartLevelingData()
     {
-      return (InstrumentCommand) new TimedFakeCommand(1000);
+      return new TimedFakeCommand(1000);
     }
 
     public override InstrumentCommand SearchAsync(double dHorizontalRange, double dVerticalRange, bool bAutoLockMode, uint dwTimeout)
     {
-      return (InstrumentCommand) new TimedFakeCommand(5000);
+      return new TimedFakeCommand(5000);
     }
 
     public override bool IsInstrumentCapable(InstrumentCapabilities capability)
@@ -1176,7 +1176,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public override Action GetLevelOffWarningAction()
     {
-      return (Action) null;
+      return null;
     }
 
     public override void SetConnectionLostAction(Action connectionLost)

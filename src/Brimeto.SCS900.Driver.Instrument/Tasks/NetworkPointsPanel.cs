@@ -509,7 +509,7 @@ internal class NetworkPointsPanel : WorkflowPanelTask
         // Refresh the grid headertexts
         if (m_gridNetworkPoints.RefreshHeaderTexts(OnGetGridHeaderText()))
         {
-            ((IGCUIControl)m_gridNetworkPoints).RefreshDisplay();
+            m_gridNetworkPoints.RefreshDisplay();
         }
     }
 

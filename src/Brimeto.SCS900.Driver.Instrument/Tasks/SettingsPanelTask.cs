@@ -44,7 +44,7 @@ class SettingsPanelTask : WorkflowPanelTask
 
       private bool IsInitialAngularToleranceOk(TraverseReport report)
       {
-        int maxPrecision = (int) TraverseAdjustmentSettingsArgs.HorizontalPrecision.IntValue;
+        int maxPrecision = TraverseAdjustmentSettingsArgs.HorizontalPrecision.IntValue;
         int currentPrecision = (int)report.AfterAngularAdjustment.HorizontalPrecisionMid;
         if (currentPrecision < maxPrecision)
         {
@@ -55,7 +55,7 @@ class SettingsPanelTask : WorkflowPanelTask
 
       private bool IsInitialLinearToleranceOk(TraverseReport report)
       {
-        int maxPrecision = (int)TraverseAdjustmentSettingsArgs.VerticalPrecision.IntValue;
+        int maxPrecision = TraverseAdjustmentSettingsArgs.VerticalPrecision.IntValue;
         int currentPrecision = (int)report.AfterAngularAdjustment.VerticalPrecisionMid;
         if (currentPrecision < maxPrecision)
         {
@@ -144,8 +144,8 @@ class SettingsPanelTask : WorkflowPanelTask
 
       private bool ValidatePrecisions(TraverseReport report)
       {
-        int maxHorizontalPrecision = (int) TraverseAdjustmentSettingsArgs.HorizontalPrecision.IntValue;
-        int maxVerticalPrecision = (int) TraverseAdjustmentSettingsArgs.VerticalPrecision.IntValue;
+        int maxHorizontalPrecision = TraverseAdjustmentSettingsArgs.HorizontalPrecision.IntValue;
+        int maxVerticalPrecision = TraverseAdjustmentSettingsArgs.VerticalPrecision.IntValue;
         int horizontalPrecision = (int) report.AfterAngularAdjustment.HorizontalPrecisionMid;
         int verticalPrecision = (int) report.AfterAngularAdjustment.VerticalPrecisionMid;
         if(horizontalPrecision < maxHorizontalPrecision || verticalPrecision < maxVerticalPrecision)

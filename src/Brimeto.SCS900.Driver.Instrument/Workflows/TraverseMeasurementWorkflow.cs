@@ -24,15 +24,15 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
       var instrumentSetupTask = new InstrumentSetupTask(this.Args);
       var traverseMeasurementTask = new TraverseMeasurementTask(this.Args);
       var adjustmentSettingsTask = new TraverseAdjustmentSettingsTask(this.Args);
-      this.AddInitialTask((WorkflowPanelTask) traverseMeasurementTableTask);
-      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTableTask, (WorkflowPanelTask) pointNameHeightSetupTask, SpecialLink.None);
-      this.AddTaskLink((WorkflowPanelTask) pointNameHeightSetupTask, (WorkflowPanelTask) instrumentSetupTask);
-      this.AddTaskLink((WorkflowPanelTask) instrumentSetupTask, (WorkflowPanelTask) traverseMeasurementTask);
-      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTask, (WorkflowPanelTask) traverseMeasurementTableTask);
-      this.AddTaskLink((WorkflowPanelTask) traverseMeasurementTableTask, (WorkflowPanelTask) adjustmentSettingsTask);
-      this.SetFinalTask((WorkflowPanelTask) adjustmentSettingsTask);
-      this.AddWizard(NLSmartString.FromFixedText("Traverse mesurement"), (WorkflowPanelTask) traverseMeasurementTableTask, (WorkflowPanelTask) adjustmentSettingsTask);
-      this.AddWizard(NLSmartString.FromFixedText("Traverse mesurement"), (WorkflowPanelTask) pointNameHeightSetupTask, (WorkflowPanelTask) instrumentSetupTask, (WorkflowPanelTask) traverseMeasurementTask);
+      this.AddInitialTask(traverseMeasurementTableTask);
+      this.AddTaskLink(traverseMeasurementTableTask, pointNameHeightSetupTask, SpecialLink.None);
+      this.AddTaskLink(pointNameHeightSetupTask, instrumentSetupTask);
+      this.AddTaskLink(instrumentSetupTask, traverseMeasurementTask);
+      this.AddTaskLink(traverseMeasurementTask, traverseMeasurementTableTask);
+      this.AddTaskLink(traverseMeasurementTableTask, adjustmentSettingsTask);
+      this.SetFinalTask(adjustmentSettingsTask);
+      this.AddWizard(NLSmartString.FromFixedText("Traverse mesurement"), traverseMeasurementTableTask, adjustmentSettingsTask);
+      this.AddWizard(NLSmartString.FromFixedText("Traverse mesurement"), pointNameHeightSetupTask, instrumentSetupTask, traverseMeasurementTask);
       traverseMeasurementTask.SaveOnKnownPtSetup += new OnSaveOnKnownPtSetupDelegate(this.SaveOnKnownPtSetup);
     }
 
@@ -42,7 +42,7 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
         InstrumentsInterface.m_theShapeObjectDB.AddTraverseSetupGroup();
       this.m_traverseSets = new TraverseSetCollection();
       this.m_traverseSets.LoadTraverseSets(InstrumentsInterface.m_theShapeObjectDB);
-      this.SetData(TranslationStrings.Key_TraverseTargetGroup, (object) this.m_traverseSets);
+      this.SetData(TranslationStrings.Key_TraverseTargetGroup, this.m_traverseSets);
       return true;
     }
 
@@ -54,7 +54,7 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
     protected override List<IWorkflowStatusItem> CreateStatusItems()
     {
       WorkflowArgs.CreateStatusItemsDelegate data;
-      return (data = this.GetData(TranslationStrings.Key_CreateStatusItemDelegate) as WorkflowArgs.CreateStatusItemsDelegate) != null ? data((PanelBasedWorkflow) this) : (List<IWorkflowStatusItem>) null;
+      return (data = this.GetData(TranslationStrings.Key_CreateStatusItemDelegate) as WorkflowArgs.CreateStatusItemsDelegate) != null ? data(this) : null;
     }
   }
 }

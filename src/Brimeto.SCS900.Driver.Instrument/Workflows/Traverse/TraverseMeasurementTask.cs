@@ -74,8 +74,8 @@ internal class TraverseMeasurementTask : NetworkMeasurementPanel
 		parameters = new TraverseParameters((FaceOrder)WorkflowArgs.TraverseMeasurementSettingsArgs.FaceOrder.IntValue, (ReadingKind)WorkflowArgs.TraverseMeasurementSettingsArgs.RoundOrder.IntValue, WorkflowArgs.TraverseMeasurementSettingsArgs.NumberOfRounds.IntValue, -9.99e+27, WorkflowArgs.TraverseMeasurementSettingsArgs.StdDevDistanceTol.DoubleValue, WorkflowArgs.TraverseMeasurementSettingsArgs.StdDevAngleTol.DoubleValue);
 		RangePair range = GetData(StringDecoder.Decode("", 63398)) as RangePair;
 		ITSSetupPoint stationPoint = GetData(StringDecoder.Decode("", 58372)) as ITSSetupPoint;
-		setupTable.AddElement((ITSSetupPoint)range.First);
-		setupTable.AddElement((ITSSetupPoint)range.Second);
+		setupTable.AddElement(range.First);
+		setupTable.AddElement(range.Second);
 		setupTable.AddElement(stationPoint);
 		workflow = new ShotPrismWorkflow(setupTable.Elements, base.SafeInvoker, GetData("oWMT10[TaskLogger]") as IGCTaskLogger, parameters);
 		Runner = workflow;
