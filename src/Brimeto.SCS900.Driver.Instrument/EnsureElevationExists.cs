@@ -203,7 +203,7 @@ internal class Measurement
 	}
 
 	public Measurement(int pointNumber)
-		: this(pointNumber, -9.99E+27, -9.99E+27, -9.99E+27)
+		: this(pointNumber, NLConstants.NL_MISSING_DOUBLE, NLConstants.NL_MISSING_DOUBLE, NLConstants.NL_MISSING_DOUBLE)
 	{
 	}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Brimeto.Notelib;
 using Brimeto.SCS900.Framework.Utilities;
 using Brimeto.SCS900.Framework;
 using Brimeto.SCS900.Framework.Position;
@@ -32,7 +33,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             // return without adjusting the zenith angle if the
             // zenith angle is invalid
-            if (dRawZenithAngle < -9.99e27)
+            if (dRawZenithAngle < NLConstants.NL_MISSING_DOUBLE)
                 return;
 
             if (ePrism == PrismTypes.Orion)
@@ -55,7 +56,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 return;
 
             if (instrumentManager.ActiveConnection == null || !IsAutolockOn() ||
-                 dRawSlopeDistance == -9.99e27 || dRawSlopeDistance <= 0)
+                 dRawSlopeDistance == NLConstants.NL_MISSING_DOUBLE || dRawSlopeDistance <= 0)
                 return;
 
             double dlens = 0.0585 * (1 -

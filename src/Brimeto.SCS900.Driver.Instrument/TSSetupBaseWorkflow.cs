@@ -26,7 +26,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         protected bool m_bNetworkMeasurement = false;
         protected bool m_bTraversemeasurement = false;
 
-        private double m_dComputedElevation = -9.99e+27;
+        private double m_dComputedElevation = NLConstants.NL_MISSING_DOUBLE;
         
         public TSSetupBaseWorkflow( IWorkflowArgs args ) : base( args )
         {
@@ -50,7 +50,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             // get instrument location
             NLLocation instrumentLocation = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetInstrumentLoc();
             string sStationName = "";
-            double refElev = -9.99e+27;
+            double refElev = NLConstants.NL_MISSING_DOUBLE;
 
             // get the reference target location
             NLLocation refTargetLocation = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetRefTargetLocation(ref refElev, ref sStationName);
@@ -274,7 +274,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         protected bool SaveOnKnownPtSetup(List<ResectionShot> allShots, WorkflowPanelTask task)
         {
 
-            double refElev = -9.99e+27;
+            double refElev = NLConstants.NL_MISSING_DOUBLE;
             string sStationName = "";
 
             // get instrument location
@@ -286,7 +286,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             // get the reference target location
             NLLocation refTargetLocation = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetRefTargetLocation(ref refElev, ref sStationName);
 
-            if (!refTargetLocation.IsValid() || refElev == -9.99e+27)
+            if (!refTargetLocation.IsValid() || refElev == NLConstants.NL_MISSING_DOUBLE)
                 return false;
 
             if (!instrumentLocation.Is3d() && !WorkflowArgs.TsSetupArgs.SetElevationBenchmark.BoolValue)

@@ -525,8 +525,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public override void InvalidateLastAngles()
     {
-      this.movingHA = -9.99E+27;
-      this.movingVA = -9.99E+27;
+      this.movingHA = NLConstants.NL_MISSING_DOUBLE;
+      this.movingVA = NLConstants.NL_MISSING_DOUBLE;
     }
 
     public override void GetLastAngles(out double dHA, out double dVA)
@@ -605,7 +605,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public override bool SetCircle(double dNewHA, double dHAReading)
     {
-      if (dHAReading == -9.99E+27)
+      if (dHAReading == NLConstants.NL_MISSING_DOUBLE)
         dHAReading = this.movingHA;
       this.dHAAdjust = -NLMath.AngleRight(dHAReading, dNewHA);
       return true;
@@ -655,7 +655,7 @@ namespace Brimeto.SCS900.Driver.Instrument
     public override bool TurnTo(double HA, double VA, bool SlowTurn, bool WaitForFinish)
     {
       Thread.Sleep(500);
-      this.SetLastShot(HA, VA, -9.99E+27);
+      this.SetLastShot(HA, VA, NLConstants.NL_MISSING_DOUBLE);
       return true;
     }
 
@@ -1033,11 +1033,11 @@ namespace Brimeto.SCS900.Driver.Instrument
       DateTime utcNow = DateTime.UtcNow;
       this.movingHA = dHA;
       this.movingVA = dVA;
-      if (dSD != -9.99E+27)
+      if (dSD != NLConstants.NL_MISSING_DOUBLE)
         this.movingSD = dSD;
       this.lastHA = this.movingHA;
       this.lastVA = this.movingVA;
-      if (dSD != -9.99E+27)
+      if (dSD != NLConstants.NL_MISSING_DOUBLE)
         this.lastSD = this.movingSD;
       this.OnNewShot(dHA, dVA, dSD, utcNow, (uint) Environment.TickCount);
     }
@@ -1333,9 +1333,9 @@ namespace Brimeto.SCS900.Driver.Instrument
 
     public override bool GetScanPointShot(int iIndex, out double pdHA, out double pdVA, out double pdSD, out DateTime pShotTimeInUTC, out uint pdwShotTimeTickCount)
     {
-      pdHA = -9.99E+27;
-      pdVA = -9.99E+27;
-      pdSD = -9.99E+27;
+      pdHA = NLConstants.NL_MISSING_DOUBLE;
+      pdVA = NLConstants.NL_MISSING_DOUBLE;
+      pdSD = NLConstants.NL_MISSING_DOUBLE;
       pShotTimeInUTC = new DateTime();
       pdwShotTimeTickCount = 0U;
       return false;

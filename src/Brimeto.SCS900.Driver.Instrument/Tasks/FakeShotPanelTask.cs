@@ -64,7 +64,7 @@ class FakeShotPanelTask : WorkflowPanelTask
 
         // Last manually recorded shot
         double HA, VA, SD;
-        HA = VA = SD = -9.99E27;
+        HA = VA = SD = NLConstants.NL_MISSING_DOUBLE;
         if( InstrumentsInterface.TheInstruments.GetLastManualShot( ref HA, ref VA, ref SD ) )
         {
             m_txtHAngle.ValueText = Formatters.Instance.GetDoubleFormatter( DoubleFormatTypes.HorizontalAngle )
@@ -125,7 +125,7 @@ class FakeShotPanelTask : WorkflowPanelTask
         tsd.m_dRawZenithAngle = WorkflowArgs.ShotDataArgs.LastManualVA.DoubleValue;
 
         if ( m_bAngleOnly )
-            tsd.m_dRawSlopeDistance = -9.99E27;
+            tsd.m_dRawSlopeDistance = NLConstants.NL_MISSING_DOUBLE;
         else
             tsd.m_dRawSlopeDistance = WorkflowArgs.ShotDataArgs.LastManualSD.DoubleValue;
 

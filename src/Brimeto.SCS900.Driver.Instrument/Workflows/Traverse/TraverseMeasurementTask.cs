@@ -71,7 +71,7 @@ internal class TraverseMeasurementTask : NetworkMeasurementPanel
 		panel.AddControl(ButtonGroup);
 		SetupPointTable setupTable = new SetupPointTable(StringDecoder.Decode("", 59944));
 		ResultsTable.Clear();
-		parameters = new TraverseParameters((FaceOrder)WorkflowArgs.TraverseMeasurementSettingsArgs.FaceOrder.IntValue, (ReadingKind)WorkflowArgs.TraverseMeasurementSettingsArgs.RoundOrder.IntValue, WorkflowArgs.TraverseMeasurementSettingsArgs.NumberOfRounds.IntValue, -9.99e+27, WorkflowArgs.TraverseMeasurementSettingsArgs.StdDevDistanceTol.DoubleValue, WorkflowArgs.TraverseMeasurementSettingsArgs.StdDevAngleTol.DoubleValue);
+		parameters = new TraverseParameters((FaceOrder)WorkflowArgs.TraverseMeasurementSettingsArgs.FaceOrder.IntValue, (ReadingKind)WorkflowArgs.TraverseMeasurementSettingsArgs.RoundOrder.IntValue, WorkflowArgs.TraverseMeasurementSettingsArgs.NumberOfRounds.IntValue, NLConstants.NL_MISSING_DOUBLE, WorkflowArgs.TraverseMeasurementSettingsArgs.StdDevDistanceTol.DoubleValue, WorkflowArgs.TraverseMeasurementSettingsArgs.StdDevAngleTol.DoubleValue);
 		RangePair range = GetData(StringDecoder.Decode("", 63398)) as RangePair;
 		ITSSetupPoint stationPoint = GetData(StringDecoder.Decode("", 58372)) as ITSSetupPoint;
 		setupTable.AddElement(range.First);
