@@ -252,10 +252,7 @@ class DrSetupTask : WorkflowPanelTask
             cmd = CreateDrMeasureCommand();
         }
 
-        double minDist = DrMinDistance;
-        double maxDist = DrMaxDistance;
-
-        ApplyDrSettings(minDist, maxDist);
+        ApplyDrSettings(DrMinDistance, DrMaxDistance);
 
         TSShotData shot;
         InstrumentsInterface.EdmModes edmMode;            
@@ -294,10 +291,7 @@ class DrSetupTask : WorkflowPanelTask
             cmd = CreateDrMeasureCommand();
         }
 
-        double minDist = DrMinDistance;
-        double maxDist = DrMaxDistance;
-
-        ApplyDrSettings(minDist, maxDist);
+        ApplyDrSettings(DrMinDistance, DrMaxDistance);
 
         TSShotData shot;
         InstrumentsInterface.EdmModes edmMode;

@@ -67,13 +67,12 @@ class SettingsPanelTask : WorkflowPanelTask
 
       protected override bool OnCreatePanel(IGCExpandablePanel panel, IGCUIFactory UIFactory)
       {
-        TraverseReport_Formatted reportFor = Args.GetData(TsDataKeys.IS_WORKFLOW_INPUT_DATA) as TraverseReport_Formatted;
-        if (reportFor == null)
+        TraverseReport_Formatted reportData = Args.GetData(TsDataKeys.IS_WORKFLOW_INPUT_DATA) as TraverseReport_Formatted;
+        if (reportData == null)
         {
           return false;
         }
-        TraverseReport_Formatted reportData = reportFor;
-        bool outOfTolerance = ValidatePrecisions(reportFor.RawReport);
+        bool outOfTolerance = ValidatePrecisions(reportData.RawReport);
 
         {
           m_comp_BitmapRunGroup = UIFactory.CreateCompoundControl();
@@ -116,7 +115,7 @@ class SettingsPanelTask : WorkflowPanelTask
         afterAngularAdjustPart.AddItem(SCS900Strings.Txt_NorthingMisclosure, reportData.AfterAngularAdjustment.NorthingMisclosureMid);
         afterAngularAdjustPart.AddItem(SCS900Strings.Txt_VerticalMisclosure, reportData.AfterAngularAdjustment.VerticalMisclosureMid);
         afterAngularAdjustPart.AddItem(SCS900Strings.Txt_HorizontalMisclosure, reportData.AfterAngularAdjustment.HorizontalMisclosureMid);
-        if (IsInitialAngularToleranceOk(reportFor.RawReport))
+        if (IsInitialAngularToleranceOk(reportData.RawReport))
         {
           afterAngularAdjustPart.AddItem(SCS900Strings.Txt_HorizontalPrecision, SCS900Strings.Txt_PrecisionFormat(reportData.AfterAngularAdjustment.HorizontalPrecisionMid), true);
         }
@@ -124,7 +123,7 @@ class SettingsPanelTask : WorkflowPanelTask
         {
           afterAngularAdjustPart.AddItem(SCS900Strings.Txt_HorizontalPrecision, SCS900Strings.Txt_PrecisionFormat(reportData.AfterAngularAdjustment.HorizontalPrecisionMid));
         }
-        if (IsInitialLinearToleranceOk(reportFor.RawReport))
+        if (IsInitialLinearToleranceOk(reportData.RawReport))
         {
           afterAngularAdjustPart.AddItem(SCS900Strings.Txt_VerticalPrecision, SCS900Strings.Txt_PrecisionFormat(reportData.AfterAngularAdjustment.VerticalPrecisionMid), true);
         }
