@@ -90,7 +90,7 @@ class DrSetupTask : WorkflowPanelTask
             result.Add(StdDevText);
         }
 
-        // IX-15200: interval settings for moving measurement task
+        // interval settings for moving measurement task
         if (Args.GetData(WorkflowArgNames.MEASURE_MODE_KEY) != null &&
             (MEASUREMODE)Args.GetData(WorkflowArgNames.MEASURE_MODE_KEY) == MEASUREMODE.MOVING)
         {         
