@@ -38,15 +38,15 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public override bool CanComputeResection()
         {
-            uint num = 0;
+            uint usableShotCount = 0;
             foreach (ResectionShot shot in base.Shots)
             {
                 if (shot.UseInCalc && shot.TargetLoc.IsValid())
                 {
-                    num++;
+                    usableShotCount++;
                 }
             }
-            return (num != 0);
+            return (usableShotCount != 0);
         }
 
         public override bool ComputeResection()
@@ -59,8 +59,8 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 return false;
             }
-            double num = this.ComputeElevations();
-            this.InstrumentLoc = new NLLocation(this.InstrumentLoc.x, this.InstrumentLoc.y, num);
+            double elevation = this.ComputeElevations();
+            this.InstrumentLoc = new NLLocation(this.InstrumentLoc.x, this.InstrumentLoc.y, elevation);
             return true;
         }
 

@@ -101,8 +101,8 @@ internal class ElevationPanelTask : WorkflowPanelTask
 			return false;
 		}
 		IDoubleFormatter doubleFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NONE);
-		double data = doubleFormatter.FromString(elevationText.ValueText.ToString());
-		base.Args.SetData(TSWorkflowDefDescriptions.ELEVATION_DESCRIPTION, data);
+		double elevation = doubleFormatter.FromString(elevationText.ValueText.ToString());
+		base.Args.SetData(TSWorkflowDefDescriptions.ELEVATION_DESCRIPTION, elevation);
 		return true;
 	}
 
@@ -128,8 +128,8 @@ internal class ElevationPanelTask : WorkflowPanelTask
 			{
 				return false;
 			}
-			double data = (double)workflow.Args.GetData(TSWorkflowDefDescriptions.DOUBLE_RESULT_DESCRIPTION);
-			base.Args.SetData(TSWorkflowDefDescriptions.ELEVATION_DESCRIPTION, data);
+			double elevation = (double)workflow.Args.GetData(TSWorkflowDefDescriptions.DOUBLE_RESULT_DESCRIPTION);
+			base.Args.SetData(TSWorkflowDefDescriptions.ELEVATION_DESCRIPTION, elevation);
 		}
 		return true;
 	}

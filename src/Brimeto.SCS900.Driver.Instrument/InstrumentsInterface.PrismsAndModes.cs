@@ -176,9 +176,9 @@ namespace Brimeto.SCS900.Driver.Instrument
                     if (requiredVersion.Length > 0 || firmwareVersion.Length > 0)
                     {
                         Version vRequired = ParseFirmwareVersion(requiredVersion);
-                        Version icfi = ParseFirmwareVersion(firmwareVersion);
+                        Version vFirmware = ParseFirmwareVersion(firmwareVersion);
 
-                        VersionCompare vc = VersionedComponentItem.CompareVersions(icfi, vRequired);
+                        VersionCompare vc = VersionedComponentItem.CompareVersions(vFirmware, vRequired);
 
                         if (vc == VersionCompare.Less)
                         {
@@ -307,10 +307,10 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <returns></returns>
         public InstrumentModel GetModelInfo(Guid modelId)
         {
-            List<InstrumentModel> blah;
-            GetSupportedInstrumentModels(out blah);
+            List<InstrumentModel> models;
+            GetSupportedInstrumentModels(out models);
 
-            return blah.Find(delegate(InstrumentModel model) { return model.DriverModelId == modelId; });
+            return models.Find(delegate(InstrumentModel model) { return model.DriverModelId == modelId; });
         }
 
         protected bool IsStandingMode(MEASUREMODE eMeasureMode)

@@ -186,7 +186,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
             try
             {
-                uint uiTimeoutInSec = (uint)(TsScanArgs.ScanTimeOut.IntValue * scanPointShots.Count * 1000 * 3);
+                uint uiTimeoutInMs = (uint)(TsScanArgs.ScanTimeOut.IntValue * scanPointShots.Count * 1000 * 3);
                 uint uiStartTickCount = NLHelpers.SafeGetTickCount();
 
                 while ((measCommand.IsFinished() == false || iPtCount < scanPointShots.Count) && bFinishedSuccessfully)
@@ -203,7 +203,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                     }
 
                     // Check for timeout
-                    if ((NLHelpers.SafeGetTickCount() - uiStartTickCount) > uiTimeoutInSec
+                    if ((NLHelpers.SafeGetTickCount() - uiStartTickCount) > uiTimeoutInMs
                         || (hCancelEvent != null && hCancelEvent.WaitOne(0) == true))
                     {
                         if (measCommand != null)
@@ -230,8 +230,8 @@ namespace Brimeto.SCS900.Driver.Instrument
                             // Travel through the buffer
                             double dHa, dVa, dSd;
                             DateTime dateTime;
-                            uint uiTicket;
-                            if (instrumentManager.ActiveConnection.GetScanPointShot(iPt, out dHa, out dVa, out dSd, out dateTime, out uiTicket) == false)
+                            uint uiTickCount;
+                            if (instrumentManager.ActiveConnection.GetScanPointShot(iPt, out dHa, out dVa, out dSd, out dateTime, out uiTickCount) == false)
                             {
                                 return false;
                             }
@@ -240,7 +240,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                             shotResult.shotData.m_dRawZenithAngle = dVa;
                             shotResult.shotData.m_dRawSlopeDistance = dSd;
                             shotResult.shotData.m_shotTimeInUTC = dateTime;
-                            shotResult.shotData.m_shotTimeTickCount = uiTicket;
+                            shotResult.shotData.m_shotTimeTickCount = uiTickCount;
                             shotResult.shot.dHA = scanPointShots[iPt].dHA;
                             shotResult.shot.dVA = scanPointShots[iPt].dVA;
 

@@ -236,8 +236,8 @@ namespace Brimeto.SCS900.Driver.Instrument
             /// <returns>false will cause a cancel</returns>
             protected override bool OnExecute()
             {
-                int connectDataSize = 0;
-                ulong n64 = 0;
+                int attemptsLeft = 0;
+                ulong btAddress = 0;
                 string sAddress = null, sPIN = null;
 
                 if (InstrumentsInterface.TheInstruments.ConnectedToInstrument)
@@ -267,9 +267,9 @@ namespace Brimeto.SCS900.Driver.Instrument
                         BluetoothDevice btd = new BluetoothDevice();
 
                         sAddress = ConnectInstrumentArgs.LastBtDeviceAddress.StringValue;
-                        InstrumentAPIWrapper.StringToBTDevice(ref n64, sAddress);
+                        InstrumentAPIWrapper.StringToBTDevice(ref btAddress, sAddress);
 
-                        btd.Address = n64;
+                        btd.Address = btAddress;
                         btd.Name = ConnectInstrumentArgs.LastBtDeviceName.StringValue;
 
                         sPIN = ConnectInstrumentArgs.LastBtDevicePin.StringValue;
@@ -287,12 +287,12 @@ namespace Brimeto.SCS900.Driver.Instrument
                 InstrumentsInterface.InstrumentModel instr = InstrumentsInterface.TheInstruments.GetModelInfo(ConnectInstrumentArgs.LastInstrumentModel.GuidValue);
 
                 fKillEvent.Reset();
-                connectDataSize = 1;
+                attemptsLeft = 1;
 
                 if (ConnectionMode == InstrumentsInterface.ConnectionModes.Bluetooth)
-                    connectDataSize = 3;
+                    attemptsLeft = 3;
 
-                while (connectDataSize > 0)
+                while (attemptsLeft > 0)
                 {
                     if (InstrumentsInterface.TheInstruments.ConnectToInstrument(instr, ConnectionMode, fKillEvent) == true)
                         return true;
@@ -301,7 +301,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                     if (fKillEvent.WaitOne(0) == true)
                         break;
 
-                    connectDataSize -= 1;
+                    attemptsLeft -= 1;
                 }
 
                 return false;

@@ -137,7 +137,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
                     for (int i = m_iCurrentRound; i <= iMeasurementsPerSet; ++i)
                     {
-                        TSShotData shotData0 = new TSShotData();
+                        TSShotData face1ShotData = new TSShotData();
                         shotData = new TsRepShotData();
                         if (!m_bFace2Shot)
                         {
@@ -145,9 +145,9 @@ namespace Brimeto.SCS900.Driver.Instrument
 
                             if (bUseTheodolite)
                             {
-                                InstrumentsInterface.TheInstruments.TakeAngleShot(out shotData0);
+                                InstrumentsInterface.TheInstruments.TakeAngleShot(out face1ShotData);
                             }
-                            else if (!InstrumentsInterface.TheInstruments.TakeShot(out shotData0, m_eventWaitHandle))
+                            else if (!InstrumentsInterface.TheInstruments.TakeShot(out face1ShotData, m_eventWaitHandle))
                             {
                                 if (!m_eventWaitHandle.WaitOne(0))
                                 {
@@ -162,7 +162,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                             do
                             {
                                 shotData.m_iSet = i;
-                                shotData.m_shotData = shotData0;
+                                shotData.m_shotData = face1ShotData;
                                 m_listShotData0.Add(shotData);
 
                                 UpdateWaitMessageBox(SCS900Strings.Msg_TurnTsToFace2);
@@ -185,14 +185,14 @@ namespace Brimeto.SCS900.Driver.Instrument
                         m_bFace2Shot = false;
 
                         UpdateWaitMessageBox(SCS900Strings.Msg_TakingFace2MeasurementFormat(Brimeto.Notelib.NLSmartString.From(i), Brimeto.Notelib.NLSmartString.From(WorkflowArgs.AveragingModeSettingsArgs.AveragingModeMeasurementSets.IntValue)));
-                        TSShotData shotData2 = new TSShotData();
+                        TSShotData face2ShotData = new TSShotData();
                         shotData = new TsRepShotData();
 
                         if (bUseTheodolite)
                         {
-                            InstrumentsInterface.TheInstruments.TakeAngleShot(out shotData2);
+                            InstrumentsInterface.TheInstruments.TakeAngleShot(out face2ShotData);
                         }
-                        else if (!InstrumentsInterface.TheInstruments.TakeShot(out shotData2, m_eventWaitHandle))
+                        else if (!InstrumentsInterface.TheInstruments.TakeShot(out face2ShotData, m_eventWaitHandle))
                         {
                             if (!m_eventWaitHandle.WaitOne(0))
                             {
@@ -206,7 +206,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                         do
                         {
                             shotData.m_iSet = i;
-                            shotData.m_shotData = shotData2;
+                            shotData.m_shotData = face2ShotData;
                             m_listShotData0.Add(shotData);
 
                             UpdateWaitMessageBox(SCS900Strings.Msg_TurnTsToFace1);

@@ -428,14 +428,14 @@ namespace Brimeto.SCS900.Driver.Instrument
       if (NLConstants.IsMissingValue(this.lastHA) || NLConstants.IsMissingValue(this.lastVA))
         return;
       Random random = new Random();
-      int num;
+      int jitterRange;
       if (this.bIsEmulating_Series || this.bIsEmulating_POS_Series)
-        num = 30;
+        jitterRange = 30;
       else if (this.bIsEmulating_S6_Series)
-        num = 50;
+        jitterRange = 50;
       else
         throw new ArgumentOutOfRangeException("Invalid ModelGuid");
-      double radians = NLMath.SEC2RAD((double) (random.Next(num) - num / 2)) / 10.0;
+      double radians = NLMath.SEC2RAD((double) (random.Next(jitterRange) - jitterRange / 2)) / 10.0;
       double ha = this.lastHA + radians;
       double va = this.lastVA + radians;
       if (NLConstants.IsMissingValue(this.lastSD))
@@ -452,10 +452,10 @@ namespace Brimeto.SCS900.Driver.Instrument
         return;
       if (this.EdmMode == EDMMODE.None)
         return;
-      int num = this.bIsEmulating_Series ? 3 : 2;
+      int readingsPerSecond = this.bIsEmulating_Series ? 3 : 2;
       if (this.m_timerMeasureAngles == null)
         return;
-      this.m_timerMeasureAngles.Interval = 1000 / num;
+      this.m_timerMeasureAngles.Interval = 1000 / readingsPerSecond;
       this.m_timerMeasureAngles.Enabled = true;
     }
 

@@ -132,15 +132,15 @@ class DrSetupTask : WorkflowPanelTask
     protected override bool OnValidateData(out NLSmartString errorMsg)
     {
         errorMsg = null;
-        IDoubleFormatter f = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.STANDARD_DISTANCE_OR_COORD);
-        IDoubleFormatter f1 = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.POS_DIST_FIELD_FORMAT); 
+        IDoubleFormatter distanceFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.STANDARD_DISTANCE_OR_COORD);
+        IDoubleFormatter heightFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.POS_DIST_FIELD_FORMAT); 
         double value = UndefinedDistance;
         double min = UndefinedDistance, max = UndefinedDistance;
-        double max_and_min = UndefinedDistance;
+        double stdDev = UndefinedDistance;
         
         if (TargetHeightText.Enabled)
         {
-            value = f1.FromString(TargetHeightText.ValueText.ToString());
+            value = heightFormatter.FromString(TargetHeightText.ValueText.ToString());
         }
         
         SetDoubleParamValue(TsSetupArgs.LastDRTargetHt, value);
@@ -152,8 +152,8 @@ class DrSetupTask : WorkflowPanelTask
 
         if (InstrumentsInterface.TheInstruments.IsInstrumentCapable(InstrumentCapabilities.DR_DISTANCE_RANGE))
         {
-            max = f.FromString(MaxDistanceText.ValueText.ToString());
-            min = f.FromString(MinDistanceText.ValueText.ToString());
+            max = distanceFormatter.FromString(MaxDistanceText.ValueText.ToString());
+            min = distanceFormatter.FromString(MinDistanceText.ValueText.ToString());
 
             if (min >= max)
             {
@@ -168,8 +168,8 @@ class DrSetupTask : WorkflowPanelTask
 
         if (InstrumentsInterface.TheInstruments.IsInstrumentCapable(InstrumentCapabilities.DR_STD_DEV))
         {
-            max_and_min = f.FromString(StdDevText.ValueText.ToString());
-            SetDoubleParamValue(TsSetupArgs.LastDrStdDev, max_and_min);
+            stdDev = distanceFormatter.FromString(StdDevText.ValueText.ToString());
+            SetDoubleParamValue(TsSetupArgs.LastDrStdDev, stdDev);
         }
 
         if (Args.GetData(WorkflowArgNames.MEASURE_MODE_KEY) != null &&

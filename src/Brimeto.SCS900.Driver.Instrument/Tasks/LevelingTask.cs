@@ -5,8 +5,8 @@ using Brimeto.SCS900.Framework.Workflow;
 
 internal class LevelingTask : WorkflowPanelTask {
 	#region Constructor
-	public LevelingTask(IWorkflowArgs e)
-		: base(e)
+	public LevelingTask(IWorkflowArgs args)
+		: base(args)
 	{
 	}
 	#endregion

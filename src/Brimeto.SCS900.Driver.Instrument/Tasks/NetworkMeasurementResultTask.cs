@@ -14,7 +14,7 @@ internal class NetworkMeasurementResultTask : WorkflowPanelTask
     #region Data Members
     private IGCReportControl m_report;
     private Report m_reportItems;
-    private StationMeasurer m_data = null;
+    private StationMeasurer m_measurer = null;
     #endregion
 
     #region Constructors
@@ -40,28 +40,28 @@ internal class NetworkMeasurementResultTask : WorkflowPanelTask
     {
         base.ShowCancelButton(false);
         m_reportItems = new Report();
-        m_data = GetData(SCS900TaskStringKey.NWMStatus_NMCE) as StationMeasurer;
+        m_measurer = GetData(SCS900TaskStringKey.NWMStatus_NMCE) as StationMeasurer;
         
         {
-            SolutionParameters measureData = m_data.GetResectionResult();
+            SolutionParameters solution = m_measurer.GetResectionResult();
 
             {
                 ReportGroupItem sigmaDirection = new ReportGroupItem(0, SCS900Strings.Lbl_StandardDeviationOfMeasurements, NLSmartString.Empty);
-                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaHA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(measureData.Coefficient1));
-                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaVA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(measureData.Coefficient2));
-                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaSD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.SlopeDistance).ToString(measureData.Coefficient3, false, true));
-                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaHD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.LocalCoord).ToString(measureData.Coefficient4, false, true));
-                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaVD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(measureData.Coefficient5, false, true));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaHA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.Coefficient1));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaVA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.Coefficient2));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaSD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.SlopeDistance).ToString(solution.Coefficient3, false, true));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaHD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.LocalCoord).ToString(solution.Coefficient4, false, true));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaVD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(solution.Coefficient5, false, true));
                 m_reportItems.AddGroupItem(sigmaDirection);
             }
 
             {
                 ReportGroupItem sigma = new ReportGroupItem(0, SCS900Strings.Lbl_StandardDeviationOfMean, NLSmartString.Empty);
-                sigma.AddItem(SCS900Strings.Lbl_SigmaHA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(measureData.Coefficient6));
-                sigma.AddItem(SCS900Strings.Lbl_SigmaVA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(measureData.Coefficient7));
-                sigma.AddItem(SCS900Strings.Lbl_SigmaSD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.SlopeDistance).ToString(measureData.Coefficient8, false, true));
-                sigma.AddItem(SCS900Strings.Lbl_SigmaHD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.LocalCoord).ToString(measureData.Coefficient9, false, true));
-                sigma.AddItem(SCS900Strings.Lbl_SigmaVD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(measureData.Coefficient10, false, true));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaHA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.Coefficient6));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaVA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.Coefficient7));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaSD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.SlopeDistance).ToString(solution.Coefficient8, false, true));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaHD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.LocalCoord).ToString(solution.Coefficient9, false, true));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaVD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(solution.Coefficient10, false, true));
                 m_reportItems.AddGroupItem(sigma);
             }
         }
@@ -86,8 +86,8 @@ internal class NetworkMeasurementResultTask : WorkflowPanelTask
         IGCTaskSection section = logger.StartSection(SCS900Strings.Task_NetworkMeasurementResult, LoggerFlags.InteractiveLog);
 
         {
-            section.AddUInt32(SCS900Strings.Lbl_NumberOfRounds, (uint)m_data.MaxRounds);
-            section.AddUInt32(SCS900Strings.Lbl_NumOfTargets, (uint)m_data.SetupPoints.Count());
+            section.AddUInt32(SCS900Strings.Lbl_NumberOfRounds, (uint)m_measurer.MaxRounds);
+            section.AddUInt32(SCS900Strings.Lbl_NumOfTargets, (uint)m_measurer.SetupPoints.Count());
 
             foreach (var reportGroupItem in m_reportItems.GetReportGroupItems())
             {
@@ -102,12 +102,12 @@ internal class NetworkMeasurementResultTask : WorkflowPanelTask
 
     public bool IsPendingOk()
     {
-        return m_data != null && !m_data.HasStation;
+        return m_measurer != null && !m_measurer.HasStation;
     }
 
     public bool IsOkReady()
     {
-        return m_data != null && m_data.HasStation;
+        return m_measurer != null && m_measurer.HasStation;
     }
     #endregion
 }

@@ -46,9 +46,9 @@ internal class NetworkPointsPanel : WorkflowPanelTask
     /// <summary>
     /// Class constructor
     /// </summary>
-    /// <param name="e">Task arguments</param>
-    public NetworkPointsPanel(IWorkflowArgs e)
-        : base(e)
+    /// <param name="args">Task arguments</param>
+    public NetworkPointsPanel(IWorkflowArgs args)
+        : base(args)
     {
     }  // End NetworkPointsPanel.Constructor
 
@@ -268,9 +268,9 @@ internal class NetworkPointsPanel : WorkflowPanelTask
             && InstrumentsInterface.TheInstruments.MeasureAngles(out dDeltaHA, out dDeltaVA, false)
             && dDeltaVA > Math.PI)
         {
-            var tCheck = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TPS_SETTINGS_CHECK_AIM_TILT);
-            tCheck.Args.SetData(StringDecoder.Decode("", 63198), false);
-            if (!ExecuteWorkflow(tCheck))
+            var checkAimWorkflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TPS_SETTINGS_CHECK_AIM_TILT);
+            checkAimWorkflow.Args.SetData(StringDecoder.Decode("", 63198), false);
+            if (!ExecuteWorkflow(checkAimWorkflow))
             {
                 return;
             }
@@ -306,31 +306,31 @@ internal class NetworkPointsPanel : WorkflowPanelTask
         {
             // Setup the instrument for the given point
             InstrumentsInterface.TheInstruments.SetCurrentPrismType(PrismTypes.GenericPrism);
-            var rPrism = point.Target as CalculatedTargetInfo;
+            var calculatedTarget = point.Target as CalculatedTargetInfo;
 
             if (point.Target.MeasureMode == MEASUREMODE.Auto)
                 InstrumentsInterface.TheInstruments.SetInstrumentMode(MEASUREMODE.Auto);
             else
-                InstrumentsInterface.TheInstruments.SetInstrumentMode(MEASUREMODE.EDM, rPrism.Refraction);
+                InstrumentsInterface.TheInstruments.SetInstrumentMode(MEASUREMODE.EDM, calculatedTarget.Refraction);
         }
         else
         {
-            var sPrism = point.Target as ShotTargetInfo;
-            InstrumentsInterface.TheInstruments.SetCurrentPrismType(sPrism.ShotPrismInfo != null ? sPrism.ShotPrismInfo.ePrismType : PrismTypes.GenericSensor);
+            var shotTarget = point.Target as ShotTargetInfo;
+            InstrumentsInterface.TheInstruments.SetCurrentPrismType(shotTarget.ShotPrismInfo != null ? shotTarget.ShotPrismInfo.ePrismType : PrismTypes.GenericSensor);
             InstrumentsInterface.TheInstruments.SetInstrumentMode(MEASUREMODE.Angle);
         }
 
         // Measure the point
-        var task = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TPS_SETTINGS_CHECK_POINT_MSREMENT);
-        task.Args.SetData(SCS900Data.Tag_IsAngleShot, point.Target.IsAngleOnly);
-        task.Args.SetData(StringDecoder.Decode("", 57795), false);
+        var workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TPS_SETTINGS_CHECK_POINT_MSREMENT);
+        workflow.Args.SetData(SCS900Data.Tag_IsAngleShot, point.Target.IsAngleOnly);
+        workflow.Args.SetData(StringDecoder.Decode("", 57795), false);
 
-        if (!ExecuteWorkflow(task))
+        if (!ExecuteWorkflow(workflow))
         {
             return;
         }
 
-        var shotData = task.Args.GetData(SCS900Data.Tag_TSShotData) as TSShotData;
+        var shotData = workflow.Args.GetData(SCS900Data.Tag_TSShotData) as TSShotData;
 
         dDeltaHA = ValueNotSet;
         dDeltaVA = ValueNotSet;
@@ -608,31 +608,31 @@ internal class NetworkPointsPanel : WorkflowPanelTask
         }
 
         // Store the measurement settings
-        var szentry = fieldBook.StartSection(SCS900Strings.Task_NetworkMeasurementSettings, LoggerFlags.AddTimeStamp);
+        var settingsSection = fieldBook.StartSection(SCS900Strings.Task_NetworkMeasurementSettings, LoggerFlags.AddTimeStamp);
 
         // Face order
-        szentry.AddText(SCS900Strings.Lbl_FaceOrder, NetworkMeasurementSettingsPanelTask.FaceOrderItems.GetByKey(NetworkMeasurementSettingsArgs.FaceOrder.IntValue).ToSmartString());
+        settingsSection.AddText(SCS900Strings.Lbl_FaceOrder, NetworkMeasurementSettingsPanelTask.FaceOrderItems.GetByKey(NetworkMeasurementSettingsArgs.FaceOrder.IntValue).ToSmartString());
 
         // Print the round order string
-        szentry.AddText(SCS900Strings.Lbl_RoundOrder, NetworkMeasurementSettingsPanelTask.RoundOrderItems.GetByKey(NetworkMeasurementSettingsArgs.RoundOrder.IntValue).ToSmartString());
+        settingsSection.AddText(SCS900Strings.Lbl_RoundOrder, NetworkMeasurementSettingsPanelTask.RoundOrderItems.GetByKey(NetworkMeasurementSettingsArgs.RoundOrder.IntValue).ToSmartString());
 
         // Print the no of round
-        szentry.AddText(SCS900Strings.Lbl_NumberOfRounds, NetworkMeasurementSettingsArgs.NumberOfRounds.Value);
+        settingsSection.AddText(SCS900Strings.Lbl_NumberOfRounds, NetworkMeasurementSettingsArgs.NumberOfRounds.Value);
 
         if (NetworkMeasurementSettingsArgs.StdDevAngleTol.DoubleValue != ValueNotSet)
         {
             // Print the angle tolerance
-            szentry.AddText(SCS900Strings.Lbl_AngleTolerance, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Angle).ToString(NetworkMeasurementSettingsArgs.StdDevAngleTol.DoubleValue));
+            settingsSection.AddText(SCS900Strings.Lbl_AngleTolerance, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Angle).ToString(NetworkMeasurementSettingsArgs.StdDevAngleTol.DoubleValue));
         }
 
         if (NetworkMeasurementSettingsArgs.StdDevDistanceTol.DoubleValue != ValueNotSet)
         {
             // Print the distance tolerance
-            szentry.AddText(SCS900Strings.Lbl_DistanceTolerance, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Distance).ToString(NetworkMeasurementSettingsArgs.StdDevDistanceTol.DoubleValue));
+            settingsSection.AddText(SCS900Strings.Lbl_DistanceTolerance, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Distance).ToString(NetworkMeasurementSettingsArgs.StdDevDistanceTol.DoubleValue));
         }
 
         // Save the Settings
-        szentry.Save();
+        settingsSection.Save();
 
         if (m_dataTable.HasInstrumentPoint())
         {
@@ -653,8 +653,8 @@ internal class NetworkPointsPanel : WorkflowPanelTask
     {
         m_gridNetworkPoints.Enabled = false;
 
-        var task = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TPS_SETTINGS_SETTINGS);
-        bool bResult = ExecuteWorkflow(task);
+        var workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.TPS_SETTINGS_SETTINGS);
+        bool bResult = ExecuteWorkflow(workflow);
 
         m_gridNetworkPoints.Enabled = true;
 
@@ -780,7 +780,7 @@ internal class NetworkPointsPanel : WorkflowPanelTask
     {
         m_gridNetworkPoints.Enabled = false;
 
-        var task = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.ICON_HELP);
+        var workflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.ICON_HELP);
 
         var icons = new EntryItemList<NLSmartBitmap>(1);
         icons.Add(m_btnAddPoint.Image, SCS900Strings.Lbl_AddNewPointToList, new object[] { m_btnAddPoint.ButtonType });
@@ -790,10 +790,10 @@ internal class NetworkPointsPanel : WorkflowPanelTask
         icons.Add(m_btnDeleteCurrentPoint.Image, SCS900Strings.Lbl_DeletePointFromList, new object[] { m_btnDeleteCurrentPoint.ButtonType });
         icons.Add(m_btnDeleteAllPoints.Image, SCS900Strings.Lbl_DeleteAllPointsFromList, new object[] { m_btnDeleteAllPoints.ButtonType });
         icons.Add(m_btnReadMeasureSettings.Image, SCS900Strings.Lbl_EditNetworkMeasurementSettings, new object[] { m_btnReadMeasureSettings.ButtonType });
-        task.Args.SetData(StringDecoder.Decode("", 61491), icons);
+        workflow.Args.SetData(StringDecoder.Decode("", 61491), icons);
 
         IconHelpArgs.iconType = UIBitmapButton.Null;
-        ExecuteWorkflow(task);
+        ExecuteWorkflow(workflow);
 
         m_gridNetworkPoints.Enabled = true;
 

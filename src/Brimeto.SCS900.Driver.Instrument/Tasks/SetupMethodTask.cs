@@ -56,8 +56,8 @@ class SetupMethodTask : WorkflowPanelTask
 	/// Constructor to add task.
 	/// </summary>
 	/// ************************************************************************
-	public SetupMethodTask(IWorkflowArgs Args)
-		: base(Args)
+	public SetupMethodTask(IWorkflowArgs args)
+		: base(args)
 	{
 
 	}

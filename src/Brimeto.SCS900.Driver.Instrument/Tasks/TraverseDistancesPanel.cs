@@ -192,29 +192,29 @@ class TraverseDistancesPanel : WorkflowPanelTask
         int columnCount = table.Columns.Count;
         if (columnCount != 3)
         {
-            string text = table.Columns[0].ColumnName;
-            string text2 = table.Columns[1].ColumnName;
-            string text3 = table.Columns[2].ColumnName;
-            string text4 = table.Columns[3].ColumnName;
-            string text5 = table.Columns[4].ColumnName;
-            string text6 = table.Columns[5].ColumnName;
-            string text7 = table.Columns[6].ColumnName;
-            grid.AddTextColumn(this.GetColumnTitle(text), text);
-            grid.AddTextColumn(this.GetColumnTitle(text2), text2);
-            grid.AddTextColumn(this.GetColumnTitle(text3), text3);
-            grid.AddTextColumn(this.GetColumnTitle(text4), text4);
-            grid.AddTextColumn(this.GetColumnTitle(text5), text5);
-            grid.AddTextColumn(this.GetColumnTitle(text6), text6);
-            grid.AddTextColumn(this.GetColumnTitle(text7), text7);
+            string column0 = table.Columns[0].ColumnName;
+            string column1 = table.Columns[1].ColumnName;
+            string column2 = table.Columns[2].ColumnName;
+            string column3 = table.Columns[3].ColumnName;
+            string column4 = table.Columns[4].ColumnName;
+            string column5 = table.Columns[5].ColumnName;
+            string column6 = table.Columns[6].ColumnName;
+            grid.AddTextColumn(this.GetColumnTitle(column0), column0);
+            grid.AddTextColumn(this.GetColumnTitle(column1), column1);
+            grid.AddTextColumn(this.GetColumnTitle(column2), column2);
+            grid.AddTextColumn(this.GetColumnTitle(column3), column3);
+            grid.AddTextColumn(this.GetColumnTitle(column4), column4);
+            grid.AddTextColumn(this.GetColumnTitle(column5), column5);
+            grid.AddTextColumn(this.GetColumnTitle(column6), column6);
         }
         else
         {
-            string text8 = table.Columns[0].ColumnName;
-            string text9 = table.Columns[1].ColumnName;
-            string text10 = table.Columns[2].ColumnName;
-            grid.AddTextColumn(this.GetColumnTitle(text8), text8);
-            grid.AddTextColumn(this.GetColumnTitle(text9), text9);
-            grid.AddTextColumn(this.GetColumnTitle(text10), text10);
+            string column0 = table.Columns[0].ColumnName;
+            string column1 = table.Columns[1].ColumnName;
+            string column2 = table.Columns[2].ColumnName;
+            grid.AddTextColumn(this.GetColumnTitle(column0), column0);
+            grid.AddTextColumn(this.GetColumnTitle(column1), column1);
+            grid.AddTextColumn(this.GetColumnTitle(column2), column2);
         }
         grid.DataSource = table;
     }
@@ -233,17 +233,17 @@ class TraverseDistancesPanel : WorkflowPanelTask
                 dataTable.Columns.Add("ReciprocalComponentHz", typeof(INLFormattableSmartString));
                 dataTable.Columns.Add("ReciprocalDifferencefromMeanHz", typeof(INLFormattableSmartString));
                 dataTable.Columns.Add("MeanedForwardDistanceHz", typeof(INLFormattableSmartString));
-                foreach (StationReport_Formatted current in this.traverseReport.StationReports)
+                foreach (StationReport_Formatted stationReport in this.traverseReport.StationReports)
                 {
                     dataTable.Rows.Add(new object[]
                     {
-                        current.m_ReducedHDReport.stationName,
-                        current.m_ReducedHDReport.reverseDistanceHz,
-                        current.m_ReducedHDReport.forwardComponentHz,
-                        current.m_ReducedHDReport.forwardDifferencefromMeanHz,
-                        current.m_ReducedHDReport.reciprocalComponentHz,
-                        current.m_ReducedHDReport.reciprocalDifferencefromMeanHz,
-                        current.m_ReducedHDReport.meanedForwardDistanceHz
+                        stationReport.m_ReducedHDReport.stationName,
+                        stationReport.m_ReducedHDReport.reverseDistanceHz,
+                        stationReport.m_ReducedHDReport.forwardComponentHz,
+                        stationReport.m_ReducedHDReport.forwardDifferencefromMeanHz,
+                        stationReport.m_ReducedHDReport.reciprocalComponentHz,
+                        stationReport.m_ReducedHDReport.reciprocalDifferencefromMeanHz,
+                        stationReport.m_ReducedHDReport.meanedForwardDistanceHz
                     });
                 }
                 break;
@@ -265,32 +265,32 @@ class TraverseDistancesPanel : WorkflowPanelTask
                     dataTable.Columns.Add("NorthingAdjustment", typeof(INLFormattableSmartString));
                     dataTable.Columns.Add("AdjustedNorthing", typeof(INLFormattableSmartString));
                 }
-                foreach (StationReport_Formatted current in this.traverseReport.StationReports)
+                foreach (StationReport_Formatted stationReport in this.traverseReport.StationReports)
                 {
                     if (OpenWOWorkflowArgs.CoordinateOrder.IntValue == 1)
                     {
                         dataTable.Rows.Add(new object[]
                         {
-                            current.m_HAdjustment.FromStationName,
-                            current.m_HAdjustment.AzimuthAdjusted,
-                            current.m_HAdjustment.AdjustedAzimuth,
-                            current.m_HAdjustment.NorthingAdjustment,
-                            current.m_HAdjustment.AdjustedNorthing,
-                            current.m_HAdjustment.EastingAdjustment,
-                            current.m_HAdjustment.AdjustedEasting
+                            stationReport.m_HAdjustment.FromStationName,
+                            stationReport.m_HAdjustment.AzimuthAdjusted,
+                            stationReport.m_HAdjustment.AdjustedAzimuth,
+                            stationReport.m_HAdjustment.NorthingAdjustment,
+                            stationReport.m_HAdjustment.AdjustedNorthing,
+                            stationReport.m_HAdjustment.EastingAdjustment,
+                            stationReport.m_HAdjustment.AdjustedEasting
                         });
                     }
                     else
                     {
                         dataTable.Rows.Add(new object[]
                         {
-                            current.m_HAdjustment.FromStationName,
-                            current.m_HAdjustment.AzimuthAdjusted,
-                            current.m_HAdjustment.AdjustedAzimuth,
-                            current.m_HAdjustment.EastingAdjustment,
-                            current.m_HAdjustment.AdjustedEasting,
-                            current.m_HAdjustment.NorthingAdjustment,
-                            current.m_HAdjustment.AdjustedNorthing
+                            stationReport.m_HAdjustment.FromStationName,
+                            stationReport.m_HAdjustment.AzimuthAdjusted,
+                            stationReport.m_HAdjustment.AdjustedAzimuth,
+                            stationReport.m_HAdjustment.EastingAdjustment,
+                            stationReport.m_HAdjustment.AdjustedEasting,
+                            stationReport.m_HAdjustment.NorthingAdjustment,
+                            stationReport.m_HAdjustment.AdjustedNorthing
                         });
                     }
                 }
@@ -303,17 +303,17 @@ class TraverseDistancesPanel : WorkflowPanelTask
                 dataTable.Columns.Add("ReciprocalComponentHz", typeof(INLFormattableSmartString));
                 dataTable.Columns.Add("ReciprocalDifferencefromMeanHz", typeof(INLFormattableSmartString));
                 dataTable.Columns.Add("MeanedForwardDistanceHz", typeof(INLFormattableSmartString));
-                foreach (StationReport_Formatted current in this.traverseReport.StationReports)
+                foreach (StationReport_Formatted stationReport in this.traverseReport.StationReports)
                 {
                     dataTable.Rows.Add(new object[]
                     {
-                        current.m_ReducedVDReport.stationName,
-                        current.m_ReducedVDReport.reverseDistanceVt,
-                        current.m_ReducedVDReport.forwardComponentVt,
-                        current.m_ReducedVDReport.forwardDifferencefromMeanVt,
-                        current.m_ReducedVDReport.reciprocalComponentVt,
-                        current.m_ReducedVDReport.reciprocalDifferencefromMeanVt,
-                        current.m_ReducedVDReport.meanedForwardDistanceVt
+                        stationReport.m_ReducedVDReport.stationName,
+                        stationReport.m_ReducedVDReport.reverseDistanceVt,
+                        stationReport.m_ReducedVDReport.forwardComponentVt,
+                        stationReport.m_ReducedVDReport.forwardDifferencefromMeanVt,
+                        stationReport.m_ReducedVDReport.reciprocalComponentVt,
+                        stationReport.m_ReducedVDReport.reciprocalDifferencefromMeanVt,
+                        stationReport.m_ReducedVDReport.meanedForwardDistanceVt
                     });
                 }
                 break;
@@ -321,13 +321,13 @@ class TraverseDistancesPanel : WorkflowPanelTask
                 dataTable.Columns.Add("FromStation", typeof(string));
                 dataTable.Columns.Add("VerticalAdjustment", typeof(INLFormattableSmartString));
                 dataTable.Columns.Add("AdjustedVertical", typeof(INLFormattableSmartString));
-                foreach (StationReport_Formatted current in this.traverseReport.StationReports)
+                foreach (StationReport_Formatted stationReport in this.traverseReport.StationReports)
                 {
                     dataTable.Rows.Add(new object[]
                     {
-                        current.m_VAdjustment.FromStationName,
-                        current.m_VAdjustment.verticalAdjustment,
-                        current.m_VAdjustment.adjustedVertical
+                        stationReport.m_VAdjustment.FromStationName,
+                        stationReport.m_VAdjustment.verticalAdjustment,
+                        stationReport.m_VAdjustment.adjustedVertical
                     });
                 }
                 break;

@@ -53,8 +53,8 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
 
     protected override List<IWorkflowStatusItem> CreateStatusItems()
     {
-      WorkflowArgs.CreateStatusItemsDelegate data;
-      return (data = this.GetData(TranslationStrings.Key_CreateStatusItemDelegate) as WorkflowArgs.CreateStatusItemsDelegate) != null ? data(this) : null;
+      WorkflowArgs.CreateStatusItemsDelegate createStatusItems;
+      return (createStatusItems = this.GetData(TranslationStrings.Key_CreateStatusItemDelegate) as WorkflowArgs.CreateStatusItemsDelegate) != null ? createStatusItems(this) : null;
     }
   }
 }

@@ -14,7 +14,7 @@ class SaveTraversePointTask : WorkflowPanelTask
 {
     #region Variables
 
-    private IGCStaticTextControl ctl;
+    private IGCStaticTextControl messageText;
     private IGCDynamicDataGrid gridPanel;
     private TraverseResultPointTable pointTable;
     private List<TraverseResultPoint> selectedPoints;
@@ -100,11 +100,11 @@ class SaveTraversePointTask : WorkflowPanelTask
         ShowCancelButton( false );
         ShowBackButton( false );
         selectedPoints = new List<TraverseResultPoint>();
-        ctl = UIFactory.CreateStaticTextControl();
-        ctl.StaticText = SCS900Strings.Lbl_SelectPointsToSave;
-        ctl.IsMultiLine = true;
-        ctl.HasBorder = false;
-        panel.AddControl( ctl );
+        messageText = UIFactory.CreateStaticTextControl();
+        messageText.StaticText = SCS900Strings.Lbl_SelectPointsToSave;
+        messageText.IsMultiLine = true;
+        messageText.HasBorder = false;
+        panel.AddControl( messageText );
         gridPanel = UIFactory.CreateDynamicDataGrid();
         gridPanel.SetDataTable( GridDataSource );
         panel.AddControl( gridPanel );
@@ -117,15 +117,15 @@ class SaveTraversePointTask : WorkflowPanelTask
     {
         int rowSelectedNum = 0;
         int rowNum = 0;
-        foreach( TraverseResultPoint report in pointTable.Elements )
+        foreach( TraverseResultPoint point in pointTable.Elements )
         {
-            if( report.SaveIt == true )
+            if( point.SaveIt == true )
             {
                 IShapeObjectDB shapeDB = InstrumentsInterface.m_theShapeObjectDB;
-                if( shapeDB.GetPointByName( report.PointName ) != null )
+                if( shapeDB.GetPointByName( point.PointName ) != null )
                 {
-                    ShowErrorMessage( SCS900Strings.Err_Next_PointFormat( NLSmartString.FromFixedText( report.PointName ), NLSmartString.FromFixedText( shapeDB.GetNextAvailablePointName( report.PointName ) ) ) );
-                    pointTable.SetRowText( rowNum, shapeDB.GetNextAvailablePointName( report.PointName ) );
+                    ShowErrorMessage( SCS900Strings.Err_Next_PointFormat( NLSmartString.FromFixedText( point.PointName ), NLSmartString.FromFixedText( shapeDB.GetNextAvailablePointName( point.PointName ) ) ) );
+                    pointTable.SetRowText( rowNum, shapeDB.GetNextAvailablePointName( point.PointName ) );
                     gridPanel.SetFocusToCell( rowNum, 1 );
                     return false;
                 }
@@ -140,11 +140,11 @@ class SaveTraversePointTask : WorkflowPanelTask
                 return false;
         }
         
-        foreach( TraverseResultPoint report in pointTable.Elements )
+        foreach( TraverseResultPoint point in pointTable.Elements )
         {
-            if( report.SaveIt == true )
+            if( point.SaveIt == true )
             {
-                InstrumentsInterface.m_theShapeObjectDB.AppendControlPoint( new NLLocation( report.X, report.Y, report.Z ), report.PointName, report.PointCode );
+                InstrumentsInterface.m_theShapeObjectDB.AppendControlPoint( new NLLocation( point.X, point.Y, point.Z ), point.PointName, point.PointCode );
             }
         }
         return true;

@@ -38,8 +38,8 @@ internal class TraverseMeasurementTask : NetworkMeasurementPanel
 		return WorkflowPanelTask.StatusItemVisible.hideAll;
 	}
 
-	public TraverseMeasurementTask(IWorkflowArgs e)
-		: base(e)
+	public TraverseMeasurementTask(IWorkflowArgs args)
+		: base(args)
 	{
 	}
 
@@ -192,9 +192,9 @@ internal class TraverseMeasurementTask : NetworkMeasurementPanel
 		{
 			return setupTask.Execute();
 		}
-		int num = (GetData("lWlCt") as TraversePointSet).TraverseSetupIndex;
+		int setupIndex = (GetData("lWlCt") as TraversePointSet).TraverseSetupIndex;
 		(GetData("lWlCt") as TraversePointSet).DeactivateSetup();
-		base.SetIntParamValue(WorkflowArgs.TsSetupArgs.TraverseStationSetupRecordIndex, num);
+		base.SetIntParamValue(WorkflowArgs.TsSetupArgs.TraverseStationSetupRecordIndex, setupIndex);
 		bool result = setupTask.Execute();
 		base.ResetParamValue(WorkflowArgs.TsSetupArgs.TraverseStationSetupRecordIndex);
 		return result;
