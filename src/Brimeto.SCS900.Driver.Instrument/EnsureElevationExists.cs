@@ -218,158 +218,158 @@ internal class Measurement
 
 internal class SolutionParameters
 {
-	private double coefficient1;
+	private double stdDevHA;
 
-	private double coefficient2;
+	private double stdDevVA;
 
-	private double coefficient3;
+	private double stdDevSD;
 
-	private double coefficient4;
+	private double stdDevHD;
 
-	private double coefficient5;
+	private double stdDevVD;
 
-	private double coefficient6;
+	private double meanErrorHA;
 
-	private double coefficient7;
+	private double meanErrorVA;
 
-	private double coefficient8;
+	private double meanErrorSD;
 
-	private double coefficient9;
+	private double meanErrorHD;
 
-	private double coefficient10;
+	private double meanErrorVD;
 
-	public double Coefficient1
+	public double StdDevHA
 	{
 		get
 		{
-			return coefficient1;
+			return stdDevHA;
 		}
 		private set
 		{
-			coefficient1 = value;
+			stdDevHA = value;
 		}
 	}
 
-	public double Coefficient2
+	public double StdDevVA
 	{
 		get
 		{
-			return coefficient2;
+			return stdDevVA;
 		}
 		private set
 		{
-			coefficient2 = value;
+			stdDevVA = value;
 		}
 	}
 
-	public double Coefficient3
+	public double StdDevSD
 	{
 		get
 		{
-			return coefficient3;
+			return stdDevSD;
 		}
 		private set
 		{
-			coefficient3 = value;
+			stdDevSD = value;
 		}
 	}
 
-	public double Coefficient4
+	public double StdDevHD
 	{
 		get
 		{
-			return coefficient4;
+			return stdDevHD;
 		}
 		private set
 		{
-			coefficient4 = value;
+			stdDevHD = value;
 		}
 	}
 
-	public double Coefficient5
+	public double StdDevVD
 	{
 		get
 		{
-			return coefficient5;
+			return stdDevVD;
 		}
 		private set
 		{
-			coefficient5 = value;
+			stdDevVD = value;
 		}
 	}
 
-	public double Coefficient6
+	public double MeanErrorHA
 	{
 		get
 		{
-			return coefficient6;
+			return meanErrorHA;
 		}
 		private set
 		{
-			coefficient6 = value;
+			meanErrorHA = value;
 		}
 	}
 
-	public double Coefficient7
+	public double MeanErrorVA
 	{
 		get
 		{
-			return coefficient7;
+			return meanErrorVA;
 		}
 		private set
 		{
-			coefficient7 = value;
+			meanErrorVA = value;
 		}
 	}
 
-	public double Coefficient8
+	public double MeanErrorSD
 	{
 		get
 		{
-			return coefficient8;
+			return meanErrorSD;
 		}
 		private set
 		{
-			coefficient8 = value;
+			meanErrorSD = value;
 		}
 	}
 
-	public double Coefficient9
+	public double MeanErrorHD
 	{
 		get
 		{
-			return coefficient9;
+			return meanErrorHD;
 		}
 		private set
 		{
-			coefficient9 = value;
+			meanErrorHD = value;
 		}
 	}
 
-	public double Coefficient10
+	public double MeanErrorVD
 	{
 		get
 		{
-			return coefficient10;
+			return meanErrorVD;
 		}
 		private set
 		{
-			coefficient10 = value;
+			meanErrorVD = value;
 		}
 	}
 
-	public SolutionParameters(double coefficient1, double coefficient2, double coefficient3, double coefficient4, double coefficient5, double coefficient6, double coefficient7, double coefficient8, double coefficient9, double coefficient10)
+	public SolutionParameters(double stdDevHA, double stdDevVA, double stdDevSD, double stdDevHD, double stdDevVD, double meanErrorHA, double meanErrorVA, double meanErrorSD, double meanErrorHD, double meanErrorVD)
 	{
-		Coefficient1 = coefficient1;
-		Coefficient2 = coefficient2;
-		Coefficient3 = coefficient3;
-		Coefficient4 = coefficient4;
-		Coefficient5 = coefficient5;
-		Coefficient6 = coefficient6;
-		Coefficient7 = coefficient7;
-		Coefficient8 = coefficient8;
-		Coefficient9 = coefficient9;
-		Coefficient10 = coefficient10;
+		StdDevHA = stdDevHA;
+		StdDevVA = stdDevVA;
+		StdDevSD = stdDevSD;
+		StdDevHD = stdDevHD;
+		StdDevVD = stdDevVD;
+		MeanErrorHA = meanErrorHA;
+		MeanErrorVA = meanErrorVA;
+		MeanErrorSD = meanErrorSD;
+		MeanErrorHD = meanErrorHD;
+		MeanErrorVD = meanErrorVD;
 	}
 }
 

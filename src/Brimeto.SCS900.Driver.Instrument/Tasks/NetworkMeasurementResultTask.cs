@@ -47,21 +47,21 @@ internal class NetworkMeasurementResultTask : WorkflowPanelTask
 
             {
                 ReportGroupItem sigmaDirection = new ReportGroupItem(0, SCS900Strings.Lbl_StandardDeviationOfMeasurements, NLSmartString.Empty);
-                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaHA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.Coefficient1));
-                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaVA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.Coefficient2));
-                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaSD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.SlopeDistance).ToString(solution.Coefficient3, false, true));
-                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaHD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.LocalCoord).ToString(solution.Coefficient4, false, true));
-                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaVD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(solution.Coefficient5, false, true));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaHA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.StdDevHA));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaVA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.StdDevVA));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaSD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.SlopeDistance).ToString(solution.StdDevSD, false, true));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaHD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.LocalCoord).ToString(solution.StdDevHD, false, true));
+                sigmaDirection.AddItem(SCS900Strings.Lbl_SigmaVD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(solution.StdDevVD, false, true));
                 m_reportItems.AddGroupItem(sigmaDirection);
             }
 
             {
                 ReportGroupItem sigma = new ReportGroupItem(0, SCS900Strings.Lbl_StandardDeviationOfMean, NLSmartString.Empty);
-                sigma.AddItem(SCS900Strings.Lbl_SigmaHA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.Coefficient6));
-                sigma.AddItem(SCS900Strings.Lbl_SigmaVA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.Coefficient7));
-                sigma.AddItem(SCS900Strings.Lbl_SigmaSD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.SlopeDistance).ToString(solution.Coefficient8, false, true));
-                sigma.AddItem(SCS900Strings.Lbl_SigmaHD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.LocalCoord).ToString(solution.Coefficient9, false, true));
-                sigma.AddItem(SCS900Strings.Lbl_SigmaVD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(solution.Coefficient10, false, true));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaHA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.MeanErrorHA));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaVA, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.NoThousandSeparator).ToString(solution.MeanErrorVA));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaSD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.SlopeDistance).ToString(solution.MeanErrorSD, false, true));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaHD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.LocalCoord).ToString(solution.MeanErrorHD, false, true));
+                sigma.AddItem(SCS900Strings.Lbl_SigmaVD, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(solution.MeanErrorVD, false, true));
                 m_reportItems.AddGroupItem(sigma);
             }
         }
