@@ -440,7 +440,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             }
             else
             {
-                PrismTargetText.ValueText = ((Param)ChangeTargetArgs.CustomTargetName).Value;
+                PrismTargetText.ValueText = ChangeTargetArgs.CustomTargetName.Value;
             }
 
             PrismInfo = new ShotPrismInfo();

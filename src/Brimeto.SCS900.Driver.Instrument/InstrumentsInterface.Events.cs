@@ -412,12 +412,12 @@ namespace Brimeto.SCS900.Driver.Instrument
 				// Do the names match?
 				if (pPoints[i][PointAttributes.Name].Equals(stationName)) {
 					// Retrieve location
-					stationLoc = ((INLPointLocation)pPoints[i]).Location;
+					stationLoc = pPoints[i].Location;
 				}
 
 				if (pPoints[i][PointAttributes.Name].Equals(backsightName)) {
 					// Retrieve location
-					backsightLoc = ((INLPointLocation)pPoints[i]).Location;
+					backsightLoc = pPoints[i].Location;
 				}
 
 				// Have we found both locations? If so, break

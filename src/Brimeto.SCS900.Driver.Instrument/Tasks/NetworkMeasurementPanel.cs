@@ -89,7 +89,7 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 
 		this.StatusText = UIFactory.CreateStaticTextControl();
 		this.StatusText.IsMultiLine = true;
-		panel.AddControl(((IGCUIControl)this.StatusText));
+		panel.AddControl(this.StatusText);
 
 		this.ResultsGrid = UIFactory.CreateDataGrid();
 		this.ResultsGrid.SetSelectedRowOnGridMouseDown = false;
@@ -103,13 +103,13 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 			this.ResultsGrid.AddTextColumn(SCS900Strings.Col_DeltaSD, SCS900Strings.Col_DeltaSD.ToString());
 		}
 		this.ResultsGrid.DataSource = this.ResultsTable;
-		panel.AddControl(((IGCUIControl)this.ResultsGrid));
+		panel.AddControl(this.ResultsGrid);
 
 		this.ButtonGroup = UIFactory.CreateButtonGroupControl();
 		this.ButtonGroup.AddButton(SCS900Strings.Btn_Map, new EventHandler(this.MapButton_Click));
 		this.ButtonGroup.AddButton(SCS900Strings.Btn_Log, new EventHandler(this.LogButton_Click));
 		this.ButtonGroup.AddButton(SCS900Strings.Btn_AddRound, new EventHandler(this.AddRoundButton_Click));
-		panel.AddControl(((IGCUIControl)this.ButtonGroup));
+		panel.AddControl(this.ButtonGroup);
 
 		SetupPointTable setupPoints = base.GetData(AppConstants.TURF_NM_DATA_ARG) as SetupPointTable;
 		this.ResultsTable.Clear();

@@ -236,7 +236,7 @@ internal class TsSetupTask
             return;
 
         IGCPoint point = (IGCPoint)workflow.Args.GetData(StringDecoder.Decode("", 57799));
-        if (point != null && ((INLPointLocation)point).Location.Is1d())
+        if (point != null && point.Location.Is1d())
         {
             ShowErrorMessage(SCS900Strings.Err_CannotUse1Dpoint);
             return;
@@ -252,8 +252,8 @@ internal class TsSetupTask
         }
 
         string pointName = WorkflowArgs.TsSetupArgs.LastRefPt.StringValue;
-        string description = (string)((IGCShapeObject)point)[PointAttributes.Description];
-        NLLocation location = ((INLPointLocation)point).Location;
+        string description = (string)point[PointAttributes.Description];
+        NLLocation location = point.Location;
 
         ShotPrismInfo prismInfo = new ShotPrismInfo();
         prismInfo.ePrismType = (Position.PrismTypes)WorkflowArgs.ChangeTargetArgs.ChangeTargetType.IntValue;
