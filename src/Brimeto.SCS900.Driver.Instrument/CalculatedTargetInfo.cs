@@ -1,6 +1,7 @@
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Driver.Instrument.Workflows;
 using Brimeto.SCS900.Framework.Position;
+using Brimeto.Notelib;
 
 #region CalculatedTargetInfo
 internal class CalculatedTargetInfo : TargetInfo
@@ -35,7 +36,7 @@ internal class CalculatedTargetInfo : TargetInfo
     /// </summary>
     public override MEASUREMODE MeasureMode
     {
-        get { return (Refraction == -9.99e+27 ? MEASUREMODE.KNOWN_POSITION : MEASUREMODE.PRISM_KPOS_APX); }
+        get { return (Refraction == NLConstants.NL_MISSING_DOUBLE ? MEASUREMODE.KNOWN_POSITION : MEASUREMODE.PRISM_KPOS_APX); }
     }
 
     public double SigmaHorizontal

@@ -147,7 +147,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 			if (AtmosphericCorrectionsArgs.RawDataOutputEnabled.BoolValue == true) {
 				if (AtmosphericCorrectionsArgs.RawDataOutputMode.IntValue == 1) {
 					if (AtmosphericCorrectionsArgs.RawDataOutputFormat.IntValue == 0) {
-						if ((e.SD != -9.99e+27)) {
+						if ((e.SD != NLConstants.NL_MISSING_DOUBLE)) {
 							this.OutputCnCDataStream(e.HA, e.VA, e.SD);
 						}
 					} else {

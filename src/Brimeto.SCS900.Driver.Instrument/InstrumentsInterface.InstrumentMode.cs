@@ -5,6 +5,7 @@ using Microsoft.Win32;
 using Brimeto.SCS900.Framework.Position;
 using Brimeto.SCS900.Resources.Strings;
 using Brimeto.SCS900.Framework.WorkflowArgs;
+using Brimeto.Notelib;
 
 namespace Brimeto.SCS900.Driver.Instrument
 {
@@ -53,7 +54,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                     break;
 
                 default:
-                    SetInstrumentMode(mode, -9.99e+27);
+                    SetInstrumentMode(mode, NLConstants.NL_MISSING_DOUBLE);
                     break;
             }
         }

@@ -262,7 +262,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 if (CurrentMeasureMode == MEASUREMODE.STDMODE || CurrentMeasureMode == MEASUREMODE.ATRMODE)
                 {
-                    if (TSDROFFSET == -9.99E+27)
+                    if (TSDROFFSET == NLConstants.NL_MISSING_DOUBLE)
                     {
                         return;
                     }
@@ -276,7 +276,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 prismConstant = 0.0;
             }
-            if (shotData.m_dRawSlopeDistance == -9.99E+27)
+            if (shotData.m_dRawSlopeDistance == NLConstants.NL_MISSING_DOUBLE)
             {
                 return;
             }
@@ -291,7 +291,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 }
                 double horizontalOffset = -0.00544364081387558 * zenith * zenith + 0.0171017019896531 * zenith - 0.013424821050095 - prismConstant;
                 double verticalOffset = -0.0182449143622567 * zenith + 0.0286590444629203;
-                if (!(zenith > -9.99E+27))
+                if (!(zenith > NLConstants.NL_MISSING_DOUBLE))
                 {
                     return;
                 }

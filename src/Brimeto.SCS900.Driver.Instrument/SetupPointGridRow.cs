@@ -40,7 +40,7 @@ internal class SetupPointGridRow : BaseDynamicGridRow {
             case TSSetupPointType.TSSPT_SmartData: {
                     SetupPoint oSetupPoint = this.instrumentPoint as SetupPoint;
 
-                    this.SetReadonlyCellValue(oSetupPoint.Target.TargetHeight != -9.99e+27 ? Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(oSetupPoint.Target.TargetHeight, false, false) : NLConstants.NL_MISSING_SMARTSTRING, GridLabels.TargetHeightLabel);
+                    this.SetReadonlyCellValue(oSetupPoint.Target.TargetHeight != NLConstants.NL_MISSING_DOUBLE ? Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(oSetupPoint.Target.TargetHeight, false, false) : NLConstants.NL_MISSING_SMARTSTRING, GridLabels.TargetHeightLabel);
 
                     switch (oSetupPoint.Target.MeasureMode) {
                         case MEASUREMODE.MM_Continuous:
@@ -133,7 +133,7 @@ internal class SetupPointGridRow : BaseDynamicGridRow {
     }
 
     public void AddTargetHeightReadonly(double nTargetHeight, DataGridDoubleTextBoxValueChangedEventHandler rowCellValueChangedEvent) {
-        this.AddReadonlyCell((nTargetHeight != -9.99e+27 ? Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(nTargetHeight, false, false) : NLConstants.NL_MISSING_SMARTSTRING), GridLabels.TargetHeightLabel);
+        this.AddReadonlyCell((nTargetHeight != NLConstants.NL_MISSING_DOUBLE ? Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(nTargetHeight, false, false) : NLConstants.NL_MISSING_SMARTSTRING), GridLabels.TargetHeightLabel);
     }
 
     public void AddInstrumentHeight(double nInstrumentHeight, DataGridDoubleTextBoxValueChangedEventHandler rowCellValueChangedEvent) {

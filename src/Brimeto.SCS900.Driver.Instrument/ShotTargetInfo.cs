@@ -1,6 +1,7 @@
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Driver.Instrument.Workflows;
 using Brimeto.SCS900.Framework.Position;
+using Brimeto.Notelib;
 
 #region ShotTargetInfo
 internal class ShotTargetInfo : TargetInfo
@@ -35,7 +36,7 @@ internal class ShotTargetInfo : TargetInfo
         {
             if (m_prismInfo == null)
             {
-                return -9.99e+27;
+                return NLConstants.NL_MISSING_DOUBLE;
             }
             return m_prismInfo.dTargetHeight;
         }

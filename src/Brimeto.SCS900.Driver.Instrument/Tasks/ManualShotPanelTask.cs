@@ -82,7 +82,7 @@ internal class ManualShotPanelTask : WorkflowPanelTask
         m_txtSDF1.ValueWidthType = UIControlWidthType.Double;
         m_txtSDF1.ValueText = ShotDataArgs.LastManualSD.ValueWithUnit;
 
-        double dHA = -9.99e+27, dVA = -9.99e+27, dSD = -9.99e+27;
+        double dHA = NLConstants.NL_MISSING_DOUBLE, dVA = NLConstants.NL_MISSING_DOUBLE, dSD = NLConstants.NL_MISSING_DOUBLE;
         if (InstrumentsInterface.TheInstruments.GetLastManualShot(ref dHA, ref dVA, ref dSD) == false)
         {
             dHA = AveragingModeSettingsArgs.LastManualHAF1.DoubleValue;
@@ -194,8 +194,8 @@ internal class ManualShotPanelTask : WorkflowPanelTask
         }
         else
         {
-            f1Shot.m_dRawSlopeDistance = -9.99e+27;
-            f2Shot.m_dRawSlopeDistance = -9.99e+27;
+            f1Shot.m_dRawSlopeDistance = NLConstants.NL_MISSING_DOUBLE;
+            f2Shot.m_dRawSlopeDistance = NLConstants.NL_MISSING_DOUBLE;
         }
         f1Shot.m_bAngleOnly = m_bAngleOnly;
         f2Shot.m_bAngleOnly = m_bAngleOnly;

@@ -113,7 +113,7 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 
 		SetupPointTable setupPoints = base.GetData(AppConstants.TURF_NM_DATA_ARG) as SetupPointTable;
 		this.ResultsTable.Clear();
-		this.m_Parameters = new TraverseParameters((FaceOrder)Brimeto.SCS900.Framework.WorkflowArgs.NetworkMeasurementSettingsArgs.FaceOrder.IntValue, (ReadingKind)Brimeto.SCS900.Framework.WorkflowArgs.NetworkMeasurementSettingsArgs.RoundOrder.IntValue, Brimeto.SCS900.Framework.WorkflowArgs.NetworkMeasurementSettingsArgs.NumberOfRounds.IntValue, -9.99e+27, Brimeto.SCS900.Framework.WorkflowArgs.NetworkMeasurementSettingsArgs.StdDevDistanceTol.DoubleValue, Brimeto.SCS900.Framework.WorkflowArgs.NetworkMeasurementSettingsArgs.StdDevAngleTol.DoubleValue);
+		this.m_Parameters = new TraverseParameters((FaceOrder)Brimeto.SCS900.Framework.WorkflowArgs.NetworkMeasurementSettingsArgs.FaceOrder.IntValue, (ReadingKind)Brimeto.SCS900.Framework.WorkflowArgs.NetworkMeasurementSettingsArgs.RoundOrder.IntValue, Brimeto.SCS900.Framework.WorkflowArgs.NetworkMeasurementSettingsArgs.NumberOfRounds.IntValue, NLConstants.NL_MISSING_DOUBLE, Brimeto.SCS900.Framework.WorkflowArgs.NetworkMeasurementSettingsArgs.StdDevDistanceTol.DoubleValue, Brimeto.SCS900.Framework.WorkflowArgs.NetworkMeasurementSettingsArgs.StdDevAngleTol.DoubleValue);
 		this.Runner = new StationMeasurer(setupPoints.Elements, base.SafeInvoker, base.GetData(AppConstants.TASK_LOGGER_ARG) as IGCTaskLogger, this.m_Parameters);
 
 		for (int i = 0; i < setupPoints.DataTable.Rows.Count; i++)

@@ -42,7 +42,7 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
       protected override bool OnWorkflowCancel()
       {
 
-        if (InstrumentsInterface.TheInstruments.SetDRSettings(m_minDistSetting, m_maxDistSetting, -9.99e+27))
+        if (InstrumentsInterface.TheInstruments.SetDRSettings(m_minDistSetting, m_maxDistSetting, NLConstants.NL_MISSING_DOUBLE))
         {
           SetDoubleParamValue(TsSetupArgs.LastDrMaxDist, m_maxDistSetting);
           SetDoubleParamValue(TsSetupArgs.LastDrMinDist, m_minDistSetting);
