@@ -680,8 +680,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                     dFormatter = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Height, new MinValidator<double>(minSlopeHeight));
                 }
 
-                double dInstrumHeight = dFormatter.FromString(InstrumentHeightField.ValueText.ToString());
-                m_instrumentHeight = dInstrumHeight;
+                m_instrumentHeight = dFormatter.FromString(InstrumentHeightField.ValueText.ToString());
                 m_instrumentHeightDirection = isSlopeMeasured ? ShotDirection.Slope : ShotDirection.Vertical;
 
                 return true;
@@ -817,9 +816,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         protected virtual SetupPoint CreatePointRecord(bool isBackPt, string ptName, string ptCode)
         {
-            NLLocation ptLocation = GetLocation();
-
-            return new SetupPoint(isBackPt, ptName, ptCode, ptLocation);
+            return new SetupPoint(isBackPt, ptName, ptCode, GetLocation());
         }
 
         protected override bool OnAction()
@@ -897,9 +894,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                     targetPoint.Target = targetInfo;
                 }
 
-                int index = (int)GetData(WDATA.EditIndex);
-
-                m_setupPoints.RefreshRowAt(index);
+                m_setupPoints.RefreshRowAt((int)GetData(WDATA.EditIndex));
             }
             else
             {

@@ -85,8 +85,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <returns></returns>
         public double GetLEDConstant(PrismTypes ePrism)
         {
-            PrismTypes prismTypes = ePrism;
-            switch (prismTypes)
+            switch (ePrism)
             {
                 case PrismTypes.ActiveTrack360:
                     return 0.041;
@@ -107,8 +106,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <param name="ids">List of available prism IDs.</param>
         public void GetAvailablePrismIds(PrismTypes ePrism, List<int> ids)
         {
-            PrismTypes prismTypes = ePrism;
-            switch (prismTypes)
+            switch (ePrism)
             {
                 case PrismTypes.Rmt360Prism:
                 case PrismTypes.RmtMiniPrism:

@@ -33,8 +33,7 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	
 	public string GetPointName()
 	{
-		string textCellValue = base.GetTextCellValue(TraverseResultLabels.PointNameColumn);
-		return textCellValue;
+		return base.GetTextCellValue(TraverseResultLabels.PointNameColumn);
 	}
 	
 	public void SetPointName(string lPointName)
@@ -49,8 +48,7 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	
 	public string GetPointCode()
 	{
-		string textCellValue = base.GetTextCellValue(TraverseResultLabels.PointCodeColumn);
-		return textCellValue;
+		return base.GetTextCellValue(TraverseResultLabels.PointCodeColumn);
 	}
 	
 	public void AddCoordinateCells(double northing, double easting)
@@ -60,8 +58,7 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	
 	public void AddCoordinateCellsInternal(double northing, double easting, bool readonly_mode)
 	{
-		bool flag = OpenWOWorkflowArgs.CoordinateOrder.IntValue == 1;
-		if (flag)
+		if (OpenWOWorkflowArgs.CoordinateOrder.IntValue == 1)
 		{
 			DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell = this.AddNorthingCell(northing);
 			DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell2 = this.AddEastingCell(easting);
@@ -89,14 +86,12 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	
 	public DataGridDoubleTextBoxCell AddNorthingCell(double northing)
 	{
-		DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell = base.AddDoubleCell(northing, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Northing), TraverseResultLabels.NorthingLabel);
-		return dataGridDoubleTextBoxCell;
+		return base.AddDoubleCell(northing, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Northing), TraverseResultLabels.NorthingLabel);
 	}
 	
 	public double GetNorthing()
 	{
-		double doubleCellValue = base.GetDoubleCellValue(TraverseResultLabels.NorthingLabel);
-		return doubleCellValue;
+		return base.GetDoubleCellValue(TraverseResultLabels.NorthingLabel);
 	}
 	
 	public void SetNorthing(double northing)
@@ -106,14 +101,12 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	
 	public DataGridDoubleTextBoxCell AddEastingCell(double easting)
 	{
-		DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell = base.AddDoubleCell(easting, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Easting), TraverseResultLabels.EastingLabel);
-		return dataGridDoubleTextBoxCell;
+		return base.AddDoubleCell(easting, Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Easting), TraverseResultLabels.EastingLabel);
 	}
 	
 	public double GetEasting()
 	{
-		double doubleCellValue = base.GetDoubleCellValue(TraverseResultLabels.EastingLabel);
-		return doubleCellValue;
+		return base.GetDoubleCellValue(TraverseResultLabels.EastingLabel);
 	}
 	
 	public void SetEasting(double easting)
@@ -129,8 +122,7 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	public void PopulateCells()
 	{
 		TraverseResultPoint traverseResultPoint = this.resultPoint;
-		bool saveIt = traverseResultPoint.SaveIt;
-		int key = saveIt ? 0 : 1;
+		int key = traverseResultPoint.SaveIt ? 0 : 1;
 		base.AddComboBoxCell(TraverseResultLabels.YesNoItems.GetByKey(key), TraverseResultLabels.YesNoItems, new DataGridComboBoxSelectItemChangedEventHandler(this.OnSaveItemChanged), new DataGridGetDisabledItemsHandler(this.GetDisabledItems), true, TraverseResultLabels.SavePointLabel);
 		this.AddPointNameCell(traverseResultPoint.PointName);
 		this.AddPointCodeCell(traverseResultPoint.PointCode);
@@ -140,8 +132,7 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	
 	protected void OnSaveItemChanged(DataGridComboBoxCell cell, int rowIndex, int columnIndex)
 	{
-		int key = cell.CurrentValue.Key;
-		this.resultPoint.SaveIt = (key == 0);
+		this.resultPoint.SaveIt = (cell.CurrentValue.Key == 0);
 	}
 	
 	protected virtual IEnumerable<EntryItem<int>> GetDisabledItems(DataGridComboBoxCell cell, int rowIndex, int columnIndex)

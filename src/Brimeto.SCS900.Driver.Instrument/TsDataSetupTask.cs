@@ -109,8 +109,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
 		protected void OnElevationItemClick(int nIndex)
 		{
-			bool flag = m_cOverwriteInstrument.IsChecked(nIndex);
-			if (flag)
+			if (m_cOverwriteInstrument.IsChecked(nIndex))
 			{
 				if (m_UIFactory.ShowMessageBox(SCS900Strings.Title_Question, SCS900Strings.Info_BenchmarkElevationQuestion, MessageBoxType.YesNo) != MessageBoxResultType.Yes)
 				{

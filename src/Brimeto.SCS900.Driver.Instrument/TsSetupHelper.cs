@@ -109,13 +109,12 @@ namespace Brimeto.SCS900.Driver.Instrument
         public double ComputeShotAngleError(ResectionShot shot)
         {
             double dMeasureHA;
-            ResectionShot _tshot = shot;
 
-            if (_tshot == null)
+            if (shot == null)
                 return RESIDUAL_RESET_VALUE;
 
             double dCalcHA = shot.HADelta;
-            dMeasureHA = _tshot.HA;
+            dMeasureHA = shot.HA;
 
             if (dCalcHA == RESIDUAL_RESET_VALUE || dMeasureHA == RESIDUAL_RESET_VALUE)
                 return RESIDUAL_RESET_VALUE;
@@ -203,11 +202,9 @@ namespace Brimeto.SCS900.Driver.Instrument
 
             RemoveDuplicates(pointName);
 
-            double AHoffset;
             if (Shots.Count == 0 || m_dHAOffset == RESIDUAL_RESET_VALUE)
             {
-                AHoffset = ComputeShotAngleError(newShot);
-                SetAngleOffset(AHoffset, newShot.ControlPointName);
+                SetAngleOffset(ComputeShotAngleError(newShot), newShot.ControlPointName);
             }
             if (Shots.Count == 0 || Shots[Shots.Count - 1].HA < newShot.HA)
             {
@@ -618,8 +615,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 if (Shots[i].ControlPointName.Equals(m_sRefPtName))
                 {
-                    double dAngleError = ComputeShotAngleError(Shots[i]);
-                    SetAngleOffset(dAngleError, Shots[i].ControlPointName);
+                    SetAngleOffset(ComputeShotAngleError(Shots[i]), Shots[i].ControlPointName);
                     index = i;
                     return true;
                 }
@@ -696,8 +692,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 if (shotAngleError == RESIDUAL_RESET_VALUE)
                     continue;
 
-                double dif = shotAngleError - AHOffset;
-                systematicOffset += Math.Abs(dif);
+                systematicOffset += Math.Abs(shotAngleError - AHOffset);
                 ++count;
             }
 
@@ -896,8 +891,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                     continue;
                 }
 
-                double AHerror = ComputeShotAngleError(refShot);
-                SetAngleOffset(AHerror, refShot.ControlPointName);
+                SetAngleOffset(ComputeShotAngleError(refShot), refShot.ControlPointName);
                 if (GetHAOffset() == RESIDUAL_RESET_VALUE)
                     continue;
 

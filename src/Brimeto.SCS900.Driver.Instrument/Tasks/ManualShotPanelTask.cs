@@ -134,21 +134,18 @@ internal class ManualShotPanelTask : WorkflowPanelTask
 
     protected override bool OnValidateData(out NLSmartString errorMsg)
     {
-        NLSmartString errMsg = null;
-        errorMsg = errMsg;
+        errorMsg = null;
         if (m_bAngleOnly == false)
         {
             if (m_txtHAF1.ValueText.IsEmpty() || m_txtVAF1.ValueText.IsEmpty() || m_txtSDF1.ValueText.IsEmpty())
             {
-                errMsg = SCS900Strings.Err_NotAValidValue;
-                errorMsg = errMsg;
+                errorMsg = SCS900Strings.Err_NotAValidValue;
                 return false;
             }
         }
         if (m_txtHAF1.ValueText.IsEmpty() || m_txtVAF1.ValueText.IsEmpty())
         {
-            errMsg = SCS900Strings.Err_NotAValidValue;
-            errorMsg = errMsg;
+            errorMsg = SCS900Strings.Err_NotAValidValue;
             return false;
         }
 

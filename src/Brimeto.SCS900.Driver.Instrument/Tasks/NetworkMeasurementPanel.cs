@@ -125,18 +125,16 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 			}
 			if (this.Runner.MeasureOrder == FaceOrder.Face1)
 			{
-				DataRowCollection rows = this.ResultsTable.Rows;
-				object[] array = new object[]
+				object[] rowdata = new object[]
 				{
 					setupPoint.PointName,
 					SCS900Strings.Lbl_Waiting,
 					NLSmartString.FromFixedText("0/" + this.Runner.MaxRounds)
 				};
-				rows.Add(array);
+				this.ResultsTable.Rows.Add(rowdata);
 			}
 			else
 			{
-				DataRowCollection rows = this.ResultsTable.Rows;
 				object[] rowdata = new object[]
 				{
 					setupPoint.PointName,
@@ -146,7 +144,7 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 					NLConstants.NL_MISSING_SMARTSTRING,
 					NLConstants.NL_MISSING_SMARTSTRING
 				};
-				rows.Add(rowdata);
+				this.ResultsTable.Rows.Add(rowdata);
 			}
 		}
 		base.SetData(AppConstants.TURF_NM_MEASUREMENT_MANAGER_ARG, this.Runner);

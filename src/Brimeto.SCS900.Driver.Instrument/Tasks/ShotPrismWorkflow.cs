@@ -30,10 +30,9 @@ internal class ShotPrismWorkflow : StationMeasurer
    protected override ShotPrismInfo CreateShotPrismInfo(SetupPoint args)
    {
       ShotPrismInfo result = base.CreateShotPrismInfo(args);
-      ShotPrismInfo data = result;
-      data.SetTargetInfo(args.Target);
+      result.SetTargetInfo(args.Target);
 
-      return data;
+      return result;
    }
 
    /// <summary>

@@ -383,8 +383,7 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
         {
             if (SetupTableDataSource.DataTable.Rows.Count < 2)
             {
-                NLSmartString tmpString = SCS900Strings.Err_MinTraverseMeasurments;
-                errorMsg = tmpString;
+                errorMsg = SCS900Strings.Err_MinTraverseMeasurments;
                 return false;
             }
             TraverseRow tsm = SetupTableDataSource.GetRowAt(SetupTableDataSource.DataTable.Rows.Count - 1) as TraverseRow;
@@ -401,9 +400,7 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
         {
             TraverseRow firstRow = SetupTableDataSource.GetRowAt(0) as TraverseRow;
 
-            NLLocation tempLocation = (firstRow.TraversePoints.StationPoint as TsSetupPoint).Location;
-
-            InstrumentsInterface.TheInstruments.GenerateTsScaleFactorFromProjection(tempLocation);
+            InstrumentsInterface.TheInstruments.GenerateTsScaleFactorFromProjection((firstRow.TraversePoints.StationPoint as TsSetupPoint).Location);
         }
 
         return true;

@@ -295,7 +295,7 @@ internal class TsSetupTask
         // Check the result count
         if (resultCount < 1)
         {
-            UI.MessageBoxResultType resultType = ShowErrorMessage(SCS900Strings.Err_TsSetup_NeedToMeasure);
+            ShowErrorMessage(SCS900Strings.Err_TsSetup_NeedToMeasure);
             return false;
         }
         else if (m_bVDInTolerance == false)

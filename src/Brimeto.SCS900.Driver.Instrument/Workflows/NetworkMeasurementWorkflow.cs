@@ -92,8 +92,7 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
         {
             SetupPointTable isdb = new SetupPointTable(StringDecoder.Decode("", 59096));
 
-            bool result = InstrumentsInterface.TheInstruments.StationSetupValid;
-            if (result)
+            if (InstrumentsInterface.TheInstruments.StationSetupValid)
             {
                 NLLocation curPtLocation = new NLLocation();
                 string curInstrumentPtName = "";
