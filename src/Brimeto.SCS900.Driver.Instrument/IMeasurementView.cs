@@ -9,20 +9,20 @@ internal interface IMeasurementView
     /// To set a message which will be displayed to the user
     /// </summary>
     void AddSetupMessage(
-        SetupPoint mmrTs, MeasureStage setupType, NLSmartString message, Color clrMessCol);
+        SetupPoint point, MeasureStage setupType, NLSmartString message, Color clrMessCol);
 
     /// <summary>
     /// To set a message with a preset message type which will be diplayed to the user
     /// </summary>
     void AddSetupMessage(
-        SetupPoint mmrTs, MeasureStage setupType, Measurement messageType);
+        SetupPoint point, MeasureStage setupType, Measurement messageType);
 
     void ShowMessage(NLSmartString message);
 
     void ShowMessage(NLSmartString message, Color messageColor);
 
-    void ShowStep(SetupPoint mmrTs, PanelStep messageType);
-    void ShowStep(SetupPoint mmrTs, PanelStep messageType, NLSmartString message, Color colorMessage);
+    void ShowStep(SetupPoint point, PanelStep messageType);
+    void ShowStep(SetupPoint point, PanelStep messageType, NLSmartString message, Color colorMessage);
 
     bool CanContinue();
 
@@ -33,7 +33,7 @@ internal interface IMeasurementView
     void WaitForSignals(
         NLManualResetEvent waitHandle, NLManualResetEvent manResetHandle, NLManualResetEvent instrWaitHandle);
 
-    void SetBusy(bool b);
+    void SetBusy(bool busy);
 
     PanelState CurrentState { get; set; }
 }

@@ -36,12 +36,12 @@ namespace Brimeto.SCS900.Driver.Instrument
 					CurrentStation.Location.SlopeDistance(CurrentStation.BacksightLocation, out dSlopeDist);
 					sData.mcData.dReferenceSD = dSlopeDist;
 
-					double dReferenceVA1;
+					double dReferenceVA;
 					
 					dSlopeDist = 0.0;
-					dReferenceVA1 = 0.0;
+					dReferenceVA = 0.0;
 
-					CurrentStation.Location.VerticalAngle(CurrentStation.BacksightLocation, out dReferenceVA1);
+					CurrentStation.Location.VerticalAngle(CurrentStation.BacksightLocation, out dReferenceVA);
 					
 					sData.mcData.sReferencePointName = backsightName;
 					sData.mcData.sInstrumentPointName = instrumentPointName;
@@ -55,7 +55,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 					sData.mcData.dReferenceElevation = CurrentStation.BacksightLocation.z;
 					
 					//Reference VA
-					sData.mcData.dReferenceVA = dReferenceVA1;
+					sData.mcData.dReferenceVA = dReferenceVA;
 
 					//Reference HA
 					sData.mcData.dReferenceHA = ConvertAzimuthToHA(dHDist);
@@ -237,8 +237,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 
 		public bool StartCollimation(InstrumentAPIWrapper.COLLIMATIONTYPE type)
 		{
-			InstrumentConnection iuser = instrumentManager.ActiveConnection;
-			if (iuser == null)
+			InstrumentConnection connection = instrumentManager.ActiveConnection;
+			if (connection == null)
 				return false;
 			if (collimationInProgress)
 				CancelCollimationProcess();
@@ -306,8 +306,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 
 		public bool StoreCollimationResults()
 		{
-			InstrumentConnection iuser = instrumentManager.ActiveConnection;
-			if (iuser == null)
+			InstrumentConnection connection = instrumentManager.ActiveConnection;
+			if (connection == null)
 				return false;
 
 			if (!collimationInProgress)
@@ -349,8 +349,8 @@ namespace Brimeto.SCS900.Driver.Instrument
 		public Brimeto.Notelib.NLSmartString GetLastTsErrorMsg()
 		{
 			InstrumentAPIWrapper.TSERRORCODE error;
-			InstrumentConnection user = instrumentManager.ActiveConnection;
-			if (user == null)
+			InstrumentConnection connection = instrumentManager.ActiveConnection;
+			if (connection == null)
 				return Brimeto.Notelib.NLSmartString.Empty;
 
 			error = instrumentManager.ActiveConnection.GetLastTsError();

@@ -65,13 +65,13 @@ internal class DetailedSetupPoint : SetupPoint
         set { m_details = value; }
     }
 
-    public DetailedSetupPoint(bool bIsBS, string name, string scss, NLLocation loc)
-        : base(bIsBS, name, scss, loc)
+    public DetailedSetupPoint(bool bIsBS, string name, string description, NLLocation loc)
+        : base(bIsBS, name, description, loc)
     {
     }
 
-    public DetailedSetupPoint(bool bIsBS, string name, string scss, TSShotData data)
-        : base(bIsBS, name, scss, data)
+    public DetailedSetupPoint(bool bIsBS, string name, string description, TSShotData data)
+        : base(bIsBS, name, description, data)
     {
     }
 }

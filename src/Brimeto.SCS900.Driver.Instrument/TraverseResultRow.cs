@@ -27,8 +27,8 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	
 	public void AddPointNameCell(string lPointName)
 	{
-		DataGridTextBoxCell dataGridTextBoxCell = base.AddTextCell(lPointName, null, new DataGridTextBoxValueValidator(this.ValidatePointName), TraverseResultLabels.PointNameColumn);
-		dataGridTextBoxCell.IsEmptyStringValueAllowed = false;
+		DataGridTextBoxCell pointNameCell = base.AddTextCell(lPointName, null, new DataGridTextBoxValueValidator(this.ValidatePointName), TraverseResultLabels.PointNameColumn);
+		pointNameCell.IsEmptyStringValueAllowed = false;
 	}
 	
 	public string GetPointName()
@@ -60,26 +60,26 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	{
 		if (OpenWOWorkflowArgs.CoordinateOrder.IntValue == 1)
 		{
-			DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell = this.AddNorthingCell(northing);
-			DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell2 = this.AddEastingCell(easting);
+			DataGridDoubleTextBoxCell northingCell = this.AddNorthingCell(northing);
+			DataGridDoubleTextBoxCell eastingCell = this.AddEastingCell(easting);
 			if (readonly_mode)
 			{
-				dataGridDoubleTextBoxCell.IsReadOnly = readonly_mode;
-				dataGridDoubleTextBoxCell.IsEmptyStringValueAllowed = false;
-				dataGridDoubleTextBoxCell2.IsReadOnly = readonly_mode;
-				dataGridDoubleTextBoxCell2.IsEmptyStringValueAllowed = false;
+				northingCell.IsReadOnly = readonly_mode;
+				northingCell.IsEmptyStringValueAllowed = false;
+				eastingCell.IsReadOnly = readonly_mode;
+				eastingCell.IsEmptyStringValueAllowed = false;
 			}
 		}
 		else
 		{
-			DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell3 = this.AddEastingCell(easting);
-			DataGridDoubleTextBoxCell dataGridDoubleTextBoxCell4 = this.AddNorthingCell(northing);
+			DataGridDoubleTextBoxCell eastingCell = this.AddEastingCell(easting);
+			DataGridDoubleTextBoxCell northingCell = this.AddNorthingCell(northing);
 			if (readonly_mode)
 			{
-				dataGridDoubleTextBoxCell3.IsReadOnly = readonly_mode;
-				dataGridDoubleTextBoxCell3.IsEmptyStringValueAllowed = false;
-				dataGridDoubleTextBoxCell4.IsReadOnly = readonly_mode;
-				dataGridDoubleTextBoxCell4.IsEmptyStringValueAllowed = false;
+				eastingCell.IsReadOnly = readonly_mode;
+				eastingCell.IsEmptyStringValueAllowed = false;
+				northingCell.IsReadOnly = readonly_mode;
+				northingCell.IsEmptyStringValueAllowed = false;
 			}
 		}
 	}
@@ -142,8 +142,8 @@ internal class TraverseResultRow : BaseDynamicGridRow
 	
 	protected void ValidatePointName(DataGridTextBoxCell cell, int rowIndex, int columnIndex)
 	{
-		string obj = cell.GetEditableSmartString().ToString();
-		if (string.IsNullOrEmpty(obj) || !InstrumentsInterface.TheInstruments.IsValidPointName(obj, false))
+		string pointName = cell.GetEditableSmartString().ToString();
+		if (string.IsNullOrEmpty(pointName) || !InstrumentsInterface.TheInstruments.IsValidPointName(pointName, false))
 		{
 			throw new FormatInvalidPointNameException(InstrumentsInterface.TheInstruments.InvalidNameMsg(SCS900Strings.Substring_Point));
 		}

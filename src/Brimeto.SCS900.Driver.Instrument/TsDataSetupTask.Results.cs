@@ -130,15 +130,15 @@ namespace Brimeto.SCS900.Driver.Instrument
             int index = -1;
             for (int realIndex = 0; realIndex < shotCount; realIndex++)
             {
-                DataRow DataRow = m_dtValSource.Rows[realIndex];
+                DataRow dataRow = m_dtValSource.Rows[realIndex];
                 if (e.RowNum == realIndex)
                 {
-                    strShotName = (string)DataRow[0];
+                    strShotName = (string)dataRow[0];
                     if (e.ColNum == 0)
                     {
-                        if (DataRow[1].GetType() == typeof(CheckBoxState))
+                        if (dataRow[1].GetType() == typeof(CheckBoxState))
                         {
-                            if (((CheckBoxState)DataRow[1]) == CheckBoxState.CheckBoxUnchecked)
+                            if (((CheckBoxState)dataRow[1]) == CheckBoxState.CheckBoxUnchecked)
                             {
                                 if (InstrumentsInterface.TheInstruments.GetTsSetupHelper().IsRefPt(strShotName))
                                 {
@@ -152,10 +152,10 @@ namespace Brimeto.SCS900.Driver.Instrument
                     }
                     else if (e.ColNum == 2)
                     {
-                        bool useVD = (((CheckBoxState)DataRow[6]) == CheckBoxState.CheckBoxChecked);
-                        if (DataRow[4].GetType() == typeof(CheckBoxState))
+                        bool useVD = (((CheckBoxState)dataRow[6]) == CheckBoxState.CheckBoxChecked);
+                        if (dataRow[4].GetType() == typeof(CheckBoxState))
                         {
-                            if (((CheckBoxState)DataRow[4]) == CheckBoxState.CheckBoxUnchecked)
+                            if (((CheckBoxState)dataRow[4]) == CheckBoxState.CheckBoxUnchecked)
                                 InstrumentsInterface.TheInstruments.GetTsSetupHelper().UseShot(strShotName, useVD, false, useVD);
                             else
                                 InstrumentsInterface.TheInstruments.GetTsSetupHelper().UseShot(strShotName, true, true, useVD);
@@ -163,10 +163,10 @@ namespace Brimeto.SCS900.Driver.Instrument
                     }
                     else if (e.ColNum == 3)
                     {
-                        bool bUseHD = (((CheckBoxState)DataRow[4]) == CheckBoxState.CheckBoxChecked);
-                        if (DataRow[6].GetType() == typeof(CheckBoxState))
+                        bool bUseHD = (((CheckBoxState)dataRow[4]) == CheckBoxState.CheckBoxChecked);
+                        if (dataRow[6].GetType() == typeof(CheckBoxState))
                         {
-                            if (((CheckBoxState)DataRow[6]) == CheckBoxState.CheckBoxUnchecked)
+                            if (((CheckBoxState)dataRow[6]) == CheckBoxState.CheckBoxUnchecked)
                                 InstrumentsInterface.TheInstruments.GetTsSetupHelper().UseShot(strShotName, bUseHD, bUseHD, false);
                             else
                                 InstrumentsInterface.TheInstruments.GetTsSetupHelper().UseShot(strShotName, true, bUseHD, true);

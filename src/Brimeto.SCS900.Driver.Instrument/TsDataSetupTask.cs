@@ -26,7 +26,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 			get { return true; }
 		}
 
-		public TsDataSetupTask(IWorkflowArgs e) : base(e)
+		public TsDataSetupTask(IWorkflowArgs args) : base(args)
 		{
 
 		}

@@ -476,7 +476,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             double dSum = 0.0;
             uint count = 0;
-            double dI = m_dHI == RESIDUAL_RESET_VALUE ? 0.0 : m_dHI;
+            double dInstHeight = m_dHI == RESIDUAL_RESET_VALUE ? 0.0 : m_dHI;
 
             foreach (ResectionShot shot in Shots)
             {
@@ -501,7 +501,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 if (shot.HR == RESIDUAL_RESET_VALUE)
                     shot.HR = 0.0;
 
-                dSum += shot.TargetLoc.z - (vd + (dI - shot.HR));
+                dSum += shot.TargetLoc.z - (vd + (dInstHeight - shot.HR));
                 ++count;
             }
 
@@ -682,7 +682,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 }
             }
 
-            double AHOffset = GetHAOffset();
+            double haOffset = GetHAOffset();
             for (int i = 0; i < Shots.Count; ++i)
             {
                 if (!Shots[i].UseInCalc)
@@ -692,7 +692,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 if (shotAngleError == RESIDUAL_RESET_VALUE)
                     continue;
 
-                systematicOffset += Math.Abs(shotAngleError - AHOffset);
+                systematicOffset += Math.Abs(shotAngleError - haOffset);
                 ++count;
             }
 
@@ -749,11 +749,11 @@ namespace Brimeto.SCS900.Driver.Instrument
                     continue;
 
                 double shotAngleError = ComputeShotAngleError(Shots[index]);
-                double AHOffset = GetHAOffset();
-                if (shotAngleError == RESIDUAL_RESET_VALUE || AHOffset == RESIDUAL_RESET_VALUE)
+                double haOffset = GetHAOffset();
+                if (shotAngleError == RESIDUAL_RESET_VALUE || haOffset == RESIDUAL_RESET_VALUE)
                     continue;
 
-                double dif = shotAngleError - AHOffset;
+                double dif = shotAngleError - haOffset;
                 if (Math.Abs(dif) > Math.Abs(m_dMaxHAOffsetError))
                     m_dMaxHAOffsetError = dif;
             }
@@ -876,7 +876,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             if (Shots.Count < 2)
                 return false;
 
-            double rmsError = double.MaxValue;
+            double bestRmsError = double.MaxValue;
             int bestGuessIndex = 0;
 
             for (int tempRefPointIndex = 0; tempRefPointIndex < Shots.Count; ++tempRefPointIndex)
@@ -911,9 +911,9 @@ namespace Brimeto.SCS900.Driver.Instrument
                 }
                 rmserror = Math.Sqrt(rmserror / count);
 
-                if (rmserror < rmsError)
+                if (rmserror < bestRmsError)
                 {
-                    rmsError = rmserror;
+                    bestRmsError = rmserror;
                     bestGuessIndex = tempRefPointIndex;
                 }
             }

@@ -97,8 +97,8 @@ internal class TakeMeasurementTask : WorkflowPanelTask
         }
     }
 
-    public TakeMeasurementTask(IWorkflowArgs e)
-        : base(e)
+    public TakeMeasurementTask(IWorkflowArgs args)
+        : base(args)
     {
         PostCommandOnly = true;
         SetPostCommand(new TakeShotCommand(this, IsShotEnabled, new Action(SignalOk)));

@@ -6,8 +6,8 @@ using Brimeto.SCS900.Framework.Workflow;
 internal class BluetoothPinTask : WorkflowPanelTask {
 	#region Constructor
 
-	public BluetoothPinTask(IWorkflowArgs e)
-		: base(e) {
+	public BluetoothPinTask(IWorkflowArgs args)
+		: base(args) {
 	}
 
 	#endregion

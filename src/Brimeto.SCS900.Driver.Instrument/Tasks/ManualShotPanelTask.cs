@@ -38,8 +38,8 @@ internal class ManualShotPanelTask : WorkflowPanelTask
         }
     }
 
-    public ManualShotPanelTask(IWorkflowArgs e)
-        : base(e)
+    public ManualShotPanelTask(IWorkflowArgs args)
+        : base(args)
     {
     }
 

@@ -71,7 +71,7 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 
 	bool m_FirstDistanceShot = true;
 
-	public NetworkMeasurementPanel(IWorkflowArgs m_Args) : base(m_Args)
+	public NetworkMeasurementPanel(IWorkflowArgs args) : base(args)
 	{
 		this.m_nextEvent = null;
 		this.m_remeasureEvent = null;
@@ -256,14 +256,14 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		this.Runner.AdvanceRound();
 		for (int r = 0; r < this.ResultsTable.Rows.Count; r++)
 		{
-			NLSmartString nLSmartString = this.ResultsTable.Rows[r][2] as NLSmartString;
-			if (nLSmartString != null)
+			NLSmartString rounds = this.ResultsTable.Rows[r][2] as NLSmartString;
+			if (rounds != null)
 			{
-				int num;
-				string text = nLSmartString.ToString();
-				if ((num = text.IndexOf('/')) != -1)
+				int slashIndex;
+				string roundsText = rounds.ToString();
+				if ((slashIndex = roundsText.IndexOf('/')) != -1)
 				{
-					this.ResultsTable.Rows[r][2] = NLSmartString.FromFixedText(text.Substring(0, num + 1) + this.Runner.MaxRounds);
+					this.ResultsTable.Rows[r][2] = NLSmartString.FromFixedText(roundsText.Substring(0, slashIndex + 1) + this.Runner.MaxRounds);
 				}
 			}
 		}
@@ -310,13 +310,13 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		{
 			ISafeInvoker invoker = base.SafeInvoker;
 			PointStatusHandler method = new PointStatusHandler(this.UpdatePointRow);
-			object[] array = new object[5];
-			array[0] = point;
-			array[1] = stage;
-			array[2] = measurement;
-			array[3] = message;
-			array[4] = color;
-			invoker.Invoke(method, array);
+			object[] args = new object[5];
+			args[0] = point;
+			args[1] = stage;
+			args[2] = measurement;
+			args[3] = message;
+			args[4] = color;
+			invoker.Invoke(method, args);
 			return;
 		}
 
@@ -400,10 +400,10 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		{
 			IGCForm activeForm = base.GetUIFactory().GetActiveForm();
 			StatusTextHandler method = new StatusTextHandler(this.ShowMessage);
-			object[] array = new object[2];
-			array[0] = status;
-			array[1] = color;
-			((IGCUIControl)activeForm).Invoke(method, array);
+			object[] args = new object[2];
+			args[0] = status;
+			args[1] = color;
+			((IGCUIControl)activeForm).Invoke(method, args);
 			return;
 		}
 		int height = this.StatusText.Height;
@@ -431,30 +431,30 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		{
 			IGCForm activeForm = base.GetUIFactory().GetActiveForm();
 			MeasureStateHandler method = new MeasureStateHandler(this.ShowStep);
-			object[] array = new object[4];
-			array[0] = point;
-			array[1] = step;
-			array[2] = addtionalInfo;
-			array[3] = color;
-			((IGCUIControl)activeForm).Invoke(method, array);
+			object[] args = new object[4];
+			args[0] = point;
+			args[1] = step;
+			args[2] = addtionalInfo;
+			args[3] = color;
+			((IGCUIControl)activeForm).Invoke(method, args);
 			return;
 		}
 
 		this.m_LastPhase = step;
-		NLSmartString text = NLSmartString.Empty;
+		NLSmartString message = NLSmartString.Empty;
 		if (addtionalInfo != null && !addtionalInfo.IsEmpty())
 		{
-			text = addtionalInfo;
+			message = addtionalInfo;
 		}
 		switch (this.m_LastPhase)
 		{
 		case PanelStep.Start:
 		case PanelStep.Restart:
-			if (text.IsEmpty())
+			if (message.IsEmpty())
 			{
-				text = this.GetMessageText(MeasurementMessageTypes.InitResume, point);
+				message = this.GetMessageText(MeasurementMessageTypes.InitResume, point);
 			}
-			this.ShowMessage(text, color);
+			this.ShowMessage(message, color);
 			this.m_ActionButtonDisplay = PanelState.Resume;
 			base.SetActionButtonText(SCS900Strings.Btn_Pause);
 			base.ShowBackButton(false);
@@ -463,9 +463,9 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		case PanelStep.Measuring:
 			if (point != null)
 			{
-				if (!text.IsEmpty())
+				if (!message.IsEmpty())
 				{
-					this.ShowMessage(text, color);
+					this.ShowMessage(message, color);
 				}
 				base.ShowOkButton(false);
 			}
@@ -473,18 +473,18 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		case PanelStep.Remeasure:
 			if (point != null)
 			{
-				if (text.IsEmpty())
+				if (message.IsEmpty())
 				{
 					if (this.Runner.IsBacksightPoint(point))
 					{
-						text = this.GetMessageText(MeasurementMessageTypes.Measure, point);
+						message = this.GetMessageText(MeasurementMessageTypes.Measure, point);
 					}
 					else
 					{
-						text = this.GetMessageText(MeasurementMessageTypes.AimMeasure, point);
+						message = this.GetMessageText(MeasurementMessageTypes.AimMeasure, point);
 					}
 				}
-				this.ShowMessage(text, color);
+				this.ShowMessage(message, color);
 				this.m_ActionButtonDisplay = PanelState.Retry;
 				base.SetActionButtonText(SCS900Strings.Btn_Measure);
 				base.ShowBackButton(true);
@@ -494,11 +494,11 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		case PanelStep.WaitForOperatorBlunderMeasure:
 			if (point != null)
 			{
-				if (text.IsEmpty())
+				if (message.IsEmpty())
 				{
-					text = this.GetMessageText(MeasurementMessageTypes.Measure, point);
+					message = this.GetMessageText(MeasurementMessageTypes.Measure, point);
 				}
-				this.ShowMessage(text, color);
+				this.ShowMessage(message, color);
 				this.m_ActionButtonDisplay = PanelState.Retry;
 				base.SetActionButtonText(SCS900Strings.Btn_Measure);
 				base.ShowBackButton(true);
@@ -508,11 +508,11 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		case PanelStep.WaitForOperatorObstruction:
 			if (point != null)
 			{
-				if (text.IsEmpty())
+				if (message.IsEmpty())
 				{
-					text = this.GetMessageText(MeasurementMessageTypes.Obstruction, point);
+					message = this.GetMessageText(MeasurementMessageTypes.Obstruction, point);
 				}
-				this.ShowMessage(text, color);
+				this.ShowMessage(message, color);
 				base.ShowBackButton(true);
 				base.ShowOkButton(false);
 			}
@@ -520,9 +520,9 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		case PanelStep.Paused:
 			if (point != null)
 			{
-				if (!text.IsEmpty())
+				if (!message.IsEmpty())
 				{
-					this.ShowMessage(text, color);
+					this.ShowMessage(message, color);
 				}
 				this.m_ActionButtonDisplay = PanelState.Resume;
 				base.SetActionButtonText(SCS900Strings.Btn_Pause);
@@ -531,40 +531,40 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 			}
 			break;
 		case PanelStep.Stopping:
-			if (text.IsEmpty())
+			if (message.IsEmpty())
 			{
-				text = SCS900Strings.Lbl_StoppingNetworkMeasurement;
+				message = SCS900Strings.Lbl_StoppingNetworkMeasurement;
 			}
-			this.ShowMessage(text, color);
+			this.ShowMessage(message, color);
 			break;
 		case PanelStep.CheckForRemeasure:
-			if (text.IsEmpty())
+			if (message.IsEmpty())
 			{
-				text = this.GetMessageText(MeasurementMessageTypes.StartRestart, point);
+				message = this.GetMessageText(MeasurementMessageTypes.StartRestart, point);
 			}
-			this.ShowMessage(text, color);
+			this.ShowMessage(message, color);
 			this.m_ActionButtonDisplay = PanelState.Retry;
 			base.SetActionButtonText(SCS900Strings.Btn_Resume);
 			base.ShowBackButton(true);
 			base.ShowOkButton(true);
 			break;
 		case PanelStep.MeasureFail:
-			if (text.IsEmpty())
+			if (message.IsEmpty())
 			{
-				text = this.GetMessageText(MeasurementMessageTypes.ShotFailed, point);
+				message = this.GetMessageText(MeasurementMessageTypes.ShotFailed, point);
 			}
-			this.ShowMessage(text, color);
+			this.ShowMessage(message, color);
 			this.m_ActionButtonDisplay = PanelState.Retry;
 			base.SetActionButtonText(SCS900Strings.Btn_Retry);
 			base.ShowBackButton(true);
 			base.ShowOkButton(true);
 			break;
 		case PanelStep.MeasureError:
-			if (text.IsEmpty())
+			if (message.IsEmpty())
 			{
-				text = this.GetMessageText(MeasurementMessageTypes.TSError, point);
+				message = this.GetMessageText(MeasurementMessageTypes.TSError, point);
 			}
-			this.ShowMessage(text, color);
+			this.ShowMessage(message, color);
 			base.ShowBackButton(true);
 			base.ShowOkButton(false);
 			break;
@@ -580,18 +580,18 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 			this.m_remeasureEvent.Set();
 			break;
 		case PanelStep.NextRound:
-			if (text.IsEmpty())
+			if (message.IsEmpty())
 			{
-				text = this.GetMessageText(MeasurementMessageTypes.RoundRedo, point);
+				message = this.GetMessageText(MeasurementMessageTypes.RoundRedo, point);
 			}
-			this.ShowMessage(text, color);
+			this.ShowMessage(message, color);
 			break;
 		case PanelStep.Stop:
-			if (text.IsEmpty())
+			if (message.IsEmpty())
 			{
-				text = this.GetMessageText(MeasurementMessageTypes.Finished, point);
+				message = this.GetMessageText(MeasurementMessageTypes.Finished, point);
 			}
-			this.ShowMessage(text, color);
+			this.ShowMessage(message, color);
 			this.m_ActionButtonDisplay = PanelState.Finish;
 			base.SetActionButtonText(SCS900Strings.Btn_Next);
 			base.ShowBackButton(true);
@@ -651,11 +651,11 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 	{
 		if (((IGCUIControl)base.GetUIFactory().GetActiveForm()).InvokeRequired)
 		{
-			IGCForm a = base.GetUIFactory().GetActiveForm();
+			IGCForm activeForm = base.GetUIFactory().GetActiveForm();
 			CommandHandler method = new CommandHandler(this.ExecuteCommand);
 			object[] args = new object[1];
 			args[0] = command;
-			((IGCUIControl)a).Invoke(method, args);
+			((IGCUIControl)activeForm).Invoke(method, args);
 			return;
 		}
 		base.RunCommandUntilFinish(command);

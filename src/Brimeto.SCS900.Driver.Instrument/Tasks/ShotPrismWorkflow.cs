@@ -27,10 +27,10 @@ internal class ShotPrismWorkflow : StationMeasurer
    /// Creates the shot information and sets the target of the point into it
    /// </summary>
    /// <returns></returns>
-   protected override ShotPrismInfo CreateShotPrismInfo(SetupPoint args)
+   protected override ShotPrismInfo CreateShotPrismInfo(SetupPoint point)
    {
-      ShotPrismInfo result = base.CreateShotPrismInfo(args);
-      result.SetTargetInfo(args.Target);
+      ShotPrismInfo result = base.CreateShotPrismInfo(point);
+      result.SetTargetInfo(point.Target);
 
       return result;
    }
@@ -39,15 +39,15 @@ internal class ShotPrismWorkflow : StationMeasurer
    /// Backsight guard
    /// </summary>
    /// <returns></returns>
-   public override bool IsBacksightPoint(SetupPoint args)
+   public override bool IsBacksightPoint(SetupPoint point)
    {
-      return (args.Location.Is3d() || CurrentRound != 1 || IsSecondFace)
-         && base.IsBacksightPoint(args);
+      return (point.Location.Is3d() || CurrentRound != 1 || IsSecondFace)
+         && base.IsBacksightPoint(point);
    }
 
-   protected override bool ActivateTargetMode(SetupPoint args)
+   protected override bool ActivateTargetMode(SetupPoint point)
    {
-      InstrumentsInterface.TheInstruments.SetAutolock(args.Target.ShouldUseAutolock);
-      return base.ActivateTargetMode(args);
+      InstrumentsInterface.TheInstruments.SetAutolock(point.Target.ShouldUseAutolock);
+      return base.ActivateTargetMode(point);
    }
 }

@@ -49,8 +49,8 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
         }
     }
 
-    public TraverseMeasurementTableTask(IWorkflowArgs e)
-        : base(e)
+    public TraverseMeasurementTableTask(IWorkflowArgs args)
+        : base(args)
     {
         SetActionButtonText(SCS900Strings.Btn_Adjust);
     }
@@ -164,9 +164,9 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
 
         this.session.LoadTraverseSets(InstrumentsInterface.m_theShapeObjectDB);
 
-        foreach (ITSTraversePointSet tips in this.session.TraversePointSets)
+        foreach (ITSTraversePointSet pointSet in this.session.TraversePointSets)
         {
-            SetupTableDataSource.AddElement(tips);
+            SetupTableDataSource.AddElement(pointSet);
         }
 
         if (SetupTableDataSource.DataTable.Rows.Count >= 1)
@@ -311,12 +311,12 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
 
     private void CommandMenu_Click(object sender, EventArgs events)
     {
-        IWorkflow sug = null;
+        IWorkflow menuWorkflow = null;
         EntryItemList<NLSmartBitmap> entryItemList = null;
 
         SetupTable.Enabled = false;
 
-        sug = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.Test);
+        menuWorkflow = WorkflowManager.Instance.CreateWorkflow(WORKFLOW_TYPE.Test);
 
         entryItemList = new EntryItemList<NLSmartBitmap>(1);
 
@@ -340,11 +340,11 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
                   deleteAllTraverseMeasurementButton.ButtonType);
         }
 
-        sug.Args.SetData(StringDecoder.Decode("", 61491), entryItemList);
+        menuWorkflow.Args.SetData(StringDecoder.Decode("", 61491), entryItemList);
 
         IconHelpArgs.iconType = UIBitmapButton.NoValue;
 
-        this.ExecuteWorkflow(sug);
+        this.ExecuteWorkflow(menuWorkflow);
 
         SetupTable.Enabled = true;
 
@@ -386,10 +386,10 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
                 errorMsg = SCS900Strings.Err_MinTraverseMeasurments;
                 return false;
             }
-            TraverseRow tsm = SetupTableDataSource.GetRowAt(SetupTableDataSource.DataTable.Rows.Count - 1) as TraverseRow;
+            TraverseRow lastRow = SetupTableDataSource.GetRowAt(SetupTableDataSource.DataTable.Rows.Count - 1) as TraverseRow;
 
-            if (!(tsm.TraversePoints.StationPoint as TsSetupPoint).ControlMatched
-                || !(tsm.TraversePoints.ForesightPoint as TsSetupPoint).ControlMatched
+            if (!(lastRow.TraversePoints.StationPoint as TsSetupPoint).ControlMatched
+                || !(lastRow.TraversePoints.ForesightPoint as TsSetupPoint).ControlMatched
                 )
             {
                 errorMsg = SCS900Strings.Err_OpenTraverse;

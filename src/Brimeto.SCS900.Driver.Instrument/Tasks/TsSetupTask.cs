@@ -345,10 +345,10 @@ internal class TsSetupTask
         double dHAError, dHDError, dVDError, dEAstingError, dNorthingError, dDzError;
         NLSmartString strHAError, strVDError, strHDError, strEAstingError, strNorthingError;
         
-        int resultccount = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetShotCount();
+        int shotCount = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetShotCount();
         int rowCount = m_dtResult.Rows.Count;
 
-        for (int i = 0; i < resultccount; ++i)
+        for (int i = 0; i < shotCount; ++i)
         {
             String strName = InstrumentsInterface.TheInstruments.GetTsSetupHelper().GetShotNameAt(i);
 

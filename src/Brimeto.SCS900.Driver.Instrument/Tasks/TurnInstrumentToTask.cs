@@ -17,8 +17,8 @@ internal class TurnInstrumentPanelTask : WorkflowPanelTask
         }
     }
 
-    public TurnInstrumentPanelTask(IWorkflowArgs e)
-        : base(e)
+    public TurnInstrumentPanelTask(IWorkflowArgs args)
+        : base(args)
     {
         PostCommandOnly = true;
         SetPostCommand(new TurnInstrumentCommand(this));
@@ -62,11 +62,11 @@ internal class TurnInstrumentPanelTask : WorkflowPanelTask
             }
         }
 
-        public TurnInstrumentCommand(TurnInstrumentPanelTask e)
-            : base(e)
+        public TurnInstrumentCommand(TurnInstrumentPanelTask owner)
+            : base(owner)
         {
             stopEvent = new NLManualResetEvent(false);
-            ownerTask = e;
+            ownerTask = owner;
         }
 
         protected override bool OnStart()

@@ -90,7 +90,7 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
         /// </summary>
         protected override bool OnInit()
         {
-            SetupPointTable isdb = new SetupPointTable(StringDecoder.Decode("", 59096));
+            SetupPointTable setupPoints = new SetupPointTable(StringDecoder.Decode("", 59096));
 
             if (InstrumentsInterface.TheInstruments.StationSetupValid)
             {
@@ -99,11 +99,11 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
 
                 InstrumentsInterface.TheInstruments.GetCurrentInstrumentPt(out curPtLocation, out curInstrumentPtName);
                 string curInstrumentName = "";
-                SlopeSetupPoint nisp = new SlopeSetupPoint(curInstrumentPtName, curInstrumentName, InstrumentsInterface.TheInstruments.InstrumentHeight, ShotDirection.None, curPtLocation);
-                isdb.AddElement(nisp);
+                SlopeSetupPoint instrumentPoint = new SlopeSetupPoint(curInstrumentPtName, curInstrumentName, InstrumentsInterface.TheInstruments.InstrumentHeight, ShotDirection.None, curPtLocation);
+                setupPoints.AddElement(instrumentPoint);
             }
             InstrumentsInterface.TheInstruments.SetDRMode(false);
-            SetData(WorkflowArgID.TMInstrSetupDB, isdb);
+            SetData(WorkflowArgID.TMInstrSetupDB, setupPoints);
             bid = ChangeTargetArgs.GetTargetArgsInfo();
             return true;
         }
@@ -127,10 +127,10 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
 
         protected override List<IWorkflowStatusItem> CreateStatusItems()
         {
-            CreateStatusItemsDelegate CreateStatusItems = GetData(WorkflowArgID.CreateStatusItems) as CreateStatusItemsDelegate;
-            if (CreateStatusItems == null) return null;
+            CreateStatusItemsDelegate createStatusItems = GetData(WorkflowArgID.CreateStatusItems) as CreateStatusItemsDelegate;
+            if (createStatusItems == null) return null;
 
-            return CreateStatusItems(this);
+            return createStatusItems(this);
         }
         #endregion
 

@@ -24,10 +24,10 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
 
         public TraverseReportWorkflow(IWorkflowArgs args) : base(args)
         {
-            SettingsPanelTask task1 = new SettingsPanelTask(args);
-            TraverseDataPanelTask task2 = new TraverseDataPanelTask(args);
-            TraverseDistancesPanel task3 = new TraverseDistancesPanel(args);
-            base.EnableTabView(new WorkflowPanelTask[] { task1, task2, task3 }, false);
+            SettingsPanelTask settingsTask = new SettingsPanelTask(args);
+            TraverseDataPanelTask dataTask = new TraverseDataPanelTask(args);
+            TraverseDistancesPanel distancesTask = new TraverseDistancesPanel(args);
+            base.EnableTabView(new WorkflowPanelTask[] { settingsTask, dataTask, distancesTask }, false);
             base.SetCancelButtonText(SCS900Strings.Btn_Back);
         }
 
@@ -38,13 +38,13 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
 
         protected override bool OnWorkflowAccept()
         {
-            string filename = base.Args.GetData("NotePath") as string;
+            string notePath = base.Args.GetData("NotePath") as string;
             string name = base.Args.GetData("FileName") as string;
-            if (name == null || filename == null)
+            if (name == null || notePath == null)
             {
                 return base.OnWorkflowAccept();
             }
-            string path = Path.Combine(filename, name) + ".dat";
+            string path = Path.Combine(notePath, name) + ".dat";
             if (File.Exists(path))
             {
                 if (base.ShowMessageBox(SCS900Strings.Query_OverwriteFileFormat(NLSmartString.FromFixedText(Path.GetFileName(path))), MessageBoxType.YesNo) != MessageBoxResultType.Yes)
@@ -53,9 +53,9 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
                 }
                 File.Delete(path);
             }
-            string text3 = Path.Combine(filename, "traverse.dat");
-            File.Copy(text3, Path.Combine(filename, name + ".dat"), true);
-            File.Delete(text3);
+            string traverseDatPath = Path.Combine(notePath, "traverse.dat");
+            File.Copy(traverseDatPath, Path.Combine(notePath, name + ".dat"), true);
+            File.Delete(traverseDatPath);
             return base.OnWorkflowAccept();
         }
     }
