@@ -6,27 +6,27 @@ using Brimeto.Notelib;
 #region CalculatedTargetInfo
 internal class CalculatedTargetInfo : TargetInfo
 {
-    private double m_dSigmaHorizontal;
-    private double m_dSigmaVertical;
-    private bool m_bIsConfirmed;
-    private double m_dDistanceCorrection;
+    private double m_dDrMinDistance;
+    private double m_dDrMaxDistance;
+    private bool m_bUseWeakSignal;
+    private double m_dDrStdDev;
     private double m_dTargetHeight;
-    private double m_dRefraction;
+    private double m_dDrOffset;
 
     #region Constructors
     /// <summary>
     /// Constructor
     /// </summary>
     public CalculatedTargetInfo(bool bIsAngleOnly, InstrumentsInterface.PrismModes prismMode, int targetId,
-            double targetHeight, double sigmaHorizontal, double sigmaVertical, bool isConfirmed, double distanceCorrection, double refraction)
+            double targetHeight, double drMinDistance, double drMaxDistance, bool useWeakSignal, double drStdDev, double drOffset)
         : base(bIsAngleOnly, false, prismMode, targetId)
     {
-        SigmaVertical = sigmaVertical;
-        SigmaHorizontal = sigmaHorizontal;
-        IsConfirmed = isConfirmed;
+        SigmaVertical = drMaxDistance;
+        SigmaHorizontal = drMinDistance;
+        IsConfirmed = useWeakSignal;
         TargetHeight = targetHeight;
-        DistanceCorrection = distanceCorrection;
-        Refraction = refraction;
+        DistanceCorrection = drStdDev;
+        Refraction = drOffset;
     }
     #endregion
 
@@ -41,26 +41,26 @@ internal class CalculatedTargetInfo : TargetInfo
 
     public double SigmaHorizontal
     {
-        get { return m_dSigmaHorizontal; }
-        private set { m_dSigmaHorizontal = value; }
+        get { return m_dDrMinDistance; }
+        private set { m_dDrMinDistance = value; }
     }
 
     public double SigmaVertical
     {
-        get { return m_dSigmaVertical; }
-        private set { m_dSigmaVertical = value; }
+        get { return m_dDrMaxDistance; }
+        private set { m_dDrMaxDistance = value; }
     }
 
     public bool IsConfirmed
     {
-        get { return m_bIsConfirmed; }
-        private set { m_bIsConfirmed = value; }
+        get { return m_bUseWeakSignal; }
+        private set { m_bUseWeakSignal = value; }
     }
 
     public double DistanceCorrection
     {
-        get { return m_dDistanceCorrection; }
-        private set { m_dDistanceCorrection = value; }
+        get { return m_dDrStdDev; }
+        private set { m_dDrStdDev = value; }
     }
 
     /// <summary>
@@ -74,8 +74,8 @@ internal class CalculatedTargetInfo : TargetInfo
 
     public double Refraction
     {
-        get { return m_dRefraction; }
-        private set { m_dRefraction = value; }
+        get { return m_dDrOffset; }
+        private set { m_dDrOffset = value; }
     }
     #endregion
 }

@@ -10,35 +10,35 @@ using Brimeto.SCS900.Resources;
 using Brimeto.SCS900.UI;
 
 internal class SetupPointGridRow : BaseDynamicGridRow {
-    private ITSSetupPoint instrumentPoint;
+    private ITSSetupPoint setupPoint;
 
     public ITSSetupPoint SetupPoint {
         get {
-            return this.instrumentPoint;
+            return this.setupPoint;
         }
     }
 
     public TSSetupPointType PointType {
         get {
-            return this.instrumentPoint.PointType;
+            return this.setupPoint.PointType;
         }
     }
 
     public SetupPointGridRow(ITSSetupPoint oSetupPoint) {
-        this.instrumentPoint = oSetupPoint;
+        this.setupPoint = oSetupPoint;
     }
 
     public void RefreshCells() {
-        switch (this.instrumentPoint.PointType) {
+        switch (this.setupPoint.PointType) {
             case TSSetupPointType.TSSPT_ConfiguredPrism: {
-                    SlopeSetupPoint oSlopePoint = this.instrumentPoint as SlopeSetupPoint;
+                    SlopeSetupPoint oSlopePoint = this.setupPoint as SlopeSetupPoint;
                     this.SetDoubleCellValue(GridLabels.InstrumentHeightLabel, oSlopePoint.VerticalHeight);
                     break;
                 }
 
             case TSSetupPointType.TSSPT_InstrumentData:
             case TSSetupPointType.TSSPT_SmartData: {
-                    SetupPoint oSetupPoint = this.instrumentPoint as SetupPoint;
+                    SetupPoint oSetupPoint = this.setupPoint as SetupPoint;
 
                     this.SetReadonlyCellValue(oSetupPoint.Target.TargetHeight != NLConstants.NL_MISSING_DOUBLE ? Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Elevation).ToString(oSetupPoint.Target.TargetHeight, false, false) : NLConstants.NL_MISSING_SMARTSTRING, GridLabels.TargetHeightLabel);
 
@@ -118,8 +118,8 @@ internal class SetupPointGridRow : BaseDynamicGridRow {
     }
 
     public string GetPointCode() {
-        DataGridReadonlyCell oPointNameCell = this.GetCellByHeaderText(GridLabels.PointCodeLabel) as DataGridReadonlyCell;
-        return (oPointNameCell != null) ? oPointNameCell.Text.ToString() : string.Empty;
+        DataGridReadonlyCell oPointCodeCell = this.GetCellByHeaderText(GridLabels.PointCodeLabel) as DataGridReadonlyCell;
+        return (oPointCodeCell != null) ? oPointCodeCell.Text.ToString() : string.Empty;
     }
 
     public void AddElevation(double nElevation) {
@@ -160,7 +160,7 @@ internal class SetupPointGridRow : BaseDynamicGridRow {
         this.AddReadonlyCell((bValue) ? SCS900Strings.Btn_Yes : SCS900Strings.Btn_No, GridLabels.DrLabel);
     }
 
-    public bool IsTargetTypeYes() {
+    public bool IsDr() {
         DataGridReadonlyCell oDrCell = this.GetCellByHeaderText(GridLabels.DrLabel) as DataGridReadonlyCell;
         return (oDrCell != null) ? oDrCell.Text.Equals(SCS900Strings.Btn_Yes) : false;
     }

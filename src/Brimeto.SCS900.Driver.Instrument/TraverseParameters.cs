@@ -3,9 +3,9 @@ internal class TraverseParameters
     private Brimeto.SCS900.Driver.Instrument.Workflows.FaceOrder faceOrder;
     private ReadingKind faceLayout;
     private int count;
-    private double left;
-    private double top;
-    private double spacing;
+    private double horizontalTolerance;
+    private double slopeTolerance;
+    private double angleTolerance;
 
     public Brimeto.SCS900.Driver.Instrument.Workflows.FaceOrder FaceOrder
     {
@@ -47,11 +47,11 @@ internal class TraverseParameters
     {
         get
         {
-            return this.left;
+            return this.horizontalTolerance;
         }
         set
         {
-            this.left = value;
+            this.horizontalTolerance = value;
         }
     }
 
@@ -59,11 +59,11 @@ internal class TraverseParameters
     {
         get
         {
-            return this.top;
+            return this.slopeTolerance;
         }
         set
         {
-            this.top = value;
+            this.slopeTolerance = value;
         }
     }
 
@@ -71,21 +71,21 @@ internal class TraverseParameters
     {
         get
         {
-            return this.spacing;
+            return this.angleTolerance;
         }
         set
         {
-            this.spacing = value;
+            this.angleTolerance = value;
         }
     }
 
-    public TraverseParameters(Brimeto.SCS900.Driver.Instrument.Workflows.FaceOrder iFaceOrder, ReadingKind iFaceLayout, int iCount, double iLeft, double iTop, double iSpacing)
+    public TraverseParameters(Brimeto.SCS900.Driver.Instrument.Workflows.FaceOrder iFaceOrder, ReadingKind iFaceLayout, int iCount, double iHorizontalTolerance, double iSlopeTolerance, double iAngleTolerance)
     {
         this.FaceOrder = iFaceOrder;
         this.FaceLayout = iFaceLayout;
         this.Count = iCount;
-        this.Left = iLeft;
-        this.Top = iTop;
-        this.Spacing = iSpacing;
+        this.Left = iHorizontalTolerance;
+        this.Top = iSlopeTolerance;
+        this.Spacing = iAngleTolerance;
     }
 }

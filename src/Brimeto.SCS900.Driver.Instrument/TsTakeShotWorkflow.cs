@@ -46,25 +46,25 @@ namespace Brimeto.SCS900.Driver.Instrument
 
             if (InstrumentsInterface.TheInstruments.IsManualConnection())
             {
-                fakeFlag = true;
+                useFakeShot = true;
             }
             else
             {
-                fakeFlag = false;
+                useFakeShot = false;
             }
 
             return base.OnInit();
         }
 
-        private bool fakeFlag = false;
+        private bool useFakeShot = false;
         protected bool IsFakeShot()
         {
-            return fakeFlag;
+            return useFakeShot;
         }
 
         protected bool IsInstrumentShot()
         {
-            return !fakeFlag;
+            return !useFakeShot;
         }
 
         protected override bool OnWorkflowCancel()

@@ -39,7 +39,7 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
 
     private bool IsTraverseTransformed;
 
-    private bool bFlag;
+    private bool isLastRowSelected;
 
     public override NLSmartString TaskName
     {
@@ -112,7 +112,7 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
             SetupTable.EnsureRowVisible(SetupTableDataSource.DataTable.Rows.Count - 1);
             SetupTable.SetSelectedRowColor(SetupTableDataSource.DataTable.Rows.Count - 1, Color.Black, Color.Gold, true);
             SetupTable.RefreshHeaderTexts(OnGetHeaderTexts());
-            bFlag = true;
+            isLastRowSelected = true;
         }
 
         SetMeasureBtn();
@@ -137,7 +137,7 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
             commandMenuCompoundControl.AddLeftControl(remeasureTraverseMeasurementButton);
 
 
-            if (bFlag)
+            if (isLastRowSelected)
             {
                 commandMenuCompoundControl.AddLeftControl(deleteTraverseMeasurementButton);
             }
@@ -180,17 +180,17 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
             SetupTable.EnsureRowVisible(SetupTableDataSource.DataTable.Rows.Count - 1);
             SetupTable.SetSelectedRowColor(SetupTableDataSource.DataTable.Rows.Count - 1, Color.Black, Color.Gold, true);
             SetupTable.RefreshHeaderTexts(OnGetHeaderTexts());
-            bFlag = true;
+            isLastRowSelected = true;
         }
     }
 
     private IEnumerable<NLSmartString> OnGetHeaderTexts()
     {
-        bFlag = false;
+        isLastRowSelected = false;
 
         if (SetupTable.ActivatedRow == (SetupTable.DataSource.Rows.Count - 1))
         {
-            bFlag = true;
+            isLastRowSelected = true;
         }
 
         SetupTable.SetSelectedRowColor(SetupTable.ActivatedRow, Color.Black, Color.Gold, true);
@@ -239,7 +239,7 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
         if (AddTraverseSetupGroupID <= 0) return;
 
         this.TraversePointsExisted = false;
-        this.bFlag = false;
+        this.isLastRowSelected = false;
 
         RefreshData();
         RefreshPanelDisplay();
@@ -298,7 +298,7 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
         if (!IsDeactivated) return;
 
         TraversePointsExisted = false;
-        this.bFlag = false;
+        this.isLastRowSelected = false;
 
         RefreshData();
         RefreshPanelDisplay();
@@ -328,7 +328,7 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
                               SCS900Strings.Lbl_ReMeasureTraverseStation,
                               remeasureTraverseMeasurementButton.ButtonType);
 
-            if (bFlag)
+            if (isLastRowSelected)
             {
                 entryItemList.Add(deleteTraverseMeasurementButton.Image,
                                   SCS900Strings.Lbl_DeleteTraversePoints,

@@ -104,7 +104,7 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
             }
             InstrumentsInterface.TheInstruments.SetDRMode(false);
             SetData(WorkflowArgID.TMInstrSetupDB, setupPoints);
-            bid = ChangeTargetArgs.GetTargetArgsInfo();
+            savedTargetArgs = ChangeTargetArgs.GetTargetArgsInfo();
             return true;
         }
 
@@ -116,13 +116,13 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
             SetData(WorkflowArgID.ChangeTarget_ChangeTargetXML, null);
             SetData(StringDecoder.Decode("", 57430), null);
             WorkflowArgsQuickModifier mod = WorkflowManager.Instance.CreateWorkflowArgsQuickModifier(typeof(ChangeTargetArgs));
-            mod.SetValue(ChangeTargetArgs.CustomTargetName, bid.CustomTargetName);
-            mod.SetIntValue(ChangeTargetArgs.ChangeTargetType, bid.ChangeTargetType);
-            mod.SetDoubleValue(ChangeTargetArgs.ChangeTargetConstant, bid.ChangeTargetConstant);
-            mod.SetValue(ChangeTargetArgs.ChangeTargetXML, bid.ChangeTargetXML);
-            mod.SetIntValue(ChangeTargetArgs.ChangeTargetPrismID, bid.ChangeTargetPrismID);
-            mod.SetIntValue(ChangeTargetArgs.ChangeTargetPrismMode, bid.ChangeTargetPrismMode);
-            mod.SetBoolValue(ChangeTargetArgs.ChangeTargetUseTiltable, bid.ChangeTargetUseTiltable);
+            mod.SetValue(ChangeTargetArgs.CustomTargetName, savedTargetArgs.CustomTargetName);
+            mod.SetIntValue(ChangeTargetArgs.ChangeTargetType, savedTargetArgs.ChangeTargetType);
+            mod.SetDoubleValue(ChangeTargetArgs.ChangeTargetConstant, savedTargetArgs.ChangeTargetConstant);
+            mod.SetValue(ChangeTargetArgs.ChangeTargetXML, savedTargetArgs.ChangeTargetXML);
+            mod.SetIntValue(ChangeTargetArgs.ChangeTargetPrismID, savedTargetArgs.ChangeTargetPrismID);
+            mod.SetIntValue(ChangeTargetArgs.ChangeTargetPrismMode, savedTargetArgs.ChangeTargetPrismMode);
+            mod.SetBoolValue(ChangeTargetArgs.ChangeTargetUseTiltable, savedTargetArgs.ChangeTargetUseTiltable);
         }
 
         protected override List<IWorkflowStatusItem> CreateStatusItems()
@@ -135,7 +135,7 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
         #endregion
 
         #region Private Members
-        private TargetArgsInfo bid;
+        private TargetArgsInfo savedTargetArgs;
 
 
         #endregion
