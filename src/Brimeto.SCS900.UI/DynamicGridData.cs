@@ -144,7 +144,7 @@ namespace Brimeto.SCS900.UI
 
    public class DataGridDoubleTextBoxCell : DataGridDynamicCell
    {
-      public const double MissingValue = -9.99e27;
+      public const double MissingValue = NLConstants.NL_MISSING_DOUBLE;
       private readonly IDoubleFormatter m_formatter;
       private readonly DataGridDoubleTextBoxValueChangedEventHandler m_changed;
 

@@ -6,7 +6,7 @@ namespace Brimeto.SCS900.Framework.Position
    /// <summary>One total-station shot: raw readings, the corrected values and the distances derived from them.</summary>
    public class TSShotData
    {
-      private const double UnknownValue = -9.99e+27;
+      private const double UnknownValue = NLConstants.NL_MISSING_DOUBLE;
 
       public double m_dRawAngleRight;
       public double m_dRawZenithAngle;
