@@ -506,14 +506,14 @@ namespace Brimeto.SCS900.Driver.Instrument
                 else
                 {
                     MeasureModeCombo.SetSelectedIndexAndRefresh(DrTargetIndex);
-                    OffsetText.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Dist).ToString(calculatedInfo.Refraction, true, true);
+                    OffsetText.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Dist).ToString(calculatedInfo.DrOffset, true, true);
                 }
 
                 TargetHeightText.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Height).ToString(calculatedInfo.TargetHeight, true, true);
-                WeakSignalBoxes.SetChecked(0, calculatedInfo.IsConfirmed);
-                MinDistanceText.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Dist).ToString(calculatedInfo.SigmaHorizontal, true, true);
-                MaxDistanceText.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Dist).ToString(calculatedInfo.SigmaVertical, true, true);
-                StdDevText.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Dist).ToString(calculatedInfo.DistanceCorrection, true, true);
+                WeakSignalBoxes.SetChecked(0, calculatedInfo.UseWeakSignal);
+                MinDistanceText.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Dist).ToString(calculatedInfo.DrMinDistance, true, true);
+                MaxDistanceText.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Dist).ToString(calculatedInfo.DrMaxDistance, true, true);
+                StdDevText.ValueText = Formatters.Instance.GetDoubleFormatter(DoubleFormatTypes.Dist).ToString(calculatedInfo.DrStdDev, true, true);
             }
             else
             {

@@ -21,12 +21,12 @@ internal class CalculatedTargetInfo : TargetInfo
             double targetHeight, double drMinDistance, double drMaxDistance, bool useWeakSignal, double drStdDev, double drOffset)
         : base(bIsAngleOnly, false, prismMode, targetId)
     {
-        SigmaVertical = drMaxDistance;
-        SigmaHorizontal = drMinDistance;
-        IsConfirmed = useWeakSignal;
+        DrMaxDistance = drMaxDistance;
+        DrMinDistance = drMinDistance;
+        UseWeakSignal = useWeakSignal;
         TargetHeight = targetHeight;
-        DistanceCorrection = drStdDev;
-        Refraction = drOffset;
+        DrStdDev = drStdDev;
+        DrOffset = drOffset;
     }
     #endregion
 
@@ -36,28 +36,28 @@ internal class CalculatedTargetInfo : TargetInfo
     /// </summary>
     public override MEASUREMODE MeasureMode
     {
-        get { return (Refraction == NLConstants.NL_MISSING_DOUBLE ? MEASUREMODE.KNOWN_POSITION : MEASUREMODE.PRISM_KPOS_APX); }
+        get { return (DrOffset == NLConstants.NL_MISSING_DOUBLE ? MEASUREMODE.KNOWN_POSITION : MEASUREMODE.PRISM_KPOS_APX); }
     }
 
-    public double SigmaHorizontal
+    public double DrMinDistance
     {
         get { return m_dDrMinDistance; }
         private set { m_dDrMinDistance = value; }
     }
 
-    public double SigmaVertical
+    public double DrMaxDistance
     {
         get { return m_dDrMaxDistance; }
         private set { m_dDrMaxDistance = value; }
     }
 
-    public bool IsConfirmed
+    public bool UseWeakSignal
     {
         get { return m_bUseWeakSignal; }
         private set { m_bUseWeakSignal = value; }
     }
 
-    public double DistanceCorrection
+    public double DrStdDev
     {
         get { return m_dDrStdDev; }
         private set { m_dDrStdDev = value; }
@@ -72,7 +72,7 @@ internal class CalculatedTargetInfo : TargetInfo
         set { m_dTargetHeight = value; }
     }
 
-    public double Refraction
+    public double DrOffset
     {
         get { return m_dDrOffset; }
         private set { m_dDrOffset = value; }

@@ -76,10 +76,10 @@ internal class StationMeasurer
         this.MeasureOrder = parameters.FaceOrder;
         this.FaceDirection = parameters.FaceLayout;
         this.MaxRounds = parameters.Count;
-        this.HorizontalTolerance = parameters.Left;
-        this.SlopeTolerance = parameters.Top;
-        this.VerticalTolerance = parameters.Spacing;
-        this.IsCancelRequested = false;
+        this.HorizontalTolerance = parameters.HorizontalTolerance;
+        this.SlopeTolerance = parameters.SlopeTolerance;
+        this.VerticalTolerance = parameters.AngleTolerance;
+        this.IsRepeatRequested = false;
         this.setupPoints = new List<SetupPoint>();
 
         foreach (ITSSetupPoint point in points)
@@ -224,7 +224,7 @@ internal class StationMeasurer
     /// <summary>
     /// Gets a value indicating whether the rounds are being measured.
     /// </summary>
-    public bool IsSetupComplete
+    public bool IsMeasuring
     {
         get
         {
@@ -235,7 +235,7 @@ internal class StationMeasurer
     /// <summary>
     /// Gets or sets a value indicating whether the user asked to repeat the last round.
     /// </summary>
-    public bool IsCancelRequested { get; set; }
+    public bool IsRepeatRequested { get; set; }
 
     /// <summary>
     /// Gets the round being measured.
@@ -685,9 +685,9 @@ internal class StationMeasurer
         {
             InstrumentsInterface.TheInstruments.SetCurrentPrismType(PrismTypes.PrismTypeUser);
             CalculatedTargetInfo target = (CalculatedTargetInfo)point.Target;
-            if (target.Refraction != NullValue)
+            if (target.DrOffset != NullValue)
             {
-                InstrumentsInterface.TheInstruments.SetInstrumentMode(MEASUREMODE.IM_DR_OFFSET_MEASURE, target.Refraction);
+                InstrumentsInterface.TheInstruments.SetInstrumentMode(MEASUREMODE.IM_DR_OFFSET_MEASURE, target.DrOffset);
             }
             else
             {
@@ -956,9 +956,9 @@ internal class StationMeasurer
         CalculatedTargetInfo calculatedTarget = point.Target as CalculatedTargetInfo;
         if (calculatedTarget != null)
         {
-            InstrumentsInterface.TheInstruments.SetWeakSignalMode(calculatedTarget.IsConfirmed);
+            InstrumentsInterface.TheInstruments.SetWeakSignalMode(calculatedTarget.UseWeakSignal);
             InstrumentsInterface.TheInstruments.SetDRSettings(
-                calculatedTarget.SigmaHorizontal, calculatedTarget.SigmaVertical, calculatedTarget.DistanceCorrection);
+                calculatedTarget.DrMinDistance, calculatedTarget.DrMaxDistance, calculatedTarget.DrStdDev);
             return;
         }
 
@@ -1389,7 +1389,7 @@ internal class StationMeasurer
             if (point.Target is CalculatedTargetInfo)
             {
                 CalculatedTargetInfo target = point.Target as CalculatedTargetInfo;
-                drOffset = target.Refraction;
+                drOffset = target.DrOffset;
             }
 
             this.LogShot(point.PointName, round, stage, deltaHA, deltaVA, deltaSD, view.CurrentState, drOffset);
@@ -1801,10 +1801,10 @@ internal class StationMeasurer
             return false;
         }
 
-        if (this.IsCancelRequested)
+        if (this.IsRepeatRequested)
         {
             repeat = true;
-            this.IsCancelRequested = false;
+            this.IsRepeatRequested = false;
         }
 
         return true;
@@ -2373,7 +2373,7 @@ internal class StationMeasurer
     /// <summary>
     /// Cancels the running shot.
     /// </summary>
-    public void ShowPanel()
+    public void CancelShot()
     {
         this.takeShotCommand.RequestCancel();
     }

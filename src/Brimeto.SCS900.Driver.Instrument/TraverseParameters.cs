@@ -43,7 +43,7 @@ internal class TraverseParameters
         }
     }
 
-    public double Left
+    public double HorizontalTolerance
     {
         get
         {
@@ -55,7 +55,7 @@ internal class TraverseParameters
         }
     }
 
-    public double Top
+    public double SlopeTolerance
     {
         get
         {
@@ -67,7 +67,7 @@ internal class TraverseParameters
         }
     }
 
-    public double Spacing
+    public double AngleTolerance
     {
         get
         {
@@ -84,8 +84,8 @@ internal class TraverseParameters
         this.FaceOrder = iFaceOrder;
         this.FaceLayout = iFaceLayout;
         this.Count = iCount;
-        this.Left = iHorizontalTolerance;
-        this.Top = iSlopeTolerance;
-        this.Spacing = iAngleTolerance;
+        this.HorizontalTolerance = iHorizontalTolerance;
+        this.SlopeTolerance = iSlopeTolerance;
+        this.AngleTolerance = iAngleTolerance;
     }
 }

@@ -279,7 +279,7 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		m_EditStateAnimationTimer.Tick += new EventHandler(this.EditState_TimerTick);
 		this.m_EditStateAnimationTimer.Enabled = true;
 
-		if (!this.Runner.IsSetupComplete)
+		if (!this.Runner.IsMeasuring)
 		{
 			this.Runner.StartWorkflow(this, global::PanelState.Start);
 		}
@@ -571,7 +571,7 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 		case PanelStep.RemeasureMessage:
 			if (base.ShowYesNoMessage(SCS900Strings.Lbl_RemeasureRound) == MessageBoxResultType.YES)
 			{
-				this.Runner.IsCancelRequested = true;
+				this.Runner.IsRepeatRequested = true;
 				for (int r = 0; r < this.ResultsTable.Rows.Count; r++)
 				{
 					this.ResultsTable.Rows[r][2] = NLSmartString.FromFixedText((this.Runner.CurrentRound - 1).ToString() + "/" + this.Runner.MaxRounds);
@@ -704,7 +704,7 @@ internal class NetworkMeasurementPanel : WorkflowPanelTask, IMeasurementView
 			break;
 		case PanelState.Resume:
 			this.m_redoMeasurement.Set();
-			this.Runner.ShowPanel();
+			this.Runner.CancelShot();
 			break;
 		case PanelState.Finish:
 			return true;

@@ -311,7 +311,7 @@ internal class NetworkPointsPanel : WorkflowPanelTask
             if (point.Target.MeasureMode == MEASUREMODE.Auto)
                 InstrumentsInterface.TheInstruments.SetInstrumentMode(MEASUREMODE.Auto);
             else
-                InstrumentsInterface.TheInstruments.SetInstrumentMode(MEASUREMODE.EDM, calculatedTarget.Refraction);
+                InstrumentsInterface.TheInstruments.SetInstrumentMode(MEASUREMODE.EDM, calculatedTarget.DrOffset);
         }
         else
         {
