@@ -13,7 +13,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             {
                 myTask = task;
                 m_eventWaitHandle = new NLManualResetEvent(false);
-                m_listShotData0 = new List<TsRepShotData>();
+                m_repShots = new List<TsRepShotData>();
                 m_tmpCallback = task.OnRetry;
             }
         }

@@ -350,7 +350,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <param name="networkAddress">The network address.</param>
         public void SetRadioConnectionParams(uint radioPort, uint radioChannel, uint networkAddress)
         {
-            this.executionFlags = radioChannel;
+            this.radioChannel = radioChannel;
             this.networkAddress = networkAddress;
             this.activeRadioPort = radioPort;
         }
@@ -387,14 +387,14 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <returns>True if success</returns>
         private bool ConnectViaRadioLink(InstrumentModel model, NLManualResetEvent cancelEvent)
         {
-            if (this.executionFlags == 0)
+            if (this.radioChannel == 0)
             {
                 return false;
             }
 
             this.connectionDepth++;
 
-            InstrumentCommand radioCommand = this.instrumentManager.ConnectViaRadio(model, this.activeRadioPort, this.executionFlags, this.networkAddress, cancelEvent);
+            InstrumentCommand radioCommand = this.instrumentManager.ConnectViaRadio(model, this.activeRadioPort, this.radioChannel, this.networkAddress, cancelEvent);
 
             // Wait for command to compelte
             while (!cancelEvent.WaitOne(500))

@@ -30,13 +30,13 @@ namespace Brimeto.SCS900.Driver.Instrument
             else
             {
                 // If the driver model is different from the last time, re-initialize the instrument interface where needed
-                if (defaultGuid != model.DriverModelId)
+                if (lastDriverModelId != model.DriverModelId)
                 {
                     // A driver reload is only required when switching to or from the POS driver.
                     // In that case, (unmanaged) resources in InstrumentAPIWrapper need to be closed out, and the driver reloaded.
-                    if (model.DriverModelId == ConstInstApiConnection.EltezaPosModelId || defaultGuid == ConstInstApiConnection.EltezaPosModelId)
+                    if (model.DriverModelId == ConstInstApiConnection.EltezaPosModelId || lastDriverModelId == ConstInstApiConnection.EltezaPosModelId)
                     {
-                        defaultGuid = model.DriverModelId;
+                        lastDriverModelId = model.DriverModelId;
 
                         instrumentManager.Destroy();
                         instrumentManager.Initialize(model.DriverModelId == ConstInstApiConnection.EltezaPosModelId);

@@ -252,12 +252,12 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         public void SaveCurrentTsScaleFactorFromProjectionValue()
         {
-            invalidSlope = currentTsScaleFactor;
+            savedTsScaleFactor = currentTsScaleFactor;
         }
 
         public void ResetCurrentTsScaleFactorFromProjectionValue()
         {
-            currentTsScaleFactor = invalidSlope;
+            currentTsScaleFactor = savedTsScaleFactor;
         }
 
 

@@ -54,7 +54,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <summary>
         /// Has connection to the instrument been lost?
         /// </summary>
-        private bool abortRequested = true;
+        private bool connectionLost = true;
 
         /// <summary>
         /// Cached horizontal angle from most recent position update event
@@ -68,13 +68,13 @@ namespace Brimeto.SCS900.Driver.Instrument
 
 
         private TargetModes targetMode;
-        private uint executionFlags;
+        private uint radioChannel;
         private uint networkAddress;
 
         private InstrumentAPIWrapper.STARTUPMODE startupMode = InstrumentAPIWrapper.STARTUPMODE.SM_STANDARD;
         private uint activeRadioPort = 1;
 
-        private static Guid defaultGuid;
+        private static Guid lastDriverModelId;
 
         /// <summary>
         /// Information about the attached bluetooth device
@@ -165,7 +165,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
         private double currentTsScaleFactor = NLConstants.NL_MISSING_DOUBLE;
 
-        private double invalidSlope = NLConstants.NL_MISSING_DOUBLE;
+        private double savedTsScaleFactor = NLConstants.NL_MISSING_DOUBLE;
 
         private bool collimationInProgress;
 
@@ -311,7 +311,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             if (!this.ConnectedToInstrument)
                 return true;
 
-            return abortRequested;
+            return connectionLost;
         }
 
         /// <summary>
@@ -321,7 +321,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         /// <returns></returns>
         public void SetConnectionLostFlag(bool bIsLost)
         {
-            abortRequested = bIsLost;
+            connectionLost = bIsLost;
         }
 
         public TSShotData LastTakenShotData
@@ -536,7 +536,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         public InstrumentsInterface.InitializationError InitializeConnection(
             InstrumentsInterfaceConnection interfaceConnection)
         {
-            InstrumentConnection connection = interfaceConnection.Connection2;
+            InstrumentConnection connection = interfaceConnection.Connection;
 
             if (!connection.Initialize())
             {

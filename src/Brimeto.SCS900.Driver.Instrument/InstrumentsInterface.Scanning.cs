@@ -192,7 +192,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 while ((measCommand.IsFinished() == false || iPtCount < scanPointShots.Count) && bFinishedSuccessfully)
                 {
                     // Check for user cancel
-                    if (abortRequested == true)
+                    if (connectionLost == true)
                     {
                         if (measCommand != null)
                         {

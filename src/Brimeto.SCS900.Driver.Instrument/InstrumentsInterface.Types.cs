@@ -23,7 +23,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 		{
 			InstrumentsInterface.instance = null;
 			InstrumentsInterface.m_theShapeObjectDB = null;
-			InstrumentsInterface.defaultGuid = System.Guid.Empty;
+			InstrumentsInterface.lastDriverModelId = System.Guid.Empty;
 		}
 
 		public class DoubleValueEventArg : System.EventArgs
@@ -306,7 +306,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 		{
 			private InstrumentConnection instrumentConnection;
 
-			internal InstrumentConnection Connection2
+			internal InstrumentConnection Connection
 			{
 				get
 				{
@@ -320,7 +320,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
 			internal InstrumentsInterfaceConnection(InstrumentConnection internalConnection)
 			{
-				this.Connection2 = internalConnection;
+				this.Connection = internalConnection;
 			}
 		}
 

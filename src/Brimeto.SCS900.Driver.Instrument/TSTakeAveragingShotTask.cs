@@ -79,7 +79,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             NLManualResetEvent m_eventWaitHandle;
             int m_iMeasurementsPerSet;
-            List<TsRepShotData> m_listShotData0;
+            List<TsRepShotData> m_repShots;
             bool m_bShowCancel = false;
 
             System.Action m_tmpCallback;
@@ -163,7 +163,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                             {
                                 shotData.m_iSet = i;
                                 shotData.m_shotData = face1ShotData;
-                                m_listShotData0.Add(shotData);
+                                m_repShots.Add(shotData);
 
                                 UpdateWaitMessageBox(SCS900Strings.Msg_TurnTsToFace2);
 
@@ -207,7 +207,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                         {
                             shotData.m_iSet = i;
                             shotData.m_shotData = face2ShotData;
-                            m_listShotData0.Add(shotData);
+                            m_repShots.Add(shotData);
 
                             UpdateWaitMessageBox(SCS900Strings.Msg_TurnTsToFace1);
 
@@ -266,7 +266,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 }
 
                 TSShotData shotData = new TSShotData();
-                InstrumentsInterface.TheInstruments.ComputeRepetitionShots(m_listShotData0, ref shotData, out dAvgedAngleRight, out dAvgedZenithAngle, out dDevOfAngleRight, out dDevOfZenithAngle, out dDevOfDistance);
+                InstrumentsInterface.TheInstruments.ComputeRepetitionShots(m_repShots, ref shotData, out dAvgedAngleRight, out dAvgedZenithAngle, out dDevOfAngleRight, out dDevOfZenithAngle, out dDevOfDistance);
                 if (dDevOfDistance > WorkflowArgs.AveragingModeSettingsArgs.AveragingModeDistanceTolerance.DoubleValue)
                 {
                     bInTolerance = false;
@@ -285,7 +285,7 @@ namespace Brimeto.SCS900.Driver.Instrument
                 }
 
                 Args.SetData(WorkflowProperties.WorkflowProperty_AveragingMeasurement, shotData);
-                Args.SetData(WorkflowProperties.WorkflowProperty_TsAveragingShots, m_listShotData0);
+                Args.SetData(WorkflowProperties.WorkflowProperty_TsAveragingShots, m_repShots);
 
                 SetDoubleParamValue(WorkflowArgs.AveragingModeSettingsArgs.HorzError, dAvgedAngleRight);
                 SetDoubleParamValue(WorkflowArgs.AveragingModeSettingsArgs.VertError, dAvgedZenithAngle);

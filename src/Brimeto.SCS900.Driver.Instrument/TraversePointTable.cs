@@ -52,7 +52,7 @@ internal class TraversePointTable : BaseElementTable<ITSTraversePointSet>
         }
         return null;
     }
-    public string GetCellText(int rowIndex)
+    public string GetPointNameAt(int rowIndex)
     {
         if (rowIndex < 0)
             return null;

@@ -79,7 +79,7 @@ internal class PointNameHeightSetupTask : DrSetupTask
         {
             this.traverse = base.GetData(StringDecoder.Decode("", 63060)) as TraverseSetCollection;
         }
-        base.UseTaskNameOnly(blnValue: true);
+        base.UseTaskNameOnly(taskNameOnly: true);
         fControlPoint = false;
         thisTraversal = base.GetData(StringDecoder.Decode("", 57882)) as TraversePointSet;
         ModifyingTraversal = base.GetData(StringDecoder.Decode("", 57641)) as TraversePointSet;

@@ -268,7 +268,7 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
             }
         }
 
-        name = SetupTableDataSource.GetCellText(firstRow);
+        name = SetupTableDataSource.GetPointNameAt(firstRow);
 
 
         if (string.IsNullOrEmpty(name))

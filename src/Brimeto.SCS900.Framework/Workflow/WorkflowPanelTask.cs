@@ -325,9 +325,9 @@ namespace Brimeto.SCS900.Framework.Workflow
          Enter();
       }
 
-      protected void UseTaskNameOnly(bool blnValue)
+      protected void UseTaskNameOnly(bool taskNameOnly)
       {
-         TaskNameOnly = blnValue;
+         TaskNameOnly = taskNameOnly;
       }
 
       /// <summary>"Label: value" once the param has a value, else the label.</summary>
