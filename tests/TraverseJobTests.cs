@@ -129,5 +129,21 @@ namespace SCS900.Tests
          Assert.StartsWith("P2,5049.99", points[2]);
          Assert.EndsWith(",TRV", points[3]);
       }
+
+      [Fact]
+      public void ReportNamedAsTheTemporaryFileIsKept()
+      {
+         MeasureTraverse();
+         PanelBasedWorkflow workflow = Create(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
+         workflow.Args.SetData(WorkflowDataKeys.ReportFolderKey, m_folder);
+         Assert.True(new TestHost().Run(workflow, panel => { }, panel =>
+         {
+            PickFirst(panel);
+            TextBox[] fields = Find<TextBox>(panel);
+            fields[0].Text = fields[1].Text = "10000";
+            fields[2].Text = "traverse";
+         }, PickFirst, PickFirst, PickFirst, PickFirst));
+         Assert.Contains("   Horizontal Misclosure: 0.025 m", File.ReadAllLines(Path.Combine(m_folder, "traverse.dat")));
+      }
    }
 }

@@ -51,11 +51,13 @@ namespace Brimeto.SCS900.Driver.Instrument.Workflows
                 {
                     return false;
                 }
-                File.Delete(path);
             }
             string traverseDatPath = Path.Combine(notePath, "traverse.dat");
-            File.Copy(traverseDatPath, Path.Combine(notePath, name + ".dat"), true);
-            File.Delete(traverseDatPath);
+            if (path != traverseDatPath)
+            {
+                File.Copy(traverseDatPath, Path.Combine(notePath, name + ".dat"), true);
+                File.Delete(traverseDatPath);
+            }
             return base.OnWorkflowAccept();
         }
     }
