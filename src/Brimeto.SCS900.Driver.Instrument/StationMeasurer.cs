@@ -924,7 +924,7 @@ internal class StationMeasurer
 
         this.ShowMessage(view, message, Color.Red);
         Thread.Sleep(2000);
-        return this.AimAndLock(point, view, aimAgain, skipLockCheck);
+        return this.AimAndLock(point, view, true, skipLockCheck);
     }
 
     /// <summary>
@@ -2199,7 +2199,7 @@ internal class StationMeasurer
             }
 
             TSShotData shot;
-            if (!this.shotBuffers[point].TryTakeNextShot(out shot))
+            if (!this.shotBuffers.ContainsKey(point) || !this.shotBuffers[point].TryTakeNextShot(out shot))
             {
                 continue;
             }
@@ -2305,7 +2305,7 @@ internal class StationMeasurer
         }
 
         ShotTargetInfo target = point.Target as ShotTargetInfo;
-        if (target == null)
+        if (target == null || target.ShotPrismInfo == null)
         {
             return prismInfo;
         }
