@@ -104,6 +104,35 @@ namespace SCS900.Tests
       }
 
       [Fact]
+      public void InstrumentSetupTakesATypedControlPointAsTheFirstStation()
+      {
+         PanelBasedWorkflow workflow = Create(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
+         new TestHost().Run(workflow, p => Unposted(() => Press("Add Point", 1)(p)), p => { TextBox[] f = Find<TextBox>(p); f[0].Text = "S1"; f[1].Text = "1.5"; });
+         Assert.True(((DetailedKnownPoint)workflow.Args.GetData(StringDecoder.Decode("", 58372))).Location.IsEqual(S1));
+      }
+
+      [Fact]
+      public void InstrumentSetupTakesTheTypedNewForesightAfterAPickOfAnExistingPoint()
+      {
+         m_db.AddTraverseSetupGroup();
+         WriteSetup("S1", S1, "R1", R1, "P2", P2, P2);
+         TraverseMeasurementSettingsArgs.AreSettingsDefined.Set(true);
+         PanelBasedWorkflow workflow = Create(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
+         new TestHost().Run(workflow, p => Unposted(() => Press("Add Point", 1)(p)), p => Find<TextBox>(p)[1].Text = "1.5", p =>
+         {
+            Find<ComboBox>(p)[0].SelectedItem = "Existing Point";
+            Press("Select", 1)(p);
+            Find<ComboBox>(p)[0].SelectedItem = "New Point";
+            TextBox[] f = Find<TextBox>(p);
+            f[2].Text = "N1";
+            f[4].Text = "0";
+            foreach (GCClickableTextControl target in Find<GCClickableTextControl>(p))
+               Find<Button>(target)[0].PerformClick();
+         }, Pick("R1"), PickFirst, PickFirst);
+         Assert.Equal("N1", ((RangePair)workflow.Args.GetData(StringDecoder.Decode("", 63398))).Second.PointName);
+      }
+
+      [Fact]
       public void AdjustmentReportAndSaveGiveTheMisclosureOfThePrismOffAndAppendTheAdjustedPoints()
       {
          MeasureTraverse();

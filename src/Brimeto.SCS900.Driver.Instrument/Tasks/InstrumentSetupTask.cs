@@ -412,6 +412,7 @@ internal class InstrumentSetupTask : PointNameHeightSetupTask
 		}
 		else if (foresightPointTypeCombo.SelectedItem == SCS900Strings.Item_NewPoint)
 		{
+			foresightPoint = null;
 			foresightAngleOnlyGroup.VisibleInLayout = false;
 			foresightCodeText.VisibleInLayout = true;
 		}

@@ -229,6 +229,7 @@ internal class PointNameHeightSetupTask : DrSetupTask
                     errorMsg = SCS900Strings.Err_NotValidControlPoint;
                     return false;
                 }
+                ApplyPoint(point);
             }
             else if (shapeObject == null)
             {

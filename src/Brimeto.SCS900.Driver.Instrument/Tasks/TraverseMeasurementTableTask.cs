@@ -213,6 +213,9 @@ internal class TraverseMeasurementTableTask : WorkflowPanelTask
     {
         SetData(StringDecoder.Decode("", 57641), null);
 
+        if (SetupTable.CurrentRow < 0)
+            return;
+
         if (SetupTable.CurrentRow - 1 >= 0)
         {
             TraversePointSet previousTraversePointSet = System.Linq.Enumerable.ElementAt<ITSTraversePointSet>(this.session.TraversePointSets, SetupTable.CurrentRow - 1) as TraversePointSet;
