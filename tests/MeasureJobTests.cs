@@ -152,6 +152,15 @@ namespace SCS900.Tests
       }
 
       [Fact]
+      public void DrRangeShotThatFailsLeavesTheInstrumentOutOfDr()
+      {
+         ProgramStart.Connect("STATION,2000,3000,50,1.5");   // no target: the minimum's shot fails
+         Assert.False(m_ti.IsInDRMode);
+         new TestHost().Run(Create(WORKFLOW_TYPE.DR_TARGET_SETTINGS), Press("Edit", 1));
+         Assert.False(m_ti.IsInDRMode);
+      }
+
+      [Fact]
       public void DrTargetSettingsRefuseAMinimumAboveTheMaximum()
       {
          TextBox[] fields = Open(WORKFLOW_TYPE.DR_TARGET_SETTINGS, out PanelBasedWorkflow workflow);

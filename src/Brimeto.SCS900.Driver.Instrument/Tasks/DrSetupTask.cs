@@ -268,6 +268,8 @@ class DrSetupTask : WorkflowPanelTask
         if (!ExecuteWorkflow(flow))
         {
             InstrumentsInterface.TheInstruments.SetShotEdmMode(edmMode);
+            if (!isDR)
+                RunCommandUntilFinish(cmd);
             return;
         }
         shot = (TSShotData)flow.Args.GetData(WorkflowArgNames.RAW_OBSERVATION);
@@ -305,6 +307,8 @@ class DrSetupTask : WorkflowPanelTask
         if (!ExecuteWorkflow(flow))
         {
             InstrumentsInterface.TheInstruments.SetShotEdmMode(edmMode);
+            if (!isDR)
+                RunCommandUntilFinish(cmd);
             return;
         }
         shot = (TSShotData)flow.Args.GetData(WorkflowArgNames.RAW_OBSERVATION);

@@ -288,6 +288,8 @@ using Brimeto.SCS900.Framework;
          if (ExecuteWorkflow(shotMeasurementWorkflow) != true)
          {
             InstrumentsInterface.TheInstruments.SetShotEdmMode(oldShotEdmMode);
+            if (!inDRMode)
+               RunCommandUntilFinish(restoreCommand);
             return;
          }
 
@@ -330,6 +332,8 @@ using Brimeto.SCS900.Framework;
          if (ExecuteWorkflow(shotMeasurementWorkflow) != true)
          {
             InstrumentsInterface.TheInstruments.SetShotEdmMode(oldShotEdmMode);
+            if (!inDRMode)
+               RunCommandUntilFinish(restoreCommand);
             return;
          }
 
