@@ -4,6 +4,8 @@ using System.Linq;
 using System.Windows.Forms;
 using Brimeto.SCS900.Driver.Instrument;
 using Brimeto.SCS900.Framework.Workflow;
+using Brimeto.SCS900.Framework.WorkflowArgs;
+using Brimeto.SCS900.Resources;
 using Xunit;
 using static SCS900.Tests.Panels;
 
@@ -27,7 +29,11 @@ namespace SCS900.Tests
       {
          TestHost host = new TestHost();
          // brand, model, connection type, device twice (the first Next on "Scan For Device" is refused), pin, pin entry, leveling, target
-         Assert.True(host.Run(WORKFLOW_TYPE.TS_CONNECT, PickFirst, PickFirst, Pick("Bluetooth"), PickFirst, p => Find<ComboBox>(p)[0].SelectedIndex = 1,
+         Assert.True(host.Run(WORKFLOW_TYPE.TS_CONNECT, PickFirst, PickFirst, Pick("Bluetooth"), PickFirst, p =>
+            {
+               Assert.NotEqual(SCS900Strings.Item_ScanForDevice.ToString(), ConnectInstrumentArgs.LastBtDeviceName.StringValue);   // the refused Next keeps no device
+               Find<ComboBox>(p)[0].SelectedIndex = 1;
+            },
             p => { }, p => Find<TextBox>(p)[0].Text = "4321", p => { }, p => { }));
          Assert.True(m_ti.ConnectedToInstrument);
          Assert.Equal(2, host.Tasks.Count(t => t == "BluetoothDevicePanelTask"));
@@ -45,6 +51,7 @@ namespace SCS900.Tests
          PanelBasedWorkflow workflow = Create(WORKFLOW_TYPE.TS_DISCONNECT);
          Assert.True(workflow.Start() && workflow.Accepted);
          Assert.False(m_ti.ConnectedToInstrument);
+         Assert.False(m_ti.IsLaserOn);
       }
    }
 }

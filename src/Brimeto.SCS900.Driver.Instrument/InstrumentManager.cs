@@ -645,6 +645,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
 			for (int iTries = 2; iTries > 0; iTries--)
 			{
+				devices.Clear();
 				UInt32 uiBufferSize = 20;
 
 				// Find out how many bluetooth devices are available

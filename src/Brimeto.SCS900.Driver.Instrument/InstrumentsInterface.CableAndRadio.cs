@@ -48,6 +48,12 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             get
             {
+                if (instrumentManager == null
+                    || instrumentManager.ActiveConnection == null)
+                {
+                    return false;
+                }
+
                 return instrumentManager.ActiveConnection.GetLaserPointerState();
             }
         }

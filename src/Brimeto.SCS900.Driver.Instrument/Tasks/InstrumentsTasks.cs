@@ -188,19 +188,19 @@ internal class BluetoothDevicePanelTask : WorkflowPanelTask
     {
         errorMsg = null;
 
-        SetParamValue(WorkflowArgs.ConnectInstrumentArgs.LastBtDeviceName, _deviceNameComboBox.SelectedItem.ToSmartString());
-        if (WorkflowArgs.ConnectInstrumentArgs.LastBtDeviceNameSet.BoolValue == false)
-            SetBoolParamValue(WorkflowArgs.ConnectInstrumentArgs.LastBtDeviceNameSet, true);
-
-        if (WorkflowArgs.ConnectInstrumentArgs.LastBtDeviceName.StringValue.Length <= 0)
-            return false;
-
         bool scanfordevice  = _deviceNameComboBox.SelectedItem.ToSmartString() == SCS900Strings.Item_ScanForDevice;
         if (scanfordevice)
         {
             _deviceNameComboBox.OpenComboBox();
             return false;
         }
+
+        SetParamValue(WorkflowArgs.ConnectInstrumentArgs.LastBtDeviceName, _deviceNameComboBox.SelectedItem.ToSmartString());
+        if (WorkflowArgs.ConnectInstrumentArgs.LastBtDeviceNameSet.BoolValue == false)
+            SetBoolParamValue(WorkflowArgs.ConnectInstrumentArgs.LastBtDeviceNameSet, true);
+
+        if (WorkflowArgs.ConnectInstrumentArgs.LastBtDeviceName.StringValue.Length <= 0)
+            return false;
 
         if (devices.Count <= 0)
             return true;
