@@ -48,6 +48,7 @@ namespace SCS900.Tests
          Assert.True(m_ti.TakeShot(out TSShotData shot));
          Assert.True(m_ti.ShotToStationLocation(shot, out NLLocation p2));
          Assert.True(p2.IsEqual(new NLLocation(3080, 2000, 49.5)));
+         Assert.True(m_ti.SetHAToBacksight(m_ti.CurrentStation, NLConstants.NL_MISSING_DOUBLE, true));   // the instrument takes the circle
       }
 
       [Fact]

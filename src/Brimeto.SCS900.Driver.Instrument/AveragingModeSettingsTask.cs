@@ -181,7 +181,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 			// Get appropriate formatter
 			formatter = Formatters.Instance.GetDoubleFormatter(Brimeto.SCS900.Framework.Converter.DoubleFormatTypes.SCSAngle);
 			double angleTolerance = formatter.FromString(mEditableAngleTolerance.ValueText.ToString());
-			SetDoubleParamValue(Brimeto.SCS900.Framework.WorkflowArgs.AveragingModeSettingsArgs.AveragingModeAngleTolerance, angleTolerance);
+			SetDoubleParamValue(this.mForMC ? Brimeto.SCS900.Framework.WorkflowArgs.AveragingModeSettingsArgs.CTCT_AveragingModeAngleTolerance : Brimeto.SCS900.Framework.WorkflowArgs.AveragingModeSettingsArgs.AveragingModeAngleTolerance, angleTolerance);
 			formatter = Formatters.Instance.GetDoubleFormatter(Brimeto.SCS900.Framework.Converter.DoubleFormatTypes.SCSDist);
 			double tolerance = formatter.FromString(mEditableDistanceTolerance.ValueText.ToString());
 			SetDoubleParamValue(Brimeto.SCS900.Framework.WorkflowArgs.AveragingModeSettingsArgs.AveragingModeDistanceTolerance, tolerance);

@@ -29,7 +29,7 @@ namespace Brimeto.SCS900.Driver.Instrument
         {
             bool drMode = false;
             InstrumentConnection connection = instrumentManager.ActiveConnection;
-            if (connection != null && instrumentManager.ActiveConnection.GetDRState(out drMode) == drMode)
+            if (connection != null && instrumentManager.ActiveConnection.GetDRState(out drMode) && drMode)
             {
                 return 0.0;
             }

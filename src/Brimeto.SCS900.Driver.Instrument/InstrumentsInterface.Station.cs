@@ -408,7 +408,7 @@ namespace Brimeto.SCS900.Driver.Instrument
 
             if (bSetInstrumentCircle)
             {
-                if (instrumentManager.ActiveConnection.SetCircle(this.BacksightCircle, dBacksightHAReading))
+                if (!instrumentManager.ActiveConnection.SetCircle(this.BacksightCircle, dBacksightHAReading))
                 {
                     return false;
                 }

@@ -15,7 +15,7 @@ namespace Brimeto.SCS900.Driver.Instrument
     {
         public double ComputeHAToDesign(StationRecord station, NLLocation designLoc, double circle)
         {
-            return ComputeHAToDesign(CurrentStation, designLoc, circle, CoordLocToStationLoc(station.Location).Azimuth(CoordLocToStationLoc(station.BacksightLocation)));
+            return ComputeHAToDesign(station, designLoc, circle, CoordLocToStationLoc(station.Location).Azimuth(CoordLocToStationLoc(station.BacksightLocation)));
         }
 
         public double ComputeHAToDesign(StationRecord station, NLLocation designLoc, double circle, double backSightAz)
@@ -355,7 +355,7 @@ namespace Brimeto.SCS900.Driver.Instrument
             bool drOn = false;
             if (instrumentManager.ActiveConnection != null)
             {
-                if (instrumentManager.ActiveConnection.GetDRState(out drOn) == drOn)
+                if (instrumentManager.ActiveConnection.GetDRState(out drOn) && drOn)
                 {
                     return 0.0;
                 }

@@ -40,7 +40,14 @@ internal class ShotTargetInfo : TargetInfo
             }
             return m_prismInfo.dTargetHeight;
         }
-        set { m_prismInfo.dTargetHeight = value; }
+        set
+        {
+            if (m_prismInfo == null)
+            {
+                m_prismInfo = new ShotPrismInfo();
+            }
+            m_prismInfo.dTargetHeight = value;
+        }
     }
     #endregion
 }

@@ -236,6 +236,9 @@ internal class TsSetupTask
             return;
 
         IGCPoint point = (IGCPoint)workflow.Args.GetData(StringDecoder.Decode("", 57799));
+        if (point == null)
+            return;
+
         if (point != null && point.Location.Is1d())
         {
             ShowErrorMessage(SCS900Strings.Err_CannotUse1Dpoint);
@@ -246,7 +249,7 @@ internal class TsSetupTask
 
         Position.TSShotData shotData = (Position.TSShotData)workflow.Args.GetData(StringDecoder.Decode("", 61661));
         List<Position.TsRepShotData> repShots = new List<Position.TsRepShotData>();
-        if (Args.GetData(StringDecoder.Decode("", 59081)) != null)
+        if (workflow.Args.GetData(StringDecoder.Decode("", 59081)) != null)
         {
             repShots = (List<Position.TsRepShotData>)workflow.Args.GetData(StringDecoder.Decode("", 59081));
         }
