@@ -62,6 +62,21 @@ namespace SCS900.Tests
          WriteSetup("S1", S1, "P3", P3, "R1", R1, R1);
       }
 
+      // Adjusts the measured traverse with the report named so, through its report and graphic.
+      private void AdjustMeasuredTraverse(string reportName)
+      {
+         MeasureTraverse();
+         PanelBasedWorkflow workflow = Create(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
+         workflow.Args.SetData(WorkflowDataKeys.ReportFolderKey, m_folder);
+         Assert.True(new TestHost().Run(workflow, panel => { }, panel =>
+         {
+            PickFirst(panel);
+            TextBox[] fields = Find<TextBox>(panel);
+            fields[0].Text = fields[1].Text = "10000";
+            fields[2].Text = reportName;
+         }, PickFirst, PickFirst, PickFirst, PickFirst));
+      }
+
       [Fact]
       public void SettingsRefuseAnEmptyNumberOfRoundsAndKeepTheFaceOrder()
       {
@@ -135,16 +150,7 @@ namespace SCS900.Tests
       [Fact]
       public void AdjustmentReportAndSaveGiveTheMisclosureOfThePrismOffAndAppendTheAdjustedPoints()
       {
-         MeasureTraverse();
-         PanelBasedWorkflow workflow = Create(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
-         workflow.Args.SetData(WorkflowDataKeys.ReportFolderKey, m_folder);
-         Assert.True(new TestHost().Run(workflow, panel => { }, panel =>
-         {
-            PickFirst(panel);
-            TextBox[] fields = Find<TextBox>(panel);
-            fields[0].Text = fields[1].Text = "10000";
-            fields[2].Text = "trav";
-         }, PickFirst, PickFirst, PickFirst, PickFirst));
+         AdjustMeasuredTraverse("trav");
 
          string[] report = File.ReadAllLines(Path.Combine(m_folder, "trav.dat"));
          // the legs run with the means of the forward and reverse distances: computed from the scene
@@ -162,16 +168,7 @@ namespace SCS900.Tests
       [Fact]
       public void ReportNamedAsTheTemporaryFileIsKept()
       {
-         MeasureTraverse();
-         PanelBasedWorkflow workflow = Create(WORKFLOW_TYPE.TRAVERSE_MEASUREMENT);
-         workflow.Args.SetData(WorkflowDataKeys.ReportFolderKey, m_folder);
-         Assert.True(new TestHost().Run(workflow, panel => { }, panel =>
-         {
-            PickFirst(panel);
-            TextBox[] fields = Find<TextBox>(panel);
-            fields[0].Text = fields[1].Text = "10000";
-            fields[2].Text = "traverse";
-         }, PickFirst, PickFirst, PickFirst, PickFirst));
+         AdjustMeasuredTraverse("traverse");
          Assert.Contains("   Horizontal Misclosure: 0.025 m", File.ReadAllLines(Path.Combine(m_folder, "traverse.dat")));
       }
    }
